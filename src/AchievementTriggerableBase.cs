@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AchievementTriggerableBase : MonoBehaviour {
+    public virtual void Trigger()
+    {
+
+    }
+}

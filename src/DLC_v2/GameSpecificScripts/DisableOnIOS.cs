@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DisableOnIOS : MonoBehaviour 
+{
+
+	void OnEnable () 
+	{
+		
+	}
+}

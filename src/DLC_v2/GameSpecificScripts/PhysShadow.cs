@@ -1,0 +1,6 @@
+using UnityEngine;
+using MirevexPhysics;
+
+public class PhysShadow
+{
+}

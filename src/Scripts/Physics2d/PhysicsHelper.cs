@@ -1,0 +1,57 @@
+using UnityEngine;
+
+public static class PhysicsHelper {
+    public static Vector2 ComputeRequiredJumpVelocity(Vector2 takeoffPos, Vector2 landingPos, float peakHeight, float gravityMag, out float landTime) {
+        Vector2 velocity = Vector2.zero;
+        landTime = 0.0f;
+
+        landingPos -= takeoffPos;
+        peakHeight -= takeoffPos.y;
+
+        if (peakHeight > 0.0f) {
+            velocity.y = Mathf.Sqrt(2.0f * peakHeight * gravityMag);
+            {
+                float t1; float t2;
+                if (MathHelper.SolveQuadratic(-0.5f * gravityMag, velocity.y, -landingPos.y, out t1, out t2)) {
+                    landTime = t1;
+                    velocity.x = landingPos.x / landTime;
+                }
+            }
+        }
+
+        return velocity;
+    }
+
+    public static Vector2 ComputeRequiredJumpVelocity2(Vector2 takeoffPos, Vector2 landingPos, float peakHeight, float gravityMag, float timeStep, out float landTime) {
+        Vector2 velocity = Vector2.zero;
+        landTime = 0.0f;
+        float vx; float vy;
+
+        landingPos -= takeoffPos;
+        peakHeight -= takeoffPos.y;
+        if (peakHeight > 0.0f && MathHelper.SolveQuadratic(-0.5f / gravityMag, 0.5f * timeStep, peakHeight, out vx, out vy) && vx > 0.0f) {
+            velocity.y = vx;
+            if (MathHelper.SolveQuadratic(-0.5f * gravityMag, velocity.y - 0.5f * gravityMag * timeStep, -landingPos.y, out vx, out vy)) {
+                landTime = vx;
+                velocity.x = landingPos.x / landTime;
+            }
+        }
+
+        return velocity;
+    }
+
+    public static float ComputeRequiredJumpVelocityY(Vector2 takeoffPos, Vector2 landingPos, float velocityX, float gravityMag, out float landTime) {
+        float velocityY = 0.0f;
+        landTime = 0.0f;
+
+        landingPos -= takeoffPos;
+        if (Mathf.Abs(velocityX) != 0.0f) {
+            landTime = landingPos.x / velocityX;
+            if (landTime > 0.0f) {
+                velocityY = ((landingPos.y + 0.5f * gravityMag * landTime * landTime) / landTime);
+            }
+        }
+
+        return velocityY;
+    }
+}
