@@ -6,7 +6,7 @@ public class AchievementTriggerStoryModeResult : AchievementTriggerableBase
 
     public override void Trigger()
     {
-        if (GlobalInGameData._pGameMode != GameTypes.GameMode.STORY)
+        if (GlobalInGameData._pGameMode != GlobalInGameData.GAME_MODE.STORY)
         {
             return;
         }

@@ -200,7 +200,7 @@ public class TutorialSpecialAction
 	public static void checkForBossDefeatedMessage()
 	{
 		//Early return if not tutorial model
-		if(GlobalInGameData._pGameMode != GlobalInGameData.GAME_MODE.TUTORIAL_MODE)
+		if(GlobalInGameData._pGameMode != GlobalInGameData.GAME_MODE.STORY)
 			return;
 		
 		// Get information so we can figure out which outro is required

@@ -394,7 +394,7 @@ public class ResultsScreen : ScreenBase
 
 			// [features] camera_preview tracking
 			string prefix = "Battle";
-			if (GlobalInGameData._pGameMode == GlobalInGameData.GameMode.Mission)
+			if (GlobalInGameData._pGameMode == GlobalInGameData.GAME_MODE.STORY)
 			{
 				prefix = "Mission";
 			}

@@ -140,7 +140,7 @@ public class DeathBehaviour_Crab : DeathBehaviourBase
         _pIsDead = false;
         BehaviourBase behaviour = _pEnemy._pBehaviour;
         if(behaviour) {
-            behaviour.OnDeath();
+            behaviour.OnDeath(true);
         }
         if (_pEnemy.destroyedPrefabName != string.Empty) {
 	        Pooling.ObjectPool.Instantiate(_pEnemy.destroyedPrefabName, transform.position, transform.rotation);

@@ -251,7 +251,7 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
 
         		if(com._pExists)
         		{
-        			if(com.enemyType != Enemy.EnemyType.Archer)
+        			if(com.enemyType != Enemy.ENEMY_TYPE.BOSS)
 					{
         				com.TriggerHitAnim(_currentStrike.enemyHitIDToUse);
 

@@ -1,6 +1,6 @@
 using System;
 
-using MirevexPhysics.Collision2d;
+using static MirevexPhysics.Collision2d;
 
 using GameDefines;
 

@@ -286,7 +286,7 @@ public class Game : MonoBehaviour, AchievementSystem.IAchievementListener
 	{
 		if( actionSequence != null )
 		{
-			actionSequence.onSequenceBegin = delegate{ HUD.Instance.HideControls(); };
+			actionSequence.onSequenceBegin = delegate{ HUD.Instance.HideControls(true); };
 			actionSequence.onSequenceEnd = delegate{ HUD.Instance.ShowControls(); };
 		}
 	}

@@ -69,7 +69,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 			}
 			
 			//ASSUMPTION : the player character not the partner
-			if(_healthMultiplierOnStoryCharacter!=null && GlobalInGameData._pGameMode==GlobalInGameData.GAME_MODE.STORY_RUN)
+			if(_healthMultiplierOnStoryCharacter!=null && GlobalInGameData._pGameMode==GlobalInGameData.GAME_MODE.STORY)
 			{
 				int numberOfChars=_healthMultiplierOnStoryCharacter.healthData.Length;
 				
@@ -510,7 +510,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 		{
 			Game.Instance._pBossEnemy = this;
 
-			if(GlobalInGameData._pGameMode == GlobalInGameData.GAME_MODE.STORY_RUN && GameFlow.Instance.currentBossHealth > 0.0f)
+			if(GlobalInGameData._pGameMode == GlobalInGameData.GAME_MODE.STORY && GameFlow.Instance.currentBossHealth > 0.0f)
 			{
 				_currentHealth = GameFlow.Instance.currentBossHealth;
 			}
@@ -1137,7 +1137,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 		{
 			GameFlow.Instance.currentBossHealth = _currentHealth;
 			
-			if(GlobalInGameData._pGameMode != GlobalInGameData.GAME_MODE.STORY_RUN)
+			if(GlobalInGameData._pGameMode != GlobalInGameData.GAME_MODE.STORY)
 			{
 				Game.Instance._pCurrentBossHealthBattleModeOnly = _currentHealth;
 			}

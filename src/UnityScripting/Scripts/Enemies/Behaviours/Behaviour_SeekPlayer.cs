@@ -433,7 +433,7 @@ public class Behaviour_SeekPlayer : BehaviourBase
 					}
 					_enemy._pTargetDirection = _currentLink._pWalkDirection;
 					_enemy._pDriveVel = -_currentLink._pWalkDirection * _enemy.moveSpeed * GameDefines.GlobalDefines._enemySpeedMultiplier;
-					_enemy.StartJump( _currentLink._pVec2, Mathf.Max( _currentLink._pVec1.y, _currentLink._pVec2.y ) + 0.5f );
+					_enemy.StartJump( _currentLink._pVec2, Mathf.Max( _currentLink._pVec1.y, _currentLink._pVec2.y ) + 0.5f, 0 );
 				}
 				else
 				{

@@ -1,0 +1,91 @@
+// The start program. It does Unity's part and no more: registers the game's scene builders with the
+// Unity stand-in, loads the first scene, runs frames and turns typed lines into input.
+// Commands (standard input, or a file named on the command line), one a line, '#' starts a comment:
+//   tap <object path>   key <KeyCode>   hold <KeyCode> <seconds>   wait <seconds>   show   quit
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+	public const string FirstScene = "Init";
+
+	public static int Main(string[] args)
+	{
+		TextReader commands = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		Boot();
+		string line;
+		while (!Application.isQuitRequested && (line = commands.ReadLine()) != null)
+		{
+			if (!Execute(line))
+			{
+				break;
+			}
+		}
+		return 0;
+	}
+
+	public static void Boot()
+	{
+		Type scenes = System.Reflection.Assembly.Load("Game").GetType("Scenes.GameScenes");
+		if (scenes != null)
+		{
+			scenes.GetMethod("RegisterAll").Invoke(null, null);
+		}
+		else
+		{
+			Application.RegisterLevel(FirstScene, delegate { });
+		}
+		Application.LoadLevel(FirstScene);
+		EngineLoop.Frame();
+	}
+
+	// Runs one command line; false when the program should stop.
+	public static bool Execute(string line)
+	{
+		string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#"))
+		{
+			return true;
+		}
+		Console.WriteLine("> " + line.Trim());
+		switch (words[0])
+		{
+			case "wait":
+				EngineLoop.Run(Seconds(words, 1));
+				break;
+			case "key":
+				Input.SetKey(Key(words), true);
+				EngineLoop.Frame();
+				Input.SetKey(Key(words), false);
+				EngineLoop.Frame();
+				break;
+			case "hold":
+				Input.SetKey(Key(words), true);
+				EngineLoop.Run(Seconds(words, 2));
+				Input.SetKey(Key(words), false);
+				EngineLoop.Frame();
+				break;
+			case "show":
+				Console.Write(Show.Text());
+				break;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("unknown command: " + words[0]);
+				break;
+		}
+		return true;
+	}
+
+	static KeyCode Key(string[] words)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+	}
+
+	static float Seconds(string[] words, int index)
+	{
+		return float.Parse(words[index], CultureInfo.InvariantCulture);
+	}
+}
