@@ -28,15 +28,8 @@ public static class Program
 
 	public static void Boot()
 	{
-		Type scenes = System.Reflection.Assembly.Load("Game").GetType("Scenes.GameScenes");
-		if (scenes != null)
-		{
-			scenes.GetMethod("RegisterAll").Invoke(null, null);
-		}
-		else
-		{
-			Application.RegisterLevel(FirstScene, delegate { });
-		}
+		DLCServer.Start();
+		Scenes.GameScenes.RegisterAll();
 		Application.LoadLevel(FirstScene);
 		EngineLoop.Frame();
 	}
@@ -67,6 +60,9 @@ public static class Program
 				Input.SetKey(Key(words), false);
 				EngineLoop.Frame();
 				break;
+			case "tap":
+				Tap(words.Length > 1 ? words[1] : "");
+				break;
 			case "show":
 				Console.Write(Show.Text());
 				break;
@@ -77,6 +73,32 @@ public static class Program
 				break;
 		}
 		return true;
+	}
+
+	// A touch that begins and ends on the object's screen bounds, once the GUI takes clicks again.
+	static void Tap(string path)
+	{
+		GUIEd_Object target = Show.Find(path);
+		if (target == null)
+		{
+			Console.WriteLine("tap: no object " + path);
+			return;
+		}
+		GUILayoutFacade layout = Facades<GUILayoutFacade>.Instance;
+		for (int i = 0; i < 250 && !(layout.isInteractive && layout.canClickButton); i++)
+		{
+			EngineLoop.Frame();
+		}
+		Rect bounds = target.screenBounds;
+		Touch touch = new Touch();
+		touch.position = new Vector2(bounds.center.x, Screen.height - bounds.center.y);
+		touch.phase = TouchPhase.Began;
+		Input.SetTouches(touch);
+		EngineLoop.Frame();
+		touch.phase = TouchPhase.Ended;
+		Input.SetTouches(touch);
+		EngineLoop.Frame();
+		Input.SetTouches();
 	}
 
 	static KeyCode Key(string[] words)

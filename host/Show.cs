@@ -1,4 +1,6 @@
-// What a person would see, as text: the `show` command.
+// What a person would see, as text (the `show` command): the flow's location, the screens on view with
+// their visible texts and buttons, and in a level each player's and enemy's position and health.
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -7,7 +9,90 @@ public static class Show
 	public static string Text()
 	{
 		StringBuilder text = new StringBuilder();
-		text.AppendLine("scene: " + Application.loadedLevelName + ", time " + Time.realtimeSinceStartup.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + " s");
+		FlowFacade flow = Facades<FlowFacade>.Instance;
+		text.AppendLine("location: " + (flow != null ? flow.CurrentLocation : "none"));
+		GUILayoutFacade layout = Facades<GUILayoutFacade>.Instance;
+		if (layout != null && layout.currentScreen != null)
+		{
+			text.AppendLine("screen: " + layout.currentScreen.name);
+			Screen(text, layout.currentScreen);
+			foreach (Transform child in GUIEd_Layout.Instance.transform)
+			{
+				GUIEd_Screen other = child.GetComponent<GUIEd_Screen>();
+				if (other != null && other != layout.currentScreen && child.gameObject.activeInHierarchy)
+				{
+					text.AppendLine("layer: " + other.name);
+					Screen(text, other);
+				}
+			}
+		}
+		if (Game.Instance != null)
+		{
+			text.AppendLine("level: " + Application.loadedLevelName + (Game.Instance._pGameplayReady ? "" : " (loading)") + (Game.Instance._pPaused ? " (paused)" : ""));
+			Actor(text, "mini", Game.Instance._pMiniPlayer);
+			Actor(text, "mech", Game.Instance._pMechPlayer);
+			foreach (Enemy enemy in Enemy._pListEnemies)
+			{
+				if (enemy != null && enemy.gameObject.activeInHierarchy)
+				{
+					text.AppendLine("  enemy " + enemy.name + (enemy.enemyType == Enemy.ENEMY_TYPE.BOSS ? " (boss)" : "") + " at " + Position(enemy.transform.position) + " health " + Number(enemy._pCurrentHealth) + "/" + Number(enemy._pMaxHealth));
+				}
+			}
+		}
 		return text.ToString();
+	}
+
+	static void Actor(StringBuilder text, string kind, Player player)
+	{
+		if (player != null)
+		{
+			text.AppendLine("  " + kind + " " + player.name + (player == Game.Instance.player ? " (playing)" : "") + " at " + Position(player.transform.position) + " health " + Number(player._pCurrentHealth) + "/" + Number(player.maxHealth));
+		}
+	}
+
+	static void Screen(StringBuilder text, GUIEd_Screen screen)
+	{
+		foreach (GUIEd_Object obj in screen.GetComponentsInChildren<GUIEd_Object>(false))
+		{
+			if (!obj.gameObject.activeInHierarchy || !obj.isVisible || !obj.isActuallyActive)
+			{
+				continue;
+			}
+			string shown = obj.textData != null ? obj.textData.GetLocalisedText() : obj.textid;
+			bool button = obj.input != null;
+			if (!string.IsNullOrWhiteSpace(shown) || button)
+			{
+				text.AppendLine("  " + PathOf(obj, screen) + (string.IsNullOrWhiteSpace(shown) ? "" : ": " + shown.Replace("\n", " ")) + (button ? " [button]" : ""));
+			}
+		}
+	}
+
+	static string PathOf(GUIEd_Object obj, GUIEd_Screen screen)
+	{
+		string path = obj.name;
+		for (Transform t = obj.transform.parent; t != null && t != screen.transform; t = t.parent)
+		{
+			path = t.name + "/" + path;
+		}
+		return screen.name + "/" + path;
+	}
+
+	// A tap path: <screen name>/<object path below the screen>.
+	public static GUIEd_Object Find(string path)
+	{
+		int slash = path.IndexOf('/');
+		Transform screen = slash > 0 && GUIEd_Layout.Instance != null ? GUIEd_Layout.Instance.transform.Find(path.Substring(0, slash)) : null;
+		GUIEd_Screen guiScreen = screen != null ? screen.GetComponent<GUIEd_Screen>() : null;
+		return guiScreen != null ? guiScreen.GetGUIObject(path.Substring(slash + 1)) : null;
+	}
+
+	static string Position(Vector3 p)
+	{
+		return "(" + Number(p.x) + ", " + Number(p.y) + ", " + Number(p.z) + ")";
+	}
+
+	static string Number(float f)
+	{
+		return f.ToString("0.##", CultureInfo.InvariantCulture);
 	}
 }

@@ -257,7 +257,7 @@ public class PointsAndUpgrades : PersistentBehaviour
         }
         _instance = this;   // we are the first and only instance
 
-        _upgradeLevel = new int[5];
+        _upgradeLevel = new int[(int)GameDefines.UPGRADE.NUM_TYPES];
 
         Reset();
 

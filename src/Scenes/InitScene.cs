@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using LitJson;
+using Pooling;
+using UnityEngine;
+
+namespace Scenes
+{
+	// The first scene, "Init": the program's persistent objects in the order their scripts need (notes/frontend.md 1.2),
+	// then the GUI layout and its screens. They wake in this order once Build returns; GUIEd_Layout.Start then hands
+	// the start to GameSceneInitialise.
+	public static class InitScene
+	{
+		public const string NAME = "Init";
+
+		private const float GOLD_TIME = 120.0f;			// battle medal times, seconds
+		private const string MENU_MUSIC = "music_frontend";
+		private const float MENU_MUSIC_LENGTH = 120.0f;
+
+		public static void Register()
+		{
+			Application.RegisterLevel(NAME, Build);
+		}
+
+		private static void Build()
+		{
+			// facades first: PointsAndUpgrades.Awake and GameFlow.Load set flow conditions
+			GameApplicationBinder.BindApplicationNeurons();
+
+			ObjectPool objectPool = new GameObject("Object Pool").AddComponent<ObjectPool>();
+			objectPool.initialiseOnAwake = true;
+			objectPool.makePersistant = true;
+
+			// menu model bundles are added under it by the views (destroyed when a level starts)
+			new GameObject("MenuPool").AddComponent<MenuPool>();
+
+			AddSound();
+
+			GameObject gameFlow = new GameObject("GameFlow");
+			gameFlow.AddComponent<GameFlow>();
+
+			GameObject levelLoader = new GameObject("LevelLoader");
+			levelLoader.AddComponent<LevelLoader>();
+
+			new GameObject("PointsAndUpgrades").AddComponent<PointsAndUpgrades>();
+
+			BattleModeRankingSystem ranking = new GameObject("BattleModeRankingSystem").AddComponent<BattleModeRankingSystem>();
+			ranking.matchupData = Matchups();
+
+			new GameObject("SaveDataFacade").AddComponent<SaveDataFacade>();
+
+			new GameObject("SpecialGlobalPersistantMono").AddComponent<SpecialGlobalPersistantMono>();
+
+			GameSceneInitialise initialise = new GameObject("GameSceneInitialise").AddComponent<GameSceneInitialise>();
+
+			// the GUI last: the views find the objects above (FindObjectOfType)
+			GUIEd_Layout layout = new GameObject("GUI").AddComponent<GUIEd_Layout>();
+			Screens.AddAll(layout);
+
+			// after the layout: its query names the language, set when the layout starts
+			// (AchievementSystem, MissionSystem, PurchaseFacade, StreamingVideo make themselves when first used)
+			GameObject dlc = new GameObject("DLCFacade");
+			dlc.AddComponent<FENREDOR_DLCFacade>().queryURL = DLCServer.QueryUrl;
+			Object.DontDestroyOnLoad(dlc);
+
+			layout.onGUIInitialisedSignals = AddReceiver(layout.onGUIInitialisedSignals, initialise.gameObject, "OnGUIInitialised");
+
+			initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, gameFlow, "OnLoaded");
+			initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, levelLoader, "OnLoaded");
+			foreach (DevScreen devScreen in layout.GetComponentsInChildren<DevScreen>(true))
+			{
+				initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, devScreen.gameObject, "OnLoaded");
+			}
+		}
+
+		// the editor's wiring: one more receiver on a signal
+		private static SignalSender AddReceiver(SignalSender sender, GameObject receiver, string action)
+		{
+			if (sender == null)
+			{
+				sender = new SignalSender();
+			}
+			List<ReceiverItem> receivers = new List<ReceiverItem>(sender.receivers ?? new ReceiverItem[0]);
+			receivers.Add(new ReceiverItem(receiver, action));
+			sender.receivers = receivers.ToArray();
+			return sender;
+		}
+
+		// SoundManager (kept for the whole run) with its sources, the front end's sounds and its music
+		private static void AddSound()
+		{
+			GameObject go = new GameObject("SoundManager");
+			Object.DontDestroyOnLoad(go);
+
+			SoundManager soundManager = go.AddComponent<SoundManager>();
+			GameObject listener = new GameObject("AudioListener");
+			listener.transform.parent = go.transform;
+			soundManager.managedAudioListener = listener.AddComponent<AudioListener>();
+			soundManager.GeneratePools();
+
+			GameObject poolObject = new GameObject("SoundPool_FrontEnd");
+			poolObject.transform.parent = go.transform;
+			SoundElement music = new SoundElement();
+			music.clip = new AudioClip(MENU_MUSIC, MENU_MUSIC_LENGTH);
+			poolObject.AddComponent<SoundPool>().soundElements = new SoundElement[] { music };
+
+			PlayMusic playMusic = go.AddComponent<PlayMusic>();
+			playMusic.soundName = MENU_MUSIC;
+			playMusic.playOnBehaviourStart = true;
+			playMusic.waitForMainMenu = true;
+		}
+
+		// a medal table for every hero (levels Pools[].character) against every boss (Locations[].boss)
+		private static BattleModeRankingSystem.MatchupData[] Matchups()
+		{
+			List<BattleModeRankingSystem.MatchupData> matchups = new List<BattleModeRankingSystem.MatchupData>();
+			JsonData levels = JsonLoader.data("levels");
+			JsonData pools = levels.TryGet("Pools");
+			JsonData locations = levels.TryGet("Locations");
+			if (pools == null || locations == null)
+			{
+				return matchups.ToArray();
+			}
+
+			for (int p = 0; p < pools.Count; p++)
+			{
+				for (int l = 0; l < locations.Count; l++)
+				{
+					string boss = (string)locations[l]["boss"];
+					if (boss == "INVALID")
+					{
+						continue;
+					}
+
+					BattleModeRankingSystem.MatchupData matchup = new BattleModeRankingSystem.MatchupData();
+					matchup.playerID = (string)pools[p]["character"];
+					matchup.enemyID = boss;
+					matchup.goldTime = GOLD_TIME;
+					matchups.Add(matchup);
+				}
+			}
+			return matchups.ToArray();
+		}
+	}
+}
