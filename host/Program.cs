@@ -1,7 +1,7 @@
 // The start program. It does Unity's part and no more: registers the game's scene builders with the
 // Unity stand-in, loads the first scene, runs frames and turns typed lines into input.
 // Commands (standard input, or a file named on the command line), one a line, '#' starts a comment:
-//   tap <object path>   key <KeyCode>   hold <KeyCode> <seconds>   wait <seconds>   show   quit
+//   tap <object path>   key <KeyCode>   hold <KeyCode|object path> <seconds>   wait <seconds>   show   quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -55,13 +55,18 @@ public static class Program
 				EngineLoop.Frame();
 				break;
 			case "hold":
+				if (words[1].Contains("/"))
+				{
+					Touch(words[1], Seconds(words, 2));
+					break;
+				}
 				Input.SetKey(Key(words), true);
 				EngineLoop.Run(Seconds(words, 2));
 				Input.SetKey(Key(words), false);
 				EngineLoop.Frame();
 				break;
 			case "tap":
-				Tap(words.Length > 1 ? words[1] : "");
+				Touch(words.Length > 1 ? words[1] : "", 0f);
 				break;
 			case "show":
 				Console.Write(Show.Text());
@@ -75,8 +80,9 @@ public static class Program
 		return true;
 	}
 
-	// A touch that begins and ends on the object's screen bounds, once the GUI takes clicks again.
-	static void Tap(string path)
+	// A touch that begins on the object's screen bounds, stays for that many seconds (0: a tap) and ends there,
+	// once the GUI takes clicks again.
+	static void Touch(string path, float seconds)
 	{
 		GUIEd_Object target = Show.Find(path);
 		if (target == null)
@@ -95,6 +101,12 @@ public static class Program
 		touch.phase = TouchPhase.Began;
 		Input.SetTouches(touch);
 		EngineLoop.Frame();
+		if (seconds > 0f)
+		{
+			touch.phase = TouchPhase.Stationary;
+			Input.SetTouches(touch);
+			EngineLoop.Run(seconds);
+		}
 		touch.phase = TouchPhase.Ended;
 		Input.SetTouches(touch);
 		EngineLoop.Frame();

@@ -29,6 +29,10 @@ public static class Show
 		if (Game.Instance != null)
 		{
 			text.AppendLine("level: " + Application.loadedLevelName + (Game.Instance._pGameplayReady ? "" : " (loading)") + (Game.Instance._pPaused ? " (paused)" : ""));
+			if (Game.Instance.gameCamera != null && Game.Instance._pActiveCamera != null)
+			{
+				text.AppendLine("  camera at " + Position(Game.Instance._pActiveCamera.transform.position));
+			}
 			Actor(text, "mini", Game.Instance._pMiniPlayer);
 			Actor(text, "mech", Game.Instance._pMechPlayer);
 			foreach (Enemy enemy in Enemy._pListEnemies)

@@ -182,7 +182,7 @@ public class ActionSequenceBossDefeated : ActionSequenceBase
     {
         Enemy bossEnemy = Game.Instance._pBossEnemy;
 
-        if (bossEnemy.destroyedPrefabName != null)
+        if (bossEnemy.destroyedPrefabName != string.Empty)
         {
             // Spawn the destroyed Boss on top of current boss position
             Pooling.ObjectPool.Instantiate(bossEnemy.destroyedPrefabName, bossEnemy.transform.position, bossEnemy.transform.rotation);

@@ -209,7 +209,7 @@ public class PointsAndUpgrades : PersistentBehaviour
         }
         if (charUniqueId == 12 || charUniqueId == 0  || charUniqueId == 19) { // only available in on class but always unlocked
 
-            RegisterCharacterUnlock(charUniqueId, false);
+            if (_unlockedList.Contains(charUniqueId) == false) RegisterCharacterUnlock(charUniqueId, false);
             if (charUniqueId == 19){
                 return GlobalInGameData._pIsSonyDevice; // only available in on class but always unlocked
             }
@@ -336,7 +336,7 @@ public class PointsAndUpgrades : PersistentBehaviour
         {
             for (int i = 0; i < jData.Count; i++)
             {
-                _unlockedList.Add((int)jData[i]);
+                if (_unlockedList.Contains((int)jData[i]) == false) _unlockedList.Add((int)jData[i]);
             }
             
         }
@@ -550,7 +550,7 @@ public class PointsAndUpgrades : PersistentBehaviour
         }
 
         int randomIndex = UnityEngine.Random.Range(0, _precalculatedWeightedIndexThreshold);
-        for (int i = count - 1; i > 0; i --)
+        for (int i = count - 1; i >= 0; i --)
         {
             if (_precalculatedWeightedValues[i] == -1) continue;
 
@@ -559,7 +559,7 @@ public class PointsAndUpgrades : PersistentBehaviour
             {
                 lowerWeightPrefix = _precalculatedWeightedValues[i - 1];
             }
-            if (randomIndex <= _precalculatedWeightedValues[i] && randomIndex > lowerWeightPrefix)
+            if (randomIndex < _precalculatedWeightedValues[i] && randomIndex >= lowerWeightPrefix)
             {
                 return i;
             }

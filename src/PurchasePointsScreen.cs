@@ -309,7 +309,7 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.INTERNET_TEST:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = TRYING_TO_CONNECT;
+                    _textBoxRight.textid = TRYING_TO_CONNECT;
                 //Turn on spinner
                 if (_spinner != null) _spinner.visible = true;
 
@@ -336,7 +336,7 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.PADLOCK_INIT:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = PARENTAL_GATE_1;
+                    _textBoxRight.textid = PARENTAL_GATE_1;
                 break;
             case STATE.BUY_TEXT:
                 ShearFlowStack();
@@ -349,7 +349,7 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.CONFIRM:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = CONFIRM_PURCHASE;
+                    _textBoxRight.textid = CONFIRM_PURCHASE;
 
                 //Deactivate padlock button while we are here
                 if (_padlockButton != null) _padlockButton.isInteractive = false;
@@ -361,12 +361,12 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.PADLOCK_CONFIRM:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = PARENTAL_GATE_2;
+                    _textBoxRight.textid = PARENTAL_GATE_2;
                 break;
             case STATE.SPINNER:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = WAITING_FOR_STORE;
+                    _textBoxRight.textid = WAITING_FOR_STORE;
 
                 //Turn on spinner
                 if (_spinner != null) _spinner.visible = true;
@@ -391,7 +391,7 @@ public class PurchasePointsScreen : MechScreenBase3D
 
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = PURCHASE_SUCCESS;
+                    _textBoxRight.textid = PURCHASE_SUCCESS;
 
                 if (_backGroundLeft != null) _backGroundLeft.visible = false;
 
@@ -402,7 +402,7 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.PURCHASE_FAIL:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = PURCHASE_FAIL;
+                    _textBoxRight.textid = PURCHASE_FAIL;
 
                 //Deactivate padlock button while we are here
                 if (_padlockButton != null) _padlockButton.isInteractive = false;
@@ -414,7 +414,7 @@ public class PurchasePointsScreen : MechScreenBase3D
             case STATE.INTERNET_FAIL:
                 //Body copy
                 if (_textBoxRight != null)
-                    _textBoxRight.guiText = CONNECTION_FAIL;
+                    _textBoxRight.textid = CONNECTION_FAIL;
                 break;
             case STATE.TUTORIAL:
                 if (Facades<FlowFacade>.Instance != null)

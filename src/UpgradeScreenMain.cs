@@ -83,7 +83,7 @@ public class UpgradeScreen : ScreenBase
 
 		internal bool IncrementBar() 
 		{
-			if(this._currentValue >= 10) { return false; }
+			if(this._currentValue >= 9) { return false; }
 			if(GlobalInGameData._pCurrency < _costOverrides[this._currentValue]) { return false; }
 			GlobalInGameData._pCurrency -= _costOverrides[this._currentValue];
 			GlobalInGameData.SetUpgadeLevelOfType(this._upgradeType, ++this._currentValue);
@@ -154,7 +154,7 @@ public class UpgradeScreen : ScreenBase
 			int cost = 0;
 			if(this._pips == null) { return cost; }
 			if(level > this._pips.Length) { return cost; }
-			if(this._currentValue >= 10) { return cost; }
+			if(this._currentValue >= 9) { return cost; }
 			for(int i = this._currentValue; i < level; ++i) { cost += _costOverrides[i]; }
 			return cost;
 		}

@@ -15,6 +15,9 @@ namespace Scenes
 		private const float GOLD_TIME = 120.0f;			// battle medal times, seconds
 		private const string MENU_MUSIC = "music_frontend";
 		private const float MENU_MUSIC_LENGTH = 120.0f;
+		// players' jump, land and slide, melee strikes, pickups, the Crystal beast's stomp
+		private static readonly string[] EFFECTS = { "pl_jump_extended", "pl_land", "ch_slide", "melee_short", "pick_up2", "crystalbeaststomp" };
+		private const float EFFECT_LENGTH = 0.5f;
 
 		public static void Register()
 		{
@@ -64,7 +67,8 @@ namespace Scenes
 
 			layout.onGUIInitialisedSignals = AddReceiver(layout.onGUIInitialisedSignals, initialise.gameObject, "OnGUIInitialised");
 
-			initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, gameFlow, "OnLoaded");
+			// the story data before the screens wake (ResultsScreen.OnEnable reads GameFlow.currentGame; GameFlow.Load expects it)
+			gameFlow.SendMessage("OnLoaded");
 			initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, levelLoader, "OnLoaded");
 			foreach (DevScreen devScreen in layout.GetComponentsInChildren<DevScreen>(true))
 			{
@@ -85,7 +89,7 @@ namespace Scenes
 			return sender;
 		}
 
-		// SoundManager (kept for the whole run) with its sources, the front end's sounds and its music
+		// SoundManager (kept for the whole run) with its sources, its sounds and the front end's music
 		private static void AddSound()
 		{
 			GameObject go = new GameObject("SoundManager");
@@ -97,11 +101,16 @@ namespace Scenes
 			soundManager.managedAudioListener = listener.AddComponent<AudioListener>();
 			soundManager.GeneratePools();
 
-			GameObject poolObject = new GameObject("SoundPool_FrontEnd");
+			// the music and the effects the scripts name by default, for the whole run
+			GameObject poolObject = new GameObject("SoundPool");
 			poolObject.transform.parent = go.transform;
-			SoundElement music = new SoundElement();
-			music.clip = new AudioClip(MENU_MUSIC, MENU_MUSIC_LENGTH);
-			poolObject.AddComponent<SoundPool>().soundElements = new SoundElement[] { music };
+			List<SoundElement> sounds = new List<SoundElement>();
+			sounds.Add(new SoundElement { clip = new AudioClip(MENU_MUSIC, MENU_MUSIC_LENGTH) });
+			foreach (string effect in EFFECTS)
+			{
+				sounds.Add(new SoundElement { clip = new AudioClip(effect, EFFECT_LENGTH) });
+			}
+			poolObject.AddComponent<SoundPool>().soundElements = sounds.ToArray();
 
 			PlayMusic playMusic = go.AddComponent<PlayMusic>();
 			playMusic.soundName = MENU_MUSIC;

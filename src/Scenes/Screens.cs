@@ -14,6 +14,25 @@ namespace Scenes
 			BottomLayerView.Add(layout);
 			DebugLayerView.Add(layout);
 			AssistantHologramView.Add(layout);
+			GameViews.Add(layout);
+
+			BadgesScreenView.Add(layout);
+			BadgePanelView.Add(layout);
+			ResultsScreenView.Add(layout);
+			PopUpView.Add(layout);
+			LinkScreenViews.Add(layout);
+
+			NavigationLayerView.Add(layout);
+			MainMenuView.Add(layout);
+			DailyRewardView.Add(layout);
+			StorymodeScreenView.Add(layout);
+			FreePlayScreenView.Add(layout);
+			MenuRigs.Add(layout);
+
+			UpgradeScreenView.Add(layout);
+			PurchaseUpgradeScreenView.Add(layout);
+			PurchasePointsScreenView.Add(layout);
+			NewShopScreenView.Add(layout);
 
 			View.ResolveLayers(layout);
 			VideoScreenView.Link(layout);

@@ -68,8 +68,8 @@ namespace Scenes
 			View.Object(dev, "charactersTitle", new Rect(0.05f, 0.1f, 0.4f, 0.05f), "CHARACTERS");
 			View.Object(dev, "locationsTitle", new Rect(0.55f, 0.1f, 0.4f, 0.05f), "LOCATIONS");
 
-			dev.characterDragArea = List(dev, "characters", new Rect(0.05f, 0.15f, 0.4f, 0.5f));
-			dev.locationDragArea = List(dev, "locations", new Rect(0.55f, 0.15f, 0.4f, 0.5f));
+			dev.characterDragArea = View.DragArea(dev, "characters", new Rect(0.05f, 0.15f, 0.4f, 0.5f));
+			dev.locationDragArea = View.DragArea(dev, "locations", new Rect(0.55f, 0.15f, 0.4f, 0.5f));
 			dev.characterTextPrefab = View.Prefab(dev, "characterEntry", new Rect(0, 0, 1, 0.2f));
 			dev.locationTextPrefab = View.Prefab(dev, "locationEntry", new Rect(0, 0, 1, 0.2f));
 
@@ -84,19 +84,6 @@ namespace Scenes
 			dev.levelLoader = Object.FindObjectOfType<LevelLoader>();
 			dev.flowDebug = layout.gameObject.AddComponent<FlowDebug>();
 			dev.flowDebug.enabled = false;
-		}
-
-		// a clipped drag area whose "content" holds the rows
-		private static GUIEd_DragArea List(DevScreen dev, string name, Rect rect)
-		{
-			GUIEd_Object area = View.Object(dev, name, rect);
-
-			GUIEd_Clip clip = area.gameObject.AddComponent<GUIEd_Clip>();
-			clip.clipObject = area;
-
-			GUIEd_DragArea dragArea = area.gameObject.AddComponent<GUIEd_DragArea>();
-			dragArea.scrollParent = View.Object(area, "content", new Rect(0, 0, 1, 1));
-			return dragArea;
 		}
 	}
 

@@ -57,6 +57,19 @@ namespace Scenes
 			return obj;
 		}
 
+		// a clipped area that drags its child "content" (GUIEd_DragArea.scrollParent)
+		public static GUIEd_DragArea DragArea(Component parent, string name, Rect rect)
+		{
+			GUIEd_Object area = Object(parent, name, rect);
+
+			GUIEd_Clip clip = area.gameObject.AddComponent<GUIEd_Clip>();
+			clip.clipObject = area;
+
+			GUIEd_DragArea dragArea = area.gameObject.AddComponent<GUIEd_DragArea>();
+			dragArea.scrollParent = Object(area, "content", new Rect(0, 0, 1, 1));
+			return dragArea;
+		}
+
 		#region Buttons
 
 		public static GUIEd_Object Button(Component parent, string name, Rect rect, GameObject receiver, string message, string textid = null)

@@ -231,7 +231,7 @@ public class HUD : MechScreenBase
 			return;
 		}
 		
-		if(Input.GetKeyDown("joystick button 7") || Input.GetKeyDown("joystick button 9") || Input.GetButtonDown("joystick button 10"))
+		if(Input.GetKeyDown("joystick button 7") || Input.GetKeyDown("joystick button 9") || Input.GetKeyDown("joystick button 10"))
 		{
 			OnPauseButton();
 		}
@@ -469,9 +469,7 @@ public class HUD : MechScreenBase
 			return;
 		}
 
-		_messageId = tutorialId;
-
-		if(_messageId == "after3Kills")
+		if(tutorialId == "after3Kills")
 		{
 			if(Game.Instance.player.isMech == false || Game.Instance._pInActionSequence || (Game.Instance.player._pPhysicsBody.IsOnGround == false))
 			{
@@ -481,6 +479,8 @@ public class HUD : MechScreenBase
 				return;
 			}
 		}
+
+		_messageId = tutorialId;
 
 		if(TutorialSpecialAction.doRushMessage(tutorialId))
 		{

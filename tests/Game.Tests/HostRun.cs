@@ -21,6 +21,7 @@ public static class HostRun
 		start.RedirectStandardOutput = true;
 		start.RedirectStandardError = true;
 		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = saveFolder ?? NewSaveFolder();
+		start.Environment["DLC_SERVER_PORT"] = FreePort().ToString();	// runs go in parallel: one DLC server each
 		using (Process process = Process.Start(start))
 		{
 			string error = null;
@@ -31,6 +32,15 @@ public static class HostRun
 			File.Delete(scriptFile);
 			return output + error;
 		}
+	}
+
+	static int FreePort()
+	{
+		System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
 	}
 
 	public static string NewSaveFolder()

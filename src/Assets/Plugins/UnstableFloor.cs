@@ -146,7 +146,7 @@ public class UnstableFloor : MonoBehaviour
 	
 	void Update ()
 	{
-		if(_physicsBody == null || Game.Instance.player == null || animationRef == null)
+		if(_physicsBody == null || Game.Instance == null || Game.Instance.player == null || animationRef == null)
 			return;
 
 		if(Game.Instance._pInActionSequence)

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The front end's assistant hologram (the screen "assistantHologram"): shows messages one at a time;
-// its "okBtn" (or OnButton from a screen) moves to the next and hides the layer after the last.
+// its "okBtn" (or OnButton from a screen) moves to the next and hides the layer after the last. Each message's
+// special actions (TutorialSpecialAction) run when it shows and when it is dismissed, as the HUD's do.
 public class AssistantLayer : ScreenBase
 {
 	private const string ROOT_LOCALISATION = "root";	// GUIObjectTextData's name for the top of the localisation
@@ -53,6 +54,11 @@ public class AssistantLayer : ScreenBase
 
 	public void OnButton()
 	{
+		if (_textIndex < _texts.Count)
+		{
+			TutorialSpecialAction.checkForSpecialActivityOnDeactivate(_texts[_textIndex]);
+		}
+
 		++_textIndex;
 
 		if (_textIndex < _texts.Count)
@@ -74,6 +80,7 @@ public class AssistantLayer : ScreenBase
 			string text = _texts[_textIndex];
 			message.customLocalisationRoot = (text.IndexOf('/') > 0) ? ROOT_LOCALISATION : null;
 			message.textid = text;
+			TutorialSpecialAction.checkForSpecialActivityOnActivate(text);
 		}
 	}
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 // Starts the program once the first scene's objects are awake: GUIEd_Layout.Start hands it the layout.
 // 1. Initialise: the GUI layout refreshes (facades, localisation, every screen woken and refreshed).
 // 2. OnGUIInitialised (the layout's onGUIInitialisedSignals): the saves are loaded, then the flow goes to its start.
-// 3. Once the start location's screen is showing, onDataLoaded tells GameFlow, LevelLoader and DevScreen "OnLoaded".
+// 3. Once the start location's screen is showing, onDataLoaded tells LevelLoader and DevScreen "OnLoaded" (GameFlow has it from the Init scene).
 public class GameSceneInitialise : MonoBehaviour
 {
 	public SignalSender onDataLoaded;

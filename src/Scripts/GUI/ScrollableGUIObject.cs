@@ -7,11 +7,14 @@ public class ScrollableGUIObject : MonoBehaviour
 
 	private bool _scrolling = false;
 	private Vector3 _dragStartPosition;
+	private float _baseLocalY;
 
 	public bool _pScrolling { get { return _scrolling; } }
 
 	void Awake()
 	{
+		_baseLocalY = transform.localPosition.y;
+
 		if (dragArea == null)
 		{
 			Debug.LogWarning("ScrollableGUIObject: [" + name + "] has no drag area");
@@ -23,9 +26,18 @@ public class ScrollableGUIObject : MonoBehaviour
 		dragArea.onEndMotion += OnEndMotion;
 	}
 
+	// up no further than the content reaches below the drag area, and down no further than where it started
 	public void SetScroll(Vector3 position)
 	{
 		transform.position = position;
+
+		if (dragArea != null)
+		{
+			float overflow = Mathf.Max(0.0f, GetComponent<GUIEd_Object>().pixelHeight - dragArea.GetComponent<GUIEd_Object>().pixelHeight);
+			Vector3 local = transform.localPosition;
+			local.y = Mathf.Clamp(local.y, _baseLocalY, _baseLocalY + overflow);
+			transform.localPosition = local;
+		}
 	}
 
 	// entirely above, below or beside the drag area

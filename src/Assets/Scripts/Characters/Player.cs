@@ -679,6 +679,7 @@ public class Player : Actor, PhysicsBody.IOwner
 			}
 		}
 
+		_pIsFiring = input.FireHeld;
 		_animController.UpdateControls(input, dt);
 
 		HUD.Instance.UpdateInput();

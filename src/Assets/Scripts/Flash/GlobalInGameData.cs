@@ -321,7 +321,7 @@ public static class GlobalInGameData
         switch(upgrade)
         {
             case GameDefines.UPGRADE.JUMP:
-                return GameDefines.GlobalDefines._boostDurationSpeed;
+                return GameDefines.GlobalDefines._boostDurationJump;
             case GameDefines.UPGRADE.MELEE:
                 return GameDefines.GlobalDefines._boostDurationMelee;
             case GameDefines.UPGRADE.RANGED:
@@ -351,7 +351,7 @@ public static class GlobalInGameData
     public static bool _pBoostJump
     {
         get { return Game.Instance._pTime - _lastBoostTimeJump <= GameDefines.GlobalDefines._boostDurationJump; }
-        set { _lastBoostTimeJump = value ? Game.Instance._pTime : Game.Instance._pTime - GameDefines.GlobalDefines._boostDurationSpeed; }
+        set { _lastBoostTimeJump = value ? Game.Instance._pTime : Game.Instance._pTime - GameDefines.GlobalDefines._boostDurationJump; }
     }
 
     private static float _lastBoostTimeMelee = -GameDefines.GlobalDefines._boostDurationMelee;
@@ -376,7 +376,7 @@ public static class GlobalInGameData
         get {
             if(Game.Instance != null)
             {
-                return Game.Instance._pTime - _lastBoostTimeRanged <= GameDefines.GlobalDefines._boostDurationRanged; 
+                return Game.Instance._pTime - _lastBoostTimeRanged < GameDefines.GlobalDefines._boostDurationRanged; 
             }
             else
             {

@@ -153,7 +153,7 @@ public class BattleModeRankingSystem : PersistentBehaviour
 		
 		float matchLength = _matchEndTime - _matchStartTime;
 		
-		if (matchLength <= 0.0f)
+		if (matchLength <= 0.0f || _currentMatchup == null)
 		{
 			return 0.0f;
 		}

@@ -374,6 +374,7 @@ public class GameFlow : PersistentBehaviour, ILocationHandler {
 			return;
 		}
 
+		_markedForSave = true;
 		Facades<FlowFacade>.Instance.SetFlowCondition("firstVisitTo"+(string)data, false);
 	}
 	

@@ -3,7 +3,7 @@ using LitJson;
 using UnityEngine;
 
 // The game's JSON data sets (levels, gameSetups, pricelist, characterInfo, flow...), each read once from Resources/<name>.
-// GameSceneInitialise tells GameFlow, LevelLoader and DevScreen "OnLoaded" once the data and the first screen are up.
+// The Init scene tells GameFlow "OnLoaded" as it is built; GameSceneInitialise tells LevelLoader and DevScreen once the first screen is up.
 public static class JsonLoader
 {
 	private static Dictionary<string, JsonData> _data = new Dictionary<string, JsonData>();

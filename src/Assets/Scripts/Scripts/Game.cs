@@ -812,7 +812,7 @@ public class Game : MonoBehaviour, AchievementSystem.IAchievementListener
 
 	public void OnPartCollected( int id )
 	{
-		if( id < 0 || id >= partsCollected.Length ) return;
+		if( id < 0 || id >= partsCollected.Length || partsCollected[ id ] ) return;
 
 		partsCollected[ id ] = true;
 		_numPartsCollected ++;

@@ -712,7 +712,7 @@ public class NavigationLayer : MechScreenBase, IPersistent
 		{
 			for(int i = 0; i < usedIncentives.Count; ++i)
 			{
-				_incentiveUsedList.Add((int)usedIncentives[i]);
+				if (_incentiveUsedList.Contains((int)usedIncentives[i]) == false) _incentiveUsedList.Add((int)usedIncentives[i]);
 			}
 		}
 	}

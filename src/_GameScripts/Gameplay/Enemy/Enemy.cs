@@ -301,7 +301,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 		}
 	}
 
-	[System.NonSerialized] public ENEMY_TYPE enemyType = ENEMY_TYPE.UNDEFINED;
+	public ENEMY_TYPE enemyType = ENEMY_TYPE.UNDEFINED;
 	public COLLISION_REACTION_TYPE collisionReactionType;
 
 	public string animationRunName = "Run";
@@ -796,7 +796,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 			_driveVelMultiplier = 0;				
 		}
 		
-		if(closestEnemyDistSqrd < stopDistance)
+		else if(closestEnemyDistSqrd < stopDistance)
 		{
 			_driveVelMultiplier = closestEnemyDistSqrd/stopDistance; 
 		}

@@ -341,7 +341,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
         _enemy.UpdateGroundState();
         _enemy._pTargetDirection = new Vector3((linearInterpolation(_foregroundFacingDir.x,
                                                                     (Game.Instance.player.transform.position - _enemy.transform.position).normalized.x,
-                                                                    Game.Instance._pTime)), 0.0f, 0.0f);
+                                                                    Game.Instance._pTime - _stateChangeTimer)), 0.0f, 0.0f);
 
         float playerEnemySqrDist = FastDistance(Game.Instance.player.transform.position, _enemy.transform.position);
 

@@ -990,7 +990,7 @@ public class FreePlayScreen : MechScreenBase3D
 		// Name tag and blurb
 		if ( _playerNameObj != null )
 		{
-			_playerNameObj.guiText							= _players[_pIndexPlayer]._textIdForChar;
+			_playerNameObj.textid							= _players[_pIndexPlayer]._textIdForChar;
 		}
 
 		// buynowbutton
@@ -1050,7 +1050,7 @@ public class FreePlayScreen : MechScreenBase3D
 
 		if ( _enemyNameObj != null )
 		{
-			_enemyNameObj.guiText							= _enemys[_pIndexEnemy]._textIdForChar;
+			_enemyNameObj.textid							= _enemys[_pIndexEnemy]._textIdForChar;
 		}
 
 		// buy now button

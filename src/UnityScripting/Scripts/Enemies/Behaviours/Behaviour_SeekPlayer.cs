@@ -546,7 +546,7 @@ public class Behaviour_SeekPlayer : BehaviourBase
 
 	private PathNodeLink GetLink()
 	{
-		if ( _currentNode == null) { return null; }
+		if ( _currentNode == null || _routeToPlayer.Count == 0 ) { return null; }
 
 		if ( _currentNode._pPathNodeLinks == null ) { return null; }
 		for ( int i = 0; i < _currentNode._pPathNodeLinks.Length; ++i )

@@ -122,6 +122,10 @@ public class Actor : MonoBehaviour
     }
     protected virtual void Update()
     {
+        if (Game.Instance == null) // scene fading out
+        {
+            return;
+        }
         UpdateInCameraView();
         _previousTime = Game.Instance._pTime;
 
@@ -157,10 +161,6 @@ public class Actor : MonoBehaviour
         _camViewUpdateTimer = _cCamVeiwUpdateTime;
         bool inView = _isInCameraView;
         _isInCameraView = false;
-        if (Game.Instance == null) // scene fading out
-        {
-            return;
-        }
         if (Game.Instance.gameCamera == null)
         {
             return;

@@ -138,11 +138,22 @@ public class NewShopScreen : MechScreenBase
             _sceneLoaderRef.onLoadComplete.receivers = new ReceiverItem[1];
             _sceneLoaderRef.onLoadComplete.receivers[0] = new ReceiverItem(this.gameObject, "OnEmptyScreenLoaded");// send signal to the newly loaded level
         }
+	}
 
+	void OnEnable()
+	{
 		PurchaseFacade.purchaseSuccessfulEvent += onPurchaseSuccess;
 		PurchaseFacade.purchaseFailedEvent += onPurchaseFail;
 		PurchaseFacade.restoreTransactionsSuccessfulEvent += refreshPanel;
 		PurchaseFacade.restoreTransactionsFailedEvent += refreshPanel;
+	}
+
+	void OnDisable()
+	{
+		PurchaseFacade.purchaseSuccessfulEvent -= onPurchaseSuccess;
+		PurchaseFacade.purchaseFailedEvent -= onPurchaseFail;
+		PurchaseFacade.restoreTransactionsSuccessfulEvent -= refreshPanel;
+		PurchaseFacade.restoreTransactionsFailedEvent -= refreshPanel;
 	}
 	
 	private void onActivated( LitJson.JsonData loc, string linkName, LitJson.JsonData link )

@@ -22,7 +22,7 @@ public class PostPurchaseScreen : MechScreenBase
 	
 	private Vector3 _padlockPinOpenPos;
 
-	void Start()
+	void Awake()
 	{
 		screen.onScreenActivated += onScreenActivated;
 		PurchaseFacade.purchaseFailedEvent += onPurchaseFailed;

@@ -1,0 +1,254 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The in-game screens: the HUD, the pause menu, the tutorial's controls and messages, the rate-the-app prompt.
+public class HudTests
+{
+	// BuildSite with Furno in battle mode, from the dev screen's first entries
+	const string DevLevel = "wait 1\ntap DevScreen/StartDebug\nwait 5\n";
+
+	// A returning player (a save): intro video, daily reward, main menu, Story, Play, the level's video, then the level.
+	const string StoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 4.5\ntap DailyReward/continue\nwait 1.5\ntap BottomLayer/ButtonMain\nwait 1\n"
+		+ "tap NavigationLayer/left\nwait 1.5\ntap NavigationLayer/middleRight\nwait 12\n";
+
+	// points and upgrades of a save (HEALTH 2 gives the mech 4 health)
+	const string NoUpgrades = "{\"points\":0,\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[-1],"
+		+ "\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}";
+
+	// A first play: intro video, title, Play, the two story videos, then "Stormer Tutorial 1" (BuildSite) with its intro message.
+	const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
+
+	// Job 18: the HUD's pause button opens the pause menu over a paused level; its links open; Continue resumes;
+	// Escape pauses again and Quit unloads the level back to the main menu.
+	[Fact]
+	public void Job18_PauseResumeAndQuitALevel()
+	{
+		string output = HostRun.Run(DevLevel + "tap HUD/pauseBtn\nwait 1\nshow\n"
+			+ "tap PauseScreen/panel/termsBtn\ntap PauseScreen/panel/cookieBtn\ntap PauseScreen/panel/privacyBtn\n"
+			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("location: Pause", shows[0]);
+		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", shows[0]);
+		Assert.Contains("PauseScreen/panel/quitBtn: Quit [button]", shows[0]);
+		Assert.Contains("PauseScreen/panel/version: 8", shows[0]);
+		Assert.Matches(@"level: \S+ \(paused\)", shows[0]);
+		Assert.Contains("TermsAndConditionsFacade: showPage", output);
+		Assert.Contains("Application.OpenURL: http://localhost/cookie-policy", output);
+		Assert.Contains("Application.OpenURL: http://localhost/privacy-policy", output);
+
+		Assert.Contains("location: Game", shows[1]);
+		Assert.Contains("HUD/pauseBtn: Pause [button]", shows[1]);
+		Assert.DoesNotContain("(paused)", shows[1]);
+
+		Assert.Contains("FlowFacade: [Game] --Quit--> [Unload_Level]", output);
+		Assert.Contains("location: Main", shows[2]);
+		Assert.DoesNotContain("Exception", output);
+	}
+
+	// HUD.cs:234 asked Input.GetButtonDown for a joystick key name (an exception each frame once the HUD ran):
+	// the pad's buttons pause (10), resume (7) and quit (6).
+	[Fact]
+	public void JoypadButtonsPauseResumeAndQuit()
+	{
+		string output = HostRun.Run(DevLevel + "key JoystickButton10\nwait 1\nshow\nkey JoystickButton7\nwait 1\nshow\n"
+			+ "key JoystickButton10\nwait 1\nkey JoystickButton6\nwait 3\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("location: Pause", shows[0]);
+		Assert.Contains("location: Game", shows[1]);
+		Assert.DoesNotContain("(paused)", shows[1]);
+		Assert.Contains("location: Main", shows[2]);
+		Assert.DoesNotContain("Exception", output);
+	}
+
+	// Job 23: winning the story's Splitter Beast level with the Stealth Machine (a save at story point 1) asks for a rating
+	// (Game.OnWin; the stand-in logs the prompt), after the machine's outro message.
+	[Fact]
+	public void Job23_TheSplitterBeastStoryWinAsksToRateTheApp()
+	{
+		string saves = Saves(NoUpgrades, "{\"flowIndex\":1,\"firstPlay\":false}");
+		string output = HostRun.Run(StoryLevel + "show\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
+
+		Assert.Contains("mini Evo (playing)", output);
+		Assert.Contains("enemy Splitter_Beast (boss)", output);
+		Assert.Contains("_messageId: outros/stealth_machine", output);
+		Assert.Contains("UserAccountFacade: rate-the-app prompt [RateThisApp.RateTitle] [RateThisApp.RateMessage] buttons "
+			+ "[RateThisApp.RateOK] [RateThisApp.RateCancel] (ShowOnce)", output);
+		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Story]", output);
+	}
+
+	// Game.OnWin asks only after that story win: beating the Jaw Beast in battle mode does not.
+	[Fact]
+	public void ABattleWinDoesNotAskForARating()
+	{
+		string output = HostRun.Run(DevLevel + "wait 4\nhold LeftArrow 4\nwait 8\nhold X 8\nhold X 8\nquit\n");
+
+		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
+		Assert.DoesNotContain("rate-the-app", output);
+	}
+
+	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle
+	// timer, a shot's kill on the mission panel, the pad's jump, the parts as they are picked up, then the mech's health
+	// in pips of two (an odd health shows a half pip).
+	[Fact]
+	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
+	{
+		string saves = Saves(NoUpgrades.Replace("\"HEALTH\":0", "\"HEALTH\":2"));
+		string output = HostRun.Run(DevLevel + "wait 4\nshow\nkey X\nwait 0.5\ntap HUD/attackJump\nwait 0.2\nshow\nwait 1.5\nshow\n"
+			+ "hold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
+		string[] shows = Shows(output);
+
+		Assert.Equal(3, Regex.Matches(shows[0], "HUD/1. TopBar/health/pip_\\d/on: health").Count);
+		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", shows[0]);
+		Assert.DoesNotContain("part_", shows[0]);
+
+		Assert.True(Y(shows[1], "mini Furno") > Y(shows[0], "mini Furno") + 0.3f);	// the pad's right half jumps
+		Assert.Contains("HUD/missionPanel/MINIONS_DEFEATED: Minions defeated", shows[2]);
+		Assert.Contains("HUD/missionPanel/counter: 1/10", shows[2]);
+
+		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", shows[3]);
+
+		Match mech = Regex.Match(shows[4], @"mech JetMachine \(playing\) at [^\n]* health (\d+)/4");
+		Assert.True(mech.Success);
+		int health = int.Parse(mech.Groups[1].Value);
+		Assert.DoesNotContain("part_", shows[4]);
+		Assert.Equal(health / 2, Regex.Matches(shows[4], "HUD/1. TopBar/health/pip_\\d/on: health").Count);
+		Assert.Equal(health % 2 == 1, shows[4].Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
+	}
+
+	// The mech's boosts light their icons where the mini's parts were (CityStreets: its mech crates drop power-ups).
+	[Fact]
+	public void TheMechsBoostsLightTheirIconsInPlaceOfTheParts()
+	{
+		string saves = Saves(NoUpgrades, "{\"flowIndex\":1,\"firstPlay\":false}");
+		string output = HostRun.Run(StoryLevel + "hold LeftArrow 4\nwait 8\nhold RightArrow 1\nhold X 3\nshow\nquit\n", saves);
+		string shown = Shows(output)[0];
+
+		Assert.Contains("mech StealthMachine (playing)", shown);
+		Assert.DoesNotContain("part_", shown);
+		MatchCollection boosts = Regex.Matches(output.Substring(0, output.IndexOf("> show")), "Boost collected: (JUMP|SPEED|MELEE|RANGED)");
+		Assert.NotEmpty(boosts);
+		foreach (Match boost in boosts)
+		{
+			string name = boost.Groups[1].Value.ToLowerInvariant();
+			Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/powerups/" + name + "/on: " + name + " boost", shown);
+		}
+	}
+
+	// Job 44: a first play introduces the controls one at a time (a key not yet shown does nothing), after the level's intro
+	// message; then the "start" message focuses the camera and an arrow on the nearest crate.
+	[Fact]
+	public void Job44_TheFirstPlayIntroducesTheControlsOneAtATime()
+	{
+		string output = HostRun.Run(FirstStoryLevel + "show\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 3\n"
+			+ "hold RightArrow 1\nshow\nkey LeftArrow\nwait 1.5\nshow\n"
+			+ "key RightArrow\nwait 1.5\nkey Space\nwait 1.5\nkey X\nwait 8\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("HUD/instructionBar/message: Furno, the city needs you! Build your machine.", shows[0]);
+		Assert.Matches(@"level: \S+ \(paused\)", shows[0]);
+		Assert.Contains("HUD/controlLeft/help: Press left to run left", shows[0]);
+
+		Assert.DoesNotContain("(paused)", shows[1]);
+		Assert.Equal(X(shows[0], "mini Furno"), X(shows[1], "mini Furno"));	// right is not introduced yet
+		Assert.Contains("HUD/controlLeft/help: Press left to run left", shows[1]);
+
+		Assert.DoesNotContain("Press left to run left", shows[2]);
+		Assert.Contains("HUD/controlRight/help: Press right to run right", shows[2]);
+
+		Assert.DoesNotContain("/help:", shows[3]);
+		Assert.Contains("TutorialSpecialAction: Crate Focus.", output);
+		Assert.Contains("HUD/instructionBar/message: Smash the crates and collect the parts!", shows[3]);
+		Assert.Contains("HUD/downArrow: v", shows[3]);
+	}
+
+	// "Stormer Tutorial 1": the fourth minion kill asks for "after3Kills", which waits for the mech. Asked while the
+	// first part's message shows (HUD.RequestTutorialMessage took its id before queueing), dismissing that message undid
+	// the power-up focus and turned the camera to the mech; now the queued message comes once the mech lands.
+	[Fact]
+	public void TheKillsMessageWaitsForTheMechAndLeavesTheShownMessageAlone()
+	{
+		string output = HostRun.Run(FirstStoryLevel + "key Escape\nwait 3\nkey LeftArrow\nwait 1.5\nkey RightArrow\nwait 1.5\nkey Space\n"
+			+ "wait 1.5\nkey X\nwait 8\nkey X\nwait 3\n" + Repeat("key LeftArrow\nkey X\nwait 0.7\n", 20)
+			+ "key X\nwait 3\ntap DebugLayer/AllPartsCollected\nwait 12\nshow\nquit\n");
+
+		Assert.Contains("MissionSystem: MINIONS_DEFEATED 4/", output);
+		Assert.Contains("_messageId: afterFirstPickup", output);
+		int queued = output.IndexOf("Firing Queued Special Message: after3Kills");
+		Assert.True(queued > 0);
+		Assert.True(output.IndexOf("TutorialSpecialAction: Undoing Power Up Focus.") < 0 || output.IndexOf("TutorialSpecialAction: Undoing Power Up Focus.") > queued);
+		string shown = Shows(output)[0];
+		Assert.Contains("mech JetMachine (playing)", shown);
+		Assert.Contains("HUD/instructionBar/message: Great fighting! Grab a power-up to boost your robot.", shown);
+		Assert.Contains("TutorialSpecialAction: Closest power up determined to be [", output);
+	}
+
+	// A tutorial message pauses the level: Escape dismisses it and does not open the pause menu (HUD.OnPauseButton
+	// ignores a paused game); in the tutorials the pause menu has no Quit.
+	[Fact]
+	public void EscapeDismissesATutorialMessageAndTheTutorialsPauseMenuHasNoQuit()
+	{
+		string output = HostRun.Run(FirstStoryLevel + "key Escape\nwait 1\nshow\nwait 2\ntap HUD/pauseBtn\nwait 1\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("_messageId: intros/minifig_furno", output);
+		Assert.Contains("location: Game", shows[0]);
+		Assert.Contains("location: Pause", shows[1]);
+		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", shows[1]);
+		Assert.DoesNotContain("quitBtn", shows[1]);
+	}
+
+	// the texts of each `show`, in order
+	static string[] Shows(string output)
+	{
+		string[] parts = Regex.Split(output, "> show\n");
+		string[] shows = new string[parts.Length - 1];
+		for (int i = 1; i < parts.Length; i++)
+		{
+			int next = parts[i].IndexOf("\n> ");
+			shows[i - 1] = next < 0 ? parts[i] : parts[i].Substring(0, next);
+		}
+		return shows;
+	}
+
+	// a save folder holding pointsandupgrades.json and, when given, gameflow.json
+	static string Saves(string pointsAndUpgrades, string gameFlow = null)
+	{
+		string folder = HostRun.NewSaveFolder();
+		Directory.CreateDirectory(Path.Combine(folder, "saves"));
+		File.WriteAllText(Path.Combine(folder, "saves", "pointsandupgrades.json"), pointsAndUpgrades);
+		if (gameFlow != null)
+		{
+			File.WriteAllText(Path.Combine(folder, "saves", "gameflow.json"), gameFlow);
+		}
+		return folder;
+	}
+
+	static string Repeat(string text, int times)
+	{
+		return string.Concat(System.Linq.Enumerable.Repeat(text, times));
+	}
+
+	// "(x, y, z)" of a shown actor line that starts with who
+	static string Position(string shown, string who)
+	{
+		return Regex.Match(shown, "  " + who + @"[^\n]* at (\([^)]*\))").Groups[1].Value;
+	}
+
+	static float X(string shown, string who)
+	{
+		return Coordinate(shown, who, 0);
+	}
+
+	static float Y(string shown, string who)
+	{
+		return Coordinate(shown, who, 1);
+	}
+
+	static float Coordinate(string shown, string who, int axis)
+	{
+		return float.Parse(Position(shown, who).Trim('(', ')').Split(", ")[axis], System.Globalization.CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// Videos and the loading screen, the dev screen and its tools, sound, the DLC query, lists, clips and transitions.
+public class MediaAndToolsTests
+{
+	// what each "show" printed, in order
+	internal static string[] Shows(string output)
+	{
+		return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+	}
+
+	internal static int Count(string output, string text)
+	{
+		return output.Split(text).Length - 1;
+	}
+
+	// Job 4: the intro movie, the title, the two story movies, then the loading screen into the first level.
+	[Fact]
+	public void Job04_IntroAndStoryVideosPlayInTurnThenTheLoadingScreenOpensTheLevel()
+	{
+		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 0.3\nshow\nwait 4.2\nshow\ntap NavigationLayer/middle\nwait 6.45\nshow\nwait 3\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("location: Video_Intro\nscreen: VideoScreen", shows[0]);
+		Assert.Contains("location: TitleScreen_FirstPlay\nscreen: MainMenu", shows[1]);
+		Assert.Contains("screen: LoadingScreen\n  LoadingScreen/message: Getting your machine ready...", shows[2]);
+		Assert.Contains("location: Game\nscreen: GameScreen", shows[3]);
+
+		int intro = output.IndexOf("Video Screen: Playing video [HFMV_01]");
+		int construction = output.IndexOf("Video Screen: Playing video [HFMV_02]");
+		int threat = output.IndexOf("Video Screen: Playing video [HFMV_03]");
+		Assert.True(0 <= intro && intro < construction && construction < threat);
+		Assert.Equal(3, Count(output, "VideoScreen: movie finished"));
+	}
+
+	// The story's Play shows the current game's own intro movie (gameVideo), then loads its level.
+	[Fact]
+	public void StoryPlayShowsTheCurrentGamesIntroMovieBeforeLoading()
+	{
+		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\ntap NavigationLayer/left\nwait 1.5\n" +
+			"tap NavigationLayer/middleRight\nwait 1\nshow\nwait 3.3\nquit\n");
+
+		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shows(output)[0]);
+		Assert.Contains("Video Screen: Playing video [HFMV_04]", output);
+		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
+	}
+
+	// Job 22: the flow debugger logs each move; clearing the saves reloads every saved item empty;
+	// the bottom layer's logo goes back to the dev screen, whose Play starts the selected level directly.
+	[Fact]
+	public void Job22_DevScreenToolsAndTheBottomLayerLogo()
+	{
+		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\n" +
+			"tap BottomLayer/logo\nwait 1\nshow\ntap DevScreen/StartDebug\nwait 6\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("FlowDebug: at [Video_Intro] from [DevScreen]", output);
+		Assert.Contains("Reloaded after save cleared", output);
+		Assert.Contains("FlowFacade: [TitleScreen_FirstPlay] --QuitToDev--> [DevScreen]", output);
+		Assert.Contains("location: DevScreen\nscreen: DevScreen", shows[0]);
+		Assert.Contains("Playing [Furno] in [BuildSite]", output);
+		Assert.Contains("location: Game\nscreen: GameScreen", shows[1]);
+		Assert.Contains("mini Furno (playing)", shows[1]);
+	}
+
+	// Clearing the saves really forgets progress: after a run that reached the main menu, the next start would
+	// greet with the daily reward; once cleared, it is a first play again.
+	[Fact]
+	public void ClearingTheSavesMakesTheNextStartAFirstPlay()
+	{
+		string save = HostRun.NewSaveFolder();
+		HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\nquit\n", save);
+
+		string output = HostRun.Run("tap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\nshow\nquit\n", save);
+
+		Assert.Contains("SaveDataFacade: load [gameflow] (no save)", output);
+		Assert.Contains("location: TitleScreen_FirstPlay", Shows(output)[0]);
+	}
+
+	// Job 24: the front end's music is known to the sound manager, and a level's jump and landing play their effects.
+	[Fact]
+	public void Job24_LevelEffectsArePlayedFromThePool()
+	{
+		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/logo\nwait 1\n" +
+			"tap DevScreen/StartDebug\nwait 6\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nkey Space\nwait 2\nquit\n");
+
+		Assert.Contains("FlowFacade: [Load_DevLevel] --LoadComplete--> [Game]", output);
+		Assert.DoesNotContain("unknown, was it registered with a pool?", output);
+		Assert.DoesNotContain("No free audio clips", output);
+	}
+
+	// Job 25: the DLC query goes to the local stand-in server, with the game's key and language, and the level
+	// bundle it lists lands in the save folder.
+	[Fact]
+	public void Job25_TheDlcQueryIsAnsweredAndItsLevelBundleDownloaded()
+	{
+		string save = HostRun.NewSaveFolder();
+		string output = HostRun.Run("wait 20\nquit\n", save);	// the download runs in real time beside the frames
+
+		Assert.Contains("/exampleResponse.json?game=FENREDOR&build=1&fidelity=0&language=EN_UK&test=false", output);
+		Assert.True(File.Exists(Path.Combine(save, "Android", "LevelPack_Frost.unity3d")));
+	}
+
+	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows, text is laid out in the font.
+	[Fact]
+	public void Job26_ClippedListsTextAndFadedScreenChanges()
+	{
+		string output = HostRun.Run("wait 0.5\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
+		string[] shows = Shows(output);
+
+		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", shows[0]);
+		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", shows[0]);
+		Assert.Contains("screen: DevScreen", shows[1]);	// half way through the fade the old screen still shows
+		Assert.Contains("screen: VideoScreen", shows[2]);
+		Assert.Contains("Screen Transition: Calling callback halfway!", output);
+	}
+}

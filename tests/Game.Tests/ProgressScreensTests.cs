@@ -1,0 +1,167 @@
+using System.IO;
+using Xunit;
+
+// Badges and the achievement toast, results after a level, pop-ups from flow data, the small link screens.
+public class ProgressScreensTests
+{
+	// from the start to the main menu
+	const string TO_MAIN = "tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\n";
+
+	// A returning player at story point `game` (gameSetups Progression index): from the start through the daily reward,
+	// the main menu and the story screen into that level.
+	static string Story(int game, out string saves)
+	{
+		saves = HostRun.NewSaveFolder();
+		Directory.CreateDirectory(Path.Combine(saves, "saves"));
+		File.WriteAllText(Path.Combine(saves, "saves", "gameflow.json"), "{\"flowIndex\":" + game + ",\"firstPlay\":false}");
+		File.WriteAllText(Path.Combine(saves, "saves", "pointsandupgrades.json"), "{\"points\":0,\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,"
+			+ "\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[-1],\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}");
+		return "wait 1\ntap DevScreen/StartFlow\nwait 4.5\ntap DailyReward/continue\nwait 1.5\ntap BottomLayer/ButtonMain\nwait 1\n"
+			+ "tap NavigationLayer/left\nwait 1.5\ntap NavigationLayer/middleRight\nwait 12\n";
+	}
+
+	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the first visit's message, the toast
+	// when the first upgrade is bought, and that badge ticked at the top of its page on the next visit.
+	[Fact]
+	public void Job16_BadgesByCategoryAndTheToastOfAnEarnedBadge()
+	{
+		string output = HostRun.Run(TO_MAIN + "tap NavigationLayer/right\nwait 1.5\nshow\n" +
+			"tap BadgesScreen/arrowRight\nwait 0.3\nshow\ntap BadgesScreen/arrowLeft\nwait 0.3\ntap BadgesScreen/arrowLeft\nwait 0.3\nshow\n" +
+			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleRight\nwait 2\n" +
+			"tap UpgradeScreen/SPEED/BUY\nwait 0.5\nshow\nwait 3\nshow\n" +
+			"tap HeaderLayer/exit\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n");
+		string[] shows = MediaAndToolsTests.Shows(output);
+
+		Assert.Contains("location: Badges_Message", shows[0]);
+		Assert.Contains("BadgesScreen/category: General\n  BadgesScreen/number: 0/4", shows[0]);
+		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/title: Popcorn", shows[0]);
+		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/padlock: Locked", shows[0]);
+		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", shows[0]);
+
+		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 0/3", shows[1]);
+		Assert.Contains("AchiBadge_0/icon_wrench: (wrench)", shows[1]);
+		Assert.DoesNotContain("AchiBadge_3", shows[1]);
+		// left of General: past the three hidden machines' pages
+		Assert.Contains("BadgesScreen/category: Crawler\n  BadgesScreen/number: 0/2", shows[2]);
+
+		Assert.Contains("layer: BadgePanel\n  BadgePanel/panel/icon_wrench: (wrench)\n  BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Buy your first upgrade.", shows[3]);
+		Assert.Contains("TrackingFacade: metric [FIRST_UPGRADE] category [Achievement]", output);
+		Assert.DoesNotContain("BadgePanel/panel", shows[4]);
+
+		Assert.Contains("location: Badges\n", shows[5]);
+		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", shows[5]);
+		Assert.Contains("AchiBadge_0/title: First upgrade", shows[5]);
+		Assert.Contains("AchiBadge_0/tick: Done", shows[5]);
+		Assert.Contains("AchiBadge_1/padlock: Locked", shows[5]);
+	}
+
+	// Job 17: winning the Tunnel Beast with the Crawler (story point 2): the two badges it earns pop up over the level, one after the other;
+	// the results show a line for them, then a bar a mission the level moved (tiers gained, count to the next tier)
+	// with its icon; the metrics name the level played, nothing loads behind the results, and Continue goes on to
+	// the first upgrade shop visit.
+	[Fact]
+	public void Job17_ResultsOfAStoryWinShowTheMissionsMovedAndTheBadgesEarned()
+	{
+		string saves;
+		string output = HostRun.Run(Story(2, out saves) + "hold LeftArrow 4\nwait 8\nhold X 6\nhold RightArrow 0.5\nwait 0.5\nshow\nwait 2.5\nshow\n"
+			+ "hold X 3.5\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nshow\nwait 3\nshow\ntap NavigationLayer/middleRight\nwait 1.5\nshow\nquit\n", saves);
+		string[] shows = MediaAndToolsTests.Shows(output);
+		string won = output.Substring(output.IndexOf("--Win--> [Results_Story]"));
+
+		Assert.Contains("location: Game_Mech", shows[0]);
+		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Unlock three machines.", shows[0]);
+		// the second badge of the same moment waits its turn
+		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Beat the Tunnel beast with the Crawler machine.", shows[1]);
+
+		Assert.Contains("location: Results_Story_Next\nscreen: ResultsScreen", shows[2]);
+		Assert.Contains("ResultsScreen/list/content/Achi_Box: You unlocked new badges!", shows[2]);
+		Assert.Contains("ResultsScreen/list/content/ResultsBar_BOSSES_DEFEATED/progress: 1/3\n  ResultsScreen/list/content/ResultsBar_BOSSES_DEFEATED/plate/points: +1\n"
+			+ "  ResultsScreen/list/content/Results_Icon_BOSSES_DEFEATED: Beasts defeated", shows[3]);
+		Assert.Contains("ResultsScreen/list/content/ResultsBar_PARTS_COLLECTED/progress: 3/9", shows[3]);
+		Assert.DoesNotContain("MINIONS_DEFEATED", shows[3]);	// no minion fell: no bar
+		Assert.Contains("TrackingFacade: parameter metric [Mission: Crawler Tunnel Beast]", won);
+		Assert.DoesNotContain("_DefaultGame", won);
+		Assert.DoesNotContain("Exception", won);
+		Assert.Contains("location: MBU_Tutorial", shows[4]);
+	}
+
+	// Job 19: a story defeat's results list every mission of the level at its standing (none moved), then Continue
+	// opens the pop-up of flow data "Lose_Popup": its title, message and the two buttons it lists; Yes retries the story.
+	[Fact]
+	public void Job19_TheDefeatPopUpOffersARetry()
+	{
+		string saves;
+		string output = HostRun.Run(Story(2, out saves) + "hold RightArrow 4\nwait 5\nwait 3\nshow\ntap NavigationLayer/middle\nwait 1\nshow\n"
+			+ "tap PopUp/panel/yesButton\nwait 1.5\nshow\nquit\n", saves);
+		string[] shows = MediaAndToolsTests.Shows(output);
+
+		Assert.Contains("location: Results_Story_Lose", shows[0]);
+		Assert.Contains("ResultsBar_BOSSES_DEFEATED/progress: 0/1", shows[0]);
+		Assert.Contains("ResultsBar_PARTS_COLLECTED/progress: 0/3", shows[0]);
+		Assert.Contains("ResultsBar_MINIONS_DEFEATED/progress: 0/10", shows[0]);
+		Assert.DoesNotContain("plate/points", shows[0]);
+
+		Assert.Contains("location: Lose_Popup\nscreen: PopUp\n  PopUp/panel/title: Defeated\n"
+			+ "  PopUp/panel/message: Try this beast again? Say no to upgrade your mech first.\n"
+			+ "  PopUp/panel/yesButton: Yes [button]\n  PopUp/panel/noButton: No [button]\n", shows[1]);
+		Assert.DoesNotContain("okButton", shows[1]);
+		Assert.Contains("FlowFacade: [Lose_Popup] --Retry--> [Story]", output);
+		Assert.Contains("location: Story", shows[2]);
+	}
+
+	// Job 21: from the full title, the cool-stuff screen (its yes only logs, its no returns) and the save-slot screen.
+	[Fact]
+	public void Job21_CoolStuffAndSaveSlotScreensReturnToTheTitle()
+	{
+		string output = HostRun.Run(TO_MAIN + "key Escape\nwait 1\ntap NavigationLayer/middleRight\nwait 1\nshow\n" +
+			"tap CoolStuffScreen/yes\ntap CoolStuffScreen/no\nwait 1\nshow\ntap NavigationLayer/right\nwait 1\nshow\n" +
+			"tap NavigationLayer/middle\nwait 1\nshow\nquit\n");
+		string[] shows = MediaAndToolsTests.Shows(output);
+
+		Assert.Contains("location: CoolStuff\nscreen: CoolStuffScreen", shows[0]);
+		Assert.Contains("CoolStuffScreen/message: See more cool stuff on our website?", shows[0]);
+		Assert.Contains("CoolStuffScreen/yes: Yes [button]", shows[0]);
+		Assert.Contains("HeaderLayer/title: Cool stuff", shows[0]);
+		Assert.Contains("GO TO COOL WEBSITE", output);
+		Assert.Contains("location: TitleScreen_Full_Normal", shows[1]);
+		Assert.Contains("location: DeleteSlot\nscreen: DeleteSlotScreen", shows[2]);
+		Assert.Contains("DeleteSlotScreen/message: Your progress is kept in one save slot.", shows[2]);
+		Assert.Contains("location: TitleScreen_Full_Normal", shows[3]);
+	}
+
+	// The second story win (story point 1) opens the battle mode reward on Continue; its Battle button goes there.
+	[Fact]
+	public void TheSecondStoryWinRewardsWithBattleMode()
+	{
+		string saves;
+		string output = HostRun.Run(Story(1, out saves) + "hold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n"
+			+ string.Concat(System.Linq.Enumerable.Repeat("key X\nwait 0.4\n", 30)) + "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
+			+ "tap NavigationLayer/middleRight\nwait 1.5\nshow\ntap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
+
+		Assert.Contains("location: Reward_Freeplay\nscreen: RewardFreeplayScreen\n"
+			+ "  RewardFreeplayScreen/message: Battle mode is open: fight the beasts you have beaten.\n"
+			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", MediaAndToolsTests.Shows(output)[0]);
+		Assert.Contains("FlowFacade: [Reward_Freeplay] --Freeplay--> [BattleMode]", output);
+	}
+
+	// Beating the Queen, the story's last level (with the debug layer's parts cheat), completes the story: Continue on
+	// the results opens the "Story_Complete" pop-up with its one OK button, then the call to try battle mode.
+	[Fact]
+	public void TheLastStoryWinCompletesTheStoryAndCallsToBattleMode()
+	{
+		string saves;
+		string output = HostRun.Run(Story(4, out saves) + "tap DebugLayer/AllPartsCollected\nwait 8\n"
+			+ string.Concat(System.Linq.Enumerable.Repeat("hold LeftArrow 1\nhold X 3\nhold RightArrow 1\nhold X 3\n", 5))
+			+ "wait 3\ntap NavigationLayer/middleRight\nwait 1.5\nshow\ntap PopUp/panel/okButton\nwait 1.5\nshow\ntap CallToActionScreen/tryIt\nwait 1.5\nquit\n", saves);
+		string[] shows = MediaAndToolsTests.Shows(output);
+
+		Assert.Contains("The Story Is Complete! Resetting flow index.", output);
+		Assert.Contains("location: Story_Complete\nscreen: PopUp\n  PopUp/panel/title: Story complete\n"
+			+ "  PopUp/panel/message: Every beast is beaten\n  PopUp/panel/okButton: OK [button]\n", shows[0]);
+		Assert.DoesNotContain("yesButton", shows[0]);
+		Assert.Contains("location: CallToAction\nscreen: CallToActionScreen\n"
+			+ "  CallToActionScreen/message: Now try battle mode: any machine against any beast.\n"
+			+ "  CallToActionScreen/continue: Main menu [button]\n  CallToActionScreen/tryIt: Try it [button]", shows[1]);
+		Assert.Contains("FlowFacade: [CallToAction] --TryIt--> [BattleMode]", output);
+	}
+}
