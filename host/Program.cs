@@ -1,7 +1,8 @@
 // The start program. It does Unity's part and no more: registers the game's scene builders with the
 // Unity stand-in, loads the first scene, runs frames and turns typed lines into input.
 // Commands (standard input, or a file named on the command line), one a line, '#' starts a comment:
-//   tap <object path>   key <KeyCode>   hold <KeyCode|object path> <seconds>   wait <seconds>   show   quit
+//   tap <object path>   drag <object path> <dx> <dy>   key <KeyCode>   hold <KeyCode|object path> <seconds>
+//   wait <seconds>   show   quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -65,6 +66,9 @@ public static class Program
 				Input.SetKey(Key(words), false);
 				EngineLoop.Frame();
 				break;
+			case "drag":
+				Touch(words[1], 0f, new Vector2(Seconds(words, 2), Seconds(words, 3)));
+				break;
 			case "tap":
 				Touch(words.Length > 1 ? words[1] : "", 0f);
 				break;
@@ -81,8 +85,8 @@ public static class Program
 	}
 
 	// A touch that begins on the object's screen bounds, stays for that many seconds (0: a tap) and ends there,
-	// once the GUI takes clicks again.
-	static void Touch(string path, float seconds)
+	// or moves by (dx, dy) screen pixels (x right, y down) over half a second and ends there; once the GUI takes clicks again.
+	static void Touch(string path, float seconds, Vector2 drag = default(Vector2))
 	{
 		GUIEd_Object target = Show.Find(path);
 		if (target == null)
@@ -106,6 +110,14 @@ public static class Program
 			touch.phase = TouchPhase.Stationary;
 			Input.SetTouches(touch);
 			EngineLoop.Run(seconds);
+		}
+		for (int i = 0; drag != Vector2.zero && i < 25; i++)
+		{
+			touch.phase = TouchPhase.Moved;
+			touch.deltaPosition = new Vector2(drag.x, -drag.y) * (1f / 25f);
+			touch.position += touch.deltaPosition;
+			Input.SetTouches(touch);
+			EngineLoop.Frame();
 		}
 		touch.phase = TouchPhase.Ended;
 		Input.SetTouches(touch);

@@ -58,7 +58,9 @@ public static class Show
 	{
 		foreach (GUIEd_Object obj in screen.GetComponentsInChildren<GUIEd_Object>(false))
 		{
-			if (!obj.gameObject.activeInHierarchy || !obj.isVisible || !obj.isActuallyActive)
+			Rect b = obj.screenBounds;
+			if (!obj.gameObject.activeInHierarchy || !obj.isVisible || !obj.isActuallyActive
+				|| b.xMax <= 0 || b.x >= UnityEngine.Screen.width || b.yMax <= 0 || b.y >= UnityEngine.Screen.height)	// slid off the screen
 			{
 				continue;
 			}

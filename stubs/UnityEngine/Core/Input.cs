@@ -28,7 +28,16 @@ namespace UnityEngine
 		public static void SetMousePosition(Vector3 position) { _mousePosition = position; }
 
 		// The touches every following frame sees until changed.
-		public static void SetTouches(params Touch[] touches) { _touches = touches != null ? (Touch[])touches.Clone() : new Touch[0]; }
+		// As on a device, while simulateMouseWithTouches is on the first touch also moves and presses the mouse.
+		public static void SetTouches(params Touch[] touches)
+		{
+			_touches = touches != null ? (Touch[])touches.Clone() : new Touch[0];
+			if (simulateMouseWithTouches && _touches.Length > 0)
+			{
+				_mousePosition = _touches[0].position;
+				SetKey(KeyCode.Mouse0, _touches[0].phase != TouchPhase.Ended && _touches[0].phase != TouchPhase.Canceled);
+			}
+		}
 		#endregion
 
 		internal static void BeginFrame()
