@@ -12,6 +12,7 @@ using UnityEngine;
 // ("condition": name, "true": target, "false": target; a target is a location name or another such object),
 // or where GameFlow's "locationOnLinkCount" list says. A link missing from a location is looked up among the global links.
 // Going back passes over the locations marked "skipOnBack" (loading screens).
+// "setConditions": { name: bool } on a location or a link sets those flow conditions as it is entered or taken.
 public class FlowFacade
 {
 	private const string START_LINK = "Start";
@@ -334,6 +335,20 @@ public class FlowFacade
 		return ResolveConditionalLink(link);
 	}
 
+	private void SetConditions(JsonData data)
+	{
+		JsonData conditions = data.TryGet("setConditions");
+		if (conditions == null)
+		{
+			return;
+		}
+
+		foreach (string name in conditions.Keys)
+		{
+			SetFlowCondition(name, (bool)conditions[name]);
+		}
+	}
+
 	private JsonData FindLink(string location, string linkName)
 	{
 		JsonData link = _locations.TryGet(location).TryGet("links").TryGet(linkName);
@@ -357,6 +372,9 @@ public class FlowFacade
 		{
 			_locationStack.Push(target);
 		}
+
+		SetConditions(linkData);
+		SetConditions(locationData);
 
 		string current = target;
 		foreach (ILocationHandler handler in _handlers.ToArray())
