@@ -162,6 +162,8 @@ public class PurchasePointsScreen : MechScreenBase3D
 
     void OnDisable()
     {
+        PurchaseFacade.productListReceivedEvent -= OnInternetTestPassed;
+        PurchaseFacade.productListRequestFailedEvent -= OnInternetTestFailed;
 
         if (_currentLoadedCharacterRef != null)
         {

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,14 +6,6 @@ public class HudTests
 {
 	// BuildSite with Furno in battle mode, from the dev screen's first entries
 	const string DevLevel = "wait 1\ntap DevScreen/StartDebug\nwait 5\n";
-
-	// A returning player (a save): intro video, daily reward, main menu, Story, Play, the level's video, then the level.
-	const string StoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 4.5\ntap DailyReward/continue\nwait 1.5\ntap BottomLayer/ButtonMain\nwait 1\n"
-		+ "tap NavigationLayer/left\nwait 1.5\ntap NavigationLayer/middleRight\nwait 12\n";
-
-	// points and upgrades of a save (HEALTH 2 gives the mech 4 health)
-	const string NoUpgrades = "{\"points\":0,\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[-1],"
-		+ "\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}";
 
 	// A first play: intro video, title, Play, the two story videos, then "Stormer Tutorial 1" (BuildSite) with its intro message.
 	const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
@@ -27,23 +18,22 @@ public class HudTests
 		string output = HostRun.Run(DevLevel + "tap HUD/pauseBtn\nwait 1\nshow\n"
 			+ "tap PauseScreen/panel/termsBtn\ntap PauseScreen/panel/cookieBtn\ntap PauseScreen/panel/privacyBtn\n"
 			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
-		string[] shows = Shows(output);
 
-		Assert.Contains("location: Pause", shows[0]);
-		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", shows[0]);
-		Assert.Contains("PauseScreen/panel/quitBtn: Quit [button]", shows[0]);
-		Assert.Contains("PauseScreen/panel/version: 8", shows[0]);
-		Assert.Matches(@"level: \S+ \(paused\)", shows[0]);
+		Assert.Contains("location: Pause", Shown(output, 1));
+		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", Shown(output, 1));
+		Assert.Contains("PauseScreen/panel/quitBtn: Quit [button]", Shown(output, 1));
+		Assert.Contains("PauseScreen/panel/version: 8", Shown(output, 1));
+		Assert.Matches(@"level: \S+ \(paused\)", Shown(output, 1));
 		Assert.Contains("TermsAndConditionsFacade: showPage", output);
 		Assert.Contains("Application.OpenURL: http://localhost/cookie-policy", output);
 		Assert.Contains("Application.OpenURL: http://localhost/privacy-policy", output);
 
-		Assert.Contains("location: Game", shows[1]);
-		Assert.Contains("HUD/pauseBtn: Pause [button]", shows[1]);
-		Assert.DoesNotContain("(paused)", shows[1]);
+		Assert.Contains("location: Game", Shown(output, 2));
+		Assert.Contains("HUD/pauseBtn: Pause [button]", Shown(output, 2));
+		Assert.DoesNotContain("(paused)", Shown(output, 2));
 
 		Assert.Contains("FlowFacade: [Game] --Quit--> [Unload_Level]", output);
-		Assert.Contains("location: Main", shows[2]);
+		Assert.Contains("location: Main", Shown(output, 3));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -54,12 +44,11 @@ public class HudTests
 	{
 		string output = HostRun.Run(DevLevel + "key JoystickButton10\nwait 1\nshow\nkey JoystickButton7\nwait 1\nshow\n"
 			+ "key JoystickButton10\nwait 1\nkey JoystickButton6\nwait 3\nshow\nquit\n");
-		string[] shows = Shows(output);
 
-		Assert.Contains("location: Pause", shows[0]);
-		Assert.Contains("location: Game", shows[1]);
-		Assert.DoesNotContain("(paused)", shows[1]);
-		Assert.Contains("location: Main", shows[2]);
+		Assert.Contains("location: Pause", Shown(output, 1));
+		Assert.Contains("location: Game", Shown(output, 2));
+		Assert.DoesNotContain("(paused)", Shown(output, 2));
+		Assert.Contains("location: Main", Shown(output, 3));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -68,8 +57,8 @@ public class HudTests
 	[Fact]
 	public void Job23_TheSplitterBeastStoryWinAsksToRateTheApp()
 	{
-		string saves = Saves(NoUpgrades, "{\"flowIndex\":1,\"firstPlay\":false}");
-		string output = HostRun.Run(StoryLevel + "show\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
+		string saves;
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
 
 		Assert.Contains("mini Evo (playing)", output);
 		Assert.Contains("enemy Splitter_Beast (boss)", output);
@@ -95,36 +84,46 @@ public class HudTests
 	[Fact]
 	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
 	{
-		string saves = Saves(NoUpgrades.Replace("\"HEALTH\":0", "\"HEALTH\":2"));
+		string saves = Saves("pointsandupgrades", Points(0, health: 2));
 		string output = HostRun.Run(DevLevel + "wait 4\nshow\nkey X\nwait 0.5\ntap HUD/attackJump\nwait 0.2\nshow\nwait 1.5\nshow\n"
 			+ "hold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
-		string[] shows = Shows(output);
 
-		Assert.Equal(3, Regex.Matches(shows[0], "HUD/1. TopBar/health/pip_\\d/on: health").Count);
-		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", shows[0]);
-		Assert.DoesNotContain("part_", shows[0]);
+		Assert.Equal(3, Regex.Matches(Shown(output, 1), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
+		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", Shown(output, 1));
+		Assert.DoesNotContain("part_", Shown(output, 1));
 
-		Assert.True(Y(shows[1], "mini Furno") > Y(shows[0], "mini Furno") + 0.3f);	// the pad's right half jumps
-		Assert.Contains("HUD/missionPanel/MINIONS_DEFEATED: Minions defeated", shows[2]);
-		Assert.Contains("HUD/missionPanel/counter: 1/10", shows[2]);
+		Assert.True(At(Shown(output, 2), "mini Furno")[0][1] > At(Shown(output, 1), "mini Furno")[0][1] + 0.3f);	// the pad's right half jumps
+		Assert.Contains("HUD/missionPanel/MINIONS_DEFEATED: Minions defeated", Shown(output, 3));
+		Assert.Contains("HUD/missionPanel/counter: 1/10", Shown(output, 3));
 
-		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", shows[3]);
+		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", Shown(output, 4));
 
-		Match mech = Regex.Match(shows[4], @"mech JetMachine \(playing\) at [^\n]* health (\d+)/4");
+		Match mech = Regex.Match(Shown(output, 5), @"mech JetMachine \(playing\) at [^\n]* health (\d+)/4");
 		Assert.True(mech.Success);
 		int health = int.Parse(mech.Groups[1].Value);
-		Assert.DoesNotContain("part_", shows[4]);
-		Assert.Equal(health / 2, Regex.Matches(shows[4], "HUD/1. TopBar/health/pip_\\d/on: health").Count);
-		Assert.Equal(health % 2 == 1, shows[4].Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
+		Assert.DoesNotContain("part_", Shown(output, 5));
+		Assert.Equal(health / 2, Regex.Matches(Shown(output, 5), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
+		Assert.Equal(health % 2 == 1, Shown(output, 5).Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
+	}
+
+	// The pad's jump is one press, seen for one frame: the mini jumps once, lands and stays on the ground.
+	[Fact]
+	public void ThePadsJumpIsOnePress()
+	{
+		string output = HostRun.Run(DevLevel + "wait 4\ntap HUD/attackJump\nwait 0.3\nshow\nwait 1.5\nshow\nwait 0.5\nshow\nquit\n");
+
+		Assert.True(At(Shown(output, 1), "mini Furno")[0][1] > 0.4f);
+		Assert.True(At(Shown(output, 2), "mini Furno")[0][1] < 0.05f);
+		Assert.True(At(Shown(output, 3), "mini Furno")[0][1] < 0.05f);
 	}
 
 	// The mech's boosts light their icons where the mini's parts were (CityStreets: its mech crates drop power-ups).
 	[Fact]
 	public void TheMechsBoostsLightTheirIconsInPlaceOfTheParts()
 	{
-		string saves = Saves(NoUpgrades, "{\"flowIndex\":1,\"firstPlay\":false}");
-		string output = HostRun.Run(StoryLevel + "hold LeftArrow 4\nwait 8\nhold RightArrow 1\nhold X 3\nshow\nquit\n", saves);
-		string shown = Shows(output)[0];
+		string saves;
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nhold X 3\nshow\nquit\n", saves);
+		string shown = Shown(output, 1);
 
 		Assert.Contains("mech StealthMachine (playing)", shown);
 		Assert.DoesNotContain("part_", shown);
@@ -145,23 +144,22 @@ public class HudTests
 		string output = HostRun.Run(FirstStoryLevel + "show\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 3\n"
 			+ "hold RightArrow 1\nshow\nkey LeftArrow\nwait 1.5\nshow\n"
 			+ "key RightArrow\nwait 1.5\nkey Space\nwait 1.5\nkey X\nwait 8\nshow\nquit\n");
-		string[] shows = Shows(output);
 
-		Assert.Contains("HUD/instructionBar/message: Furno, the city needs you! Build your machine.", shows[0]);
-		Assert.Matches(@"level: \S+ \(paused\)", shows[0]);
-		Assert.Contains("HUD/controlLeft/help: Press left to run left", shows[0]);
+		Assert.Contains("HUD/instructionBar/message: Furno, the city needs you! Build your machine.", Shown(output, 1));
+		Assert.Matches(@"level: \S+ \(paused\)", Shown(output, 1));
+		Assert.Contains("HUD/controlLeft/help: Press left to run left", Shown(output, 1));
 
-		Assert.DoesNotContain("(paused)", shows[1]);
-		Assert.Equal(X(shows[0], "mini Furno"), X(shows[1], "mini Furno"));	// right is not introduced yet
-		Assert.Contains("HUD/controlLeft/help: Press left to run left", shows[1]);
+		Assert.DoesNotContain("(paused)", Shown(output, 2));
+		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], At(Shown(output, 2), "mini Furno")[0][0]);	// right is not introduced yet
+		Assert.Contains("HUD/controlLeft/help: Press left to run left", Shown(output, 2));
 
-		Assert.DoesNotContain("Press left to run left", shows[2]);
-		Assert.Contains("HUD/controlRight/help: Press right to run right", shows[2]);
+		Assert.DoesNotContain("Press left to run left", Shown(output, 3));
+		Assert.Contains("HUD/controlRight/help: Press right to run right", Shown(output, 3));
 
-		Assert.DoesNotContain("/help:", shows[3]);
+		Assert.DoesNotContain("/help:", Shown(output, 4));
 		Assert.Contains("TutorialSpecialAction: Crate Focus.", output);
-		Assert.Contains("HUD/instructionBar/message: Smash the crates and collect the parts!", shows[3]);
-		Assert.Contains("HUD/downArrow: v", shows[3]);
+		Assert.Contains("HUD/instructionBar/message: Smash the crates and collect the parts!", Shown(output, 4));
+		Assert.Contains("HUD/downArrow: v", Shown(output, 4));
 	}
 
 	// "Stormer Tutorial 1": the fourth minion kill asks for "after3Kills", which waits for the mech. Asked while the
@@ -179,7 +177,7 @@ public class HudTests
 		int queued = output.IndexOf("Firing Queued Special Message: after3Kills");
 		Assert.True(queued > 0);
 		Assert.True(output.IndexOf("TutorialSpecialAction: Undoing Power Up Focus.") < 0 || output.IndexOf("TutorialSpecialAction: Undoing Power Up Focus.") > queued);
-		string shown = Shows(output)[0];
+		string shown = Shown(output, 1);
 		Assert.Contains("mech JetMachine (playing)", shown);
 		Assert.Contains("HUD/instructionBar/message: Great fighting! Grab a power-up to boost your robot.", shown);
 		Assert.Contains("TutorialSpecialAction: Closest power up determined to be [", output);
@@ -191,64 +189,11 @@ public class HudTests
 	public void EscapeDismissesATutorialMessageAndTheTutorialsPauseMenuHasNoQuit()
 	{
 		string output = HostRun.Run(FirstStoryLevel + "key Escape\nwait 1\nshow\nwait 2\ntap HUD/pauseBtn\nwait 1\nshow\nquit\n");
-		string[] shows = Shows(output);
 
 		Assert.Contains("_messageId: intros/minifig_furno", output);
-		Assert.Contains("location: Game", shows[0]);
-		Assert.Contains("location: Pause", shows[1]);
-		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", shows[1]);
-		Assert.DoesNotContain("quitBtn", shows[1]);
-	}
-
-	// the texts of each `show`, in order
-	static string[] Shows(string output)
-	{
-		string[] parts = Regex.Split(output, "> show\n");
-		string[] shows = new string[parts.Length - 1];
-		for (int i = 1; i < parts.Length; i++)
-		{
-			int next = parts[i].IndexOf("\n> ");
-			shows[i - 1] = next < 0 ? parts[i] : parts[i].Substring(0, next);
-		}
-		return shows;
-	}
-
-	// a save folder holding pointsandupgrades.json and, when given, gameflow.json
-	static string Saves(string pointsAndUpgrades, string gameFlow = null)
-	{
-		string folder = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(folder, "saves"));
-		File.WriteAllText(Path.Combine(folder, "saves", "pointsandupgrades.json"), pointsAndUpgrades);
-		if (gameFlow != null)
-		{
-			File.WriteAllText(Path.Combine(folder, "saves", "gameflow.json"), gameFlow);
-		}
-		return folder;
-	}
-
-	static string Repeat(string text, int times)
-	{
-		return string.Concat(System.Linq.Enumerable.Repeat(text, times));
-	}
-
-	// "(x, y, z)" of a shown actor line that starts with who
-	static string Position(string shown, string who)
-	{
-		return Regex.Match(shown, "  " + who + @"[^\n]* at (\([^)]*\))").Groups[1].Value;
-	}
-
-	static float X(string shown, string who)
-	{
-		return Coordinate(shown, who, 0);
-	}
-
-	static float Y(string shown, string who)
-	{
-		return Coordinate(shown, who, 1);
-	}
-
-	static float Coordinate(string shown, string who, int axis)
-	{
-		return float.Parse(Position(shown, who).Trim('(', ')').Split(", ")[axis], System.Globalization.CultureInfo.InvariantCulture);
+		Assert.Contains("location: Game", Shown(output, 1));
+		Assert.Contains("location: Pause", Shown(output, 2));
+		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", Shown(output, 2));
+		Assert.DoesNotContain("quitBtn", Shown(output, 2));
 	}
 }

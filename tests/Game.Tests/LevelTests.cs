@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // The enemy side of a level: waves, paths, ranged enemies, bosses, camera, missions, dressing and developer checks.
@@ -11,50 +8,13 @@ public class LevelTests
 	const string DevStart = "tap DevScreen/StartDebug\nwait 9\n";
 	const string CollectParts = "hold LeftArrow 4\nwait 8\n";	// the parts lie between the mini's two spawn points
 
-	// From the start to the story's game `game` (gameSetups Progression index), mech health 2 per HEALTH level.
-	static string Story(int game, int health, out string saves)
-	{
-		saves = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(saves, "saves"));
-		File.WriteAllText(Path.Combine(saves, "saves", "gameflow.json"), "{\"flowIndex\":" + game + ",\"firstPlay\":false}");
-		File.WriteAllText(Path.Combine(saves, "saves", "pointsandupgrades.json"), "{\"points\":0,\"JUMP\":0,\"SPEED\":0,\"HEALTH\":" + health
-			+ ",\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[-1],\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}");
-		return "wait 1\ntap DevScreen/StartFlow\nwait 4.5\ntap DailyReward/continue\nwait 1.5\ntap BottomLayer/ButtonMain\nwait 1\n"
-			+ "tap NavigationLayer/left\nwait 1.5\ntap NavigationLayer/middleRight\nwait 8\n";
-	}
-
-	// The text of the n-th "show" (0-based).
-	static string Shown(string output, int n)
-	{
-		string[] parts = output.Split("> show\n");
-		string part = parts[n + 1];
-		int end = part.IndexOf("\n> ");
-		return end < 0 ? part : part.Substring(0, end);
-	}
-
-	// x, y, z (and health, max health) of the shown lines that start with who (e.g. "enemy Minion ", "mech JetMachine").
-	static List<float[]> At(string shown, string who)
-	{
-		List<float[]> found = new List<float[]>();
-		foreach (Match m in Regex.Matches(shown, "  " + who + @"[^\n]* at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)(?: health ([-\d.]+)/([-\d.]+))?"))
-		{
-			found.Add(new float[] { F(m.Groups[1].Value), F(m.Groups[2].Value), F(m.Groups[3].Value), F(m.Groups[4].Value), F(m.Groups[5].Value) });
-		}
-		return found;
-	}
-
-	static float F(string text)
-	{
-		return text.Length == 0 ? float.NaN : float.Parse(text, CultureInfo.InvariantCulture);
-	}
-
 	[Fact]
 	public void Job32_AMinionHurtsTheMiniThatRunsIntoItAndStaysStanding()
 	{
 		string output = HostRun.Run(DevStart + "show\nhold RightArrow 3\nshow\nquit\n");
-		Assert.Equal(3f, At(Shown(output, 0), "mini Furno")[0][3]);
-		Assert.True(At(Shown(output, 1), "mini Furno")[0][3] < 3f);	// touch damage, no shot fired
-		Assert.NotEmpty(At(Shown(output, 1), "enemy Minion_Patrol"));
+		Assert.Equal(3f, At(Shown(output, 1), "mini Furno")[0][3]);
+		Assert.True(At(Shown(output, 2), "mini Furno")[0][3] < 3f);	// touch damage, no shot fired
+		Assert.NotEmpty(At(Shown(output, 2), "enemy Minion_Patrol"));
 		Assert.DoesNotContain("MissionSystem: MINIONS_DEFEATED", output);
 	}
 
@@ -62,14 +22,14 @@ public class LevelTests
 	public void Job37_WavesComeInThePlaneOfThePlayerAndTheBossWaitsBehind()
 	{
 		string output = HostRun.Run(DevStart + "show\n" + CollectParts + "wait 2\nshow\nquit\n");
-		string mini = Shown(output, 0);
+		string mini = Shown(output, 1);
 		List<float[]> minions = At(mini, "enemy Minion");
 		Assert.InRange(minions.Count, 1, 2);	// two at a time
 		Assert.All(minions, p => Assert.Equal(0f, p[2]));
 		Assert.Empty(At(mini, "enemy Jumper"));
 		Assert.Equal(new float[] { 0f, 3f, 8f }, At(mini, "enemy Jaw_Beast \\(boss\\)")[0][0..3]);
 
-		string mech = Shown(output, 1);
+		string mech = Shown(output, 2);
 		Assert.Contains("mech JetMachine (playing)", mech);
 		Assert.NotEmpty(At(mech, "enemy Jumper"));
 		Assert.All(At(mech, "enemy Jumper"), p => Assert.Equal(4f, p[2]));
@@ -79,7 +39,7 @@ public class LevelTests
 	public void Job38_MinionsWalkTheLevelPathsTowardTheMini()
 	{
 		string output = HostRun.Run(DevStart + "show\nwait 5\nshow\nquit\n");
-		string before = Shown(output, 0), after = Shown(output, 1);
+		string before = Shown(output, 1), after = Shown(output, 2);
 		float mini = At(before, "mini Furno")[0][0];
 		foreach (string who in new string[] { "enemy Minion(?= at)", "enemy Minion_Patrol" })	// seeker, node-chain follower
 		{
@@ -93,11 +53,11 @@ public class LevelTests
 	public void TheCityWallFreesTheLemmingsThatReachIt()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "show\nwait 5\nshow\nwait 5\nshow\nquit\n", saves);	// CityStreets
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 8\nshow\nwait 5\nshow\nwait 5\nshow\nquit\n", saves);	// CityStreets
 		List<float[]>[] lemmings = new List<float[]>[3];
 		for (int i = 0; i < 3; i++)
 		{
-			lemmings[i] = At(Shown(output, i), "enemy Minion_Lemming");
+			lemmings[i] = At(Shown(output, i + 1), "enemy Minion_Lemming");
 			Assert.All(lemmings[i], p => Assert.True(p[0] < 12f));
 		}
 		Assert.NotEmpty(lemmings[0]);
@@ -109,8 +69,8 @@ public class LevelTests
 	public void Job39_TheScorpionComesForTheMechAndHurtsIt()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 2, out saves) + "wait 4\n" + CollectParts + "show\nwait 4\nshow\nquit\n", saves);	// mech health 4
-		string start = Shown(output, 0), later = Shown(output, 1);
+		string output = HostRun.Run(Story(1, 2, out saves) + "wait 12\n" + CollectParts + "show\nwait 4\nshow\nquit\n", saves);	// mech health 4
+		string start = Shown(output, 1), later = Shown(output, 2);
 		Assert.DoesNotContain("enemy Scorpion", output.Substring(0, output.IndexOf("--Win--> [MiniToMech]")));
 		float[] scorpion = At(start, "enemy Scorpion")[0];
 		Assert.Equal(4f, scorpion[2]);
@@ -124,8 +84,8 @@ public class LevelTests
 	public void Job40_TheJawBeastThrowsFromBehindJumpsDownAndIsBeaten()
 	{
 		string output = HostRun.Run(DevStart + CollectParts + "show\nhold X 8\nshow\nhold X 8\nquit\n");
-		Assert.Equal(new float[] { 0f, 3f, 8f }, At(Shown(output, 0), "enemy Jaw_Beast \\(boss\\)")[0][0..3]);
-		Assert.Equal(4f, At(Shown(output, 1), "enemy Jaw_Beast \\(boss\\)")[0][2]);	// jumped down to the mech
+		Assert.Equal(new float[] { 0f, 3f, 8f }, At(Shown(output, 1), "enemy Jaw_Beast \\(boss\\)")[0][0..3]);
+		Assert.Equal(4f, At(Shown(output, 2), "enemy Jaw_Beast \\(boss\\)")[0][2]);	// jumped down to the mech
 		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
 		Assert.DoesNotContain("Exception", output);
@@ -135,11 +95,11 @@ public class LevelTests
 	public void Job42_TheCameraFollowsTheMiniThenTheMechOnItsPlane()
 	{
 		string output = HostRun.Run(DevStart + "show\nhold LeftArrow 1\nwait 1\nshow\nhold LeftArrow 3\nwait 10\nshow\nquit\n");
-		float[] first = At(Shown(output, 0), "camera")[0], moved = At(Shown(output, 1), "camera")[0];
+		float[] first = At(Shown(output, 1), "camera")[0], moved = At(Shown(output, 2), "camera")[0];
 		Assert.Equal(-8f, first[2], 1);	// in front of the mini's plane (z 0)
 		Assert.True(moved[0] < first[0] - 1f);
-		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], moved[0], 1);
-		string mech = Shown(output, 2);
+		Assert.Equal(At(Shown(output, 2), "mini Furno")[0][0], moved[0], 1);
+		string mech = Shown(output, 3);
 		Assert.Contains("mech JetMachine (playing)", mech);
 		Assert.InRange(At(mech, "camera")[0][2], -7.5f, -1f);	// in front of the mech's plane (z 4), the boss camera zoomed in
 		Assert.Equal(At(mech, "mech JetMachine")[0][0], At(mech, "camera")[0][0], 1);
@@ -149,8 +109,8 @@ public class LevelTests
 	public void Job45_AStoryWinCountsTheMissionsAndTheMachineAgainstBossStat()
 	{
 		string saves;
-		string output = HostRun.Run(Story(2, 0, out saves) + "wait 4\nshow\n" + CollectParts + "hold X 6\nhold RightArrow 1\nhold X 6\nquit\n", saves);	// MagneticCave
-		Assert.Contains("enemy Tunnel_Beast (boss) at (0, 3, 8) health 72/72", Shown(output, 0));	// Rocka's story multiplier 1.2
+		string output = HostRun.Run(Story(2, 0, out saves) + "wait 12\nshow\n" + CollectParts + "hold X 6\nhold RightArrow 1\nhold X 6\nquit\n", saves);	// MagneticCave
+		Assert.Contains("enemy Tunnel_Beast (boss) at (0, 3, 8) health 72/72", Shown(output, 1));	// Rocka's story multiplier 1.2
 		Assert.Contains("MissionSystem: PARTS_COLLECTED 3/", output);
 		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);
 		Assert.Contains("Statistics: ST_CRAWLER_TUNNEL = 1", output);
@@ -160,8 +120,8 @@ public class LevelTests
 	public void Job46_TheCityStormRunsByItself()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 14\nshow\nquit\n", saves);
-		Assert.Contains("level: Pool_Evo", Shown(output, 0));
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 22\nshow\nquit\n", saves);
+		Assert.Contains("level: Pool_Evo", Shown(output, 1));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -169,10 +129,10 @@ public class LevelTests
 	public void Job47_TheDeveloperChecksRunInTheQueensLair()
 	{
 		string saves;
-		string output = HostRun.Run(Story(4, 0, out saves) + "wait 16\nshow\nquit\n", saves);
+		string output = HostRun.Run(Story(4, 0, out saves) + "wait 24\nshow\nquit\n", saves);
 		Assert.Contains("[PhysicsTest.TestTransforms] SceneToPhysicsPoint x 1000", output);
 		Assert.Contains("[PhysicsTest.TestTransforms] PhysicsToSceneDirection x 1000", output);
-		Assert.Contains("enemy Queen (boss)", Shown(output, 0));
+		Assert.Contains("enemy Queen (boss)", Shown(output, 1));
 		Assert.DoesNotContain("Exception", output);
 	}
 }

@@ -1,32 +1,19 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 
 // Videos and the loading screen, the dev screen and its tools, sound, the DLC query, lists, clips and transitions.
 public class MediaAndToolsTests
 {
-	// what each "show" printed, in order
-	internal static string[] Shows(string output)
-	{
-		return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
-	}
-
-	internal static int Count(string output, string text)
-	{
-		return output.Split(text).Length - 1;
-	}
-
 	// Job 4: the intro movie, the title, the two story movies, then the loading screen into the first level.
 	[Fact]
 	public void Job04_IntroAndStoryVideosPlayInTurnThenTheLoadingScreenOpensTheLevel()
 	{
 		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 0.3\nshow\nwait 4.2\nshow\ntap NavigationLayer/middle\nwait 6.45\nshow\nwait 3\nshow\nquit\n");
-		string[] shows = Shows(output);
 
-		Assert.Contains("location: Video_Intro\nscreen: VideoScreen", shows[0]);
-		Assert.Contains("location: TitleScreen_FirstPlay\nscreen: MainMenu", shows[1]);
-		Assert.Contains("screen: LoadingScreen\n  LoadingScreen/message: Getting your machine ready...", shows[2]);
-		Assert.Contains("location: Game\nscreen: GameScreen", shows[3]);
+		Assert.Contains("location: Video_Intro\nscreen: VideoScreen", Shown(output, 1));
+		Assert.Contains("location: TitleScreen_FirstPlay\nscreen: MainMenu", Shown(output, 2));
+		Assert.Contains("screen: LoadingScreen\n  LoadingScreen/message: Getting your machine ready...", Shown(output, 3));
+		Assert.Contains("location: Game\nscreen: GameScreen", Shown(output, 4));
 
 		int intro = output.IndexOf("Video Screen: Playing video [HFMV_01]");
 		int construction = output.IndexOf("Video Screen: Playing video [HFMV_02]");
@@ -42,7 +29,7 @@ public class MediaAndToolsTests
 		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\ntap NavigationLayer/left\nwait 1.5\n" +
 			"tap NavigationLayer/middleRight\nwait 1\nshow\nwait 3.3\nquit\n");
 
-		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shows(output)[0]);
+		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shown(output, 1));
 		Assert.Contains("Video Screen: Playing video [HFMV_04]", output);
 		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
 	}
@@ -54,15 +41,14 @@ public class MediaAndToolsTests
 	{
 		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\n" +
 			"tap BottomLayer/logo\nwait 1\nshow\ntap DevScreen/StartDebug\nwait 6\nshow\nquit\n");
-		string[] shows = Shows(output);
 
 		Assert.Contains("FlowDebug: at [Video_Intro] from [DevScreen]", output);
 		Assert.Contains("Reloaded after save cleared", output);
 		Assert.Contains("FlowFacade: [TitleScreen_FirstPlay] --QuitToDev--> [DevScreen]", output);
-		Assert.Contains("location: DevScreen\nscreen: DevScreen", shows[0]);
+		Assert.Contains("location: DevScreen\nscreen: DevScreen", Shown(output, 1));
 		Assert.Contains("Playing [Furno] in [BuildSite]", output);
-		Assert.Contains("location: Game\nscreen: GameScreen", shows[1]);
-		Assert.Contains("mini Furno (playing)", shows[1]);
+		Assert.Contains("location: Game\nscreen: GameScreen", Shown(output, 2));
+		Assert.Contains("mini Furno (playing)", Shown(output, 2));
 	}
 
 	// Clearing the saves really forgets progress: after a run that reached the main menu, the next start would
@@ -76,7 +62,7 @@ public class MediaAndToolsTests
 		string output = HostRun.Run("tap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\nshow\nquit\n", save);
 
 		Assert.Contains("SaveDataFacade: load [gameflow] (no save)", output);
-		Assert.Contains("location: TitleScreen_FirstPlay", Shows(output)[0]);
+		Assert.Contains("location: TitleScreen_FirstPlay", Shown(output, 1));
 	}
 
 	// Job 24: the front end's music is known to the sound manager, and a level's jump and landing play their effects.
@@ -108,12 +94,11 @@ public class MediaAndToolsTests
 	public void Job26_ClippedListsTextAndFadedScreenChanges()
 	{
 		string output = HostRun.Run("wait 0.5\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
-		string[] shows = Shows(output);
 
-		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", shows[0]);
-		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", shows[0]);
-		Assert.Contains("screen: DevScreen", shows[1]);	// half way through the fade the old screen still shows
-		Assert.Contains("screen: VideoScreen", shows[2]);
+		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 1));
+		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", Shown(output, 1));
+		Assert.Contains("screen: DevScreen", Shown(output, 2));	// half way through the fade the old screen still shows
+		Assert.Contains("screen: VideoScreen", Shown(output, 3));
 		Assert.Contains("Screen Transition: Calling callback halfway!", output);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -12,40 +11,9 @@ public class MenuTests
 	// from the first play's title to the main menu through the developer strip
 	const string ToMain = Start + "tap BottomLayer/ButtonMain\nwait 1\n";
 
-	// a save folder holding these saves (key, JSON)
-	static string Saves(params string[] keysAndJson)
-	{
-		string folder = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(folder, "saves"));
-		for (int i = 0; i < keysAndJson.Length; i += 2)
-		{
-			File.WriteAllText(Path.Combine(folder, "saves", keysAndJson[i] + ".json"), keysAndJson[i + 1]);
-		}
-		return folder;
-	}
-
-	static string Saved(string folder, string key)
-	{
-		return File.ReadAllText(Path.Combine(folder, "saves", key + ".json"));
-	}
-
-	static string Points(int points, int credits = 3, int gift = 5, string unlocked = "-1", string replenishStart = "0001-01-01T00:00:00.0000000")
-	{
-		return "{\"points\":" + points + ",\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[" + unlocked
-			+ "],\"replenishStartTime\":\"" + replenishStart + "\",\"credits\":" + credits + ",\"creditCap\":3,\"hasShownCreditsHelp\":true,"
-			+ "\"hasMadeAllPurchases\":false,\"initialCreditGift\":" + gift + "}";
-	}
-
 	static string Date(TimeSpan fromNow)
 	{
 		return (DateTime.Now + fromNow).ToString("o");
-	}
-
-	// the part of the output after the n-th "show"
-	static string Shown(string output, int n)
-	{
-		string[] parts = output.Split("> show\n");
-		return parts[n].Split("\n> ")[0];
 	}
 
 	[Fact]
@@ -137,7 +105,7 @@ public class MenuTests
 					break;
 			}
 		}
-		Assert.Equal(3, Regex.Matches(output, "Chosen Character: ").Count);
+		Assert.Equal(3, Count(output, "Chosen Character: "));
 	}
 
 	[Fact]
@@ -166,7 +134,7 @@ public class MenuTests
 		// a premium character (price -1) on the main menu: its buy button opens the shop at its pack (no points, so
 		// the others' buttons do nothing); the menu picks again on each visit until the Hydra comes up
 		string visit = "tap NavigationLayer/left\nwait 1\ntap NavigationLayer/middleLeft\nwait 1.5\ntap MainMenu/normalContent/buyButton\nwait 0.5\n";
-		output = HostRun.Run(ToMain + string.Concat(System.Linq.Enumerable.Repeat(visit, 16)) + "wait 1\nshow\nquit\n");
+		output = HostRun.Run(ToMain + Repeat(visit, 16) + "wait 1\nshow\nquit\n");
 		Assert.Contains("shopAccessButton=Main: Hydra", output);
 		Assert.Contains("location: NewShopScreen", Shown(output, 1));
 		Assert.Contains("NewShopScreen/title: Hydra Pack", Shown(output, 1));

@@ -1,6 +1,3 @@
-using System.Globalization;
-using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // The player's side of a level, from DevScreen's "Play selected" (its first entries: Furno in BuildSite, battle mode).
@@ -9,31 +6,7 @@ public class PlayerTests
 	const string Start = "tap DevScreen/StartDebug\nwait 9\n";
 	// the three parts lie between the mini's spawn points: walk left to them, shooting the minions on the way, and
 	// let the mini→mech sequence play
-	static readonly string CollectParts = string.Concat(System.Linq.Enumerable.Repeat("key X\nhold LeftArrow 0.5\n", 8)) + "wait 8\n";
-
-	// A returning player's save with upgrade levels (the mech's health is 2 per HEALTH level, 0 on a fresh save).
-	static string SaveWithUpgrades(int jump, int health)
-	{
-		string folder = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(folder, "saves"));
-		File.WriteAllText(Path.Combine(folder, "saves", "pointsandupgrades.json"),
-			"{\"points\":0,\"JUMP\":" + jump + ",\"SPEED\":0,\"HEALTH\":" + health + ",\"MELEE\":0,\"RANGED\":0,"
-			+ "\"unlockedChars\":[-1],\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}");
-		return folder;
-	}
-
-	// The n-th "show" line of a player ("mini Furno (playing) at (x, y, z) health a/b"): its position.
-	static float[] Position(string output, string who, int n)
-	{
-		MatchCollection all = Regex.Matches(output, "  " + who + @"[^\n]* at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-		Match m = all[n];
-		return new float[] { Parse(m.Groups[1].Value), Parse(m.Groups[2].Value), Parse(m.Groups[3].Value) };
-	}
-
-	static float Parse(string text)
-	{
-		return float.Parse(text, CultureInfo.InvariantCulture);
-	}
+	static readonly string CollectParts = Repeat("key X\nhold LeftArrow 0.5\n", 8) + "wait 8\n";
 
 	[Fact]
 	public void Job27_StartingALevelPlacesTheMiniAndMechInTheirWorlds()
@@ -44,8 +17,8 @@ public class PlayerTests
 		Assert.Contains("Set Initial Player: Furno", output);
 		Assert.Contains("FlowFacade: [Load_DevLevel] --LoadComplete--> [Game]", output);
 		Assert.Contains("location: Game", output);
-		Assert.Equal(0f, Position(output, "mini Furno \\(playing\\)", 0)[2]);
-		Assert.Equal(4f, Position(output, "mech JetMachine", 0)[2]);
+		Assert.Equal(0f, At(output, "mini Furno \\(playing\\)")[0][2]);
+		Assert.Equal(4f, At(output, "mech JetMachine")[0][2]);
 	}
 
 	[Fact]
@@ -53,26 +26,26 @@ public class PlayerTests
 	{
 		string output = HostRun.Run("tap DevScreen/StartDebug\nwait 2\nhold RightArrow 1\nshow\nwait 4\nhold RightArrow 1\nshow\nquit\n");
 		Assert.Contains("STARTING INTRO", output);
-		float before = Position(output, "mini Furno", 0)[0];
+		float before = At(output, "mini Furno")[0][0];
 		Assert.Equal(5f, before);
-		Assert.True(Position(output, "mini Furno", 1)[0] > before + 1f);
+		Assert.True(At(output, "mini Furno")[1][0] > before + 1f);
 	}
 
 	[Fact]
 	public void Job29_MiniAndMechRunJumpAndTheMechMultiJumpsWithItsUpgrade()
 	{
-		string save = SaveWithUpgrades(3, 0);
+		string save = Saves("pointsandupgrades", Points(0, jump: 3));
 		string output = HostRun.Run(Start + "hold LeftArrow 1\nshow\nkey Space\nwait 0.25\nshow\nwait 1\nshow\n"
 			+ CollectParts + "show\nhold LeftArrow 1\nshow\nkey Space\nwait 0.2\nkey Space\nwait 0.4\nshow\nwait 2\nshow\nquit\n", save);
-		float[] ran = Position(output, "mini Furno", 0);
+		float[] ran = At(output, "mini Furno")[0];
 		Assert.InRange(ran[0], 2.8f, 3.4f);
-		Assert.True(Position(output, "mini Furno", 1)[1] > 0.4f);
-		Assert.True(Position(output, "mini Furno", 2)[1] < 0.05f);
+		Assert.True(At(output, "mini Furno")[1][1] > 0.4f);
+		Assert.True(At(output, "mini Furno")[2][1] < 0.05f);
 
 		string mech = "mech JetMachine \\(playing\\)";
-		Assert.True(Position(output, mech, 1)[0] < Position(output, mech, 0)[0] - 1.5f);
-		Assert.True(Position(output, mech, 2)[1] > 2.2f);	// one jump peaks under 2 m
-		Assert.True(Position(output, mech, 3)[1] < 0.05f);
+		Assert.True(At(output, mech)[1][0] < At(output, mech)[0][0] - 1.5f);
+		Assert.True(At(output, mech)[2][1] > 2.2f);	// one jump peaks under 2 m
+		Assert.True(At(output, mech)[3][1] < 0.05f);
 	}
 
 	[Fact]
@@ -95,8 +68,8 @@ public class PlayerTests
 	{
 		string output = HostRun.Run(Start + CollectParts + "wait 5\nshow\nhold RightArrow 1\nshow\nwait 6\nshow\nhold RightArrow 1\nshow\nquit\n");
 		string mech = "mech JetMachine \\(playing\\)";
-		float clutched = Position(output, mech, 1)[0] - Position(output, mech, 0)[0];
-		float free = Position(output, mech, 3)[0] - Position(output, mech, 2)[0];
+		float clutched = At(output, mech)[1][0] - At(output, mech)[0][0];
+		float free = At(output, mech)[3][0] - At(output, mech)[2][0];
 		Assert.InRange(clutched, 1.4f, 1.7f);	// one clutcher of three: 72 % of the speed (2.2 m/s)
 		Assert.True(free > clutched + 0.2f);
 	}
@@ -104,13 +77,13 @@ public class PlayerTests
 	[Fact]
 	public void Job34_PartsTurnTheMiniIntoTheMechAndItsDefeatBringsTheMiniBack()
 	{
-		string output = HostRun.Run(Start + CollectParts + "show\nwait 12\nshow\nquit\n", SaveWithUpgrades(0, 1));
+		string output = HostRun.Run(Start + CollectParts + "show\nwait 12\nshow\nquit\n", Saves("pointsandupgrades", Points(0, health: 1)));
 		Assert.Contains("FlowFacade: [Game] --Win--> [MiniToMech]", output);
 		Assert.Contains("FlowFacade: [MiniToMech] --TransitionComplete--> [Game_Mech]", output);
-		Assert.Equal(4f, Position(output, "mech JetMachine \\(playing\\)", 0)[2]);
+		Assert.Equal(4f, At(output, "mech JetMachine \\(playing\\)")[0][2]);
 		Assert.Contains("FlowFacade: [Game_Mech] --Defeat--> [MechToMini]", output);
 		Assert.Contains("FlowFacade: [MechToMini] --TransitionComplete--> [Game]", output);
-		Assert.Equal(0f, Position(output, "mini Furno \\(playing\\)", 0)[2]);
+		Assert.Equal(0f, At(output, "mini Furno \\(playing\\)")[0][2]);
 	}
 
 	// A part already held is not counted again (Game.OnPartCollected): the same part twice and one other is not three.
@@ -145,7 +118,7 @@ public class PlayerTests
 		Assert.Contains("OnDeath(worldFloor: False)", lose);
 		Assert.Contains("FlowFacade: [Game] --Defeat--> [Results_Battle]", lose);
 
-		string win = HostRun.Run(Start + CollectParts + string.Concat(System.Linq.Enumerable.Repeat("hold X 1\n", 16)) + "quit\n");
+		string win = HostRun.Run(Start + CollectParts + Repeat("hold X 1\n", 16) + "quit\n");
 		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", win);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", win);
 		Assert.DoesNotContain("has no knowledge of item:  was", win);	// a boss without a destroyed prefab asks for none

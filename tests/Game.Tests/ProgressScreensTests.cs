@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 // Badges and the achievement toast, results after a level, pop-ups from flow data, the small link screens.
@@ -6,19 +5,6 @@ public class ProgressScreensTests
 {
 	// from the start to the main menu
 	const string TO_MAIN = "tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\n";
-
-	// A returning player at story point `game` (gameSetups Progression index): from the start through the daily reward,
-	// the main menu and the story screen into that level.
-	static string Story(int game, out string saves)
-	{
-		saves = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(saves, "saves"));
-		File.WriteAllText(Path.Combine(saves, "saves", "gameflow.json"), "{\"flowIndex\":" + game + ",\"firstPlay\":false}");
-		File.WriteAllText(Path.Combine(saves, "saves", "pointsandupgrades.json"), "{\"points\":0,\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,"
-			+ "\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[-1],\"replenishStartTime\":\"0001-01-01T00:00:00.0000000\",\"credits\":3,\"creditCap\":3}");
-		return "wait 1\ntap DevScreen/StartFlow\nwait 4.5\ntap DailyReward/continue\nwait 1.5\ntap BottomLayer/ButtonMain\nwait 1\n"
-			+ "tap NavigationLayer/left\nwait 1.5\ntap NavigationLayer/middleRight\nwait 12\n";
-	}
 
 	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the first visit's message, the toast
 	// when the first upgrade is bought, and that badge ticked at the top of its page on the next visit.
@@ -30,29 +16,28 @@ public class ProgressScreensTests
 			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleRight\nwait 2\n" +
 			"tap UpgradeScreen/SPEED/BUY\nwait 0.5\nshow\nwait 3\nshow\n" +
 			"tap HeaderLayer/exit\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n");
-		string[] shows = MediaAndToolsTests.Shows(output);
 
-		Assert.Contains("location: Badges_Message", shows[0]);
-		Assert.Contains("BadgesScreen/category: General\n  BadgesScreen/number: 0/4", shows[0]);
-		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/title: Popcorn", shows[0]);
-		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/padlock: Locked", shows[0]);
-		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", shows[0]);
+		Assert.Contains("location: Badges_Message", Shown(output, 1));
+		Assert.Contains("BadgesScreen/category: General\n  BadgesScreen/number: 0/4", Shown(output, 1));
+		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/title: Popcorn", Shown(output, 1));
+		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/padlock: Locked", Shown(output, 1));
+		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", Shown(output, 1));
 
-		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 0/3", shows[1]);
-		Assert.Contains("AchiBadge_0/icon_wrench: (wrench)", shows[1]);
-		Assert.DoesNotContain("AchiBadge_3", shows[1]);
+		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 0/3", Shown(output, 2));
+		Assert.Contains("AchiBadge_0/icon_wrench: (wrench)", Shown(output, 2));
+		Assert.DoesNotContain("AchiBadge_3", Shown(output, 2));
 		// left of General: past the three hidden machines' pages
-		Assert.Contains("BadgesScreen/category: Crawler\n  BadgesScreen/number: 0/2", shows[2]);
+		Assert.Contains("BadgesScreen/category: Crawler\n  BadgesScreen/number: 0/2", Shown(output, 3));
 
-		Assert.Contains("layer: BadgePanel\n  BadgePanel/panel/icon_wrench: (wrench)\n  BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Buy your first upgrade.", shows[3]);
+		Assert.Contains("layer: BadgePanel\n  BadgePanel/panel/icon_wrench: (wrench)\n  BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Buy your first upgrade.", Shown(output, 4));
 		Assert.Contains("TrackingFacade: metric [FIRST_UPGRADE] category [Achievement]", output);
-		Assert.DoesNotContain("BadgePanel/panel", shows[4]);
+		Assert.DoesNotContain("BadgePanel/panel", Shown(output, 5));
 
-		Assert.Contains("location: Badges\n", shows[5]);
-		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", shows[5]);
-		Assert.Contains("AchiBadge_0/title: First upgrade", shows[5]);
-		Assert.Contains("AchiBadge_0/tick: Done", shows[5]);
-		Assert.Contains("AchiBadge_1/padlock: Locked", shows[5]);
+		Assert.Contains("location: Badges\n", Shown(output, 6));
+		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", Shown(output, 6));
+		Assert.Contains("AchiBadge_0/title: First upgrade", Shown(output, 6));
+		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 6));
+		Assert.Contains("AchiBadge_1/padlock: Locked", Shown(output, 6));
 	}
 
 	// Job 17: winning the Tunnel Beast with the Crawler (story point 2): the two badges it earns pop up over the level, one after the other;
@@ -63,26 +48,25 @@ public class ProgressScreensTests
 	public void Job17_ResultsOfAStoryWinShowTheMissionsMovedAndTheBadgesEarned()
 	{
 		string saves;
-		string output = HostRun.Run(Story(2, out saves) + "hold LeftArrow 4\nwait 8\nhold X 6\nhold RightArrow 0.5\nwait 0.5\nshow\nwait 2.5\nshow\n"
+		string output = HostRun.Run(Story(2, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold X 6\nhold RightArrow 0.5\nwait 0.5\nshow\nwait 2.5\nshow\n"
 			+ "hold X 3.5\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nshow\nwait 3\nshow\ntap NavigationLayer/middleRight\nwait 1.5\nshow\nquit\n", saves);
-		string[] shows = MediaAndToolsTests.Shows(output);
 		string won = output.Substring(output.IndexOf("--Win--> [Results_Story]"));
 
-		Assert.Contains("location: Game_Mech", shows[0]);
-		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Unlock three machines.", shows[0]);
+		Assert.Contains("location: Game_Mech", Shown(output, 1));
+		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Unlock three machines.", Shown(output, 1));
 		// the second badge of the same moment waits its turn
-		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Beat the Tunnel beast with the Crawler machine.", shows[1]);
+		Assert.Contains("BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Beat the Tunnel beast with the Crawler machine.", Shown(output, 2));
 
-		Assert.Contains("location: Results_Story_Next\nscreen: ResultsScreen", shows[2]);
-		Assert.Contains("ResultsScreen/list/content/Achi_Box: You unlocked new badges!", shows[2]);
+		Assert.Contains("location: Results_Story_Next\nscreen: ResultsScreen", Shown(output, 3));
+		Assert.Contains("ResultsScreen/list/content/Achi_Box: You unlocked new badges!", Shown(output, 3));
 		Assert.Contains("ResultsScreen/list/content/ResultsBar_BOSSES_DEFEATED/progress: 1/3\n  ResultsScreen/list/content/ResultsBar_BOSSES_DEFEATED/plate/points: +1\n"
-			+ "  ResultsScreen/list/content/Results_Icon_BOSSES_DEFEATED: Beasts defeated", shows[3]);
-		Assert.Contains("ResultsScreen/list/content/ResultsBar_PARTS_COLLECTED/progress: 3/9", shows[3]);
-		Assert.DoesNotContain("MINIONS_DEFEATED", shows[3]);	// no minion fell: no bar
+			+ "  ResultsScreen/list/content/Results_Icon_BOSSES_DEFEATED: Beasts defeated", Shown(output, 4));
+		Assert.Contains("ResultsScreen/list/content/ResultsBar_PARTS_COLLECTED/progress: 3/9", Shown(output, 4));
+		Assert.DoesNotContain("MINIONS_DEFEATED", Shown(output, 4));	// no minion fell: no bar
 		Assert.Contains("TrackingFacade: parameter metric [Mission: Crawler Tunnel Beast]", won);
 		Assert.DoesNotContain("_DefaultGame", won);
 		Assert.DoesNotContain("Exception", won);
-		Assert.Contains("location: MBU_Tutorial", shows[4]);
+		Assert.Contains("location: MBU_Tutorial", Shown(output, 5));
 	}
 
 	// Job 19: a story defeat's results list every mission of the level at its standing (none moved), then Continue
@@ -91,22 +75,21 @@ public class ProgressScreensTests
 	public void Job19_TheDefeatPopUpOffersARetry()
 	{
 		string saves;
-		string output = HostRun.Run(Story(2, out saves) + "hold RightArrow 4\nwait 5\nwait 3\nshow\ntap NavigationLayer/middle\nwait 1\nshow\n"
+		string output = HostRun.Run(Story(2, 0, out saves) + "wait 12\nhold RightArrow 4\nwait 5\nwait 3\nshow\ntap NavigationLayer/middle\nwait 1\nshow\n"
 			+ "tap PopUp/panel/yesButton\nwait 1.5\nshow\nquit\n", saves);
-		string[] shows = MediaAndToolsTests.Shows(output);
 
-		Assert.Contains("location: Results_Story_Lose", shows[0]);
-		Assert.Contains("ResultsBar_BOSSES_DEFEATED/progress: 0/1", shows[0]);
-		Assert.Contains("ResultsBar_PARTS_COLLECTED/progress: 0/3", shows[0]);
-		Assert.Contains("ResultsBar_MINIONS_DEFEATED/progress: 0/10", shows[0]);
-		Assert.DoesNotContain("plate/points", shows[0]);
+		Assert.Contains("location: Results_Story_Lose", Shown(output, 1));
+		Assert.Contains("ResultsBar_BOSSES_DEFEATED/progress: 0/1", Shown(output, 1));
+		Assert.Contains("ResultsBar_PARTS_COLLECTED/progress: 0/3", Shown(output, 1));
+		Assert.Contains("ResultsBar_MINIONS_DEFEATED/progress: 0/10", Shown(output, 1));
+		Assert.DoesNotContain("plate/points", Shown(output, 1));
 
 		Assert.Contains("location: Lose_Popup\nscreen: PopUp\n  PopUp/panel/title: Defeated\n"
 			+ "  PopUp/panel/message: Try this beast again? Say no to upgrade your mech first.\n"
-			+ "  PopUp/panel/yesButton: Yes [button]\n  PopUp/panel/noButton: No [button]\n", shows[1]);
-		Assert.DoesNotContain("okButton", shows[1]);
+			+ "  PopUp/panel/yesButton: Yes [button]\n  PopUp/panel/noButton: No [button]\n", Shown(output, 2));
+		Assert.DoesNotContain("okButton", Shown(output, 2));
 		Assert.Contains("FlowFacade: [Lose_Popup] --Retry--> [Story]", output);
-		Assert.Contains("location: Story", shows[2]);
+		Assert.Contains("location: Story", Shown(output, 3));
 	}
 
 	// Job 21: from the full title, the cool-stuff screen (its yes only logs, its no returns) and the save-slot screen.
@@ -116,17 +99,16 @@ public class ProgressScreensTests
 		string output = HostRun.Run(TO_MAIN + "key Escape\nwait 1\ntap NavigationLayer/middleRight\nwait 1\nshow\n" +
 			"tap CoolStuffScreen/yes\ntap CoolStuffScreen/no\nwait 1\nshow\ntap NavigationLayer/right\nwait 1\nshow\n" +
 			"tap NavigationLayer/middle\nwait 1\nshow\nquit\n");
-		string[] shows = MediaAndToolsTests.Shows(output);
 
-		Assert.Contains("location: CoolStuff\nscreen: CoolStuffScreen", shows[0]);
-		Assert.Contains("CoolStuffScreen/message: See more cool stuff on our website?", shows[0]);
-		Assert.Contains("CoolStuffScreen/yes: Yes [button]", shows[0]);
-		Assert.Contains("HeaderLayer/title: Cool stuff", shows[0]);
+		Assert.Contains("location: CoolStuff\nscreen: CoolStuffScreen", Shown(output, 1));
+		Assert.Contains("CoolStuffScreen/message: See more cool stuff on our website?", Shown(output, 1));
+		Assert.Contains("CoolStuffScreen/yes: Yes [button]", Shown(output, 1));
+		Assert.Contains("HeaderLayer/title: Cool stuff", Shown(output, 1));
 		Assert.Contains("GO TO COOL WEBSITE", output);
-		Assert.Contains("location: TitleScreen_Full_Normal", shows[1]);
-		Assert.Contains("location: DeleteSlot\nscreen: DeleteSlotScreen", shows[2]);
-		Assert.Contains("DeleteSlotScreen/message: Your progress is kept in one save slot.", shows[2]);
-		Assert.Contains("location: TitleScreen_Full_Normal", shows[3]);
+		Assert.Contains("location: TitleScreen_Full_Normal", Shown(output, 2));
+		Assert.Contains("location: DeleteSlot\nscreen: DeleteSlotScreen", Shown(output, 3));
+		Assert.Contains("DeleteSlotScreen/message: Your progress is kept in one save slot.", Shown(output, 3));
+		Assert.Contains("location: TitleScreen_Full_Normal", Shown(output, 4));
 	}
 
 	// The second story win (story point 1) opens the battle mode reward on Continue; its Battle button goes there.
@@ -134,13 +116,13 @@ public class ProgressScreensTests
 	public void TheSecondStoryWinRewardsWithBattleMode()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, out saves) + "hold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n"
-			+ string.Concat(System.Linq.Enumerable.Repeat("key X\nwait 0.4\n", 30)) + "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n"
+			+ Repeat("key X\nwait 0.4\n", 30) + "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
 			+ "tap NavigationLayer/middleRight\nwait 1.5\nshow\ntap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
 
 		Assert.Contains("location: Reward_Freeplay\nscreen: RewardFreeplayScreen\n"
 			+ "  RewardFreeplayScreen/message: Battle mode is open: fight the beasts you have beaten.\n"
-			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", MediaAndToolsTests.Shows(output)[0]);
+			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", Shown(output, 1));
 		Assert.Contains("FlowFacade: [Reward_Freeplay] --Freeplay--> [BattleMode]", output);
 	}
 
@@ -150,18 +132,17 @@ public class ProgressScreensTests
 	public void TheLastStoryWinCompletesTheStoryAndCallsToBattleMode()
 	{
 		string saves;
-		string output = HostRun.Run(Story(4, out saves) + "tap DebugLayer/AllPartsCollected\nwait 8\n"
-			+ string.Concat(System.Linq.Enumerable.Repeat("hold LeftArrow 1\nhold X 3\nhold RightArrow 1\nhold X 3\n", 5))
+		string output = HostRun.Run(Story(4, 0, out saves) + "wait 12\ntap DebugLayer/AllPartsCollected\nwait 8\n"
+			+ Repeat("hold LeftArrow 1\nhold X 3\nhold RightArrow 1\nhold X 3\n", 5)
 			+ "wait 3\ntap NavigationLayer/middleRight\nwait 1.5\nshow\ntap PopUp/panel/okButton\nwait 1.5\nshow\ntap CallToActionScreen/tryIt\nwait 1.5\nquit\n", saves);
-		string[] shows = MediaAndToolsTests.Shows(output);
 
 		Assert.Contains("The Story Is Complete! Resetting flow index.", output);
 		Assert.Contains("location: Story_Complete\nscreen: PopUp\n  PopUp/panel/title: Story complete\n"
-			+ "  PopUp/panel/message: Every beast is beaten\n  PopUp/panel/okButton: OK [button]\n", shows[0]);
-		Assert.DoesNotContain("yesButton", shows[0]);
+			+ "  PopUp/panel/message: Every beast is beaten\n  PopUp/panel/okButton: OK [button]\n", Shown(output, 1));
+		Assert.DoesNotContain("yesButton", Shown(output, 1));
 		Assert.Contains("location: CallToAction\nscreen: CallToActionScreen\n"
 			+ "  CallToActionScreen/message: Now try battle mode: any machine against any beast.\n"
-			+ "  CallToActionScreen/continue: Main menu [button]\n  CallToActionScreen/tryIt: Try it [button]", shows[1]);
+			+ "  CallToActionScreen/continue: Main menu [button]\n  CallToActionScreen/tryIt: Try it [button]", Shown(output, 2));
 		Assert.Contains("FlowFacade: [CallToAction] --TryIt--> [BattleMode]", output);
 	}
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 // Jobs 12 to 15: the upgrade shop, the upgrade detail, buying points and the premium shop, through the program as it
@@ -8,44 +7,21 @@ public class ShopTests
 	// title → the dev strip's "Main menu" → the main menu's upgrade button → PreMBU → MBU
 	private const string ToUpgradeShop = "tap DevScreen/StartFlow\nwait 5\ntap BottomLayer/ButtonMain\nwait 2\ntap NavigationLayer/middleRight\nwait 2\n";
 
-	// a save folder whose player has that many hero points and no upgrades
-	private static string SaveWithPoints(int points)
-	{
-		string folder = HostRun.NewSaveFolder();
-		Directory.CreateDirectory(Path.Combine(folder, "saves"));
-		File.WriteAllText(Path.Combine(folder, "saves", "pointsandupgrades.json"), "{\"points\":" + points
-			+ ",\"JUMP\":0,\"SPEED\":0,\"HEALTH\":0,\"MELEE\":0,\"RANGED\":0,\"unlockedChars\":[],"
-			+ "\"replenishStartTime\":\"2024-01-01T00:00:00.0000000Z\",\"credits\":3,\"creditCap\":3}");
-		return folder;
-	}
-
-	// the text after the n-th "> show" (0-based) up to the next command
-	private static string Shown(string output, int n)
-	{
-		int at = -1;
-		for (int i = 0; i <= n; i++)
-		{
-			at = output.IndexOf("> show", at + 1);
-		}
-		int end = output.IndexOf("\n> ", at + 1);
-		return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
-	}
-
 	[Fact]
 	public void Job12_UpgradeShopExplainsBuysPipsResetsThisVisitAndOpensTheMilestone()
 	{
 		string output = HostRun.Run(ToUpgradeShop + "show\ntap NavigationLayer/middleRight\nwait 2\nshow\ntap Upgrades/panel/close\nwait 2\n"
 			+ "tap UpgradeScreen/JUMP/BUY\nwait 1.2\ntap UpgradeScreen/JUMP/BUY\nwait 1.2\nshow\n"
 			+ "tap UpgradeScreen/RESET\nwait 0.5\nshow\n"
-			+ "tap UpgradeScreen/JUMP/BUY\nwait 1.2\ntap UpgradeScreen/JUMP/BUY\nwait 1.2\ntap UpgradeScreen/JUMP/BUY\nwait 2\nshow\nquit\n", SaveWithPoints(20));
+			+ "tap UpgradeScreen/JUMP/BUY\nwait 1.2\ntap UpgradeScreen/JUMP/BUY\nwait 1.2\ntap UpgradeScreen/JUMP/BUY\nwait 2\nshow\nquit\n", Saves("pointsandupgrades", Points(20)));
 
-		string before = Shown(output, 0), bought = Shown(output, 2), reset = Shown(output, 3), milestone = Shown(output, 4);
+		string before = Shown(output, 1), bought = Shown(output, 3), reset = Shown(output, 4), milestone = Shown(output, 5);
 		Assert.Contains("FlowFacade: [PreMBU] --MBU--> [MBU]", output);
 		Assert.Contains("location: MBU", before);
 		Assert.Contains("UpgradeScreen/JUMP/pip_1/canPurchase: + [button]", before);
 		Assert.Contains("UpgradeScreen/JUMP/BUY/value: 1", before);
 		Assert.Contains("HeaderLayer/points: 20", before);
-		Assert.Contains("Upgrades/panel/close: Close [button]", Shown(output, 1));
+		Assert.Contains("Upgrades/panel/close: Close [button]", Shown(output, 2));
 
 		// two pips for 1 + 5 points; the third (10) is affordable, the fourth (15 more) is not
 		Assert.Contains("UpgradeScreen/JUMP/pip_2/purchased: # [button]", bought);
@@ -74,10 +50,10 @@ public class ShopTests
 			+ "tap PurchaseUpgradeScreen/buyButton/afford\nwait 1\nshow\n"
 			+ "tap NavigationLayer/middle\nwait 2\nshow\n"
 			+ "tap UpgradeScreen/JUMP/pip_1/canPurchase\nwait 2\nshow\n"
-			+ "tap PurchaseUpgradeScreen/buyButton/cantAfford\nwait 1\nshow\nquit\n", SaveWithPoints(100));
+			+ "tap PurchaseUpgradeScreen/buyButton/cantAfford\nwait 1\nshow\nquit\n", Saves("pointsandupgrades", Points(100)));
 
 		// the second health upgrade costs the six pips up to it: 1 + 5 + 10 + 15 + 25 + 35
-		string offer = Shown(output, 0);
+		string offer = Shown(output, 1);
 		Assert.Contains("SceneLoader: loading [RIG_PurchaseMech] additively", output);
 		Assert.Contains("PurchaseUpgradeScreen/title: Health upgrade II", offer);
 		Assert.Contains("PurchaseUpgradeScreen/description: Your machine can take more hits. Level 6.", offer);
@@ -85,15 +61,15 @@ public class ShopTests
 		Assert.Contains("PurchaseUpgradeScreen/buyButton/cost: 91", offer);
 
 		Assert.Contains("TrackingFacade: metric [HEALTH6] category [Upgrade]", output);
-		Assert.Contains("PurchaseUpgradeScreen/activated: Activated", Shown(output, 1));
-		Assert.Contains("HeaderLayer/points: 9", Shown(output, 1));
-		Assert.Contains("UpgradeScreen/HEALTH/pip_6/purchased: # [button]", Shown(output, 2));
+		Assert.Contains("PurchaseUpgradeScreen/activated: Activated", Shown(output, 2));
+		Assert.Contains("HeaderLayer/points: 9", Shown(output, 2));
+		Assert.Contains("UpgradeScreen/HEALTH/pip_6/purchased: # [button]", Shown(output, 3));
 
 		// 9 points can't buy the first jump upgrade (16): the button asks for points instead
-		Assert.Contains("PurchaseUpgradeScreen/buyButton/cantAfford: Get points [button]", Shown(output, 3));
-		Assert.Contains("PurchaseUpgradeScreen/buyButton/cost: 16", Shown(output, 3));
+		Assert.Contains("PurchaseUpgradeScreen/buyButton/cantAfford: Get points [button]", Shown(output, 4));
+		Assert.Contains("PurchaseUpgradeScreen/buyButton/cost: 16", Shown(output, 4));
 		Assert.Contains("FlowFacade: [PurchaseUpgradeScreen] --PurchasePoints--> [Loading_To_PointsUpgrade]", output);
-		Assert.Contains("screen: PurchasePointsScreen", Shown(output, 4));
+		Assert.Contains("screen: PurchasePointsScreen", Shown(output, 5));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -107,8 +83,8 @@ public class ShopTests
 			+ "tap NavigationLayer/middle\nwait 2\nshow\nquit\n");
 
 		// first visit: the assistant explains, then the store's three point bundles with prices
-		Assert.Contains("assistantHologram/panel/message: Get more points to buy upgrades and machines.", Shown(output, 0));
-		string rows = Shown(output, 1);
+		Assert.Contains("assistantHologram/panel/message: Get more points to buy upgrades and machines.", Shown(output, 1));
+		string rows = Shown(output, 2);
 		Assert.Contains("location: PointsUpgradeScreen", rows);
 		Assert.Contains("PurchasePointsScreen/row_1/pointsAmountLbl: 100", rows);
 		Assert.Contains("PurchasePointsScreen/row_2/purchaseBtn/costLbl: GBP2.49", rows);
@@ -116,19 +92,19 @@ public class ShopTests
 		Assert.DoesNotContain("assistantHologram", rows);
 
 		// a tap on the padlock is not enough
-		string gate = Shown(output, 2);
+		string gate = Shown(output, 3);
 		Assert.Contains("location: PointsUpgradeScreen_ConfirmPadlock", gate);
 		Assert.Contains("PurchasePointsScreen/textBox: Grown-ups: hold the padlock for 4 seconds to buy.", gate);
 
-		Assert.Contains("PurchasePointsScreen/textBox: Waiting for the store...", Shown(output, 3));
+		Assert.Contains("PurchasePointsScreen/textBox: Waiting for the store...", Shown(output, 4));
 		Assert.Contains("PurchaseFacade: purchase [HeroPointsMediumPack] failed (not paid)", output);
-		string failed = Shown(output, 4);
+		string failed = Shown(output, 5);
 		Assert.Contains("location: PointsUpgradeScreen_PurchaseFail", failed);
 		Assert.Contains("PurchasePointsScreen/textBox: The purchase did not go through.", failed);
 		Assert.Contains("HeaderLayer/points: 0", failed);
 
-		Assert.Contains("location: PointsUpgradeScreen", Shown(output, 5));
-		Assert.Contains("PurchasePointsScreen/row_2/purchaseBtn [button]", Shown(output, 5));
+		Assert.Contains("location: PointsUpgradeScreen", Shown(output, 6));
+		Assert.Contains("PurchasePointsScreen/row_2/purchaseBtn [button]", Shown(output, 6));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -143,22 +119,22 @@ public class ShopTests
 
 		// no points: the upgrade shop's "get points" is held for the shop, which shows one pack it sells
 		Assert.Contains("FlowFacade: link [PurchasePoints] from [MBU] held back for the shop", output);
-		string shop = Shown(output, 0);
+		string shop = Shown(output, 1);
 		Assert.Contains("location: NewShopScreen", shop);
 		Assert.Matches("NewShopScreen/price: [0-9.]+ GBP", shop);
 		Assert.Contains("NewShopScreen/purchase: Buy [button]", shop);
 		Assert.Contains("NewShopScreen/right: > [button]", shop);
 
-		Assert.Contains("PostPurchaseScreen/leftBox/rightLabel: Do you want to buy this?", Shown(output, 1));
-		Assert.Contains("location: PostPurchaseScreen_HoldPadlock", Shown(output, 2));
+		Assert.Contains("PostPurchaseScreen/leftBox/rightLabel: Do you want to buy this?", Shown(output, 2));
+		Assert.Contains("location: PostPurchaseScreen_HoldPadlock", Shown(output, 3));
 		Assert.Matches("PurchaseFacade: purchase \\[[A-Za-z]+Pack\\] failed \\(not paid\\)", output);
-		string failed = Shown(output, 3);
+		string failed = Shown(output, 4);
 		Assert.Contains("location: PostPurchaseScreen_PurchaseFail", failed);
 		Assert.Contains("PostPurchaseScreen/leftBox/rightLabel: The purchase did not go through.", failed);
 
 		// cancel lets the held link go on: the points screen
 		Assert.Contains("FlowFacade: continuing link [PurchasePoints] from [MBU]", output);
-		Assert.Contains("screen: PurchasePointsScreen", Shown(output, 4));
+		Assert.Contains("screen: PurchasePointsScreen", Shown(output, 5));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -170,8 +146,8 @@ public class ShopTests
 			+ "tap NavigationLayer/middle\nwait 2\nshow\ntap NavigationLayer/middle\nwait 2\n"
 			+ "tap HeaderLayer/buyPoints\nwait 4\nshow\nquit\n");
 
-		Assert.DoesNotContain("PurchasePointsScreen/CharacterName", Shown(output, 0));
-		string second = Shown(output, 1);
+		Assert.DoesNotContain("PurchasePointsScreen/CharacterName", Shown(output, 1));
+		string second = Shown(output, 2);
 		Assert.Contains("location: PointsUpgradeScreen", second);
 		Assert.Matches("PurchasePointsScreen/CharacterName: .+", second);
 		Assert.Matches("PurchasePointsScreen/CharacterPrice: [0-9]+", second);
