@@ -28,7 +28,7 @@ public static class Show
 		}
 		if (Game.Instance != null)
 		{
-			text.AppendLine("level: " + Application.loadedLevelName + (Game.Instance._pGameplayReady ? "" : " (loading)") + (Game.Instance._pPaused ? " (paused)" : ""));
+			text.AppendLine("level: " + LevelLoader.Instance.currentlyLoadedLevel + (Game.Instance._pGameplayReady ? "" : " (loading)") + (Game.Instance._pPaused ? " (paused)" : ""));
 			if (Game.Instance.gameCamera != null && Game.Instance._pActiveCamera != null)
 			{
 				text.AppendLine("  camera at " + Position(Game.Instance._pActiveCamera.transform.position));

@@ -121,7 +121,7 @@ public class LevelTests
 	{
 		string saves;
 		string output = HostRun.Run(Story(1, 0, out saves) + "wait 22\nshow\nquit\n", saves);
-		Assert.Contains("level: Pool_Evo", Shown(output, 1));
+		Assert.Contains("level: CityStreets", Shown(output, 1));
 		Assert.DoesNotContain("Exception", output);
 	}
 
