@@ -134,8 +134,7 @@ namespace Scenes
 		private static void Touchable(GUIEd_Object obj, GameObject receiver, string onPress, string onRelease)
 		{
 			GUIEd_Input input = obj.gameObject.AddComponent<GUIEd_Input>();
-			input.onPressSignals = new SignalSender();
-			input.onPressSignals.receivers = new ReceiverItem[] { new ReceiverItem(receiver, onPress) };
+			input.onPressSignals = View.AddReceiver(null, receiver, onPress);
 			View.OnRelease(obj, receiver, onRelease, ReceiverItem.ArgType.None, null);
 		}
 

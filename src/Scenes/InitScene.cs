@@ -65,29 +65,17 @@ namespace Scenes
 			dlc.AddComponent<FENREDOR_DLCFacade>().queryURL = DLCServer.QueryUrl;
 			Object.DontDestroyOnLoad(dlc);
 
-			layout.onGUIInitialisedSignals = AddReceiver(layout.onGUIInitialisedSignals, initialise.gameObject, "OnGUIInitialised");
+			layout.onGUIInitialisedSignals = View.AddReceiver(layout.onGUIInitialisedSignals, initialise.gameObject, "OnGUIInitialised");
 
 			// the story data before the screens wake (ResultsScreen.OnEnable reads GameFlow.currentGame; GameFlow.Load expects it)
 			gameFlow.SendMessage("OnLoaded");
-			initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, levelLoader, "OnLoaded");
+			initialise.onDataLoaded = View.AddReceiver(initialise.onDataLoaded, levelLoader, "OnLoaded");
 			foreach (DevScreen devScreen in layout.GetComponentsInChildren<DevScreen>(true))
 			{
-				initialise.onDataLoaded = AddReceiver(initialise.onDataLoaded, devScreen.gameObject, "OnLoaded");
+				initialise.onDataLoaded = View.AddReceiver(initialise.onDataLoaded, devScreen.gameObject, "OnLoaded");
 			}
 		}
 
-		// the editor's wiring: one more receiver on a signal
-		private static SignalSender AddReceiver(SignalSender sender, GameObject receiver, string action)
-		{
-			if (sender == null)
-			{
-				sender = new SignalSender();
-			}
-			List<ReceiverItem> receivers = new List<ReceiverItem>(sender.receivers ?? new ReceiverItem[0]);
-			receivers.Add(new ReceiverItem(receiver, action));
-			sender.receivers = receivers.ToArray();
-			return sender;
-		}
 
 		// SoundManager (kept for the whole run) with its sources, its sounds and the front end's music
 		private static void AddSound()

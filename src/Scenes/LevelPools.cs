@@ -203,15 +203,6 @@ namespace Scenes
 			return go;
 		}
 
-		// A one-second effect that frees itself (PickedUpFX).
-		public static GameObject Effect(string name)
-		{
-			GameObject go = PoolBundleBuilder.Template(name);
-			go.AddComponent<PickedUpFX>();
-			LevelKit.Placeholder(go);
-			return go;
-		}
-
 		// Dropped by the Queen: hatches bursts of jumpers while the mech is out.
 		public static GameObject QueenEgg(string name, string jumper)
 		{

@@ -186,8 +186,8 @@ namespace Scenes
 			}
 
 			GUIEd_Object padlock = View.Image(View.Object(points, "padlock", new Rect(0.66f, 0.5f, 0.16f, 0.25f)));
-			padlock.gameObject.AddComponent<GUIEd_Input>().onPressSignals = ShopParts.Signal(receiver, "OnLockPressed");
-			padlock.input.onReleaseSignals = ShopParts.Signal(receiver, "OnLockReleased");
+			padlock.gameObject.AddComponent<GUIEd_Input>().onPressSignals = View.AddReceiver(null, receiver, "OnLockPressed");
+			padlock.input.onReleaseSignals = View.AddReceiver(null, receiver, "OnLockReleased");
 			points._padlockButton = padlock;
 			points._padlockPinToMove = View.Image(View.Object(padlock, "pin", new Rect(0.3f, 0, 0.4f, 0.3f)));
 			points._unlockingProgress = new GUIEd_Object[4];
@@ -303,26 +303,18 @@ namespace Scenes
 
 			GUIEd_Object padlock = View.Image(View.Object(after.leftBox, "padlock", new Rect(0.1f, 0.2f, 0.25f, 0.5f)));
 			GUIEd_Input input = padlock.gameObject.AddComponent<GUIEd_Input>();
-			input.onPressSignals = ShopParts.Signal(receiver, "onPadlockPress");
-			input.onHeldSignals = ShopParts.Signal(receiver, "onPadlockHeld");
-			input.onReleaseSignals = ShopParts.Signal(receiver, "onPadlockRelease");
-			input.onLeaveSignals = ShopParts.Signal(receiver, "onPadlockLeave");
+			input.onPressSignals = View.AddReceiver(null, receiver, "onPadlockPress");
+			input.onHeldSignals = View.AddReceiver(null, receiver, "onPadlockHeld");
+			input.onReleaseSignals = View.AddReceiver(null, receiver, "onPadlockRelease");
+			input.onLeaveSignals = View.AddReceiver(null, receiver, "onPadlockLeave");
 			after.padlockPin = View.Image(View.Object(padlock, "pin", new Rect(0.3f, 0, 0.4f, 0.3f)));
 			after.padlockPinClosedPos = View.Child(padlock, "pinClosed").transform;
 		}
 	}
 
-	// Parts the shop views share: a one-receiver signal, fields the inspector set that the scripts keep private.
+	// Parts the shop views share: fields the inspector set that the scripts keep private.
 	public static class ShopParts
 	{
-		// sends message (no argument) to receiver
-		public static SignalSender Signal(GameObject receiver, string message)
-		{
-			SignalSender signal = new SignalSender();
-			signal.receivers = new ReceiverItem[] { new ReceiverItem(receiver, message) };
-			return signal;
-		}
-
 		// a private [SerializeField] field
 		public static void SetPrivate(object target, string field, object value)
 		{

@@ -102,21 +102,20 @@ namespace Scenes
 		public static void OnRelease(GUIEd_Object button, GameObject receiver, string message, ReceiverItem.ArgType argType, object arg)
 		{
 			GUIEd_Input input = button.GetComponent<GUIEd_Input>();
+			input.onReleaseSignals = AddReceiver(input.onReleaseSignals, receiver, message, argType, arg);
+		}
 
-			if (input.onReleaseSignals == null)
+		// the editor's wiring: one more receiver on a signal (made when there is none yet)
+		public static SignalSender AddReceiver(SignalSender sender, GameObject receiver, string message, ReceiverItem.ArgType argType = ReceiverItem.ArgType.None, object arg = null)
+		{
+			if (sender == null)
 			{
-				input.onReleaseSignals = new SignalSender();
+				sender = new SignalSender();
 			}
-
-			List<ReceiverItem> receivers = new List<ReceiverItem>();
-
-			if (input.onReleaseSignals.receivers != null)
-			{
-				receivers.AddRange(input.onReleaseSignals.receivers);
-			}
-
+			List<ReceiverItem> receivers = new List<ReceiverItem>(sender.receivers ?? new ReceiverItem[0]);
 			receivers.Add(new ReceiverItem(receiver, message, 0, false, argType, arg));
-			input.onReleaseSignals.receivers = receivers.ToArray();
+			sender.receivers = receivers.ToArray();
+			return sender;
 		}
 
 		#endregion
