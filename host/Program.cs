@@ -17,7 +17,7 @@ public static class Program
 		TextReader commands = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
 		Boot();
 		string line;
-		while (!Application.isQuitRequested && (line = commands.ReadLine()) != null)
+		while ((line = commands.ReadLine()) != null)
 		{
 			if (!Execute(line))
 			{

@@ -48,13 +48,6 @@ public static class DLCServer
 		thread.Start();
 	}
 
-	public static void Stop()
-	{
-		if (_listener == null) return;
-		_listener.Close();
-		_listener = null;
-	}
-
 	static void Serve(HttpListener listener)
 	{
 		while (listener.IsListening)

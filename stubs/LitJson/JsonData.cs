@@ -1,5 +1,5 @@
 // Stand-in for LitJson's JsonData: a JSON node (None/Object/Array/String/Int/Long/Double/Boolean) with
-// LitJson's casts, indexers (objects by key and by position, in insertion order) and ToString/ToJson.
+// LitJson's casts, indexers (objects by key and by position, in insertion order) and ToString.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,12 +52,6 @@ namespace LitJson
 			instString = value;
 		}
 
-		public static implicit operator JsonData(bool value) { return new JsonData(value); }
-		public static implicit operator JsonData(int value) { return new JsonData(value); }
-		public static implicit operator JsonData(long value) { return new JsonData(value); }
-		public static implicit operator JsonData(double value) { return new JsonData(value); }
-		public static implicit operator JsonData(string value) { return new JsonData(value); }
-
 		public static explicit operator bool(JsonData data)
 		{
 			if (data.type != JsonType.Boolean)
@@ -74,19 +68,6 @@ namespace LitJson
 				throw new InvalidCastException("Instance of JsonData doesn't hold an int");
 			}
 			return data.instInt;
-		}
-
-		public static explicit operator long(JsonData data)
-		{
-			if (data.type == JsonType.Int)
-			{
-				return data.instInt;
-			}
-			if (data.type != JsonType.Long)
-			{
-				throw new InvalidCastException("Instance of JsonData doesn't hold a long");
-			}
-			return data.instLong;
 		}
 
 		// Lenient on purpose: Int and Long nodes widen to double.
@@ -113,15 +94,7 @@ namespace LitJson
 		public bool IsArray { get { return type == JsonType.Array; } }
 		public bool IsObject { get { return type == JsonType.Object; } }
 		public bool IsString { get { return type == JsonType.String; } }
-		public bool IsInt { get { return type == JsonType.Int; } }
-		public bool IsLong { get { return type == JsonType.Long; } }
-		public bool IsDouble { get { return type == JsonType.Double; } }
 		public bool IsBoolean { get { return type == JsonType.Boolean; } }
-
-		public JsonType GetJsonType()
-		{
-			return type;
-		}
 
 		// Elements of an array or properties of an object; InvalidOperationException otherwise.
 		public int Count
@@ -208,26 +181,6 @@ namespace LitJson
 			return instArray.Count - 1;
 		}
 
-		public void Clear()
-		{
-			if (type == JsonType.Array)
-			{
-				instArray.Clear();
-			}
-			else if (type == JsonType.Object)
-			{
-				instObject.Clear();
-				objectList.Clear();
-			}
-		}
-
-		public string ToJson()
-		{
-			JsonWriter writer = new JsonWriter();
-			WriteTo(writer, this);
-			return writer.ToString();
-		}
-
 		public override string ToString()
 		{
 			switch (type)
@@ -265,41 +218,6 @@ namespace LitJson
 			if (value is double) return new JsonData((double)value);
 			if (value is string) return new JsonData((string)value);
 			throw new ArgumentException("JsonData can't hold a " + value.GetType().Name);
-		}
-
-		internal static void WriteTo(JsonWriter writer, JsonData data)
-		{
-			if (data == null)
-			{
-				writer.Write((string)null);
-				return;
-			}
-			switch (data.type)
-			{
-				case JsonType.Object:
-					writer.WriteObjectStart();
-					foreach (KeyValuePair<string, JsonData> entry in data.objectList)
-					{
-						writer.WritePropertyName(entry.Key);
-						WriteTo(writer, entry.Value);
-					}
-					writer.WriteObjectEnd();
-					break;
-				case JsonType.Array:
-					writer.WriteArrayStart();
-					foreach (JsonData item in data.instArray)
-					{
-						WriteTo(writer, item);
-					}
-					writer.WriteArrayEnd();
-					break;
-				case JsonType.String: writer.Write(data.instString); break;
-				case JsonType.Int: writer.Write(data.instInt); break;
-				case JsonType.Long: writer.Write(data.instLong); break;
-				case JsonType.Double: writer.Write(data.instDouble); break;
-				case JsonType.Boolean: writer.Write(data.instBoolean); break;
-				default: writer.Write((string)null); break;
-			}
 		}
 
 		private void EnsureCollection()

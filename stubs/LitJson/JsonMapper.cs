@@ -1,5 +1,5 @@
 // Stand-in for LitJson's JsonMapper: text to JsonData (parsed with System.Text.Json, comments and trailing
-// commas allowed) and JsonData to text. No reflection mapping of other types.
+// commas allowed). No reflection mapping of other types.
 using System;
 using System.Text.Json;
 
@@ -31,14 +31,6 @@ namespace LitJson
 			{
 				throw new JsonException("Invalid JSON text: " + e.Message, e);
 			}
-		}
-
-		// JsonData (or null, bool, int, long, double, string) to compact JSON text.
-		public static string ToJson(object obj)
-		{
-			JsonWriter writer = new JsonWriter();
-			JsonData.WriteTo(writer, JsonData.Wrap(obj));
-			return writer.ToString();
 		}
 
 		private static JsonData Convert(JsonElement e)

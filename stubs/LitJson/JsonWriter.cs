@@ -18,7 +18,7 @@ namespace LitJson
 			public int Count;
 		}
 
-		private readonly StringBuilder builder;	// only when built with the default constructor
+		private readonly StringBuilder builder;
 		private readonly TextWriter writer;
 		private Stack<Context> stack;
 		private Context context;
@@ -31,39 +31,20 @@ namespace LitJson
 			Reset();
 		}
 
-		public JsonWriter(StringBuilder sb) : this(new StringWriter(sb, CultureInfo.InvariantCulture))
-		{
-		}
-
-		public JsonWriter(TextWriter writer)
-		{
-			if (writer == null)
-			{
-				throw new ArgumentNullException("writer");
-			}
-			this.writer = writer;
-			Reset();
-		}
-
-		public TextWriter TextWriter { get { return writer; } }
-
-		// Forgets the nesting state; also empties the text when built with the default constructor.
+		// Forgets the nesting state and empties the text.
 		public void Reset()
 		{
 			stack = new Stack<Context>();
 			context = new Context();
 			stack.Push(context);
 			done = false;
-			if (builder != null)
-			{
-				builder.Clear();
-			}
+			builder.Clear();
 		}
 
-		// The text written so far; empty unless built with the default constructor (as in LitJson).
+		// The text written so far.
 		public override string ToString()
 		{
-			return builder == null ? string.Empty : builder.ToString();
+			return builder.ToString();
 		}
 
 		public void WriteObjectStart()

@@ -8,10 +8,6 @@ namespace UnityEngine
 		public float length;
 		public bool loop; // stand-in for the clip's wrap mode (Loop vs Once)
 
-		public AnimationClip()
-		{
-		}
-
 		// stand-in: a named clip of the given length for scene code
 		public AnimationClip(string name, float length, bool loop = false)
 		{
@@ -30,7 +26,6 @@ namespace UnityEngine
 		public float speed = 1f;
 		public float time;
 
-		public float length { get { return clip.length; } }
 		public float normalizedTime { get { return clip.length > 0f ? time / clip.length : 0f; } set { time = value * clip.length; } }
 	}
 

@@ -6,14 +6,11 @@ namespace UnityEngine
 {
 	public struct AnimatorStateInfo
 	{
-		internal string _name;
 		internal string _tag;
 		internal float _time;
 		internal float _length;
 
 		public bool IsTag(string tag) { return _tag != null && _tag == tag; }
-		public bool IsName(string name) { return _name != null && _name == name; }
-		public float length { get { return _length; } }
 
 		// grows past 1 for looping and finished states, as Unity's
 		public float normalizedTime { get { return _length > 0f ? _time / _length : _time; } }
@@ -101,7 +98,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { R.parameters[name] = value; }
 		public int GetInteger(string name) { return (int)Get(name); }
 		public void SetFloat(string name, float value) { R.parameters[name] = value; }
-		public float GetFloat(string name) { return Get(name); }
 
 		float Get(string name)
 		{
@@ -130,7 +126,6 @@ namespace UnityEngine
 			info._time = r.times[layerIndex];
 			if (s != null)
 			{
-				info._name = s.name;
 				info._tag = s.tag;
 				info._length = s.length;
 			}

@@ -125,7 +125,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Layer 0 is reached through the controller's own members; Layer(i) adds/returns further layers.
+	// Layer 0 is reached through the controller's own members.
 	public class RuntimeAnimatorController : Object
 	{
 		public List<AnimatorLayer> layers = new List<AnimatorLayer> { new AnimatorLayer() };
@@ -134,10 +134,6 @@ namespace UnityEngine
 		{
 			this.name = name;
 		}
-
-		public List<AnimatorControllerState> states { get { return layers[0].states; } }
-		public List<AnimatorControllerTransition> transitions { get { return layers[0].transitions; } }
-		public string defaultState { get { return layers[0].defaultState; } set { layers[0].defaultState = value; } }
 
 		public RuntimeAnimatorController State(string name, string tag, float length, bool loop)
 		{
@@ -155,15 +151,6 @@ namespace UnityEngine
 		{
 			layers[0].ExitTransition(from, to, exitTime, conditions);
 			return this;
-		}
-
-		public AnimatorLayer Layer(int index)
-		{
-			while (layers.Count <= index)
-			{
-				layers.Add(new AnimatorLayer());
-			}
-			return layers[index];
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application (Unity 4 API): platform, paths, URLs, quitting and level loading from registered scene builders.
+// Stand-in for Unity's Application (Unity 4 API): platform, the save path, URLs and level loading from registered scene builders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,13 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); } }
-
-		// Stand-in only: the host reads it after Quit().
-		public static bool isQuitRequested { get; private set; }
-
-		public static void Quit() { isQuitRequested = true; }
-
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
 		#region Levels
@@ -66,12 +59,8 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(string name) { Queue(name, _levelNames.IndexOf(name), false); }
-		public static void LoadLevel(int index) { Queue(NameOf(index), index, false); }
-		public static void LoadLevelAdditive(string name) { Queue(name, _levelNames.IndexOf(name), true); }
 		public static AsyncOperation LoadLevelAsync(string name) { return Queue(name, _levelNames.IndexOf(name), false); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Queue(name, _levelNames.IndexOf(name), true); }
-
-		static string NameOf(int index) { return index >= 0 && index < _levelNames.Count ? _levelNames[index] : ""; }
 
 		// Done at the end of the current frame, or at once when no frame (and no scene build) is running.
 		static AsyncOperation Queue(string name, int index, bool additive)

@@ -13,7 +13,7 @@ namespace UnityEngine
 		const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		static readonly Dictionary<Type, FieldInfo[]> _standInFields = new Dictionary<Type, FieldInfo[]>();
 
-		internal static Object Instantiate(Object original, bool place, Vector3 position, Quaternion rotation)
+		internal static Object Instantiate(Object original)
 		{
 			if (Object.IsNull(original)) throw new ArgumentException("The thing you want to instantiate is null.");
 			GameObject source = original as GameObject;
@@ -25,8 +25,8 @@ namespace UnityEngine
 			GameObject clone = CloneTree(source, null, map, pairs);
 			clone.name = source.name + "(Clone)";
 			Transform from = source._transform, to = clone._transform;
-			to.localPosition = place ? position : from.position;
-			to.localRotation = place ? rotation : from.rotation;
+			to.localPosition = from.position;
+			to.localRotation = from.rotation;
 			to.localScale = from.localScale;
 
 			var copying = new HashSet<object>(ReferenceEqualityComparer.Instance);

@@ -29,15 +29,10 @@ namespace UnityEngine
 		public bool CompareTag(string tag) { return _go.CompareTag(tag); }
 
 		public T GetComponent<T>() { return _go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _go.GetComponent(type); }
-		public T[] GetComponents<T>() { return _go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return _go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _go.GetComponentsInChildren<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { _go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component

@@ -1,8 +1,7 @@
-// Stand-in for Unity's coroutine and Invoke machinery (Unity 4 API): yield instructions, Coroutine, AsyncOperation, the schedulers.
+// Stand-in for Unity's coroutine machinery (Unity 4 API): yield instructions, Coroutine, AsyncOperation, the scheduler.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -32,7 +31,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	// Resumes coroutines: after Update (null, WaitForSeconds, AsyncOperation) and at the end of the frame (WaitForEndOfFrame).
@@ -138,59 +136,6 @@ namespace UnityEngine
 				if (!co._done) Step(co);
 			batch.Clear();
 			_endOfFrameSpare = batch;
-		}
-	}
-
-	// Invoke / InvokeRepeating by method name, in scaled game time; dropped when the behaviour is destroyed.
-	internal static class Invokes
-	{
-		sealed class Entry
-		{
-			public MonoBehaviour owner;
-			public string method;
-			public double due;
-			public float rate;
-			public bool cancelled;
-		}
-
-		static readonly List<Entry> _entries = new List<Entry>();
-
-		internal static void Add(MonoBehaviour owner, string method, float time, float rate)
-		{
-			_entries.Add(new Entry { owner = owner, method = method, due = Time.Due(time), rate = rate });
-		}
-
-		internal static void Cancel(MonoBehaviour owner, string method)
-		{
-			foreach (Entry e in _entries)
-				if (e.owner == owner && (method == null || e.method == method)) e.cancelled = true;
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (Entry e in _entries)
-				if (!e.cancelled && e.owner == owner && e.method == method) return true;
-			return false;
-		}
-
-		internal static void Run()
-		{
-			int count = _entries.Count;
-			for (int i = 0; i < count; i++)
-			{
-				Entry e = _entries[i];
-				if (e.cancelled || e.owner._destroyed || Time._time < e.due) continue;
-				if (e.rate > 0f) e.due += e.rate;
-				else e.cancelled = true;
-				MethodInfo m = Messages.FindMethod(e.owner.GetType(), e.method, 0);
-				if (m == null)
-				{
-					Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
-					continue;
-				}
-				Messages.Invoke(m, e.owner, null);
-			}
-			_entries.RemoveAll(e => e.cancelled || e.owner._destroyed);
 		}
 	}
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
 	{
 		public const float FrameStep = 0.02f;	// 50 frames per second of real time, fixed so that runs repeat exactly
 
-		public static int FrameCount { get { return Time.frameCount; } }
-
 		// For the stand-in's Animator/Animation (scaled delta time) and AudioSource (unscaled FrameStep), once a frame before LateUpdate.
 		internal static event Action<float> AnimationUpdate;
 		internal static event Action<float> AudioUpdate;
@@ -50,7 +48,6 @@ namespace UnityEngine
 				RunStarts();
 				RunPhase(_update, 1);
 				Coroutines.ResumeAfterUpdate();
-				Invokes.Run();
 				Raise(AnimationUpdate, Time.deltaTime);
 				Raise(AudioUpdate, FrameStep);
 				RunPhase(_late, 2);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input (Unity 4 API): keys, default Input Manager buttons and axes, mouse and touches,
+// Stand-in for Unity's Input (Unity 4 API): keys, mouse and touches,
 // all set from outside by the host and the tests (the Set... members are stand-in only).
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();				// this frame's edges
 		static HashSet<KeyCode> _nextDown = new HashSet<KeyCode>(), _nextUp = new HashSet<KeyCode>();	// edges set since then
-		static Vector3 _mousePosition, _lastMousePosition;
+		static Vector3 _mousePosition;
 		static Touch[] _touches = new Touch[0];
 
 		public static bool simulateMouseWithTouches { get; set; } = true;
@@ -22,10 +22,6 @@ namespace UnityEngine
 			if (held && _held.Add(key)) _nextDown.Add(key);
 			else if (!held && _held.Remove(key)) _nextUp.Add(key);
 		}
-
-		public static void SetMouseButton(int button, bool held) { SetKey(KeyCode.Mouse0 + button, held); }
-
-		public static void SetMousePosition(Vector3 position) { _mousePosition = position; }
 
 		// The touches every following frame sees until changed.
 		// As on a device, while simulateMouseWithTouches is on the first touch also moves and presses the mouse.
@@ -55,19 +51,15 @@ namespace UnityEngine
 		{
 			_down.Clear();
 			_up.Clear();
-			_lastMousePosition = _mousePosition;
 		}
 
 		#region Keys
 		public static bool GetKey(KeyCode key) { return _held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(KeyNamed(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyNamed(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyNamed(name)); }
 
 		public static bool anyKey { get { return _held.Count > 0; } }
-		public static bool anyKeyDown { get { return _down.Count > 0; } }
 
 		static Dictionary<string, KeyCode> _keyNames;
 
@@ -102,62 +94,6 @@ namespace UnityEngine
 		}
 		#endregion
 
-		#region Default Input Manager buttons and axes
-		sealed class Axis
-		{
-			public KeyCode[] negative, positive;
-			public bool mouseX, mouseY;
-		}
-
-		static readonly Dictionary<string, Axis> _axes = new Dictionary<string, Axis>
-		{
-			{ "Horizontal", new Axis { negative = new[] { KeyCode.LeftArrow, KeyCode.A }, positive = new[] { KeyCode.RightArrow, KeyCode.D } } },
-			{ "Vertical", new Axis { negative = new[] { KeyCode.DownArrow, KeyCode.S }, positive = new[] { KeyCode.UpArrow, KeyCode.W } } },
-			{ "Fire1", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.LeftControl, KeyCode.Mouse0, KeyCode.JoystickButton0 } } },
-			{ "Fire2", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.LeftAlt, KeyCode.Mouse1, KeyCode.JoystickButton1 } } },
-			{ "Fire3", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.LeftCommand, KeyCode.Mouse2, KeyCode.JoystickButton2 } } },
-			{ "Jump", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.Space, KeyCode.JoystickButton3 } } },
-			{ "Submit", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.Return, KeyCode.JoystickButton0 } } },
-			{ "Cancel", new Axis { negative = new KeyCode[0], positive = new[] { KeyCode.Escape, KeyCode.JoystickButton1 } } },
-			{ "Mouse X", new Axis { negative = new KeyCode[0], positive = new KeyCode[0], mouseX = true } },
-			{ "Mouse Y", new Axis { negative = new KeyCode[0], positive = new KeyCode[0], mouseY = true } }
-		};
-
-		static Axis AxisNamed(string name)
-		{
-			if (name != null && _axes.TryGetValue(name, out Axis axis)) return axis;
-			throw new ArgumentException("Input Button " + name + " is not setup.\n To change the input settings use: Edit -> Project Settings -> Input");
-		}
-
-		static bool Any(KeyCode[] keys, HashSet<KeyCode> set)
-		{
-			foreach (KeyCode k in keys)
-				if (set.Contains(k)) return true;
-			return false;
-		}
-
-		static bool Button(string name, HashSet<KeyCode> set)
-		{
-			Axis axis = AxisNamed(name);
-			return Any(axis.positive, set) || Any(axis.negative, set);
-		}
-
-		public static bool GetButton(string buttonName) { return Button(buttonName, _held); }
-		public static bool GetButtonDown(string buttonName) { return Button(buttonName, _down); }
-		public static bool GetButtonUp(string buttonName) { return Button(buttonName, _up); }
-
-		// Keys give -1, 0 or 1 (no smoothing); Mouse X/Y the pointer's movement this frame times 0.1.
-		public static float GetAxisRaw(string axisName)
-		{
-			Axis axis = AxisNamed(axisName);
-			if (axis.mouseX) return (_mousePosition.x - _lastMousePosition.x) * 0.1f;
-			if (axis.mouseY) return (_mousePosition.y - _lastMousePosition.y) * 0.1f;
-			return (Any(axis.positive, _held) ? 1f : 0f) - (Any(axis.negative, _held) ? 1f : 0f);
-		}
-
-		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
-		#endregion
-
 		#region Mouse and touches
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
@@ -165,8 +101,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get { return _mousePosition; } }
 
 		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
-		public static int touchCount { get { return _touches.Length; } }
-		public static Touch GetTouch(int index) { return _touches[index]; }
 		#endregion
 	}
 
@@ -175,8 +109,6 @@ namespace UnityEngine
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }		// pixels, bottom-left origin
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 

@@ -71,8 +71,6 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		public static Object[] FindObjectsOfType(Type type) { return Find(type, false); }
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			Object[] found = Find(typeof(T), false);
@@ -102,12 +100,7 @@ namespace UnityEngine
 		}
 
 		// Clones a GameObject or Component with its whole hierarchy (see Cloner); returns the same kind.
-		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, false, Vector3.zero, Quaternion.identity); }
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Instantiate(original, true, position, rotation);
-		}
+		public static Object Instantiate(Object original) { return Cloner.Instantiate(original); }
 
 		// A plain copy for assets (materials, meshes...) given to Instantiate.
 		internal Object CloneAsset()

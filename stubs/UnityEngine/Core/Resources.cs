@@ -9,9 +9,6 @@ namespace UnityEngine
 	{
 		byte[] _bytes;
 
-		// Stand-in only: lets scene code make one.
-		public TextAsset(string name, string text) : this(name, Encoding.UTF8.GetBytes(text ?? "")) { }
-
 		internal TextAsset(string name, byte[] bytes)
 		{
 			this.name = name;
@@ -26,14 +23,11 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(_bytes, bom, _bytes.Length - bom);
 			}
 		}
-		public byte[] bytes { get { return _bytes; } }
 	}
 
 	public static class Resources
 	{
 		static readonly string[] Extensions = { "", ".json", ".txt", ".bytes" };
-
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 

@@ -8,9 +8,7 @@ namespace UnityEngine
 		static float _deltaTime, _timeScale = 1f, _fixedDeltaTime = 0.02f;
 
 		public static float deltaTime { get { return _inFixed ? _fixedDeltaTime : _deltaTime; } }
-		public static float unscaledDeltaTime { get { return frameCount > 0 ? EngineLoop.FrameStep : 0f; } }
 		public static float time { get { return (float)(_inFixed ? _fixedTime : _time); } }
-		public static float fixedTime { get { return (float)_fixedTime; } }
 		public static float realtimeSinceStartup { get { return (float)_realtime; } }
 		public static int frameCount { get; private set; }
 

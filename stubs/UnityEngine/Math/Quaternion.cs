@@ -112,12 +112,6 @@ namespace UnityEngine
 
 		static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
-			return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-		}
-
 		static Quaternion Normalized(float x, float y, float z, float w)
 		{
 			float mag = Mathf.Sqrt(x * x + y * y + z * z + w * w);

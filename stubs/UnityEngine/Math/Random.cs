@@ -4,14 +4,7 @@ namespace UnityEngine
 	public static class Random
 	{
 		public const int DefaultSeed = 12345;
-		static int _seed = DefaultSeed;
 		static System.Random _rng = new System.Random(DefaultSeed);
-
-		public static int seed
-		{
-			get { return _seed; }
-			set { _seed = value; _rng = new System.Random(value); }
-		}
 
 		// Uniform in [0, 1], both ends included as in Unity.
 		public static float value { get { return _rng.Next(0x1000001) / 16777216f; } }

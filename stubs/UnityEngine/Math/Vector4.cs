@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector4: the members the game uses plus Unity's Vector2/Vector3 conversions.
+// Stand-in for Unity's Vector4: the members the game uses.
 using System.Globalization;
 
 namespace UnityEngine
@@ -23,10 +23,6 @@ namespace UnityEngine
 		}
 
 		public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
-
-		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
-		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
 
 		public override string ToString()
 		{
