@@ -1,6 +1,8 @@
 // Stand-in for the billing service PurchaseFacade: products from src/Resources/products.json, nothing owned, every purchase fails unless a test sets simulateSuccess.
+// A purchase that succeeds delivers: a pack is owned, a points bundle adds its "points" to the game's currency.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 
@@ -152,6 +154,7 @@ public class PurchaseFacade : MonoBehaviour
 			_transactions.Add(productId + " x" + quantity);
 			if (!info.isConsumable) info.isOwned = true;
 			_spendingPointsRemaining -= info.spendingPoints * quantity;
+			if (info.getAdditionalPropertyInt("points") > 0) Deliver(info.getAdditionalPropertyInt("points") * quantity);
 			Debug.Log("PurchaseFacade: purchase [" + productId + "] succeeded (simulated)");
 			Raise(purchaseSuccessfulEvent);
 		});
@@ -204,6 +207,18 @@ public class PurchaseFacade : MonoBehaviour
 			Action action = _replies[i].action;
 			_replies.RemoveAt(i--);
 			action();
+		}
+	}
+
+	// Into GlobalInGameData._pCurrency, which updates the header and the save; found by reflection, Stubs can't see game types.
+	static void Deliver(int points)
+	{
+		foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+		{
+			PropertyInfo currency = assembly.GetType("GlobalInGameData")?.GetProperty("_pCurrency");
+			if (currency == null) continue;
+			currency.SetValue(null, (int)currency.GetValue(null) + points);
+			return;
 		}
 	}
 

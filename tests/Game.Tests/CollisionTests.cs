@@ -5,6 +5,7 @@ using Xunit;
 
 // The collision layer (MirevexPhysics.CollisionWorld2d) in-process, with plain owners: the rules the bodies rest on
 // that no run of the program shows.
+[Collection("in-process")]
 public class CollisionTests
 {
 	// a box whose owner allows every contact and counts its begin/end calls

@@ -1,6 +1,7 @@
 using Xunit;
 
 // Rules of the flow and the save files that the jobs rest on, through the program (and FlowFacade in-process).
+[Collection("in-process")]
 public class FlowAndSaveTests
 {
 	// Pause's Continue goes back to the level, also when the store's product list came in while the level played
