@@ -72,6 +72,7 @@ public class PointsAndUpgrades : PersistentBehaviour
                 // only send a positive value to initialCreditGift
                 if (value < _initialCreditGift) { 
                     _initialCreditGift = value;
+                    _markedForSave = true;
                     
                     if (_initialCreditGift == 0 && oldValue > 0) {
                         // this will trigger the replenish start time

@@ -22,18 +22,6 @@ public class MediaAndToolsTests
 		Assert.Equal(3, Count(output, "VideoScreen: movie finished"));
 	}
 
-	// The story's Play shows the current game's own intro movie (gameVideo), then loads its level.
-	[Fact]
-	public void StoryPlayShowsTheCurrentGamesIntroMovieBeforeLoading()
-	{
-		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\ntap NavigationLayer/left\nwait 1.5\n" +
-			"tap NavigationLayer/middleRight\nwait 1\nshow\nwait 3.3\nquit\n");
-
-		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shown(output, 1));
-		Assert.Contains("Video Screen: Playing video [HFMV_04]", output);
-		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
-	}
-
 	// Job 22: the flow debugger logs each move; clearing the saves reloads every saved item empty;
 	// the bottom layer's logo goes back to the dev screen, whose Play starts the selected level directly.
 	[Fact]

@@ -167,7 +167,8 @@ public class MenuTests
 	[Fact]
 	public void Job8_StoryShowsTheNextMachineAgainstItsBossAndPlaysForACredit()
 	{
-		string output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\ntap NavigationLayer/middleRight\nwait 0.5\nquit\n");
+		string folder = HostRun.NewSaveFolder();
+		string output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\ntap NavigationLayer/middleRight\nwait 1\nshow\nwait 3.3\nquit\n", folder);
 		string story = Shown(output, 1);	// gameSetups "Stormer Tutorial 1": Furno's pool against the Jaw Beast at the build site
 		Assert.Contains("FreePlayScreen/playerName: FURNO", story);
 		Assert.Contains("FreePlayScreen/enemyName: JAW BEAST", story);
@@ -175,8 +176,10 @@ public class MenuTests
 		Assert.Contains("FreePlayScreen/progressBar/mission_9/incomplete_9: -", story);
 		Assert.Contains("NavigationLayer/middleRight/creditTag/creditValue: 5", story);
 		Assert.DoesNotContain("FreePlayScreen/heroPanel", story);
-		Assert.Contains("[Story] --Play--> [Story_Video]", output);
+		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shown(output, 2));	// the current game's own intro movie
 		Assert.Contains("Video Screen: Playing video [HFMV_04]", output);
+		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
+		Assert.Contains("\"initialCreditGift\":4", Saved(folder, "pointsandupgrades"));	// the credit spent stays spent after a restart
 
 		// later in the story: the studs of the machines beaten
 		output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\nquit\n", Saves("gameflow", "{\"flowIndex\":3}"));
