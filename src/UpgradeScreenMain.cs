@@ -447,12 +447,12 @@ public class UpgradeScreen : ScreenBase
 	private void OnResetPressed() 
 	{
 		if(this._upgradeBars == null) { return; }
+		GlobalInGameData._pCurrency = this._initalCurrency;
 		for(int i = 0; i < this._upgradeBars.Length; ++i)
 		{
 			if(this._upgradeBars[i] == null) { continue; }
 			this._upgradeBars[i].ResetBar();
 		}	
-		GlobalInGameData._pCurrency = this._initalCurrency;
 	}
 
 	private void UpgradePipClicked(string typeAndLevel) 

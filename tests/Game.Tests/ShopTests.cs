@@ -30,8 +30,9 @@ public class ShopTests
 		Assert.Contains("UpgradeScreen/JUMP/BUY/value: 10", bought);
 		Assert.Contains("HeaderLayer/points: 14", bought);
 
-		// reset gives back what this visit spent
+		// reset gives back what this visit spent, and the bars are drawn with it (the third pip's 16 is affordable again)
 		Assert.Contains("UpgradeScreen/JUMP/pip_1/canPurchase: + [button]", reset);
+		Assert.Contains("UpgradeScreen/JUMP/pip_3/canPurchase: + [button]", reset);
 		Assert.Contains("HeaderLayer/points: 20", reset);
 
 		// the third pip is a milestone: its upgrade screen opens, already activated
