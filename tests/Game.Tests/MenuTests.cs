@@ -61,7 +61,8 @@ public class MenuTests
 		Assert.Contains("location: Main", Shown(output, 5));
 		Assert.Contains("location: DeleteSlot", Shown(output, 6));
 		Assert.Contains("location: TitleScreen_Full_Normal", Shown(output, 7));
-		Assert.Contains("[TitleScreen_Full_Normal] --PurchasePoints--> [Loading_To_PointsUpgrade]", output);
+		Assert.Contains("[TitleScreen_Full_Normal] --PurchasePoints--> [PreMBU]", output);
+		Assert.Contains("[PreMBU] --PurchasePoints--> [Loading_To_PointsUpgrade]", output);	// the link's condition ShouldGoToPurchaseScreen
 
 		// the first play's title: Play goes to the story's bookmark (its first video)
 		output = HostRun.Run(Start + "tap NavigationLayer/middle\nwait 0.5\nshow\nquit\n");
