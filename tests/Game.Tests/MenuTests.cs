@@ -21,8 +21,9 @@ public class MenuTests
 	{
 		string folder = HostRun.NewSaveFolder();
 		// first play: the battle button's bonus (+10 points) and the battle mode's first-visit message
-		HostRun.Run(ToMain + "tap NavigationLayer/middleLeft\nwait 2\nquit\n", folder);
-		string output = HostRun.Run(Start + "show\ntap DailyReward/continue\nwait 1.5\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
+		string output = HostRun.Run(ToMain + "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n", folder);
+		Assert.Contains("assistantHologram/panel/message: Battle mode: pick any machine you own against any beast.", Shown(output, 1));
+		output = HostRun.Run(Start + "show\ntap DailyReward/continue\nwait 1.5\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
 			+ "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n", folder);
 
 		Assert.Contains("location: DailyReward", Shown(output, 1));	// gameflow: no longer the first play
@@ -285,21 +286,23 @@ public class MenuTests
 		Assert.DoesNotContain("silverBest", screen);
 	}
 
+	// The badges' first-visit message, gone once Badges shows, and the badges button's one-off bonus (the battle
+	// button's are Job2's path).
 	[Fact]
-	public void Job20_AssistantTellsOfBattleModeOnceAndABonusIsPaidOnce()
+	public void Job20_AssistantTellsOfBadgesOnceAndABonusIsPaidOnce()
 	{
-		string output = HostRun.Run(ToMain + "show\ntap NavigationLayer/middleLeft\nwait 2\nshow\n"
-			+ "tap NavigationLayer/middle\nwait 1.5\nshow\ntap NavigationLayer/left\nwait 1.5\nshow\n"
-			+ "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n");
+		string output = HostRun.Run(ToMain + "show\ntap NavigationLayer/right\nwait 1.5\nshow\n"
+			+ "tap NavigationLayer/middle\nwait 1.5\nshow\ntap NavigationLayer/middle\nwait 1.5\nshow\n"
+			+ "tap NavigationLayer/right\nwait 1.5\nshow\nquit\n");
 
-		Assert.Contains("NavigationLayer/middleLeft/incentiveTag/incentiveValue: +10", Shown(output, 1));
+		Assert.Contains("NavigationLayer/right/incentiveTag/incentiveValue: +5", Shown(output, 1));
 		string message = Shown(output, 2);
-		Assert.Contains("location: BattleMode_Message", message);
-		Assert.Contains("assistantHologram/panel/message: Battle mode: pick any machine you own against any beast.", message);
-		Assert.Contains("HeaderLayer/points: 10", message);
-		Assert.DoesNotContain("assistantHologram", Shown(output, 3));
-		Assert.DoesNotContain("middleLeft/incentiveTag", Shown(output, 4));
-		Assert.Contains("location: BattleMode\n", Shown(output, 5));
-		Assert.Contains("HeaderLayer/points: 10", Shown(output, 5));
+		Assert.Contains("location: Badges_Message", message);
+		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", message);
+		Assert.Contains("HeaderLayer/points: 5", message);
+		Assert.DoesNotContain("assistantHologram", Shown(output, 3));	// Badges hides the message
+		Assert.DoesNotContain("NavigationLayer/right/incentiveTag", Shown(output, 4));
+		Assert.Contains("location: Badges\n", Shown(output, 5));
+		Assert.Contains("HeaderLayer/points: 5", Shown(output, 5));
 	}
 }
