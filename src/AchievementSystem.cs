@@ -4,8 +4,9 @@ using LitJson;
 using UnityEngine;
 
 // Achievements, their categories and the statistics they are measured against, read from Resources/achievements.json.
-// A change of stat re-checks the achievements that use it; listeners hear of stat changes, progress and completions. Progress is kept in memory.
-public class AchievementSystem : MonoBehaviour
+// A change of stat re-checks the achievements that use it; listeners hear of stat changes, progress and completions.
+// The stats and the completed achievements are saved (key "achievements") and come back without notifications.
+public class AchievementSystem : PersistentBehaviour
 {
 	public interface IAchievementListener
 	{
@@ -32,7 +33,6 @@ public class AchievementSystem : MonoBehaviour
 				GameObject go = new GameObject("AchievementSystem");
 				DontDestroyOnLoad(go);
 				_instance = go.AddComponent<AchievementSystem>();
-				_instance.Initialise();
 			}
 			return _instance;
 		}
@@ -51,6 +51,12 @@ public class AchievementSystem : MonoBehaviour
 	private List<IAchievementListener> _listeners = new List<IAchievementListener>();
 
 	#region Data
+	// before PersistentBehaviour's OnEnable hands it its save
+	void Awake()
+	{
+		Initialise();
+	}
+
 	private void Initialise()
 	{
 		JsonData data = JsonMapper.ToObject(Resources.Load<TextAsset>("achievements").text);
@@ -134,6 +140,42 @@ public class AchievementSystem : MonoBehaviour
 	}
 	#endregion
 
+	#region PersistentBehaviour
+	public override bool isGlobal { get { return false; } }
+	public override string persistenceKey { get { return "achievements"; } }
+
+	// With no save, what this run set before the saves loaded (the free machines' unlock stats) stays.
+	public override void Load(JsonData data)
+	{
+		if (data == null)
+		{
+			return;
+		}
+		stats.Load(data["stats"]);
+		JsonData completed = data["completed"];
+		for (int i = 0; i < completed.Count; i++)
+		{
+			GetAchievement((string)completed[i]).completed = true;
+		}
+	}
+
+	public override string Save()
+	{
+		JsonWriter writer = Extensions.BeginJson();
+		stats.Save(writer);
+		List<string> completed = new List<string>();
+		for (int i = 0; i < achievements.Length; i++)
+		{
+			if (achievements[i].completed)
+			{
+				completed.Add(achievements[i].achievementName);
+			}
+		}
+		writer.WriteList("completed", completed);
+		return Extensions.EndJson();
+	}
+	#endregion
+
 	#region Notifications
 	public void RegisterForNotifications(IAchievementListener listener)
 	{
@@ -150,6 +192,7 @@ public class AchievementSystem : MonoBehaviour
 
 	private void OnStatChanged(string statName)
 	{
+		_markedForSave = true;
 		Notify(delegate(IAchievementListener l) { l.OnStatChanged(statName); });
 
 		for (int i = 0; i < achievements.Length; i++)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using LitJson;
 using UnityEngine;
 
 // Named game statistics (booleans and integers) that achievements are measured against (AchievementSystem.Instance.stats).
@@ -71,6 +72,29 @@ public class Statistics
 			onStatChanged(name);
 		}
 	}
+
+	#region Save
+	// "stats": { name: value } of the save data
+	public void Save(JsonWriter writer)
+	{
+		writer.WritePropertyName("stats");
+		writer.WriteObjectStart();
+		foreach (KeyValuePair<string, Stat> pair in _stats)
+		{
+			writer.WriteValue(pair.Key, pair.Value.value);
+		}
+		writer.WriteObjectEnd();
+	}
+
+	// Saved values come back without onStatChanged: no achievement is re-checked, nothing pops up.
+	public void Load(JsonData data)
+	{
+		foreach (string name in data.Keys)
+		{
+			_stats[name].value = (int)data[name];
+		}
+	}
+	#endregion
 
 	#region Rules
 	public bool IsRuleMet(StatisticRulePair pair)

@@ -6,22 +6,23 @@ public class ProgressScreensTests
 	// from the start to the main menu
 	const string TO_MAIN = "tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\n";
 
-	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the first visit's message, the toast
-	// when the first upgrade is bought, and that badge ticked at the top of its page on the next visit.
+	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the toast when the first upgrade is
+	// bought, and that badge ticked at the top of its page on the next visit and after a restart (the first visit's
+	// message is Job20's path).
 	[Fact]
 	public void Job16_BadgesByCategoryAndTheToastOfAnEarnedBadge()
 	{
+		string folder = Saves("gameflow", "{\"firstVisitToAchi\":false}");
 		string output = HostRun.Run(TO_MAIN + "tap NavigationLayer/right\nwait 1.5\nshow\n" +
 			"tap BadgesScreen/arrowRight\nwait 0.3\nshow\ntap BadgesScreen/arrowLeft\nwait 0.3\ntap BadgesScreen/arrowLeft\nwait 0.3\nshow\n" +
-			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleRight\nwait 2\n" +
+			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleRight\nwait 2\n" +
 			"tap UpgradeScreen/SPEED/BUY\nwait 0.5\nshow\nwait 3\nshow\n" +
-			"tap HeaderLayer/exit\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n");
+			"tap HeaderLayer/exit\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n", folder);
 
-		Assert.Contains("location: Badges_Message", Shown(output, 1));
+		Assert.Contains("location: Badges\n", Shown(output, 1));
 		Assert.Contains("BadgesScreen/category: General\n  BadgesScreen/number: 0/4", Shown(output, 1));
 		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/title: Popcorn", Shown(output, 1));
 		Assert.Contains("BadgesScreen/list/content/AchiBadge_0/padlock: Locked", Shown(output, 1));
-		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", Shown(output, 1));
 
 		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 0/3", Shown(output, 2));
 		Assert.Contains("AchiBadge_0/icon_wrench: (wrench)", Shown(output, 2));
@@ -38,6 +39,12 @@ public class ProgressScreensTests
 		Assert.Contains("AchiBadge_0/title: First upgrade", Shown(output, 6));
 		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 6));
 		Assert.Contains("AchiBadge_1/padlock: Locked", Shown(output, 6));
+
+		// the badge comes back with the saves; loading completes nothing again (no pop-up)
+		output = HostRun.Run(TO_MAIN.Replace("tap BottomLayer", "tap DailyReward/continue\nwait 1.5\ntap BottomLayer") + "tap NavigationLayer/right\nwait 1.5\ntap BadgesScreen/arrowRight\nwait 0.3\nshow\nquit\n", folder);
+		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", Shown(output, 1));
+		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 1));
+		Assert.DoesNotContain("AchievementSystem: achievement completed", output);
 	}
 
 	// Job 17: winning the Tunnel Beast with the Crawler (story point 2): the two badges it earns pop up over the level, one after the other;
