@@ -21,8 +21,9 @@ public class MenuTests
 	{
 		string folder = HostRun.NewSaveFolder();
 		// first play: the battle button's bonus (+10 points) and the battle mode's first-visit message
-		HostRun.Run(ToMain + "tap NavigationLayer/middleLeft\nwait 2\nquit\n", folder);
-		string output = HostRun.Run(Start + "show\ntap DailyReward/continue\nwait 1.5\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
+		string output = HostRun.Run(ToMain + "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n", folder);
+		Assert.Contains("assistantHologram/panel/message: Battle mode: pick any machine you own against any beast.", Shown(output, 1));
+		output = HostRun.Run(Start + "show\ntap DailyReward/continue\nwait 1.5\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
 			+ "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n", folder);
 
 		Assert.Contains("location: DailyReward", Shown(output, 1));	// gameflow: no longer the first play
@@ -61,7 +62,8 @@ public class MenuTests
 		Assert.Contains("location: Main", Shown(output, 5));
 		Assert.Contains("location: DeleteSlot", Shown(output, 6));
 		Assert.Contains("location: TitleScreen_Full_Normal", Shown(output, 7));
-		Assert.Contains("[TitleScreen_Full_Normal] --PurchasePoints--> [Loading_To_PointsUpgrade]", output);
+		Assert.Contains("[TitleScreen_Full_Normal] --PurchasePoints--> [PreMBU]", output);
+		Assert.Contains("[PreMBU] --PurchasePoints--> [Loading_To_PointsUpgrade]", output);	// the link's condition ShouldGoToPurchaseScreen
 
 		// the first play's title: Play goes to the story's bookmark (its first video)
 		output = HostRun.Run(Start + "tap NavigationLayer/middle\nwait 0.5\nshow\nquit\n");
@@ -167,7 +169,8 @@ public class MenuTests
 	[Fact]
 	public void Job8_StoryShowsTheNextMachineAgainstItsBossAndPlaysForACredit()
 	{
-		string output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\ntap NavigationLayer/middleRight\nwait 0.5\nquit\n");
+		string folder = HostRun.NewSaveFolder();
+		string output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\ntap NavigationLayer/middleRight\nwait 1\nshow\nwait 3.3\nquit\n", folder);
 		string story = Shown(output, 1);	// gameSetups "Stormer Tutorial 1": Furno's pool against the Jaw Beast at the build site
 		Assert.Contains("FreePlayScreen/playerName: FURNO", story);
 		Assert.Contains("FreePlayScreen/enemyName: JAW BEAST", story);
@@ -175,8 +178,10 @@ public class MenuTests
 		Assert.Contains("FreePlayScreen/progressBar/mission_9/incomplete_9: -", story);
 		Assert.Contains("NavigationLayer/middleRight/creditTag/creditValue: 5", story);
 		Assert.DoesNotContain("FreePlayScreen/heroPanel", story);
-		Assert.Contains("[Story] --Play--> [Story_Video]", output);
+		Assert.Contains("location: Story_Video\nscreen: VideoScreen", Shown(output, 2));	// the current game's own intro movie
 		Assert.Contains("Video Screen: Playing video [HFMV_04]", output);
+		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
+		Assert.Contains("\"initialCreditGift\":4", Saved(folder, "pointsandupgrades"));	// the credit spent stays spent after a restart
 
 		// later in the story: the studs of the machines beaten
 		output = HostRun.Run(ToMain + "tap NavigationLayer/left\nwait 1.5\nshow\nquit\n", Saves("gameflow", "{\"flowIndex\":3}"));
@@ -281,21 +286,23 @@ public class MenuTests
 		Assert.DoesNotContain("silverBest", screen);
 	}
 
+	// The badges' first-visit message, gone once Badges shows, and the badges button's one-off bonus (the battle
+	// button's are Job2's path).
 	[Fact]
-	public void Job20_AssistantTellsOfBattleModeOnceAndABonusIsPaidOnce()
+	public void Job20_AssistantTellsOfBadgesOnceAndABonusIsPaidOnce()
 	{
-		string output = HostRun.Run(ToMain + "show\ntap NavigationLayer/middleLeft\nwait 2\nshow\n"
-			+ "tap NavigationLayer/middle\nwait 1.5\nshow\ntap NavigationLayer/left\nwait 1.5\nshow\n"
-			+ "tap NavigationLayer/middleLeft\nwait 2\nshow\nquit\n");
+		string output = HostRun.Run(ToMain + "show\ntap NavigationLayer/right\nwait 1.5\nshow\n"
+			+ "tap NavigationLayer/middle\nwait 1.5\nshow\ntap NavigationLayer/middle\nwait 1.5\nshow\n"
+			+ "tap NavigationLayer/right\nwait 1.5\nshow\nquit\n");
 
-		Assert.Contains("NavigationLayer/middleLeft/incentiveTag/incentiveValue: +10", Shown(output, 1));
+		Assert.Contains("NavigationLayer/right/incentiveTag/incentiveValue: +5", Shown(output, 1));
 		string message = Shown(output, 2);
-		Assert.Contains("location: BattleMode_Message", message);
-		Assert.Contains("assistantHologram/panel/message: Battle mode: pick any machine you own against any beast.", message);
-		Assert.Contains("HeaderLayer/points: 10", message);
-		Assert.DoesNotContain("assistantHologram", Shown(output, 3));
-		Assert.DoesNotContain("middleLeft/incentiveTag", Shown(output, 4));
-		Assert.Contains("location: BattleMode\n", Shown(output, 5));
-		Assert.Contains("HeaderLayer/points: 10", Shown(output, 5));
+		Assert.Contains("location: Badges_Message", message);
+		Assert.Contains("assistantHologram/panel/message: Earn badges by completing challenges.", message);
+		Assert.Contains("HeaderLayer/points: 5", message);
+		Assert.DoesNotContain("assistantHologram", Shown(output, 3));	// Badges hides the message
+		Assert.DoesNotContain("NavigationLayer/right/incentiveTag", Shown(output, 4));
+		Assert.Contains("location: Badges\n", Shown(output, 5));
+		Assert.Contains("HeaderLayer/points: 5", Shown(output, 5));
 	}
 }
