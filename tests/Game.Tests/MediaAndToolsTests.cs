@@ -34,21 +34,28 @@ public class MediaAndToolsTests
 		Assert.Contains("FlowFacade: [Story_Video] --VideoComplete--> [Load_Story]", output);
 	}
 
-	// Job 22: the flow debugger logs each move; clearing the saves reloads every saved item empty;
-	// the bottom layer's logo goes back to the dev screen, whose Play starts the selected level directly.
+	// Job 22: the flow debugger logs each move; the bottom layer's logo goes back to the dev screen; clearing the saves
+	// reloads every saved item empty (the HUD's points too); its Play starts the selected level directly, where the
+	// cheats make the mini invincible, collect the parts and kill the boss with one shot.
 	[Fact]
 	public void Job22_DevScreenToolsAndTheBottomLayerLogo()
 	{
-		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\n" +
-			"tap BottomLayer/logo\nwait 1\nshow\ntap DevScreen/StartDebug\nwait 6\nshow\nquit\n");
+		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/logo\nwait 1\nshow\n" +
+			"tap DevScreen/ClearSaveData\ntap DevScreen/StartDebug\nwait 9\ntap DebugLayer/Invincibility\ntap DebugLayer/GoldenGun\nwait 0.1\nshow\n" +
+			"hold RightArrow 4\nwait 5\ntap DebugLayer/CollectParts\nwait 14\nhold X 1\nhold X 1\nquit\n", Saves("pointsandupgrades", Points(500)));
 
 		Assert.Contains("FlowDebug: at [Video_Intro] from [DevScreen]", output);
-		Assert.Contains("Reloaded after save cleared", output);
 		Assert.Contains("FlowFacade: [TitleScreen_FirstPlay] --QuitToDev--> [DevScreen]", output);
 		Assert.Contains("location: DevScreen\nscreen: DevScreen", Shown(output, 1));
+		Assert.Contains("Reloaded after save cleared", output);
 		Assert.Contains("Playing [Furno] in [BuildSite]", output);
 		Assert.Contains("location: Game\nscreen: GameScreen", Shown(output, 2));
-		Assert.Contains("mini Furno (playing)", Shown(output, 2));
+		Assert.Contains("HUD/1. TopBar/currency: 0\n", Shown(output, 2));
+		Assert.Contains("DebugLayer/invincibilityOn: On", Shown(output, 2));
+		Assert.Contains("DebugLayer/goldenGunOn: On", Shown(output, 2));
+		Assert.DoesNotContain("OnDeath", output);
+		Assert.Contains("FlowFacade: [Game] --Win--> [MiniToMech]", output);
+		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);	// the boss's 60 health goes at the mech's first shot
 	}
 
 	// Clearing the saves really forgets progress: after a run that reached the main menu, the next start would

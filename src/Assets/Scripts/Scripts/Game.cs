@@ -7,7 +7,7 @@ public class Game : MonoBehaviour, AchievementSystem.IAchievementListener
 {
     const string _cDefaultPlayerCharacter = "Rocka";
 
-	public bool _pCheatGoldenGun { get { return false; } }
+	public bool _pCheatGoldenGun { get { return _cheatGoldenGun; } }
 	private bool _cheatGoldenGun = false;
 
 	public PoolBundleLoader bundleLoader = null;
@@ -604,6 +604,10 @@ public class Game : MonoBehaviour, AchievementSystem.IAchievementListener
 	public void ProcessCheats( bool collectParts = false, bool invincibility = false, bool goldenGun = false )
 	{
 		UnityEngine.Debug.LogWarning( "ProcessCheats(" + collectParts + "," + invincibility + "," +  goldenGun + ")"  );
+
+		if( collectParts ) CollectAllParts();
+		if( invincibility ) GlobalInGameData.invincibilityCheat = !GlobalInGameData.invincibilityCheat;
+		if( goldenGun ) _cheatGoldenGun = !_cheatGoldenGun;
 	}
 
 	void ProcessCheatUpgrades( int level )
