@@ -24,8 +24,8 @@ namespace Scenes
 					PoolBundleBuilder.Item(PlayerKit.Character(mini, false, string.Empty), 1),
 					PoolBundleBuilder.Item(PlayerKit.Character(mech, true, mechKey), 1),
 					PoolBundleBuilder.Item(PlayerKit.Effect(mech + "_Pilot", false), 1),
-					PoolBundleBuilder.Item(PlayerKit.Effect(mini + "_Explode", true), 1),
-					PoolBundleBuilder.Item(PlayerKit.Effect(mech + "_Explode", true), 1));
+					PoolBundleBuilder.Item(PlayerKit.Effect(mini + "_Explode", true, PlayerKit.EXPLOSION_SOUND), 1),
+					PoolBundleBuilder.Item(PlayerKit.Effect(mech + "_Explode", true, PlayerKit.EXPLOSION_SOUND), 1));
 			};
 			Application.RegisterLevel(name, build);
 			Application.RegisterLevel(name + "_Low", build);

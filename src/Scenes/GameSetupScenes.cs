@@ -51,7 +51,7 @@ namespace Scenes
 				PoolBundleBuilder.Item(PlayerKit.Part(0), 1),
 				PoolBundleBuilder.Item(PlayerKit.Part(1), 1),
 				PoolBundleBuilder.Item(PlayerKit.Part(2), 1),
-				PoolBundleBuilder.Item(PlayerKit.Effect(PlayerKit.PICKED_UP_FX, true), 4));
+				PoolBundleBuilder.Item(PlayerKit.Effect(PlayerKit.PICKED_UP_FX, true, PlayerKit.PICK_UP_SOUND), 4));
 			PoolBundleBuilder.Build("GeneralPool_FX",
 				PoolBundleBuilder.Item(PlayerKit.Weapon(), 2),
 				PoolBundleBuilder.Item(PlayerKit.Laser(), 10),

@@ -15,8 +15,8 @@ namespace Scenes
 		private const float GOLD_TIME = 120.0f;			// battle medal times, seconds
 		private const string MENU_MUSIC = "music_frontend";
 		private const float MENU_MUSIC_LENGTH = 120.0f;
-		// players' jump, land and slide, melee strikes, pickups, the Crystal beast's stomp
-		private static readonly string[] EFFECTS = { "pl_jump_extended", "pl_land", "ch_slide", "melee_short", "pick_up2", "crystalbeaststomp" };
+		// players' jump, land and slide, melee strikes, pickups, the Crystal beast's stomp; the effects' explosions (PlayerKit)
+		private static readonly string[] EFFECTS = { "pl_jump_extended", "pl_land", "ch_slide", "melee_short", "pick_up2", "crystalbeaststomp", "explosion" };
 		private const float EFFECT_LENGTH = 0.5f;
 
 		public static void Register()

@@ -43,7 +43,7 @@ namespace Scenes
 			level.BossPoints("Boss_BackgroundPoint", "Boss_LevelPoint");
 			level.Boss(LevelPools.JawBeast(), "Boss_BackgroundPoint");
 			level.Add(LevelPools.JawBeastProjectile(), 4);
-			level.Add(PlayerKit.Effect("Jawbeast Projectile Explode", true), 4);
+			level.Add(PlayerKit.Effect("Jawbeast Projectile Explode", true, PlayerKit.EXPLOSION_SOUND), 4);
 			level.Finish("LevelPool_BuildSite");
 		}
 
@@ -63,7 +63,7 @@ namespace Scenes
 			level.Anchor("Boss_JumpToPosition", new Vector3(6f, 0.1f, MechZ));
 			level.Boss(LevelPools.SplitterBeast(), "Boss_BackPos");
 			level.Add(LevelPools.RollingProjectile("Splitter Projectile", "Splitter Projectile Explode"), 4);
-			level.Add(PlayerKit.Effect("Splitter Projectile Explode", true), 4);
+			level.Add(PlayerKit.Effect("Splitter Projectile Explode", true, PlayerKit.EXPLOSION_SOUND), 4);
 			level.Lightning();
 			level.Finish("LevelPool_CityStreets");
 		}
@@ -296,7 +296,7 @@ namespace Scenes
 			{
 				Add(main, 4);
 				Add(other, 3);
-				Add(PlayerKit.Effect("Minion_Destroyed", true), 4);
+				Add(PlayerKit.Effect("Minion_Destroyed", true, PlayerKit.EXPLOSION_SOUND), 4);
 				SpawnController spawner = Spawner("Spawner_Minions", mini, new Vector3[] { new Vector3(-11.5f, 0.5f, 0f), new Vector3(11.5f, 0.5f, 0f) }, -1, 2, 4f, 6f, main, other);
 				spawner.elementList[0].weight = 2f;
 				spawner.playerMustBeMini = true;

@@ -221,7 +221,7 @@ namespace Scenes
 		public static CurrencyButton Currency(Component parent, string name, Rect rect, string screenName)
 		{
 			GUIEd_Object button = View.Image(View.Object(parent, name, rect));
-			button.gameObject.AddComponent<GUIEd_Input>();
+			View.Clickable(button);
 			View.OnRelease(button, button.gameObject, "OnPurchase", ReceiverItem.ArgType.None, null);
 
 			CurrencyButton currency = button.gameObject.AddComponent<CurrencyButton>();

@@ -8,6 +8,8 @@ namespace Scenes
 	public static class PlayerKit
 	{
 		public const string PICKED_UP_FX = "PickedUpFX";
+		public const string PICK_UP_SOUND = "pick_up2";
+		public const string EXPLOSION_SOUND = "explosion";
 
 		static RuntimeAnimatorController _controller;
 
@@ -204,14 +206,19 @@ namespace Scenes
 			return go;
 		}
 
-		// A drawn object; selfFreeing: back to its pool after a second (PickedUpFX), else its user frees it.
-		public static GameObject Effect(string name, bool selfFreeing)
+		// A drawn object; selfFreeing: back to its pool after a second (PickedUpFX), else its user frees it; with
+		// soundNames it plays one of them where it first appears (PlaySound).
+		public static GameObject Effect(string name, bool selfFreeing, params string[] soundNames)
 		{
 			GameObject go = PoolBundleBuilder.Template(name);
 			LevelKit.Placeholder(go);
 			if (selfFreeing)
 			{
 				go.AddComponent<PickedUpFX>();
+			}
+			if (soundNames.Length > 0)
+			{
+				go.AddComponent<PlaySound>().soundNames = soundNames;
 			}
 			return go;
 		}

@@ -72,10 +72,12 @@ namespace Scenes
 
 		#region Buttons
 
+		private const string CLICK_SOUND = "pick_up2";
+
 		public static GUIEd_Object Button(Component parent, string name, Rect rect, GameObject receiver, string message, string textid = null)
 		{
 			GUIEd_Object button = Object(parent, name, rect, textid);
-			button.gameObject.AddComponent<GUIEd_Input>();
+			Clickable(button);
 			OnRelease(button, receiver, message, ReceiverItem.ArgType.None, null);
 			return button;
 		}
@@ -84,7 +86,7 @@ namespace Scenes
 		public static GUIEd_Object ButtonWithArg(Component parent, string name, Rect rect, GameObject receiver, string message, string arg, string textid = null)
 		{
 			GUIEd_Object button = Object(parent, name, rect, textid);
-			button.gameObject.AddComponent<GUIEd_Input>();
+			Clickable(button);
 			OnRelease(button, receiver, message, ReceiverItem.ArgType.String, arg);
 			return button;
 		}
@@ -93,9 +95,17 @@ namespace Scenes
 		public static GUIEd_Object ButtonWithSender(Component parent, string name, Rect rect, GameObject receiver, string message, string textid = null)
 		{
 			GUIEd_Object button = Object(parent, name, rect, textid);
-			button.gameObject.AddComponent<GUIEd_Input>();
+			Clickable(button);
 			OnRelease(button, receiver, message, ReceiverItem.ArgType.Sender, null);
 			return button;
+		}
+
+		// a GUIEd_Input whose release first plays the click (one of the sounds InitScene registers) through the button's Play2DSound
+		public static void Clickable(GUIEd_Object button)
+		{
+			button.gameObject.AddComponent<GUIEd_Input>();
+			button.gameObject.AddComponent<Play2DSound>();
+			OnRelease(button, button.gameObject, "PlaySound", ReceiverItem.ArgType.String, CLICK_SOUND);
 		}
 
 		// one more receiver of the button's release

@@ -72,14 +72,18 @@ public class MediaAndToolsTests
 		Assert.Contains("location: TitleScreen_FirstPlay", Shown(output, 1));
 	}
 
-	// Job 24: the front end's music is known to the sound manager, and a level's jump and landing play their effects.
+	// Job 24: a button's click (Play2DSound), the jump from the sound pool, a minion's explosion (PlaySound on its
+	// effect) and, back at the main menu, its music; each says so as its AudioSource plays.
 	[Fact]
-	public void Job24_LevelEffectsArePlayedFromThePool()
+	public void Job24_ClicksEffectsAndMusicPlay()
 	{
-		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/logo\nwait 1\n" +
-			"tap DevScreen/StartDebug\nwait 6\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nkey Space\nwait 2\nquit\n");
+		string output = HostRun.Run("tap DevScreen/StartDebug\nwait 9\nkey Space\nwait 1\nkey X\nwait 1\nkey Escape\nwait 1\n" +
+			"tap PauseScreen/panel/quitBtn\nwait 3\nquit\n");
 
-		Assert.Contains("FlowFacade: [Load_DevLevel] --LoadComplete--> [Game]", output);
+		Assert.Contains("> tap PauseScreen/panel/quitBtn\nAudioSource: playing [pick_up2]", output);
+		Assert.Contains("> key Space\nAudioSource: playing [pl_jump_extended]", output);
+		Assert.Contains("AudioSource: playing [explosion]", output);
+		Assert.Contains("AudioSource: playing [music_frontend]", output);
 		Assert.DoesNotContain("unknown, was it registered with a pool?", output);
 		Assert.DoesNotContain("No free audio clips", output);
 	}

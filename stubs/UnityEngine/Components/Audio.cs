@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioSource, AudioClip and AudioListener: nothing is heard; a source plays for its clip's length in real time.
+// Stand-in for Unity's AudioSource, AudioClip and AudioListener: nothing is heard; a source plays for its clip's length in real time and logs each clip it plays.
 using System;
 using System.Collections.Generic;
 
@@ -56,6 +56,10 @@ namespace UnityEngine
 		{
 			_playing = clip != null;
 			_played = 0f;
+			if (_playing)
+			{
+				Debug.Log("AudioSource: playing [" + clip.name + "]");
+			}
 		}
 
 		public void Stop()
