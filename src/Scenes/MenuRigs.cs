@@ -37,6 +37,7 @@ namespace Scenes
 			GameObject cameraObject = View.Child(rig, "RigCamera");
 			cameraObject.transform.localPosition = new Vector3(0, 1, -6);
 			rig.rigCamera = cameraObject.AddComponent<Camera>();
+			cameraObject.AddComponent<FrontEndCamera>().defaultScreenResolution = new Vector2(1024, 768);	// one front-end camera: the newest rig's
 
 			GameObject light = View.Child(rig, "Light");
 			light.transform.localRotation = Quaternion.Euler(50, -30, 0);
