@@ -100,16 +100,19 @@ public class MediaAndToolsTests
 		Assert.True(File.Exists(Path.Combine(save, "Android", "LevelPack_Frost.unity3d")));
 	}
 
-	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows, text is laid out in the font.
+	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows and scroll by dragging
+	// (the rows dragged out of the clip are gone), text is laid out in the font.
 	[Fact]
 	public void Job26_ClippedListsTextAndFadedScreenChanges()
 	{
-		string output = HostRun.Run("wait 0.5\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
+		string output = HostRun.Run("wait 0.5\nshow\ndrag DevScreen/locations 0 -300\nwait 1\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
 
-		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 1));
+		Assert.Contains("DevScreen/locations/content/BuildSite: BuildSite", Shown(output, 1));
 		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", Shown(output, 1));
-		Assert.Contains("screen: DevScreen", Shown(output, 2));	// half way through the fade the old screen still shows
-		Assert.Contains("screen: VideoScreen", Shown(output, 3));
+		Assert.DoesNotContain("DevScreen/locations/content/BuildSite", Shown(output, 2));
+		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 2));
+		Assert.Contains("screen: DevScreen", Shown(output, 3));	// half way through the fade the old screen still shows
+		Assert.Contains("screen: VideoScreen", Shown(output, 4));
 		Assert.Contains("Screen Transition: Calling callback halfway!", output);
 	}
 }
