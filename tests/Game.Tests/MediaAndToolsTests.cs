@@ -22,21 +22,28 @@ public class MediaAndToolsTests
 		Assert.Equal(3, Count(output, "VideoScreen: movie finished"));
 	}
 
-	// Job 22: the flow debugger logs each move; clearing the saves reloads every saved item empty;
-	// the bottom layer's logo goes back to the dev screen, whose Play starts the selected level directly.
+	// Job 22: the flow debugger logs each move; the bottom layer's logo goes back to the dev screen; clearing the saves
+	// reloads every saved item empty (the HUD's points too); its Play starts the selected level directly, where the
+	// cheats make the mini invincible, collect the parts and kill the boss with one shot.
 	[Fact]
 	public void Job22_DevScreenToolsAndTheBottomLayerLogo()
 	{
-		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\n" +
-			"tap BottomLayer/logo\nwait 1\nshow\ntap DevScreen/StartDebug\nwait 6\nshow\nquit\n");
+		string output = HostRun.Run("tap DevScreen/ToggleFlowDebug\ntap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/logo\nwait 1\nshow\n" +
+			"tap DevScreen/ClearSaveData\ntap DevScreen/StartDebug\nwait 9\ntap DebugLayer/Invincibility\ntap DebugLayer/GoldenGun\nwait 0.1\nshow\n" +
+			"hold RightArrow 4\nwait 5\ntap DebugLayer/CollectParts\nwait 14\nhold X 1\nhold X 1\nquit\n", Saves("pointsandupgrades", Points(500)));
 
 		Assert.Contains("FlowDebug: at [Video_Intro] from [DevScreen]", output);
-		Assert.Contains("Reloaded after save cleared", output);
 		Assert.Contains("FlowFacade: [TitleScreen_FirstPlay] --QuitToDev--> [DevScreen]", output);
 		Assert.Contains("location: DevScreen\nscreen: DevScreen", Shown(output, 1));
+		Assert.Contains("Reloaded after save cleared", output);
 		Assert.Contains("Playing [Furno] in [BuildSite]", output);
 		Assert.Contains("location: Game\nscreen: GameScreen", Shown(output, 2));
-		Assert.Contains("mini Furno (playing)", Shown(output, 2));
+		Assert.Contains("HUD/1. TopBar/currency: 0\n", Shown(output, 2));
+		Assert.Contains("DebugLayer/invincibilityOn: On", Shown(output, 2));
+		Assert.Contains("DebugLayer/goldenGunOn: On", Shown(output, 2));
+		Assert.DoesNotContain("OnDeath", output);
+		Assert.Contains("FlowFacade: [Game] --Win--> [MiniToMech]", output);
+		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);	// the boss's 60 health goes at the mech's first shot
 	}
 
 	// Clearing the saves really forgets progress: after a run that reached the main menu, the next start would
@@ -53,14 +60,18 @@ public class MediaAndToolsTests
 		Assert.Contains("location: TitleScreen_FirstPlay", Shown(output, 1));
 	}
 
-	// Job 24: the front end's music is known to the sound manager, and a level's jump and landing play their effects.
+	// Job 24: a button's click (Play2DSound), the jump from the sound pool, a minion's explosion (PlaySound on its
+	// effect) and, back at the main menu, its music; each says so as its AudioSource plays.
 	[Fact]
-	public void Job24_LevelEffectsArePlayedFromThePool()
+	public void Job24_ClicksEffectsAndMusicPlay()
 	{
-		string output = HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/logo\nwait 1\n" +
-			"tap DevScreen/StartDebug\nwait 6\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nkey Space\nwait 2\nquit\n");
+		string output = HostRun.Run("tap DevScreen/StartDebug\nwait 9\nkey Space\nwait 1\nkey X\nwait 1\nkey Escape\nwait 1\n" +
+			"tap PauseScreen/panel/quitBtn\nwait 3\nquit\n");
 
-		Assert.Contains("FlowFacade: [Load_DevLevel] --LoadComplete--> [Game]", output);
+		Assert.Contains("> tap PauseScreen/panel/quitBtn\nAudioSource: playing [pick_up2]", output);
+		Assert.Contains("> key Space\nAudioSource: playing [pl_jump_extended]", output);
+		Assert.Contains("AudioSource: playing [explosion]", output);
+		Assert.Contains("AudioSource: playing [music_frontend]", output);
 		Assert.DoesNotContain("unknown, was it registered with a pool?", output);
 		Assert.DoesNotContain("No free audio clips", output);
 	}
@@ -77,16 +88,19 @@ public class MediaAndToolsTests
 		Assert.True(File.Exists(Path.Combine(save, "Android", "LevelPack_Frost.unity3d")));
 	}
 
-	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows, text is laid out in the font.
+	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows and scroll by dragging
+	// (the rows dragged out of the clip are gone), text is laid out in the font.
 	[Fact]
 	public void Job26_ClippedListsTextAndFadedScreenChanges()
 	{
-		string output = HostRun.Run("wait 0.5\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
+		string output = HostRun.Run("wait 0.5\nshow\ndrag DevScreen/locations 0 -300\nwait 1\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
 
-		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 1));
+		Assert.Contains("DevScreen/locations/content/BuildSite: BuildSite", Shown(output, 1));
 		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", Shown(output, 1));
-		Assert.Contains("screen: DevScreen", Shown(output, 2));	// half way through the fade the old screen still shows
-		Assert.Contains("screen: VideoScreen", Shown(output, 3));
+		Assert.DoesNotContain("DevScreen/locations/content/BuildSite", Shown(output, 2));
+		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 2));
+		Assert.Contains("screen: DevScreen", Shown(output, 3));	// half way through the fade the old screen still shows
+		Assert.Contains("screen: VideoScreen", Shown(output, 4));
 		Assert.Contains("Screen Transition: Calling callback halfway!", output);
 	}
 }
