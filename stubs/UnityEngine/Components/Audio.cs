@@ -8,10 +8,6 @@ namespace UnityEngine
 	{
 		public float length;
 
-		public AudioClip()
-		{
-		}
-
 		// stand-in: a named clip of the given length (seconds) for scene code
 		public AudioClip(string name, float length)
 		{
