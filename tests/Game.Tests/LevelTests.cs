@@ -81,7 +81,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void Job40_TheJawBeastThrowsFromBehindJumpsDownAndIsBeaten()
+	public void Job40_TheJawBeastThrowsFromBehindJumpsDownAndTheBossesAreBeaten()
 	{
 		string output = HostRun.Run(DevStart + CollectParts + "show\nhold X 8\nshow\nhold X 8\nquit\n");
 		Assert.Equal(new float[] { 0f, 3f, 8f }, At(Shown(output, 1), "enemy Jaw_Beast \\(boss\\)")[0][0..3]);
@@ -89,6 +89,13 @@ public class LevelTests
 		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
 		Assert.DoesNotContain("Exception", output);
+
+		// the Queen's egg lands on the mech's head and hatches there: the mech stays on its ground and beats her
+		string queen = HostRun.Run("drag DevScreen/locations 0 -300\ntap DevScreen/StartDebug\nwait 4\ntap DebugLayer/AllPartsCollected\nwait 6\n"
+			+ Repeat("key LeftArrow\nhold X 2\nkey RightArrow\nhold X 2\n", 4) + "quit\n");
+		Assert.Contains("Playing [Furno] in [QueensLair]", queen);
+		Assert.DoesNotContain("OnDeath", queen);
+		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", queen);
 	}
 
 	[Fact]

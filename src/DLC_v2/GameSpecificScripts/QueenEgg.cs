@@ -153,6 +153,7 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			
 			Vector3 random = spawnPosition + new Vector3(Random.Range(-1, 1), 0, 0);
 			Enemy enemy = spawnedUnit.GetComponent<Enemy>();
+			enemy._pSpawnLoc = spawnPosition;
 			enemy.StartJump( random, random.y + 0.5f, 0 );
 			_pQueenBehaviourRef._pNumJumpersSpawned++;
 		}

@@ -240,16 +240,20 @@ namespace MirevexPhysics
 				(c.Owner.IsStatic ? _static : _dynamic).Add(c);
 			}
 
+			// dynamic pairs first: a push-out along a normal replaces an earlier opposite one (PhysicsBody
+			// _AddCollisionResponseDeltaPosition), so the static pairs come last and a body pressed down by another
+			// one on top of it stays out of the ground
 			for (int i = 0; i < _dynamic.Count; ++i) {
-				Collider2d a = _dynamic[i];
-				if (IsStaticCollisionEnabled) {
-					for (int j = 0; j < _static.Count; ++j) {
-						TestPair(a, _static[j]);
-					}
-				}
 				if (IsDynamicCollisionEnabled) {
 					for (int j = i + 1; j < _dynamic.Count; ++j) {
-						TestPair(a, _dynamic[j]);
+						TestPair(_dynamic[i], _dynamic[j]);
+					}
+				}
+			}
+			for (int i = 0; i < _dynamic.Count; ++i) {
+				if (IsStaticCollisionEnabled) {
+					for (int j = 0; j < _static.Count; ++j) {
+						TestPair(_dynamic[i], _static[j]);
 					}
 				}
 			}
