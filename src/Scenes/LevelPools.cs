@@ -23,18 +23,21 @@ namespace Scenes
 			return enemy.gameObject;
 		}
 
-		// Walks its node chain back and forth (Behaviour_BasicFollower).
+		// Walks its node chain back and forth (Behaviour_BasicFollower). Not squashable: the behaviour has no squashed or
+		// flipped state (OnSquish, OnFlip are BehaviourBase's empty ones), so a squash would count it and leave it walking.
 		public static GameObject Patrol(string name)
 		{
 			Enemy enemy = NewEnemy(name, Enemy.ENEMY_TYPE.MINION, new Vector3(0.8f, 1f, 0.8f), MinionHealth, "MINIONS_DEFEATED");
+			enemy.isSquishable = false;
 			enemy.gameObject.AddComponent<Behaviour_BasicFollower>();
 			return enemy.gameObject;
 		}
 
-		// Walks to +x until something frees it (an EnemyKillTrigger at the level's end).
+		// Walks to +x until something frees it (an EnemyKillTrigger at the level's end); not squashable, as the patrol.
 		public static GameObject Lemming(string name)
 		{
 			Enemy enemy = NewEnemy(name, Enemy.ENEMY_TYPE.MINION, new Vector3(0.8f, 1f, 0.8f), MinionHealth, "MINIONS_DEFEATED");
+			enemy.isSquishable = false;
 			enemy.gameObject.AddComponent<Behaviour_Lemming>();
 			return enemy.gameObject;
 		}

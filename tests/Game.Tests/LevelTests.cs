@@ -8,10 +8,11 @@ public class LevelTests
 	const string DevStart = "tap DevScreen/StartDebug\nwait 9\n";
 	const string CollectParts = "hold LeftArrow 4\nwait 8\n";	// the parts lie between the mini's two spawn points
 
+	// The patrol (Behaviour_BasicFollower: no squashed state) is not squashable: landing on it hurts the mini.
 	[Fact]
-	public void Job32_AMinionHurtsTheMiniThatRunsIntoItAndStaysStanding()
+	public void Job32_ThePatrolHurtsTheMiniThatJumpsOnItAndStaysStanding()
 	{
-		string output = HostRun.Run(DevStart + "show\nhold RightArrow 3\nshow\nquit\n");
+		string output = HostRun.Run(DevStart + "show\nkey Space\nhold RightArrow 3\nshow\nquit\n");
 		Assert.Equal(3f, At(Shown(output, 1), "mini Furno")[0][3]);
 		Assert.True(At(Shown(output, 2), "mini Furno")[0][3] < 3f);	// touch damage, no shot fired
 		Assert.NotEmpty(At(Shown(output, 2), "enemy Minion_Patrol"));
