@@ -326,11 +326,12 @@ namespace Scenes
 				Add(PlayerKit.Collateral(name + "_Mech", true), 2);
 			}
 
-			// The boss, spawned once at its anchor in the mech plane.
+			// The boss at its anchor in the mech plane, back again (its health kept: Enemy.OnEnable) when its blow that beat
+			// the mech freed it (AttackBehaviour_Melee.OnHandCollision).
 			public void Boss(GameObject template, string anchor)
 			{
 				Add(template, 1);
-				Spawner("Spawner_Boss", mech, new Vector3[] { Find(anchor).transform.position - new Vector3(0f, 0f, MechZ) }, 1, 1, 0f, 0f, template);
+				Spawner("Spawner_Boss", mech, new Vector3[] { Find(anchor).transform.position - new Vector3(0f, 0f, MechZ) }, -1, 1, 0f, 0f, template);
 			}
 
 			#endregion

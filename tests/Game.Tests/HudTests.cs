@@ -58,7 +58,7 @@ public class HudTests
 	public void Job23_TheSplitterBeastStoryWinAsksToRateTheApp()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
 
 		Assert.Contains("mini Evo (playing)", output);
 		Assert.Contains("enemy Splitter_Beast (boss)", output);
@@ -68,19 +68,9 @@ public class HudTests
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Story]", output);
 	}
 
-	// Game.OnWin asks only after that story win: beating the Jaw Beast in battle mode does not.
-	[Fact]
-	public void ABattleWinDoesNotAskForARating()
-	{
-		string output = HostRun.Run(DevLevel + "wait 4\nhold LeftArrow 4\nwait 8\nhold X 8\nhold X 8\nquit\n");
-
-		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
-		Assert.DoesNotContain("rate-the-app", output);
-	}
-
 	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle
-	// timer, a shot's kill on the mission panel, the pad's jump, the parts as they are picked up, then the mech's health
-	// in pips of two (an odd health shows a half pip).
+	// timer, the kills on the mission panel, the pad's jump (one press, seen for one frame: one jump), the parts as they
+	// are picked up, then the mech's health in pips of two (an odd health shows a half pip).
 	[Fact]
 	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
 	{
@@ -93,8 +83,10 @@ public class HudTests
 		Assert.DoesNotContain("part_", Shown(output, 1));
 
 		Assert.True(At(Shown(output, 2), "mini Furno")[0][1] > At(Shown(output, 1), "mini Furno")[0][1] + 0.3f);	// the pad's right half jumps
+		Assert.True(At(Shown(output, 3), "mini Furno")[0][1] < 0.05f);	// once: down again, and it stays down
+		Assert.True(At(Shown(output, 4), "mini Furno")[0][1] < 0.05f);
 		Assert.Contains("HUD/missionPanel/MINIONS_DEFEATED: Minions defeated", Shown(output, 3));
-		Assert.Contains("HUD/missionPanel/counter: 1/10", Shown(output, 3));
+		Assert.Contains("HUD/missionPanel/counter: 2/10", Shown(output, 3));	// one shot, one squashed by the jump
 
 		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", Shown(output, 4));
 
@@ -106,23 +98,12 @@ public class HudTests
 		Assert.Equal(health % 2 == 1, Shown(output, 5).Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
 	}
 
-	// The pad's jump is one press, seen for one frame: the mini jumps once, lands and stays on the ground.
-	[Fact]
-	public void ThePadsJumpIsOnePress()
-	{
-		string output = HostRun.Run(DevLevel + "wait 4\ntap HUD/attackJump\nwait 0.3\nshow\nwait 1.5\nshow\nwait 0.5\nshow\nquit\n");
-
-		Assert.True(At(Shown(output, 1), "mini Furno")[0][1] > 0.4f);
-		Assert.True(At(Shown(output, 2), "mini Furno")[0][1] < 0.05f);
-		Assert.True(At(Shown(output, 3), "mini Furno")[0][1] < 0.05f);
-	}
-
 	// The mech's boosts light their icons where the mini's parts were (CityStreets: its mech crates drop power-ups).
 	[Fact]
 	public void TheMechsBoostsLightTheirIconsInPlaceOfTheParts()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nhold X 3\nshow\nquit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\n" + PlayerTests.CollectParts + "hold RightArrow 1.5\nhold X 3\nshow\nquit\n", saves);
 		string shown = Shown(output, 1);
 
 		Assert.Contains("mech StealthMachine (playing)", shown);
@@ -169,7 +150,7 @@ public class HudTests
 	public void TheKillsMessageWaitsForTheMechAndLeavesTheShownMessageAlone()
 	{
 		string output = HostRun.Run(FirstStoryLevel + "key Escape\nwait 3\nkey LeftArrow\nwait 1.5\nkey RightArrow\nwait 1.5\nkey Space\n"
-			+ "wait 1.5\nkey X\nwait 8\nkey X\nwait 3\n" + Repeat("key LeftArrow\nkey X\nwait 0.7\n", 20)
+			+ "wait 1.5\nkey X\nwait 8\nkey X\nwait 3\n" + Repeat("key LeftArrow\nkey X\nwait 0.3\nkey X\nwait 0.4\n", 20)
 			+ "key X\nwait 3\ntap DebugLayer/AllPartsCollected\nwait 12\nshow\nquit\n");
 
 		Assert.Contains("MissionSystem: MINIONS_DEFEATED 4/", output);

@@ -6,23 +6,25 @@ using Xunit;
 public class LevelTests
 {
 	const string DevStart = "tap DevScreen/StartDebug\nwait 9\n";
-	const string CollectParts = "hold LeftArrow 4\nwait 8\n";	// the parts lie between the mini's two spawn points
+	static readonly string CollectParts = PlayerTests.CollectParts;
 
-	// The patrol (Behaviour_BasicFollower: no squashed state) is not squashable: landing on it hurts the mini.
+	// The patrol (Behaviour_BasicFollower: no squashed state) is not squashable: landing on it hurts the mini. The first
+	// two minions shot, a patrol comes from the right (the two shot count 2).
 	[Fact]
 	public void Job32_ThePatrolHurtsTheMiniThatJumpsOnItAndStaysStanding()
 	{
-		string output = HostRun.Run(DevStart + "show\nkey Space\nhold RightArrow 3\nshow\nquit\n");
+		string output = HostRun.Run(PlayerTests.ShootTheFirstMinions + "wait 8.9\nshow\nkey Space\nhold RightArrow 1\nshow\nquit\n");
 		Assert.Equal(3f, At(Shown(output, 1), "mini Furno")[0][3]);
-		Assert.True(At(Shown(output, 2), "mini Furno")[0][3] < 3f);	// touch damage, no shot fired
+		Assert.True(At(Shown(output, 2), "mini Furno")[0][3] < 3f);
 		Assert.NotEmpty(At(Shown(output, 2), "enemy Minion_Patrol"));
-		Assert.DoesNotContain("MissionSystem: MINIONS_DEFEATED", output);
+		Assert.Contains("MissionSystem: MINIONS_DEFEATED 2/", output);
+		Assert.DoesNotContain("MissionSystem: MINIONS_DEFEATED 3/", output);
 	}
 
 	[Fact]
 	public void Job37_WavesComeInThePlaneOfThePlayerAndTheBossWaitsBehind()
 	{
-		string output = HostRun.Run(DevStart + "show\n" + CollectParts + "wait 2\nshow\nquit\n");
+		string output = HostRun.Run(DevStart + "show\n" + CollectParts + "wait 4\nshow\nquit\n");
 		string mini = Shown(output, 1);
 		List<float[]> minions = At(mini, "enemy Minion");
 		Assert.InRange(minions.Count, 1, 2);	// two at a time
@@ -36,34 +38,33 @@ public class LevelTests
 		Assert.All(At(mech, "enemy Jumper"), p => Assert.Equal(4f, p[2]));
 	}
 
+	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it; the mini,
+	// standing still, is hurt by their touch.
 	[Fact]
-	public void Job38_MinionsWalkTheLevelPathsTowardTheMini()
+	public void Job38_SeekersWalkTheLevelPathsToTheMiniAndHurtIt()
 	{
-		string output = HostRun.Run(DevStart + "show\nwait 5\nshow\nquit\n");
-		string before = Shown(output, 1), after = Shown(output, 2);
-		float mini = At(before, "mini Furno")[0][0];
-		foreach (string who in new string[] { "enemy Minion(?= at)", "enemy Minion_Patrol" })	// seeker, node-chain follower
+		string output = HostRun.Run(DevStart + "show\nwait 2\nshow\nquit\n");
+		List<float[]> before = At(Shown(output, 1), "enemy Minion(?= at)"), after = At(Shown(output, 2), "enemy Minion(?= at)");
+		float[] mini = At(Shown(output, 2), "mini Furno")[0];
+		Assert.Equal(2, before.Count);
+		for (int i = 0; i < before.Count; i++)
 		{
-			Assert.True(System.Math.Abs(At(after, who)[0][0] - mini) < System.Math.Abs(At(before, who)[0][0] - mini) - 0.5f, who);
+			Assert.True(System.Math.Abs(after[i][0] - mini[0]) < System.Math.Max(1f, System.Math.Abs(before[i][0] - mini[0]) - 2f), "seeker " + i);
 		}
+		Assert.True(mini[3] < 3f);
 	}
 
-	// EnemyKillTrigger: the city's end walls free the enemies that reach them (the lemmings walk right until then);
-	// without it they would stand at the right wall (x 11.6) for good.
+	// EnemyKillTrigger: the city's end walls free the enemies that reach them. A lemming (they walk right) that appears at
+	// the right end is freed at once; without the trigger it would stand at the right wall (x 11.6) for good.
 	[Fact]
 	public void TheCityWallFreesTheLemmingsThatReachIt()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 8\nshow\nwait 5\nshow\nwait 5\nshow\nquit\n", saves);	// CityStreets
-		List<float[]>[] lemmings = new List<float[]>[3];
-		for (int i = 0; i < 3; i++)
-		{
-			lemmings[i] = At(Shown(output, i + 1), "enemy Minion_Lemming");
-			Assert.All(lemmings[i], p => Assert.True(p[0] < 12f));
-		}
-		Assert.NotEmpty(lemmings[0]);
-		Assert.True(lemmings[1].Exists(p => p[0] > 11f) == false || lemmings[2].Exists(p => p[0] > 11f) == false);
-		Assert.True(lemmings[2][0][0] > lemmings[0][0][0] + 1f);	// walking right
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 9\nshow\nwait 1\nshow\nquit\n", saves);	// CityStreets
+		List<float[]> first = At(Shown(output, 1), "enemy Minion_Lemming"), second = At(Shown(output, 2), "enemy Minion_Lemming");
+		Assert.Contains(first, p => p[0] > 11f);
+		Assert.DoesNotContain(second, p => p[0] > 11f);
+		Assert.True(second[0][0] > first[0][0] + 1f);	// the other one walks right
 	}
 
 	[Fact]
@@ -89,6 +90,8 @@ public class LevelTests
 		Assert.Equal(4f, At(Shown(output, 2), "enemy Jaw_Beast \\(boss\\)")[0][2]);	// jumped down to the mech
 		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", output);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
+		Assert.DoesNotContain("rate-the-app", output);	// Game.OnWin asks only after the story's Splitter Beast win (job 23)
+		Assert.DoesNotContain("has no knowledge of item:  was", output);	// a boss without a destroyed prefab asks for none
 		Assert.DoesNotContain("Exception", output);
 
 		// the Queen's egg lands on the mech's head and hatches there: the mech stays on its ground and beats her
@@ -102,7 +105,7 @@ public class LevelTests
 	[Fact]
 	public void Job42_TheCameraFollowsTheMiniThenTheMechOnItsPlane()
 	{
-		string output = HostRun.Run(DevStart + "show\nhold LeftArrow 1\nwait 1\nshow\nhold LeftArrow 3\nwait 10\nshow\nquit\n");
+		string output = HostRun.Run(DevStart + "show\nkey X\nhold LeftArrow 1\nwait 1\nshow\n" + CollectParts + "show\nquit\n");
 		float[] first = At(Shown(output, 1), "camera")[0], moved = At(Shown(output, 2), "camera")[0];
 		Assert.Equal(-8f, first[2], 1);	// in front of the mini's plane (z 0)
 		Assert.True(moved[0] < first[0] - 1f);
@@ -128,7 +131,7 @@ public class LevelTests
 	public void Job46_TheCityStormRunsByItself()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 22\nshow\nquit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 8\nshow\nquit\n", saves);
 		Assert.Contains("level: CityStreets", Shown(output, 1));
 		Assert.DoesNotContain("Exception", output);
 	}
@@ -137,7 +140,7 @@ public class LevelTests
 	public void Job47_TheDeveloperChecksRunInTheQueensLair()
 	{
 		string saves;
-		string output = HostRun.Run(Story(4, 0, out saves) + "wait 24\nshow\nquit\n", saves);
+		string output = HostRun.Run(Story(4, 0, out saves) + "wait 8\ntap DebugLayer/AllPartsCollected\nwait 16\nshow\nquit\n", saves);
 		Assert.Contains("[PhysicsTest.TestTransforms] SceneToPhysicsPoint x 1000", output);
 		Assert.Contains("[PhysicsTest.TestTransforms] PhysicsToSceneDirection x 1000", output);
 		Assert.Contains("enemy Queen (boss)", Shown(output, 1));

@@ -6,7 +6,10 @@ public class PlayerTests
 	const string Start = "tap DevScreen/StartDebug\nwait 9\n";
 	// the three parts lie between the mini's spawn points: walk left to them, shooting the minions on the way, and
 	// let the mini→mech sequence play
-	static readonly string CollectParts = Repeat("key X\nhold LeftArrow 0.5\n", 8) + "wait 8\n";
+	public static readonly string CollectParts = Repeat("key X\nhold LeftArrow 0.5\n", 8) + "wait 8\n";
+	// from the start, the first two minions (one from each end) shot: the next come some 7 s later
+	public static readonly string ShootTheFirstMinions = "tap DevScreen/StartDebug\nwait 8\n" + Repeat("key X\nwait 0.3\n", 2) + "hold RightArrow 0.1\n"
+		+ Repeat("key X\nwait 0.3\n", 2) + "key X\n";
 
 	[Fact]
 	public void Job27_StartingALevelPlacesTheMiniAndMechInTheirWorlds()
@@ -58,7 +61,7 @@ public class PlayerTests
 	[Fact]
 	public void Job31_TheMechsHandsBeatAJumperWhileTheButtonIsHeld()
 	{
-		string output = HostRun.Run(Start + CollectParts + "hold LeftArrow 2.5\nhold X 5\nquit\n");
+		string output = HostRun.Run(Start + CollectParts + "hold RightArrow 2.5\nhold X 5\nquit\n");
 		Assert.Contains("Melee Heavy: JetMachine = True", output);
 		Assert.Contains("MissionSystem: JUMPERS_DEFEATED 1/", output);
 	}
@@ -90,7 +93,8 @@ public class PlayerTests
 	[Fact]
 	public void APartCollectedAgainDoesNotCountTowardsTheMech()
 	{
-		string output = HostRun.Run(Start + "hold LeftArrow 1.3\nwait 4\nhold RightArrow 0.6\nhold LeftArrow 2.5\nwait 1\nshow\nhold LeftArrow 2\nwait 1\nquit\n");
+		string output = HostRun.Run(ShootTheFirstMinions + "hold LeftArrow 1.3\nwait 4\nhold RightArrow 0.6\nhold LeftArrow 0.1\nkey X\nhold LeftArrow 2.4\nwait 1\nshow\n"
+			+ "key X\nhold LeftArrow 2\nwait 3\nquit\n");
 		int first = output.IndexOf("> show");
 		Assert.DoesNotContain("--Win--> [MiniToMech]", output.Substring(0, first));
 		Assert.Contains("--Win--> [MiniToMech]", output.Substring(first));
@@ -99,7 +103,7 @@ public class PlayerTests
 	[Fact]
 	public void Job35_TheMechTakesThePowerUpItsCrateDrops()
 	{
-		string output = HostRun.Run(Start + CollectParts + "key X\nwait 1\nhold LeftArrow 3\nquit\n");
+		string output = HostRun.Run(Start + CollectParts + "key X\nwait 1\nhold LeftArrow 4\nquit\n");
 		Assert.Contains("Collateral: Collateral_Crate_Mech exploded", output);
 		Assert.Contains("Boost collected: ", output);
 	}
@@ -111,16 +115,12 @@ public class PlayerTests
 		Assert.Contains("Collateral: Collateral_Crate exploded", output);
 	}
 
+	// the boss's defeat ending the level: LevelTests.Job40
 	[Fact]
-	public void Job41_TheMinisDefeatAndTheBossesEndTheLevel()
+	public void Job41_TheMinisDefeatEndsTheLevel()
 	{
 		string lose = HostRun.Run(Start + "hold RightArrow 4\nwait 5\nquit\n");
 		Assert.Contains("OnDeath(worldFloor: False)", lose);
 		Assert.Contains("FlowFacade: [Game] --Defeat--> [Results_Battle]", lose);
-
-		string win = HostRun.Run(Start + CollectParts + Repeat("hold X 1\n", 16) + "quit\n");
-		Assert.Contains("MissionSystem: BOSSES_DEFEATED 1/", win);
-		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", win);
-		Assert.DoesNotContain("has no knowledge of item:  was", win);	// a boss without a destroyed prefab asks for none
 	}
 }

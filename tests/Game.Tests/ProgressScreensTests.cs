@@ -48,7 +48,7 @@ public class ProgressScreensTests
 	public void Job17_ResultsOfAStoryWinShowTheMissionsMovedAndTheBadgesEarned()
 	{
 		string saves;
-		string output = HostRun.Run(Story(2, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold X 6\nhold RightArrow 0.5\nwait 0.5\nshow\nwait 2.5\nshow\n"
+		string output = HostRun.Run(Story(2, 0, out saves) + "wait 9\nhold LeftArrow 4\nwait 8\nhold X 6\nhold RightArrow 0.5\nwait 0.5\nshow\nwait 2.5\nshow\n"
 			+ "hold X 3.5\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 1\nshow\nwait 3\nshow\ntap NavigationLayer/middleRight\nwait 1.5\nshow\nquit\n", saves);
 		string won = output.Substring(output.IndexOf("--Win--> [Results_Story]"));
 
@@ -75,11 +75,11 @@ public class ProgressScreensTests
 	public void Job19_TheDefeatPopUpOffersARetry()
 	{
 		string saves;
-		string output = HostRun.Run(Story(2, 0, out saves) + "wait 12\nhold RightArrow 4\nwait 5\nwait 3\nshow\ntap NavigationLayer/middle\nwait 1\nshow\n"
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 24\nshow\ntap NavigationLayer/middle\nwait 1\nshow\n"
 			+ "tap PopUp/panel/yesButton\nwait 1.5\nshow\nquit\n", saves);
 
 		Assert.Contains("location: Results_Story_Lose", Shown(output, 1));
-		Assert.Contains("ResultsBar_BOSSES_DEFEATED/progress: 0/1", Shown(output, 1));
+		Assert.Contains("ResultsBar_JUMPERS_DEFEATED/progress: 0/5", Shown(output, 1));
 		Assert.Contains("ResultsBar_PARTS_COLLECTED/progress: 0/3", Shown(output, 1));
 		Assert.Contains("ResultsBar_MINIONS_DEFEATED/progress: 0/10", Shown(output, 1));
 		Assert.DoesNotContain("plate/points", Shown(output, 1));
@@ -116,7 +116,7 @@ public class ProgressScreensTests
 	public void TheSecondStoryWinRewardsWithBattleMode()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nhold LeftArrow 4\nwait 8\nhold RightArrow 1\nwait 5\n"
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n"
 			+ Repeat("key X\nwait 0.4\n", 30) + "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
 			+ "tap NavigationLayer/middleRight\nwait 1.5\nshow\ntap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
 

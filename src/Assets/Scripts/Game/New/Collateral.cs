@@ -149,8 +149,9 @@ public class Collateral : MonoBehaviour, PhysicsBody.IOwner
 		return 0.0f;
 	}
 
+	// Enemies walk through: their paths are the level's ground nodes, and nothing in them steers round a crate.
 	public bool OnCollisionWith(PhysicsBody otherBody, ref MirevexPhysics.Collision2d.Result result)
 	{
-		return !_exploded;
+		return !_exploded && !otherBody.CompareTag("Enemy");
 	}
 }
