@@ -1,5 +1,5 @@
 // What a person would see, as text (the `show` command): the flow's location, the screens on view with
-// their visible texts and buttons, and in a level each player's and enemy's position and health.
+// their visible texts and buttons, and in a level each player's and enemy's position and health and the dressing.
 using System.Globalization;
 using System.Text;
 using UnityEngine;
@@ -40,6 +40,22 @@ public static class Show
 				if (enemy != null && enemy.gameObject.activeInHierarchy)
 				{
 					text.AppendLine("  enemy " + enemy.name + (enemy.enemyType == Enemy.ENEMY_TYPE.BOSS ? " (boss)" : "") + " at " + Position(enemy.transform.position) + " health " + Number(enemy._pCurrentHealth) + "/" + Number(enemy._pMaxHealth));
+				}
+			}
+			// the dressing: the sky's light, lightning strikes lit this frame
+			foreach (ApplyMaterialBasedLighting lit in Object.FindObjectsOfType<ApplyMaterialBasedLighting>())
+			{
+				text.AppendLine("  " + lit.name + " lit from " + Position(lit.meshRenderer.sharedMaterial.GetVector("_LightDirection")));
+			}
+			foreach (randomLightning storm in Object.FindObjectsOfType<randomLightning>())
+			{
+				foreach (MeshRenderer strike in storm.lightningStrikes)
+				{
+					if (strike.enabled)
+					{
+						Color c = strike.sharedMaterial.color;
+						text.AppendLine("  lightning at " + Position(strike.transform.position) + " colour " + Position(new Vector3(c.r, c.g, c.b)));
+					}
 				}
 			}
 		}

@@ -418,6 +418,7 @@ namespace Scenes
 			{
 				GameObject sky = LevelKit.Node(null, "Sky", new Vector3(0f, 8f, BackZ + 4f));
 				MeshRenderer backdrop = LevelKit.Placeholder(sky);
+				backdrop.sharedMaterial.SetVector("_LightDirection", new Vector4(0f, 0f, 0f, 0f));	// a lit backdrop's shader
 				sky.AddComponent<ApplyMaterialBasedLighting>().meshRenderer = backdrop;
 				sky.AddComponent<DisableOnIOS>();
 				sky.AddComponent<MetroScreenSizeHandler>();
@@ -431,7 +432,7 @@ namespace Scenes
 					strikes[i].enabled = false;
 					SelfFadeOnRendererEnable fade = strike.AddComponent<SelfFadeOnRendererEnable>();
 					fade.rendererRef = strikes[i];
-					fade.fullColor = Color.white;
+					fade.fullColor = new Color(0.8f, 0.9f, 1f);
 					fade.invisColor = Color.clear;
 				}
 				storm.AddComponent<randomLightning>().lightningStrikes = strikes;

@@ -127,12 +127,19 @@ public class LevelTests
 		Assert.Contains("Statistics: ST_CRAWLER_TUNNEL = 1", output);
 	}
 
+	// The city's dressing runs by itself: the sky lit from the camera (ApplyMaterialBasedLighting); lightning in a frame
+	// now and then (randomLightning: one in twenty), each strike in its fade's full colour (SelfFadeOnRendererEnable).
+	// PhysShadow, DisableOnIOS and MetroScreenSizeHandler are empty in the first commit: nothing of theirs runs.
 	[Fact]
 	public void Job46_TheCityStormRunsByItself()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 8\nshow\nquit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 8\n" + Repeat("wait 0.02\nshow\n", 150) + "quit\n", saves);
 		Assert.Contains("level: CityStreets", Shown(output, 1));
+		Assert.Contains("  Sky lit from (", Shown(output, 1));
+		Assert.DoesNotContain("  Sky lit from (0, 0, 0)", Shown(output, 1));
+		Assert.Matches(@"  lightning at \([^\n]*\) colour \(0.8, 0.9, 1\)", output);
+		Assert.DoesNotContain("colour (1, 1, 1)", output);
 		Assert.DoesNotContain("Exception", output);
 	}
 
