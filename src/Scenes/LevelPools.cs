@@ -65,12 +65,11 @@ namespace Scenes
 			return enemy.gameObject;
 		}
 
-		// Scorpion and the lava trap nearest the player (named LevelRigSetup objects).
+		// Scorpion and the lava trap nearest the player (named LevelRigSetup objects), one trap in each roam (its own timings).
 		public static GameObject Hydra(string name, params string[] traps)
 		{
 			Enemy enemy = RangedEnemy(name);
 			Behaviour_Hydra hydra = enemy.gameObject.AddComponent<Behaviour_Hydra>();
-			hydra.timeBetweenTells = 5f;
 			hydra.projectileSpawnPoint = LevelKit.Node(enemy.transform, "ProjectileSpawnPoint", new Vector3(0f, 1.2f, 0.6f)).transform;
 			hydra.environmentalTraps = traps;
 			enemy.gameObject.AddComponent<AttackBehaviour_Melee>();
