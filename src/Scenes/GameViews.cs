@@ -134,6 +134,7 @@ namespace Scenes
 		private static void Touchable(GUIEd_Object obj, GameObject receiver, string onPress, string onRelease)
 		{
 			GUIEd_Input input = obj.gameObject.AddComponent<GUIEd_Input>();
+			input.leaveOnDrag = false;	// a pad follows the finger that slides over it
 			input.onPressSignals = View.AddReceiver(null, receiver, onPress);
 			View.OnRelease(obj, receiver, onRelease, ReceiverItem.ArgType.None, null);
 		}

@@ -69,33 +69,34 @@ public class HudTests
 	}
 
 	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle
-	// timer, the kills on the mission panel, the pad's jump (one press, seen for one frame: one jump), the parts as they
-	// are picked up, then the mech's health in pips of two (an odd health shows a half pip).
+	// timer, the kills on the mission panel, the pad's jump (one press, seen for one frame: one jump), the stick under a
+	// sliding finger, the parts as they are picked up, then the mech's health in pips of two (an odd health shows a half pip).
 	[Fact]
 	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
 	{
 		string saves = Saves("pointsandupgrades", Points(0, health: 2));
 		string output = HostRun.Run(DevLevel + "wait 4\nshow\nkey X\nwait 0.5\ntap HUD/attackJump\nwait 0.2\nshow\nwait 1.5\nshow\n"
-			+ "hold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
+			+ "drag HUD/motion -150 0\nshow\nhold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
 
 		Assert.Equal(3, Regex.Matches(Shown(output, 1), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
 		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", Shown(output, 1));
 		Assert.DoesNotContain("part_", Shown(output, 1));
 
 		Assert.True(At(Shown(output, 2), "mini Furno")[0][1] > At(Shown(output, 1), "mini Furno")[0][1] + 0.3f);	// the pad's right half jumps
-		Assert.True(At(Shown(output, 3), "mini Furno")[0][1] < 0.05f);	// once: down again, and it stays down
-		Assert.True(At(Shown(output, 4), "mini Furno")[0][1] < 0.05f);
+		float[] landed = At(Shown(output, 3), "mini Furno")[0], slid = At(Shown(output, 4), "mini Furno")[0];
+		Assert.True(landed[1] < 0.05f && slid[1] < 0.05f);	// once: down again, and it stays down
+		Assert.True(slid[0] < landed[0] - 0.3f);	// the stick's left part runs left
 		Assert.Contains("HUD/missionPanel/MINIONS_DEFEATED: Minions defeated", Shown(output, 3));
 		Assert.Contains("HUD/missionPanel/counter: 2/10", Shown(output, 3));	// one shot, one squashed by the jump
 
-		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", Shown(output, 4));
+		Assert.Contains("HUD/1. TopBar/PowerUpsAndPickups/pickups/part_1/on: part", Shown(output, 5));
 
-		Match mech = Regex.Match(Shown(output, 5), @"mech JetMachine \(playing\) at [^\n]* health (\d+)/4");
+		Match mech = Regex.Match(Shown(output, 6), @"mech JetMachine \(playing\) at [^\n]* health (\d+)/4");
 		Assert.True(mech.Success);
 		int health = int.Parse(mech.Groups[1].Value);
-		Assert.DoesNotContain("part_", Shown(output, 5));
-		Assert.Equal(health / 2, Regex.Matches(Shown(output, 5), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
-		Assert.Equal(health % 2 == 1, Shown(output, 5).Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
+		Assert.DoesNotContain("part_", Shown(output, 6));
+		Assert.Equal(health / 2, Regex.Matches(Shown(output, 6), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
+		Assert.Equal(health % 2 == 1, Shown(output, 6).Contains("HUD/1. TopBar/health/pip_" + (health / 2 + 1) + "/half: half health"));
 	}
 
 	// The mech's boosts light their icons where the mini's parts were (CityStreets: its mech crates drop power-ups).
