@@ -100,6 +100,14 @@ public class LevelTests
 		Assert.Contains("Playing [Furno] in [QueensLair]", queen);
 		Assert.DoesNotContain("OnDeath", queen);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", queen);
+
+		// her blow that beats a mech of 2 health frees her (AttackBehaviour_Melee): she comes back with the health she had
+		string beaten = HostRun.Run("drag DevScreen/locations 0 -300\ntap DevScreen/StartDebug\nwait 4\ntap DebugLayer/AllPartsCollected\nwait 6\n"
+			+ Repeat("key LeftArrow\nhold X 1\nkey RightArrow\nwait 1\n", 10) + "show\nquit\n", Saves("pointsandupgrades", Points(0, health: 1)));
+		Assert.Contains("FlowFacade: [Game_Mech] --Defeat--> [MechToMini]", beaten);
+		Assert.Contains("mini Furno (playing)", Shown(beaten, 1));
+		float[] back = At(Shown(beaten, 1), "enemy Queen \\(boss\\)")[0];
+		Assert.True(back[2] > 7f && back[3] == 40f);	// behind, at her background point
 	}
 
 	[Fact]
