@@ -23,18 +23,21 @@ namespace Scenes
 			return enemy.gameObject;
 		}
 
-		// Walks its node chain back and forth (Behaviour_BasicFollower).
+		// Walks its node chain back and forth (Behaviour_BasicFollower). Not squashable: the behaviour has no squashed or
+		// flipped state (OnSquish, OnFlip are BehaviourBase's empty ones), so a squash would count it and leave it walking.
 		public static GameObject Patrol(string name)
 		{
 			Enemy enemy = NewEnemy(name, Enemy.ENEMY_TYPE.MINION, new Vector3(0.8f, 1f, 0.8f), MinionHealth, "MINIONS_DEFEATED");
+			enemy.isSquishable = false;
 			enemy.gameObject.AddComponent<Behaviour_BasicFollower>();
 			return enemy.gameObject;
 		}
 
-		// Walks to +x until something frees it (an EnemyKillTrigger at the level's end).
+		// Walks to +x until something frees it (an EnemyKillTrigger at the level's end); not squashable, as the patrol.
 		public static GameObject Lemming(string name)
 		{
 			Enemy enemy = NewEnemy(name, Enemy.ENEMY_TYPE.MINION, new Vector3(0.8f, 1f, 0.8f), MinionHealth, "MINIONS_DEFEATED");
+			enemy.isSquishable = false;
 			enemy.gameObject.AddComponent<Behaviour_Lemming>();
 			return enemy.gameObject;
 		}
@@ -62,12 +65,11 @@ namespace Scenes
 			return enemy.gameObject;
 		}
 
-		// Scorpion and the lava trap nearest the player (named LevelRigSetup objects).
+		// Scorpion and the lava trap nearest the player (named LevelRigSetup objects), one trap in each roam (its own timings).
 		public static GameObject Hydra(string name, params string[] traps)
 		{
 			Enemy enemy = RangedEnemy(name);
 			Behaviour_Hydra hydra = enemy.gameObject.AddComponent<Behaviour_Hydra>();
-			hydra.timeBetweenTells = 5f;
 			hydra.projectileSpawnPoint = LevelKit.Node(enemy.transform, "ProjectileSpawnPoint", new Vector3(0f, 1.2f, 0.6f)).transform;
 			hydra.environmentalTraps = traps;
 			enemy.gameObject.AddComponent<AttackBehaviour_Melee>();

@@ -326,11 +326,12 @@ namespace Scenes
 				Add(PlayerKit.Collateral(name + "_Mech", true), 2);
 			}
 
-			// The boss, spawned once at its anchor in the mech plane.
+			// The boss at its anchor in the mech plane, back again (its health kept: Enemy.OnEnable) when its blow that beat
+			// the mech freed it (AttackBehaviour_Melee.OnHandCollision).
 			public void Boss(GameObject template, string anchor)
 			{
 				Add(template, 1);
-				Spawner("Spawner_Boss", mech, new Vector3[] { Find(anchor).transform.position - new Vector3(0f, 0f, MechZ) }, 1, 1, 0f, 0f, template);
+				Spawner("Spawner_Boss", mech, new Vector3[] { Find(anchor).transform.position - new Vector3(0f, 0f, MechZ) }, -1, 1, 0f, 0f, template);
 			}
 
 			#endregion
@@ -417,6 +418,7 @@ namespace Scenes
 			{
 				GameObject sky = LevelKit.Node(null, "Sky", new Vector3(0f, 8f, BackZ + 4f));
 				MeshRenderer backdrop = LevelKit.Placeholder(sky);
+				backdrop.sharedMaterial.SetVector("_LightDirection", new Vector4(0f, 0f, 0f, 0f));	// a lit backdrop's shader
 				sky.AddComponent<ApplyMaterialBasedLighting>().meshRenderer = backdrop;
 				sky.AddComponent<DisableOnIOS>();
 				sky.AddComponent<MetroScreenSizeHandler>();
@@ -430,7 +432,7 @@ namespace Scenes
 					strikes[i].enabled = false;
 					SelfFadeOnRendererEnable fade = strike.AddComponent<SelfFadeOnRendererEnable>();
 					fade.rendererRef = strikes[i];
-					fade.fullColor = Color.white;
+					fade.fullColor = new Color(0.8f, 0.9f, 1f);
 					fade.invisColor = Color.clear;
 				}
 				storm.AddComponent<randomLightning>().lightningStrikes = strikes;
