@@ -45,7 +45,8 @@ public static class Show
 			// the dressing: the sky's light, lightning strikes lit this frame
 			foreach (ApplyMaterialBasedLighting lit in Object.FindObjectsOfType<ApplyMaterialBasedLighting>())
 			{
-				text.AppendLine("  " + lit.name + " lit from " + Position(lit.meshRenderer.sharedMaterial.GetVector("_LightDirection")));
+				Vector4 light = lit.meshRenderer.sharedMaterial.GetVector("_LightDirection");
+				text.AppendLine("  " + lit.name + " lit from " + Position(new Vector3(light.x, light.y, light.z)));
 			}
 			foreach (randomLightning storm in Object.FindObjectsOfType<randomLightning>())
 			{

@@ -432,7 +432,7 @@ namespace Scenes
 					strikes[i].enabled = false;
 					SelfFadeOnRendererEnable fade = strike.AddComponent<SelfFadeOnRendererEnable>();
 					fade.rendererRef = strikes[i];
-					fade.fullColor = new Color(0.8f, 0.9f, 1f);
+					fade.fullColor = new Color(0.8f, 0.9f, 1f, 1f);
 					fade.invisColor = Color.clear;
 				}
 				storm.AddComponent<randomLightning>().lightningStrikes = strikes;

@@ -45,6 +45,7 @@ namespace UnityEngine
 		public Color GetColor(string propertyName) { return Get<Color>(propertyName); }
 		public void SetFloat(string propertyName, float value) { _props[propertyName] = value; }
 		public void SetVector(string propertyName, Vector4 value) { _props[propertyName] = value; }
+		public Vector4 GetVector(string propertyName) { return Get<Vector4>(propertyName); }
 		public void SetTexture(string propertyName, Texture value) { _props[propertyName] = value; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { _props[propertyName + "\u0001offset"] = offset; }
