@@ -154,7 +154,8 @@ public class PurchaseFacade : MonoBehaviour
 			_transactions.Add(productId + " x" + quantity);
 			if (!info.isConsumable) info.isOwned = true;
 			_spendingPointsRemaining -= info.spendingPoints * quantity;
-			if (info.getAdditionalPropertyInt("points") > 0) Deliver(info.getAdditionalPropertyInt("points") * quantity);
+			int points = info.getAdditionalPropertyInt("points");
+			if (points > 0) Deliver(points * quantity);
 			Debug.Log("PurchaseFacade: purchase [" + productId + "] succeeded (simulated)");
 			Raise(purchaseSuccessfulEvent);
 		});
