@@ -42,7 +42,7 @@ public class AchievementSystem : PersistentBehaviour
 	public Achievement[] achievements;
 	public Statistics stats;
 
-	private bool _hasInitialised = false;
+	private bool _hasInitialised = false;	// set once its save is loaded: BadgesScreen waits for it to draw the badges
 	public bool _pHasInitialised
 	{
 		get { return _hasInitialised; }
@@ -105,7 +105,6 @@ public class AchievementSystem : PersistentBehaviour
 			achievements[i] = achi;
 		}
 
-		_hasInitialised = true;
 		Debug.Log("AchievementSystem: " + achievements.Length + " achievements in " + categories.Length + " categories");
 	}
 
@@ -144,12 +143,22 @@ public class AchievementSystem : PersistentBehaviour
 	public override bool isGlobal { get { return false; } }
 	public override string persistenceKey { get { return "achievements"; } }
 
-	// With no save, what this run set before the saves loaded (the free machines' unlock stats) stays.
+	private JsonData _freshStart;	// what this run set before the saves loaded (the free machines' unlock stats)
+
+	// With no save (a first play, or cleared saves), the stats and badges go back to the fresh start's.
 	public override void Load(JsonData data)
 	{
+		if (_freshStart == null)
+		{
+			_freshStart = Extensions.LoadJson(Save());
+		}
 		if (data == null)
 		{
-			return;
+			data = _freshStart;
+		}
+		for (int i = 0; i < achievements.Length; i++)
+		{
+			achievements[i].completed = false;
 		}
 		stats.Load(data["stats"]);
 		JsonData completed = data["completed"];
@@ -157,6 +166,7 @@ public class AchievementSystem : PersistentBehaviour
 		{
 			GetAchievement((string)completed[i]).completed = true;
 		}
+		_hasInitialised = true;
 	}
 
 	public override string Save()

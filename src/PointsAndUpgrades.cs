@@ -317,9 +317,18 @@ public class PointsAndUpgrades : PersistentBehaviour
     {
         if (data == null) {
             Reset();
-            if (onPointsLoaded != null) onPointsLoaded(_points);
-            if (onUpdgradesLoaded != null) onUpdgradesLoaded(this);
-            if (onUnlockedCharsLoaded != null) onUnlockedCharsLoaded(this._unlockedList);
+            if (onPointsLoaded != null)
+            {
+                onPointsLoaded(_points);
+            }
+            if (onUpdgradesLoaded != null)
+            {
+                onUpdgradesLoaded(this);
+            }
+            if (onUnlockedCharsLoaded != null)
+            {
+                onUnlockedCharsLoaded(this._unlockedList);
+            }
             return;
         }
         

@@ -47,17 +47,20 @@ public class MediaAndToolsTests
 	}
 
 	// Clearing the saves really forgets progress: after a run that reached the main menu, the next start would
-	// greet with the daily reward; once cleared, it is a first play again.
+	// greet with the daily reward; once cleared, it is a first play again, and an earned badge is locked again.
 	[Fact]
 	public void ClearingTheSavesMakesTheNextStartAFirstPlay()
 	{
-		string save = HostRun.NewSaveFolder();
+		string save = Saves("achievements", "{\"stats\":{},\"completed\":[\"COLLECTOR\"]}");
 		HostRun.Run("tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\nquit\n", save);
 
-		string output = HostRun.Run("tap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\nshow\nquit\n", save);
+		string output = HostRun.Run("tap DevScreen/ClearSaveData\ntap DevScreen/StartFlow\nwait 4.5\nshow\n" +
+			"tap BottomLayer/ButtonMain\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n", save);
 
 		Assert.Contains("SaveDataFacade: load [gameflow] (no save)", output);
 		Assert.Contains("location: TitleScreen_FirstPlay", Shown(output, 1));
+		Assert.Contains("BadgesScreen/number: 0/4", Shown(output, 2));
+		Assert.Contains("AchiBadge_3/title: Collector", Shown(output, 2));
 	}
 
 	// Job 24: a button's click (Play2DSound), the jump from the sound pool, a minion's explosion (PlaySound on its

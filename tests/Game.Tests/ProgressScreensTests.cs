@@ -6,17 +6,17 @@ public class ProgressScreensTests
 	// from the start to the main menu
 	const string TO_MAIN = "tap DevScreen/StartFlow\nwait 4.5\ntap BottomLayer/ButtonMain\nwait 1\n";
 
-	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the toast when the first upgrade is
-	// bought, and that badge ticked at the top of its page on the next visit and after a restart (the first visit's
-	// message is Job20's path).
+	// Job 16: badges listed a category a page (the hidden machines' pages skipped), the toast when a third machine is
+	// bought (Collector), and that badge ticked at the top of its page on the next visit and on the first page after a
+	// restart (the first visit's message is Job20's path).
 	[Fact]
 	public void Job16_BadgesByCategoryAndTheToastOfAnEarnedBadge()
 	{
-		string folder = Saves("gameflow", "{\"firstVisitToAchi\":false}");
+		string folder = Saves("gameflow", "{\"firstVisitToAchi\":false}", "pointsandupgrades", Points(190));
 		string output = HostRun.Run(TO_MAIN + "tap NavigationLayer/right\nwait 1.5\nshow\n" +
 			"tap BadgesScreen/arrowRight\nwait 0.3\nshow\ntap BadgesScreen/arrowLeft\nwait 0.3\ntap BadgesScreen/arrowLeft\nwait 0.3\nshow\n" +
-			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleRight\nwait 2\n" +
-			"tap UpgradeScreen/SPEED/BUY\nwait 0.5\nshow\nwait 3\nshow\n" +
+			"tap NavigationLayer/middle\nwait 1\ntap NavigationLayer/middleLeft\nwait 2\ntap NavigationLayer/middle\nwait 1.5\n" +
+			"tap FreePlayScreen/heroPanel/next\nwait 0.5\ntap FreePlayScreen/heroPanel/buy\nwait 0.5\nshow\nwait 3\nshow\n" +
 			"tap HeaderLayer/exit\nwait 1\ntap NavigationLayer/right\nwait 1.5\nshow\nquit\n", folder);
 
 		Assert.Contains("location: Badges\n", Shown(output, 1));
@@ -30,19 +30,20 @@ public class ProgressScreensTests
 		// left of General: past the three hidden machines' pages
 		Assert.Contains("BadgesScreen/category: Crawler\n  BadgesScreen/number: 0/2", Shown(output, 3));
 
-		Assert.Contains("layer: BadgePanel\n  BadgePanel/panel/icon_wrench: (wrench)\n  BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Buy your first upgrade.", Shown(output, 4));
-		Assert.Contains("TrackingFacade: metric [FIRST_UPGRADE] category [Achievement]", output);
+		Assert.Contains("layer: BadgePanel\n  BadgePanel/panel/icon_mech: (mech)\n  BadgePanel/panel/title: Badge unlocked!\n  BadgePanel/panel/desc: Unlock three machines.", Shown(output, 4));
+		Assert.Contains("TrackingFacade: metric [COLLECTOR] category [Achievement]", output);
 		Assert.DoesNotContain("BadgePanel/panel", Shown(output, 5));
 
+		const string COLLECTED = "BadgesScreen/category: General\n  BadgesScreen/number: 1/4";
 		Assert.Contains("location: Badges\n", Shown(output, 6));
-		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", Shown(output, 6));
-		Assert.Contains("AchiBadge_0/title: First upgrade", Shown(output, 6));
+		Assert.Contains(COLLECTED, Shown(output, 6));
+		Assert.Contains("AchiBadge_0/title: Collector", Shown(output, 6));
 		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 6));
 		Assert.Contains("AchiBadge_1/padlock: Locked", Shown(output, 6));
 
-		// the badge comes back with the saves; loading completes nothing again (no pop-up)
-		output = HostRun.Run(TO_MAIN.Replace("tap BottomLayer", "tap DailyReward/continue\nwait 1.5\ntap BottomLayer") + "tap NavigationLayer/right\nwait 1.5\ntap BadgesScreen/arrowRight\nwait 0.3\nshow\nquit\n", folder);
-		Assert.Contains("BadgesScreen/category: Upgrades\n  BadgesScreen/number: 1/3", Shown(output, 1));
+		// the badge comes back with the saves, on the first page shown; loading completes nothing again (no pop-up)
+		output = HostRun.Run(TO_MAIN.Replace("tap BottomLayer", "tap DailyReward/continue\nwait 1.5\ntap BottomLayer") + "tap NavigationLayer/right\nwait 1.5\nshow\nquit\n", folder);
+		Assert.Contains(COLLECTED, Shown(output, 1));
 		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 1));
 		Assert.DoesNotContain("AchievementSystem: achievement completed", output);
 	}
