@@ -34,7 +34,7 @@ public static class HostRun
 		}
 	}
 
-	static int FreePort()
+	public static int FreePort()
 	{
 		System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 		listener.Start();

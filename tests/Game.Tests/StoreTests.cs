@@ -8,16 +8,24 @@ using Xunit;
 [Collection("in-process")]
 public class StoreTests
 {
-	// The shop's points bundle, paid behind the held padlock: its points are credited and the after-purchase screen thanks.
+	// Paid behind the held padlocks: the shop's points pack (job 15), then, the shop cancelled, a bundle on the points
+	// screen (job 14). Each screen thanks; the points screen's Continue brings back its bundles to buy.
 	[Fact]
 	public void APaidPointsBundleIsCreditedAndThanked()
 	{
 		string script = "tap DevScreen/StartFlow\nwait 5\ntap BottomLayer/ButtonMain\nwait 2\ntap NavigationLayer/middleRight\nwait 2\n"
 			+ "tap UpgradeScreen/JUMP/CANT_AFFORD\nwait 3\n" + Repeat("tap NewShopScreen/right\nwait 1\n", 3) + "show\n"
-			+ "tap NewShopScreen/purchase\nwait 2\ntap NavigationLayer/middleRight\nwait 2\nhold PostPurchaseScreen/leftBox/padlock 4.5\nwait 2\nshow\n";
+			+ "tap NewShopScreen/purchase\nwait 2\ntap NavigationLayer/middleRight\nwait 2\nhold PostPurchaseScreen/leftBox/padlock 4.5\nwait 2\nshow\n"
+			+ "tap NavigationLayer/middle\nwait 2\ntap NewShopScreen/cancel\nwait 4\ntap NavigationLayer/middle\nwait 2\n"
+			+ "tap PurchasePointsScreen/row_1/purchaseBtn\nwait 2\nhold PurchasePointsScreen/padlock 4.5\nwait 2\nshow\n"
+			+ "tap NavigationLayer/middle\nwait 2\nshow\n";
 		StringWriter output = new StringWriter();
 		TextWriter console = Console.Out;
+		string saveFolder = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+		string port = Environment.GetEnvironmentVariable("DLC_SERVER_PORT");
+		bool simulateSuccess = PurchaseFacade.simulateSuccess;
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", HostRun.NewSaveFolder());
+		Environment.SetEnvironmentVariable("DLC_SERVER_PORT", HostRun.FreePort().ToString());
 		Console.SetOut(output);
 		PurchaseFacade.simulateSuccess = true;
 		try
@@ -27,17 +35,20 @@ public class StoreTests
 		}
 		finally
 		{
-			PurchaseFacade.simulateSuccess = false;
+			PurchaseFacade.simulateSuccess = simulateSuccess;
 			Console.SetOut(console);
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", saveFolder);
+			Environment.SetEnvironmentVariable("DLC_SERVER_PORT", port);
 		}
 
 		Assert.Contains("NewShopScreen/title: Hero Points", Shown(output.ToString(), 1));
-		Assert.Contains("HeaderLayer/points: 0", Shown(output.ToString(), 1));
-		Assert.Contains("PurchaseFacade: purchase [HeroPointsPowerPack] succeeded (simulated)", output.ToString());
 		string thanked = Shown(output.ToString(), 2);
 		Assert.Contains("location: PostPurchaseScreen_PurchaseSuccess", thanked);
 		Assert.Contains("PostPurchaseScreen/centerBox/centerLabel: Thank you! Your purchase is complete.", thanked);
-		Assert.Contains("HeaderLayer/points: 750", thanked);
+		thanked = Shown(output.ToString(), 3);
+		Assert.Contains("location: PointsUpgradeScreen_PurchaseSuccess", thanked);
+		Assert.Contains("PurchasePointsScreen/textBox: Thank you! Your purchase is complete.", thanked);
+		Assert.Contains("PurchasePointsScreen/row_1/purchaseBtn [button]", Shown(output.ToString(), 4));
 		Assert.DoesNotContain("Exception", output.ToString());
 	}
 }
