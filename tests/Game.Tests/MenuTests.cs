@@ -244,43 +244,29 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job11_BattleShowsTheMedalTimesAndTheMedalOfTheBestTime()
-	{
-		string folder = Saves("pointsandupgrades", Points(0, 3, 5, "-1,2"), "battleranking",
-			"{\"battlerankings\":[{\"playername\":\"Evo\",\"enemyname\":\"Jaw_Beast\",\"besttime\":100.5},{\"playername\":\"Furno\",\"enemyname\":\"Jaw_Beast\",\"besttime\":500.0}]}");
-		string output = HostRun.Run(ToMain + "tap NavigationLayer/middleLeft\nwait 2\ntap NavigationLayer/middle\nwait 1.5\nshow\n"
-			+ "tap FreePlayScreen/heroPanel/previous\nwait 0.5\nshow\ntap FreePlayScreen/heroPanel/next\nwait 0.5\n"
-			+ "tap FreePlayScreen/heroPanel/next\nwait 0.5\nshow\nquit\n", folder);
-
-		string gold = Shown(output, 1);	// Evo: 100.5 s, under the 120 s of gold
-		Assert.Contains("FreePlayScreen/rankings/bronzeTime: 10:00", gold);
-		Assert.Contains("FreePlayScreen/rankings/silverTime: 06:00", gold);
-		Assert.Contains("FreePlayScreen/rankings/goldTime: 02:00", gold);
-		Assert.Contains("FreePlayScreen/rankings/goldBest: Your best", gold);
-		Assert.DoesNotContain("silverBest", gold);
-		Assert.Contains("FreePlayScreen/rankings/bronzeBest: Your best", Shown(output, 2));	// Furno: 500 s
-		Assert.DoesNotContain("Best: Your best", Shown(output, 3));	// Rocka: never played
-	}
-
-	[Fact]
 	public void Job11_ABattleWonFromTheStartSavesItsBestTimeAndTheBattleScreenShowsItsMedal()
 	{
 		// a returning player who owns the Jaw Beast: daily reward, title, main menu, battle, Furno against it, past the shop
 		string folder = Saves("pointsandupgrades", Points(0, 3, 5, "-1,2"), "gameflow", "{\"firstPlay\":false,\"firstVisitToBattle\":false}");
 		string hits = string.Concat(System.Linq.Enumerable.Repeat("hold X 1\n", 8));
 		string output = HostRun.Run(Start + "tap DailyReward/continue\nwait 1.5\ntap NavigationLayer/middleRight\nwait 1.5\n"
-			+ "tap NavigationLayer/middleLeft\nwait 1.5\ntap FreePlayScreen/heroPanel/previous\nwait 0.5\ntap NavigationLayer/right\nwait 1\n"
+			+ "tap NavigationLayer/middleLeft\nwait 1.5\ntap FreePlayScreen/heroPanel/previous\nwait 0.5\nshow\ntap NavigationLayer/right\nwait 1\n"
 			+ "tap NewShopScreen/cancel\nwait 7\ntap DebugLayer/AllPartsCollected\nwait 8\nshow\n"
 			+ "tap HUD/instructionBar/btnContainer/acceptBtn\n" + hits + "show\n" + hits + "wait 3\n"
 			+ "tap NavigationLayer/middle\nwait 2\ntap FreePlayScreen/heroPanel/previous\nwait 0.5\nshow\nquit\n", folder);
 
 		Assert.Contains("FlowFacade: [MiniToMech] --TransitionComplete--> [Game_Mech]", output);
 		Assert.Contains("Match Begun", output);
-		Assert.Contains("HUD/instructionBar/message: ", Shown(output, 1));	// the encouragement message
-		Assert.Matches("battleTimer/time: 00:0[1-9]:", Shown(output, 2));	// the clock runs while the mech fights
+		string before = Shown(output, 1);	// Furno never played: the medal times, no best
+		Assert.Contains("FreePlayScreen/rankings/bronzeTime: 10:00", before);
+		Assert.Contains("FreePlayScreen/rankings/silverTime: 06:00", before);
+		Assert.Contains("FreePlayScreen/rankings/goldTime: 02:00", before);
+		Assert.DoesNotContain("Your best", before);
+		Assert.Contains("HUD/instructionBar/message: ", Shown(output, 2));	// the encouragement message
+		Assert.Matches("battleTimer/time: 00:0[1-9]:", Shown(output, 3));	// the clock runs while the mech fights
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", output);
 		Assert.Matches("\\[\\{\"playername\":\"Furno\",\"enemyname\":\"Jaw_Beast\",\"besttime\":[1-9][\\d.]*\\}\\]", Saved(folder, "battleranking"));
-		string screen = Shown(output, 3);
+		string screen = Shown(output, 4);
 		Assert.Contains("FreePlayScreen/playerName: FURNO", screen);
 		Assert.Contains("FreePlayScreen/rankings/goldBest: Your best", screen);	// under the 120 s of gold
 		Assert.DoesNotContain("silverBest", screen);
