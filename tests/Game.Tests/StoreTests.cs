@@ -11,7 +11,7 @@ public class StoreTests
 	// Paid behind the held padlocks: the shop's points pack (job 15), then, the shop cancelled, a bundle on the points
 	// screen (job 14). Each screen thanks; the points screen's Continue brings back its bundles to buy.
 	[Fact]
-	public void APaidPointsBundleIsCreditedAndThanked()
+	public void PaidPurchasesInTheShopAndOnThePointsScreenAreThanked()
 	{
 		string script = "tap DevScreen/StartFlow\nwait 5\ntap BottomLayer/ButtonMain\nwait 2\ntap NavigationLayer/middleRight\nwait 2\n"
 			+ "tap UpgradeScreen/JUMP/CANT_AFFORD\nwait 3\n" + Repeat("tap NewShopScreen/right\nwait 1\n", 3) + "show\n"
