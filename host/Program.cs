@@ -1,8 +1,9 @@
 // The start program. It does Unity's part and no more: registers the game's scene builders with the
 // Unity stand-in, loads the first scene, runs frames and turns typed lines into input.
 // Commands (standard input, or a file named on the command line), one a line, '#' starts a comment:
-//   tap <object path>   drag <object path> <dx> <dy>   key <KeyCode>   hold <KeyCode|object path> <seconds>
-//   wait <seconds>   show   quit
+//   tap <object path> [<x> <y>]   drag <object path> <dx> <dy>   key <KeyCode>   hold <KeyCode> <seconds>
+//   hold <object path> <seconds> [<x> <y>]   wait <seconds>   show   quit
+// (x, y): the point touched, in fractions of the object's bounds (0 0 its top left, 1 1 its bottom right; default its centre).
 using System;
 using System.Globalization;
 using System.IO;
@@ -58,7 +59,7 @@ public static class Program
 			case "hold":
 				if (words[1].Contains("/"))
 				{
-					Touch(words[1], Seconds(words, 2));
+					Touch(words[1], Seconds(words, 2), Point(words, 3));
 					break;
 				}
 				Input.SetKey(Key(words), true);
@@ -67,10 +68,10 @@ public static class Program
 				EngineLoop.Frame();
 				break;
 			case "drag":
-				Touch(words[1], 0f, new Vector2(Seconds(words, 2), Seconds(words, 3)));
+				Touch(words[1], 0f, Point(words, 4), new Vector2(Seconds(words, 2), Seconds(words, 3)));
 				break;
 			case "tap":
-				Touch(words.Length > 1 ? words[1] : "", 0f);
+				Touch(words.Length > 1 ? words[1] : "", 0f, Point(words, 2));
 				break;
 			case "show":
 				Console.Write(Show.Text());
@@ -84,9 +85,10 @@ public static class Program
 		return true;
 	}
 
-	// A touch that begins on the object's screen bounds, stays for that many seconds (0: a tap) and ends there,
-	// or moves by (dx, dy) screen pixels (x right, y down) over half a second and ends there; once the GUI takes clicks again.
-	static void Touch(string path, float seconds, Vector2 drag = default(Vector2))
+	// A touch that begins on the object's screen bounds at point (fractions of them, x right, y down), stays for that
+	// many seconds (0: a tap) and ends there, or moves by (dx, dy) screen pixels (x right, y down) over half a second
+	// and ends there; once the GUI takes clicks again.
+	static void Touch(string path, float seconds, Vector2 point, Vector2 drag = default(Vector2))
 	{
 		GUIEd_Object target = Show.Find(path);
 		if (target == null)
@@ -101,7 +103,7 @@ public static class Program
 		}
 		Rect bounds = target.screenBounds;
 		Touch touch = new Touch();
-		touch.position = new Vector2(bounds.center.x, Screen.height - bounds.center.y);
+		touch.position = new Vector2(bounds.x + point.x * bounds.width, Screen.height - (bounds.y + point.y * bounds.height));
 		touch.phase = TouchPhase.Began;
 		Input.SetTouches(touch);
 		EngineLoop.Frame();
@@ -128,6 +130,12 @@ public static class Program
 	static KeyCode Key(string[] words)
 	{
 		return (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+	}
+
+	// the optional point (x, y) at words[index], in fractions of the object's bounds; its centre without one
+	static Vector2 Point(string[] words, int index)
+	{
+		return words.Length > index + 1 ? new Vector2(Seconds(words, index), Seconds(words, index + 1)) : new Vector2(0.5f, 0.5f);
 	}
 
 	static float Seconds(string[] words, int index)

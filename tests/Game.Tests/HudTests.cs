@@ -69,14 +69,15 @@ public class HudTests
 	}
 
 	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle
-	// timer, the kills on the mission panel, the pad's jump (one press, seen for one frame: one jump), the stick under a
-	// sliding finger, the parts as they are picked up, then the mech's health in pips of two (an odd health shows a half pip).
+	// timer, the kills on the mission panel, the pad's fire (its left half) and jump (its right half; one press, seen for one
+	// frame: one jump), the stick under a sliding finger, the parts as they are picked up, then the mech's health in pips of
+	// two (an odd health shows a half pip).
 	[Fact]
 	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
 	{
 		string saves = Saves("pointsandupgrades", Points(0, health: 2));
-		string output = HostRun.Run(DevLevel + "wait 4\nshow\nkey X\nwait 0.5\ntap HUD/attackJump\nwait 0.2\nshow\nwait 1.5\nshow\n"
-			+ "drag HUD/motion -150 0\nshow\nhold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
+		string output = HostRun.Run(DevLevel + "wait 4\nshow\ntap HUD/attackJump 0.25 0.5\nwait 0.5\ntap HUD/attackJump 0.75 0.5\nwait 0.2\nshow\n"
+			+ "wait 1.5\nshow\ndrag HUD/motion -150 0\nshow\nhold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
 
 		Assert.Equal(3, Regex.Matches(Shown(output, 1), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
 		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", Shown(output, 1));
