@@ -1,5 +1,6 @@
 // What a person would see, as text (the `show` command): the flow's location, the screens on view with
-// their visible texts and buttons, and in a level each player's and enemy's position and health and the dressing.
+// their visible texts and buttons (not the rows a list's clip hides), and in a level each player's and
+// enemy's position and health and the dressing.
 using System.Globalization;
 using System.Text;
 using UnityEngine;
@@ -76,8 +77,12 @@ public static class Show
 		foreach (GUIEd_Object obj in screen.GetComponentsInChildren<GUIEd_Object>(false))
 		{
 			Rect b = obj.screenBounds;
+			GUIEd_Clip clip = obj.GetClipArea();
+			Vector4 c = clip != null ? clip.ClipObjectScreenRect() : new Vector4(-1f, 1f, 1f, -1f);	// [-1, 1], y up
 			if (!obj.gameObject.activeInHierarchy || !obj.isVisible || !obj.isActuallyActive
-				|| b.xMax <= 0 || b.x >= UnityEngine.Screen.width || b.yMax <= 0 || b.y >= UnityEngine.Screen.height)	// slid off the screen
+				|| b.xMax <= 0 || b.x >= UnityEngine.Screen.width || b.yMax <= 0 || b.y >= UnityEngine.Screen.height	// slid off the screen
+				|| b.xMax <= (c.x + 1f) * 0.5f * UnityEngine.Screen.width || b.x >= (c.z + 1f) * 0.5f * UnityEngine.Screen.width	// or out of its clip
+				|| b.yMax <= (1f - c.y) * 0.5f * UnityEngine.Screen.height || b.y >= (1f - c.w) * 0.5f * UnityEngine.Screen.height)
 			{
 				continue;
 			}

@@ -97,7 +97,7 @@ public class MediaAndToolsTests
 
 		Assert.Contains("DevScreen/locations/content/BuildSite: BuildSite", Shown(output, 1));
 		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", Shown(output, 1));
-		Assert.DoesNotContain("DevScreen/locations/content/BuildSite", Shown(output, 2));
+		Assert.DoesNotContain("DevScreen/locations/content/CrystalCave", Shown(output, 2));	// on the screen, above the clip
 		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 2));
 		Assert.Contains("screen: DevScreen", Shown(output, 3));	// half way through the fade the old screen still shows
 		Assert.Contains("screen: VideoScreen", Shown(output, 4));
