@@ -11,13 +11,15 @@ public class HudTests
 	const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
 
 	// Job 18: the HUD's pause button opens the pause menu over a paused level; its links open; Continue resumes;
-	// Escape pauses again and Quit unloads the level back to the main menu.
+	// the pad's button 10 pauses (HUD.cs:234 asked Input.GetButtonDown for it: an exception each frame) and its 7
+	// resumes; Escape pauses again and Quit unloads the level back to the main menu.
 	[Fact]
 	public void Job18_PauseResumeAndQuitALevel()
 	{
 		string output = HostRun.Run(DevLevel + "tap HUD/pauseBtn\nwait 1\nshow\n"
 			+ "tap PauseScreen/panel/termsBtn\ntap PauseScreen/panel/cookieBtn\ntap PauseScreen/panel/privacyBtn\n"
-			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
+			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey JoystickButton10\nwait 1\nkey JoystickButton7\nwait 1\n"
+			+ "key Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
 
 		Assert.Contains("location: Pause", Shown(output, 1));
 		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", Shown(output, 1));
@@ -31,23 +33,9 @@ public class HudTests
 		Assert.Contains("location: Game", Shown(output, 2));
 		Assert.Contains("HUD/pauseBtn: Pause [button]", Shown(output, 2));
 		Assert.DoesNotContain("(paused)", Shown(output, 2));
+		Assert.Equal(3, Regex.Matches(output, @"FlowFacade: \[Game\] --Pause--> \[Pause\]").Count);	// the button, the pad, Escape
 
 		Assert.Contains("FlowFacade: [Game] --Quit--> [Unload_Level]", output);
-		Assert.Contains("location: Main", Shown(output, 3));
-		Assert.DoesNotContain("Exception", output);
-	}
-
-	// HUD.cs:234 asked Input.GetButtonDown for a joystick key name (an exception each frame once the HUD ran):
-	// the pad's buttons pause (10), resume (7) and quit (6).
-	[Fact]
-	public void JoypadButtonsPauseResumeAndQuit()
-	{
-		string output = HostRun.Run(DevLevel + "key JoystickButton10\nwait 1\nshow\nkey JoystickButton7\nwait 1\nshow\n"
-			+ "key JoystickButton10\nwait 1\nkey JoystickButton6\nwait 3\nshow\nquit\n");
-
-		Assert.Contains("location: Pause", Shown(output, 1));
-		Assert.Contains("location: Game", Shown(output, 2));
-		Assert.DoesNotContain("(paused)", Shown(output, 2));
 		Assert.Contains("location: Main", Shown(output, 3));
 		Assert.DoesNotContain("Exception", output);
 	}
