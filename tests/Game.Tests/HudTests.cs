@@ -41,12 +41,15 @@ public class HudTests
 	}
 
 	// Job 23: winning the story's Splitter Beast level with the Stealth Machine (a save at story point 1) asks for a rating
-	// (Game.OnWin; the stand-in logs the prompt), after the machine's outro message.
+	// (Game.OnWin; the stand-in logs the prompt), after the machine's outro message; this second story win then opens the
+	// battle mode reward on the results' Continue, and its Battle button goes there.
 	[Fact]
 	public void Job23_TheSplitterBeastStoryWinAsksToRateTheApp()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30)
+			+ "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
+			+ "tap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
 
 		Assert.Contains("mini Evo (playing)", output);
 		Assert.Contains("enemy Splitter_Beast (boss)", output);
@@ -54,6 +57,10 @@ public class HudTests
 		Assert.Contains("UserAccountFacade: rate-the-app prompt [RateThisApp.RateTitle] [RateThisApp.RateMessage] buttons "
 			+ "[RateThisApp.RateOK] [RateThisApp.RateCancel] (ShowOnce)", output);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Story]", output);
+		Assert.Contains("location: Reward_Freeplay\nscreen: RewardFreeplayScreen\n"
+			+ "  RewardFreeplayScreen/message: Battle mode is open: fight the beasts you have beaten.\n"
+			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", Shown(output, 2));
+		Assert.Contains("FlowFacade: [Reward_Freeplay] --Freeplay--> [BattleMode]", output);
 	}
 
 	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle

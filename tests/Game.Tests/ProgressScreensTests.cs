@@ -118,21 +118,6 @@ public class ProgressScreensTests
 		Assert.Contains("location: TitleScreen_Full_Normal", Shown(output, 4));
 	}
 
-	// The second story win (story point 1) opens the battle mode reward on Continue; its Battle button goes there.
-	[Fact]
-	public void TheSecondStoryWinRewardsWithBattleMode()
-	{
-		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n"
-			+ Repeat("key X\nwait 0.4\n", 30) + "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
-			+ "tap NavigationLayer/middleRight\nwait 1.5\nshow\ntap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
-
-		Assert.Contains("location: Reward_Freeplay\nscreen: RewardFreeplayScreen\n"
-			+ "  RewardFreeplayScreen/message: Battle mode is open: fight the beasts you have beaten.\n"
-			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", Shown(output, 1));
-		Assert.Contains("FlowFacade: [Reward_Freeplay] --Freeplay--> [BattleMode]", output);
-	}
-
 	// Beating the Queen, the story's last level (with the debug layer's parts cheat), completes the story: Continue on
 	// the results opens the "Story_Complete" pop-up with its one OK button, then the call to try battle mode.
 	[Fact]
