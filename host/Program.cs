@@ -68,7 +68,7 @@ public static class Program
 				EngineLoop.Frame();
 				break;
 			case "drag":
-				Touch(words[1], 0f, Point(words, 4), new Vector2(Seconds(words, 2), Seconds(words, 3)));
+				Touch(words[1], 0f, new Vector2(0.5f, 0.5f), new Vector2(Seconds(words, 2), Seconds(words, 3)));
 				break;
 			case "tap":
 				Touch(words.Length > 1 ? words[1] : "", 0f, Point(words, 2));
