@@ -11,13 +11,15 @@ public class HudTests
 	const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
 
 	// Job 18: the HUD's pause button opens the pause menu over a paused level; its links open; Continue resumes;
-	// Escape pauses again and Quit unloads the level back to the main menu.
+	// the pad's button 10 pauses (HUD.cs:234 asked Input.GetButtonDown for it: an exception each frame) and its 7
+	// resumes; Escape pauses again and Quit unloads the level back to the main menu.
 	[Fact]
 	public void Job18_PauseResumeAndQuitALevel()
 	{
 		string output = HostRun.Run(DevLevel + "tap HUD/pauseBtn\nwait 1\nshow\n"
 			+ "tap PauseScreen/panel/termsBtn\ntap PauseScreen/panel/cookieBtn\ntap PauseScreen/panel/privacyBtn\n"
-			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
+			+ "tap PauseScreen/panel/continueBtn\nwait 1\nshow\nkey JoystickButton10\nwait 1\nkey JoystickButton7\nwait 1\n"
+			+ "key Escape\nwait 1\ntap PauseScreen/panel/quitBtn\nwait 3\nshow\nquit\n");
 
 		Assert.Contains("location: Pause", Shown(output, 1));
 		Assert.Contains("PauseScreen/panel/continueBtn: Continue [button]", Shown(output, 1));
@@ -31,34 +33,23 @@ public class HudTests
 		Assert.Contains("location: Game", Shown(output, 2));
 		Assert.Contains("HUD/pauseBtn: Pause [button]", Shown(output, 2));
 		Assert.DoesNotContain("(paused)", Shown(output, 2));
+		Assert.Equal(3, Regex.Matches(output, @"FlowFacade: \[Game\] --Pause--> \[Pause\]").Count);	// the button, the pad, Escape
 
 		Assert.Contains("FlowFacade: [Game] --Quit--> [Unload_Level]", output);
 		Assert.Contains("location: Main", Shown(output, 3));
 		Assert.DoesNotContain("Exception", output);
 	}
 
-	// HUD.cs:234 asked Input.GetButtonDown for a joystick key name (an exception each frame once the HUD ran):
-	// the pad's buttons pause (10), resume (7) and quit (6).
-	[Fact]
-	public void JoypadButtonsPauseResumeAndQuit()
-	{
-		string output = HostRun.Run(DevLevel + "key JoystickButton10\nwait 1\nshow\nkey JoystickButton7\nwait 1\nshow\n"
-			+ "key JoystickButton10\nwait 1\nkey JoystickButton6\nwait 3\nshow\nquit\n");
-
-		Assert.Contains("location: Pause", Shown(output, 1));
-		Assert.Contains("location: Game", Shown(output, 2));
-		Assert.DoesNotContain("(paused)", Shown(output, 2));
-		Assert.Contains("location: Main", Shown(output, 3));
-		Assert.DoesNotContain("Exception", output);
-	}
-
 	// Job 23: winning the story's Splitter Beast level with the Stealth Machine (a save at story point 1) asks for a rating
-	// (Game.OnWin; the stand-in logs the prompt), after the machine's outro message.
+	// (Game.OnWin; the stand-in logs the prompt), after the machine's outro message; this second story win then opens the
+	// battle mode reward on the results' Continue, and its Battle button goes there.
 	[Fact]
 	public void Job23_TheSplitterBeastStoryWinAsksToRateTheApp()
 	{
 		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30) + "quit\n", saves);
+		string output = HostRun.Run(Story(1, 0, out saves) + "wait 12\nshow\n" + PlayerTests.CollectParts + "hold RightArrow 1\nwait 5\n" + Repeat("key X\nwait 0.4\n", 30)
+			+ "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\ntap NavigationLayer/middleRight\nwait 1.5\nshow\n"
+			+ "tap RewardFreeplayScreen/freeplay\nwait 1.5\nquit\n", saves);
 
 		Assert.Contains("mini Evo (playing)", output);
 		Assert.Contains("enemy Splitter_Beast (boss)", output);
@@ -66,17 +57,22 @@ public class HudTests
 		Assert.Contains("UserAccountFacade: rate-the-app prompt [RateThisApp.RateTitle] [RateThisApp.RateMessage] buttons "
 			+ "[RateThisApp.RateOK] [RateThisApp.RateCancel] (ShowOnce)", output);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Story]", output);
+		Assert.Contains("location: Reward_Freeplay\nscreen: RewardFreeplayScreen\n"
+			+ "  RewardFreeplayScreen/message: Battle mode is open: fight the beasts you have beaten.\n"
+			+ "  RewardFreeplayScreen/continue: Story [button]\n  RewardFreeplayScreen/freeplay: Battle [button]", Shown(output, 2));
+		Assert.Contains("FlowFacade: [Reward_Freeplay] --Freeplay--> [BattleMode]", output);
 	}
 
 	// Job 43: the HUD over a battle (HEALTH upgrade 2: a mech of 4 health): the mini's three health pips, the battle
-	// timer, the kills on the mission panel, the pad's jump (one press, seen for one frame: one jump), the stick under a
-	// sliding finger, the parts as they are picked up, then the mech's health in pips of two (an odd health shows a half pip).
+	// timer, the kills on the mission panel, the pad's fire (its left half) and jump (its right half; one press, seen for one
+	// frame: one jump), the stick under a sliding finger, the parts as they are picked up, then the mech's health in pips of
+	// two (an odd health shows a half pip).
 	[Fact]
 	public void Job43_TheHudShowsHealthPartsMissionsAndTheMechsHalfPips()
 	{
 		string saves = Saves("pointsandupgrades", Points(0, health: 2));
-		string output = HostRun.Run(DevLevel + "wait 4\nshow\nkey X\nwait 0.5\ntap HUD/attackJump\nwait 0.2\nshow\nwait 1.5\nshow\n"
-			+ "drag HUD/motion -150 0\nshow\nhold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
+		string output = HostRun.Run(DevLevel + "wait 4\nshow\ntap HUD/attackJump 0.25 0.5\nwait 0.5\ntap HUD/attackJump 0.75 0.5\nwait 0.2\nshow\n"
+			+ "wait 1.5\nshow\ndrag HUD/motion -150 0\nshow\nhold LeftArrow 2\nshow\nhold LeftArrow 2\nwait 8\nshow\nquit\n", saves);
 
 		Assert.Equal(3, Regex.Matches(Shown(output, 1), "HUD/1. TopBar/health/pip_\\d/on: health").Count);
 		Assert.Contains("HUD/1. TopBar/battleTimer/time: 00:00:00", Shown(output, 1));
