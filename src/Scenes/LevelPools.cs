@@ -231,7 +231,7 @@ namespace Scenes
 		{
 			GameObject go = PoolBundleBuilder.Template(name);
 			go.tag = "Enemy";
-			LevelKit.Dynamic(go, size, 6f);	// heavier than a crate, so that it pushes one out of its way
+			LevelKit.Dynamic(go, size, 1f);	// the mini's: crates let enemies through, and a walker must not shove a player
 			go.AddComponent<Animator>().runtimeAnimatorController = EnemyAnimator();
 			Skin(go.transform);
 
@@ -242,8 +242,9 @@ namespace Scenes
 			enemy.maxHealthPerPlayerRangedLevelBattleMode = health;
 			enemy.moveSpeed = 2f;
 			enemy._driveFriction = 1f;	// the ground friction that turns the drive velocity into motion
-			// distances are compared with squared distances: up to the mini (touch damage), within hand reach of the mech
-			enemy.minAttackDistance = 0.25f;
+			// distances are compared with squared distances: at the mini (centres stop 0.64 m apart; touch damage), within hand
+			// reach of the mech
+			enemy.minAttackDistance = 0.49f;
 			enemy.maxAttackDistance = 1f;
 			enemy.minAttackDistanceMech = 1.44f;
 			enemy.maxAttackDistanceMech = 2.56f;

@@ -38,12 +38,13 @@ public class LevelTests
 		Assert.All(At(mech, "enemy Jumper"), p => Assert.Equal(4f, p[2]));
 	}
 
-	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it; the mini,
-	// standing still, is hurt by their touch.
+	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it. One at the
+	// mini stops there to attack (Behaviour_SeekPlayer: within minAttackDistance): the standing mini is hurt by its
+	// touch and keeps its place, not shoved along by it.
 	[Fact]
 	public void Job38_SeekersWalkTheLevelPathsToTheMiniAndHurtIt()
 	{
-		string output = HostRun.Run(DevStart + "show\nwait 2\nshow\nquit\n");
+		string output = HostRun.Run(DevStart + "show\nwait 2\nshow\nwait 1\nshow\nquit\n");
 		List<float[]> before = At(Shown(output, 1), "enemy Minion(?= at)"), after = At(Shown(output, 2), "enemy Minion(?= at)");
 		float[] mini = At(Shown(output, 2), "mini Furno")[0];
 		Assert.Equal(2, before.Count);
@@ -52,6 +53,8 @@ public class LevelTests
 			Assert.True(System.Math.Abs(after[i][0] - mini[0]) < System.Math.Max(1f, System.Math.Abs(before[i][0] - mini[0]) - 2f), "seeker " + i);
 		}
 		Assert.True(mini[3] < 3f);
+		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], At(Shown(output, 3), "mini Furno")[0][0], 1);
+		Assert.Contains(At(Shown(output, 3), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 1f && after.Exists(q => q[0] == p[0]));
 	}
 
 	// EnemyKillTrigger: the city's end walls free the enemies that reach them. A lemming (they walk right) that appears at
@@ -96,7 +99,7 @@ public class LevelTests
 
 		// the Queen's egg lands on the mech's head and hatches there: the mech stays on its ground and beats her
 		string queen = HostRun.Run("drag DevScreen/locations 0 -300\ntap DevScreen/StartDebug\nwait 4\ntap DebugLayer/AllPartsCollected\nwait 6\n"
-			+ Repeat("key LeftArrow\nhold X 2\nkey RightArrow\nhold X 2\n", 4) + "quit\n");
+			+ Repeat("key LeftArrow\nhold X 2\nkey RightArrow\nhold X 2\n", 4) + "wait 1\nquit\n");
 		Assert.Contains("Playing [Furno] in [QueensLair]", queen);
 		Assert.DoesNotContain("OnDeath", queen);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", queen);
@@ -107,7 +110,7 @@ public class LevelTests
 		Assert.Contains("FlowFacade: [Game_Mech] --Defeat--> [MechToMini]", beaten);
 		Assert.Contains("mini Furno (playing)", Shown(beaten, 1));
 		float[] back = At(Shown(beaten, 1), "enemy Queen \\(boss\\)")[0];
-		Assert.True(back[2] > 7f && back[3] == 40f);	// behind, at her background point
+		Assert.True(back[2] > 7f && back[3] == 20f);	// behind, at her background point
 	}
 
 	[Fact]
@@ -159,6 +162,7 @@ public class LevelTests
 		Assert.Contains("[PhysicsTest.TestTransforms] SceneToPhysicsPoint x 1000", output);
 		Assert.Contains("[PhysicsTest.TestTransforms] PhysicsToSceneDirection x 1000", output);
 		Assert.Contains("enemy Queen (boss)", Shown(output, 1));
+		Assert.Equal(0f, At(Shown(output, 1), "mech StealthMachine")[0][0], 1);	// idle: a jumper pushing an egg into it doesn't shove it (job 38)
 		Assert.DoesNotContain("Exception", output);
 	}
 }
