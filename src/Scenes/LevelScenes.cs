@@ -97,9 +97,9 @@ namespace Scenes
 			level.Jumpers();
 			level.LavaTraps("LavaTrap1", "LavaTrap2", "LavaTrap3");
 			level.Ranged(LevelPools.Hydra("Hydra", "LavaTrap1", "LavaTrap2", "LavaTrap3"));
-			level.Anchor("Boss_BackPoint1", new Vector3(0f, 3f, MechZ + 3f));
-			level.Anchor("Boss_BackPoint2", new Vector3(-6f, 3f, MechZ + 3f));
-			level.Anchor("Boss_BackPoint3", new Vector3(6f, 3f, MechZ + 3f));
+			level.Anchor("Boss_BackPoint1", new Vector3(0f, 3f, MechZ));
+			level.Anchor("Boss_BackPoint2", new Vector3(-6f, 3f, MechZ));
+			level.Anchor("Boss_BackPoint3", new Vector3(6f, 3f, MechZ));
 			level.DropCrystals(6);
 			level.Boss(LevelPools.CrystalBeast(), "Boss_BackPoint1");
 			level.Finish("LevelPool_CrystalCaves");
