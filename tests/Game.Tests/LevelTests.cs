@@ -111,6 +111,9 @@ public class LevelTests
 		Assert.Contains("mini Furno (playing)", Shown(beaten, 1));
 		float[] back = At(Shown(beaten, 1), "enemy Queen \\(boss\\)")[0];
 		Assert.True(back[2] > 7f && back[3] == 20f);	// behind, at her background point
+		List<float[]> jumpers = At(Shown(beaten, 1), "enemy Jumper");	// put back at their spawn points (Enemy.ResetToSpawnLocation)
+		Assert.NotEmpty(jumpers);
+		Assert.All(jumpers, p => Assert.Equal(4f, p[2]));	// the egg's hatchlings too (QueenEgg sets theirs), not on the mini's plane
 	}
 
 	[Fact]
