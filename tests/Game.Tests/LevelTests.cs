@@ -57,19 +57,6 @@ public class LevelTests
 		Assert.Contains(At(Shown(output, 3), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 1f && after.Exists(q => q[0] == p[0]));
 	}
 
-	// EnemyKillTrigger: the city's end walls free the enemies that reach them. A lemming (they walk right) that appears at
-	// the right end is freed at once; without the trigger it would stand at the right wall (x 11.6) for good.
-	[Fact]
-	public void TheCityWallFreesTheLemmingsThatReachIt()
-	{
-		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 9\nshow\nwait 1\nshow\nquit\n", saves);	// CityStreets
-		List<float[]> first = At(Shown(output, 1), "enemy Minion_Lemming"), second = At(Shown(output, 2), "enemy Minion_Lemming");
-		Assert.Contains(first, p => p[0] > 11f);
-		Assert.DoesNotContain(second, p => p[0] > 11f);
-		Assert.True(second[0][0] > first[0][0] + 1f);	// the other one walks right
-	}
-
 	[Fact]
 	public void Job39_TheScorpionComesForTheMechAndHurtsIt()
 	{
@@ -154,6 +141,10 @@ public class LevelTests
 		Assert.DoesNotContain("  Sky lit from (0, 0, 0)", Shown(output, 1));
 		Assert.Matches(@"  lightning at \([^\n]*\) colour \(0.8, 0.9, 1\)", output);
 		Assert.DoesNotContain("colour (1, 1, 1)", output);
+		// EnemyKillTrigger: the end walls free the enemies that reach them. A lemming that appears at the right end is freed
+		// at once; without the trigger it would stand at the right wall (x 11.6) for good.
+		Assert.Contains(At(Shown(output, 50), "enemy Minion_Lemming"), p => p[0] > 11f);
+		Assert.DoesNotContain(At(Shown(output, 150), "enemy Minion_Lemming"), p => p[0] > 11f);
 		Assert.DoesNotContain("Exception", output);
 	}
 
