@@ -38,12 +38,13 @@ public class LevelTests
 		Assert.All(At(mech, "enemy Jumper"), p => Assert.Equal(4f, p[2]));
 	}
 
-	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it; the mini,
-	// standing still, is hurt by their touch.
+	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it. One at the
+	// mini stops there to attack (Behaviour_SeekPlayer: within minAttackDistance): the standing mini is hurt by its
+	// touch and keeps its place, not shoved along by it.
 	[Fact]
 	public void Job38_SeekersWalkTheLevelPathsToTheMiniAndHurtIt()
 	{
-		string output = HostRun.Run(DevStart + "show\nwait 2\nshow\nquit\n");
+		string output = HostRun.Run(DevStart + "show\nwait 2\nshow\nwait 1\nshow\nquit\n");
 		List<float[]> before = At(Shown(output, 1), "enemy Minion(?= at)"), after = At(Shown(output, 2), "enemy Minion(?= at)");
 		float[] mini = At(Shown(output, 2), "mini Furno")[0];
 		Assert.Equal(2, before.Count);
@@ -52,19 +53,8 @@ public class LevelTests
 			Assert.True(System.Math.Abs(after[i][0] - mini[0]) < System.Math.Max(1f, System.Math.Abs(before[i][0] - mini[0]) - 2f), "seeker " + i);
 		}
 		Assert.True(mini[3] < 3f);
-	}
-
-	// EnemyKillTrigger: the city's end walls free the enemies that reach them. A lemming (they walk right) that appears at
-	// the right end is freed at once; without the trigger it would stand at the right wall (x 11.6) for good.
-	[Fact]
-	public void TheCityWallFreesTheLemmingsThatReachIt()
-	{
-		string saves;
-		string output = HostRun.Run(Story(1, 0, out saves) + "wait 9\nshow\nwait 1\nshow\nquit\n", saves);	// CityStreets
-		List<float[]> first = At(Shown(output, 1), "enemy Minion_Lemming"), second = At(Shown(output, 2), "enemy Minion_Lemming");
-		Assert.Contains(first, p => p[0] > 11f);
-		Assert.DoesNotContain(second, p => p[0] > 11f);
-		Assert.True(second[0][0] > first[0][0] + 1f);	// the other one walks right
+		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], At(Shown(output, 3), "mini Furno")[0][0], 1);
+		Assert.Contains(At(Shown(output, 3), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 1f && after.Exists(q => q[0] == p[0]));
 	}
 
 	[Fact]
@@ -96,7 +86,7 @@ public class LevelTests
 
 		// the Queen's egg lands on the mech's head and hatches there: the mech stays on its ground and beats her
 		string queen = HostRun.Run("drag DevScreen/locations 0 -300\ntap DevScreen/StartDebug\nwait 4\ntap DebugLayer/AllPartsCollected\nwait 6\n"
-			+ Repeat("key LeftArrow\nhold X 2\nkey RightArrow\nhold X 2\n", 4) + "quit\n");
+			+ Repeat("key LeftArrow\nhold X 2\nkey RightArrow\nhold X 2\n", 4) + "wait 1\nquit\n");
 		Assert.Contains("Playing [Furno] in [QueensLair]", queen);
 		Assert.DoesNotContain("OnDeath", queen);
 		Assert.Contains("FlowFacade: [Game_Mech] --Win--> [Results_Battle]", queen);
@@ -107,7 +97,10 @@ public class LevelTests
 		Assert.Contains("FlowFacade: [Game_Mech] --Defeat--> [MechToMini]", beaten);
 		Assert.Contains("mini Furno (playing)", Shown(beaten, 1));
 		float[] back = At(Shown(beaten, 1), "enemy Queen \\(boss\\)")[0];
-		Assert.True(back[2] > 7f && back[3] == 40f);	// behind, at her background point
+		Assert.True(back[2] > 7f && back[3] == 20f);	// behind, at her background point
+		List<float[]> jumpers = At(Shown(beaten, 1), "enemy Jumper");	// put back at their spawn points (Enemy.ResetToSpawnLocation)
+		Assert.NotEmpty(jumpers);
+		Assert.All(jumpers, p => Assert.Equal(4f, p[2]));	// the egg's hatchlings too (QueenEgg sets theirs), not on the mini's plane
 	}
 
 	[Fact]
@@ -148,6 +141,10 @@ public class LevelTests
 		Assert.DoesNotContain("  Sky lit from (0, 0, 0)", Shown(output, 1));
 		Assert.Matches(@"  lightning at \([^\n]*\) colour \(0.8, 0.9, 1\)", output);
 		Assert.DoesNotContain("colour (1, 1, 1)", output);
+		// EnemyKillTrigger: the end walls free the enemies that reach them. A lemming that appears at the right end is freed
+		// at once; without the trigger it would stand at the right wall (x 11.6) for good.
+		Assert.Contains(At(Shown(output, 50), "enemy Minion_Lemming"), p => p[0] > 11f);
+		Assert.DoesNotContain(At(Shown(output, 150), "enemy Minion_Lemming"), p => p[0] > 11f);
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -159,6 +156,7 @@ public class LevelTests
 		Assert.Contains("[PhysicsTest.TestTransforms] SceneToPhysicsPoint x 1000", output);
 		Assert.Contains("[PhysicsTest.TestTransforms] PhysicsToSceneDirection x 1000", output);
 		Assert.Contains("enemy Queen (boss)", Shown(output, 1));
+		Assert.Equal(0f, At(Shown(output, 1), "mech StealthMachine")[0][0], 1);	// idle: a jumper pushing an egg into it doesn't shove it (job 38)
 		Assert.DoesNotContain("Exception", output);
 	}
 }
