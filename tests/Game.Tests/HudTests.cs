@@ -143,11 +143,13 @@ public class HudTests
 	// "Stormer Tutorial 1": the fourth minion kill asks for "after3Kills", which waits for the mech. Asked while the
 	// first part's message shows (HUD.RequestTutorialMessage took its id before queueing), dismissing that message undid
 	// the power-up focus and turned the camera to the mech; now the queued message comes once the mech lands.
+	// (Invincible: the minions attack the mini standing among them.)
 	[Fact]
 	public void TheKillsMessageWaitsForTheMechAndLeavesTheShownMessageAlone()
 	{
-		string output = HostRun.Run(FirstStoryLevel + "key Escape\nwait 3\nkey LeftArrow\nwait 1.5\nkey RightArrow\nwait 1.5\nkey Space\n"
-			+ "wait 1.5\nkey X\nwait 8\nkey X\nwait 3\n" + Repeat("key LeftArrow\nkey X\nwait 0.3\nkey X\nwait 0.4\n", 20)
+		string output = HostRun.Run(FirstStoryLevel + "tap DebugLayer/Invincibility\nkey Escape\nwait 3\nkey LeftArrow\nwait 1.5\nkey RightArrow\nwait 1.5\nkey Space\n"
+			+ "wait 1.5\nkey X\nwait 8\nkey X\nwait 3\n" + Repeat("key LeftArrow\nkey X\nwait 0.3\nkey X\nwait 0.4\n", 14) + "hold LeftArrow 1\n"
+			+ Repeat("key LeftArrow\nkey X\nwait 0.3\nkey X\nwait 0.4\n", 6)
 			+ "key X\nwait 3\ntap DebugLayer/AllPartsCollected\nwait 12\nshow\nquit\n");
 
 		Assert.Contains("MissionSystem: MINIONS_DEFEATED 4/", output);
