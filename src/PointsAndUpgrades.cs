@@ -317,18 +317,7 @@ public class PointsAndUpgrades : PersistentBehaviour
     {
         if (data == null) {
             Reset();
-            if (onPointsLoaded != null)
-            {
-                onPointsLoaded(_points);
-            }
-            if (onUpdgradesLoaded != null)
-            {
-                onUpdgradesLoaded(this);
-            }
-            if (onUnlockedCharsLoaded != null)
-            {
-                onUnlockedCharsLoaded(this._unlockedList);
-            }
+            CallLoadListeners();
             return;
         }
         
@@ -354,20 +343,7 @@ public class PointsAndUpgrades : PersistentBehaviour
             
         }
 
-        if (onPointsLoaded != null)
-        {
-            onPointsLoaded(_points);
-        }
-
-        if (onUpdgradesLoaded != null)
-        {
-            onUpdgradesLoaded(this);
-        }
-
-        if (onUnlockedCharsLoaded != null)
-        {
-            onUnlockedCharsLoaded(this._unlockedList);
-        }
+        CallLoadListeners();
 
 
         _replenishStartTime = Extensions.DateTimeFromString((string)data["replenishStartTime"]);
@@ -388,6 +364,26 @@ public class PointsAndUpgrades : PersistentBehaviour
         // So that when we load the credit cap set a few seconds ago is based and caclulated on the replenishStartTime and any time taken
         UpdateCreditReplenishment();
     }
+
+    // tells the load listeners, after a save is loaded or, with none, after Reset
+    void CallLoadListeners()
+    {
+        if (onPointsLoaded != null)
+        {
+            onPointsLoaded(_points);
+        }
+
+        if (onUpdgradesLoaded != null)
+        {
+            onUpdgradesLoaded(this);
+        }
+
+        if (onUnlockedCharsLoaded != null)
+        {
+            onUnlockedCharsLoaded(this._unlockedList);
+        }
+    }
+
     public override string Save()
     {
         LitJson.JsonWriter writer = Extensions.BeginJson();
