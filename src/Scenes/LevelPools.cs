@@ -242,9 +242,9 @@ namespace Scenes
 			enemy.maxHealthPerPlayerRangedLevelBattleMode = health;
 			enemy.moveSpeed = 2f;
 			enemy._driveFriction = 1f;	// the ground friction that turns the drive velocity into motion
-			// distances are compared with squared distances: at the mini (centres stop 0.64 m apart; touch damage), within hand
-			// reach of the mech
-			enemy.minAttackDistance = 0.49f;
+			// distances are compared with squared distances: at the mini only in touch (a minion's and the mini's half-widths
+			// make 0.65 m; touch damage), within hand reach of the mech
+			enemy.minAttackDistance = 0.4225f;
 			enemy.maxAttackDistance = 1f;
 			enemy.minAttackDistanceMech = 1.44f;
 			enemy.maxAttackDistanceMech = 2.56f;

@@ -40,7 +40,8 @@ public class LevelTests
 
 	// The seekers come along the level paths from both ends: each is 2 m nearer the mini 2 s later, or at it. One at the
 	// mini stops there to attack (Behaviour_SeekPlayer: within minAttackDistance): the standing mini is hurt by its
-	// touch and keeps its place, not shoved along by it.
+	// touch and keeps its place, not shoved along by it. One that comes slowly (the first story level's, slowed by the
+	// patrol near it: Enemy.UpdateKnowledge) stops in touch too, not short of it.
 	[Fact]
 	public void Job38_SeekersWalkTheLevelPathsToTheMiniAndHurtIt()
 	{
@@ -55,6 +56,12 @@ public class LevelTests
 		Assert.True(mini[3] < 3f);
 		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], At(Shown(output, 3), "mini Furno")[0][0], 1);
 		Assert.Contains(At(Shown(output, 3), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 1f && after.Exists(q => q[0] == p[0]));
+
+		output = HostRun.Run("wait 1\ntap DevScreen/StartFlow\nwait 8\ntap NavigationLayer/middle\nwait 14\nkey X\nwait 1\n"
+			+ "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\nhold LeftArrow 2\nhold X 2\nwait 9\nshow\nquit\n");
+		mini = At(Shown(output, 1), "mini Furno")[0];
+		Assert.True(mini[3] < 3f);
+		Assert.Contains(At(Shown(output, 1), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 0.65f);
 	}
 
 	[Fact]
