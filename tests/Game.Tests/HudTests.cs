@@ -8,7 +8,7 @@ public class HudTests
 	const string DevLevel = "wait 1\ntap DevScreen/StartDebug\nwait 5\n";
 
 	// A first play: intro video, title, Play, the two story videos, then "Stormer Tutorial 1" (BuildSite) with its intro message.
-	const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
+	public const string FirstStoryLevel = "wait 1\ntap DevScreen/StartFlow\nwait 5\ntap NavigationLayer/middle\nwait 14\n";
 
 	// Job 18: the HUD's pause button opens the pause menu over a paused level; its links open; Continue resumes;
 	// the pad's button 10 pauses (HUD.cs:234 asked Input.GetButtonDown for it: an exception each frame) and its 7

@@ -57,8 +57,8 @@ public class LevelTests
 		Assert.Equal(At(Shown(output, 1), "mini Furno")[0][0], At(Shown(output, 3), "mini Furno")[0][0], 1);
 		Assert.Contains(At(Shown(output, 3), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 1f && after.Exists(q => q[0] == p[0]));
 
-		output = HostRun.Run("wait 1\ntap DevScreen/StartFlow\nwait 8\ntap NavigationLayer/middle\nwait 14\nkey X\nwait 1\n"
-			+ "tap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\nhold LeftArrow 2\nhold X 2\nwait 9\nshow\nquit\n");
+		output = HostRun.Run(HudTests.FirstStoryLevel + "key X\nwait 1\ntap HUD/instructionBar/btnContainer/acceptBtn\nwait 4\n"
+			+ "hold LeftArrow 2\nhold X 2\nwait 9\nshow\nquit\n");
 		mini = At(Shown(output, 1), "mini Furno")[0];
 		Assert.True(mini[3] < 3f);
 		Assert.Contains(At(Shown(output, 1), "enemy Minion(?= at)"), p => System.Math.Abs(p[0] - mini[0]) < 0.65f);
