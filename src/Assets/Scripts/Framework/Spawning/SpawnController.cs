@@ -253,7 +253,7 @@ namespace Spawning
 
         public void RestartTimer ()
         {
-            _nextSpawnTime = Time.time + Random.Range (minSpawnTime, maxSpawnTime);
+            _nextSpawnTime = Game.Instance._pTime + Random.Range (minSpawnTime, maxSpawnTime);
         }
 
         void Update ()
@@ -505,6 +505,11 @@ namespace Spawning
                     pu.timeoutDuration = 0.0f;
                 }
             }
+            else
+            {
+                spawnData._pCurrentUsage--;
+                return;
+            }
 
             if (_numUnitsLeftToSpawn >= 0)
                 _numUnitsLeftToSpawn--;
@@ -527,6 +532,7 @@ namespace Spawning
             _hasInitialised = false;
             _allPointsAreMaxed = false;
             _buildPointSpawnController = false;
+            _doUpdates = false;
 
             BeginSpawning ();
         }
