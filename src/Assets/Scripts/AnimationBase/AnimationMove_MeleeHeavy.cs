@@ -46,6 +46,8 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
         _controller._pMeleeIndex = GlobalInGameData._pCurrentMeleeChain;
         _currentStrikeInfo = _controller._pPlayer.GetMeleeStrikeInfo(_controller._pMeleeIndex);
         _currentStrikeName = _cInvalidStrike;
+        _currentStrike = null;
+        _minCritSection = _maxCritSection = _minFXTime = _maxFXTime = -1;
 
         _currentStrikeInfo.Reset();
 
