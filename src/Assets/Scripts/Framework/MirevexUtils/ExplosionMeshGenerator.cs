@@ -45,13 +45,13 @@ public class ExplosionMeshGenerator : MonoBehaviour
     {
         Mesh mesh = mf.mesh;
 
-        Color [] col = mesh.colors;
+        Color [] col = mesh.colors.Length == mesh.vertices.Length ? mesh.colors : new Color [mesh.vertices.Length];
         float packedDir = PackToFloat (ConvertChar (dir.x), ConvertChar (dir.y), ConvertChar (dir.z));
         Vector3 test = UnPackFloat (packedDir); // for testing
 
         // Keep in mind that the direction is going to be stored relative to the mesh. It will need to be relative to the center of explosion
         //  calculated in the shader (untiy passes all local positions, so the mesh position will also be used)
-        for (int i = 0; i < mesh.colors.Length; i++)
+        for (int i = 0; i < col.Length; i++)
         {
             col [i].b = packedDir;
         }
@@ -65,7 +65,7 @@ public class ExplosionMeshGenerator : MonoBehaviour
         MeshFilter [] meshFilters = GetComponentsInChildren<MeshFilter> ();
         CombineInstance [] combine = new CombineInstance [meshFilters.Length];
 
-        Vector3 localExplosionCenter = explosionCenter;
+        Vector3 worldExplosionCenter = transform.position + explosionCenter;
         for (int i = 0; i < meshFilters.Length; i++)
         {
             // bake the direction between the centre of the mesh and the center of the explosion into the blue color channel
@@ -74,7 +74,7 @@ public class ExplosionMeshGenerator : MonoBehaviour
             {
                 Vector3 meshPosition = mr.bounds.center;
 
-                Vector3 dir = (meshPosition - localExplosionCenter).normalized;
+                Vector3 dir = (meshPosition - worldExplosionCenter).normalized;
                 combine [i].mesh = BakeDirectionToMesh (meshFilters [i], dir);
 
 
@@ -104,7 +104,7 @@ public class ExplosionMeshGenerator : MonoBehaviour
         {
             Vector3 meshPosition = meshFilters [i].bounds.center;
 
-            Vector3 dir = (meshPosition - explosionCenter).normalized;
+            Vector3 dir = (meshPosition - (transform.position + explosionCenter)).normalized;
 
             Gizmos.DrawRay (meshFilters [i].bounds.center, dir);
             Gizmos.DrawSphere (meshFilters [i].bounds.center, 0.1f);
