@@ -130,7 +130,7 @@ public class SimpleTrailRenderer : MonoBehaviour
         Vector3 cameraVector = (samplePoints[0] - _camera.transform.position).normalized;
         Vector3 aToBVector = (samplePoints[1] - samplePoints[0]).normalized;
 
-        Vector3 _change = Vector3.Cross(aToBVector, cameraVector);
+        Vector3 _change = Vector3.Cross(aToBVector, cameraVector).normalized;
         verts[0] = this.transform.InverseTransformPoint(samplePoints[0] - _change * lineSize);
         verts[1] = this.transform.InverseTransformPoint(samplePoints[0] + _change * lineSize);
 

@@ -161,6 +161,7 @@ public class Actor : MonoBehaviour
         _camViewUpdateTimer = _cCamVeiwUpdateTime;
         bool inView = _isInCameraView;
         _isInCameraView = false;
+        _isInCameraViewChanged = inView;
         if (Game.Instance.gameCamera == null)
         {
             return;
