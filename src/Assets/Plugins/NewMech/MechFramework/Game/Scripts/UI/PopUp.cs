@@ -30,7 +30,7 @@ public class PopUp : MechScreenBase
 		}
 
 		titleData = data.TryGet("message");
-		if( message != null )
+		if( message != null && titleData != null )
 		{
 			message.textid = (string)titleData;
 		}
@@ -61,6 +61,7 @@ public class PopUp : MechScreenBase
 		{
 			message.textid = "<no content>";
 		}	
+		_buttonData = null;
 	}
 
 	private void OnButton( GUIEd_Object button )
