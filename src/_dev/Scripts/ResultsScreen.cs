@@ -334,14 +334,17 @@ public class ResultsScreen : ScreenBase
 					barDelay.hasShown						= false;
 					
 					// make sure it has the correct initial height
-					if (!_iconListBaseHeights.ContainsKey(key))
+					if (_instantiatedIcons.ContainsKey(key))
 					{
-						_iconListBaseHeights[key]			= _instantiatedIcons[key].height;
+						if (!_iconListBaseHeights.ContainsKey(key))
+						{
+							_iconListBaseHeights[key]		= _instantiatedIcons[key].height;
+							
+						}
+						_instantiatedIcons[key].height		= _iconListBaseHeights[key];
 						
+						barDelay.iconToShow					= _instantiatedIcons[key];
 					}
-					_instantiatedIcons[key].height			= _iconListBaseHeights[key];
-					
-					barDelay.iconToShow						= _instantiatedIcons[key];
 					barDelay.objectToShow					= _progressBarsCreated[bossIdx];
 					barDelay.timeToShow						= Time.realtimeSinceStartup + startingTime;
 					
