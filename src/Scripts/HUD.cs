@@ -314,7 +314,7 @@ public class HUD : MechScreenBase
 			{
 				float currentTime = Facades<BattleModeRankingSystem>.Instance._pGetCurrentMatchLength;
 				System.TimeSpan t = System.TimeSpan.FromSeconds(currentTime);
-				string milliseconds = string.Format("{0:D2}", t.Milliseconds);
+				string milliseconds = string.Format("{0:D3}", t.Milliseconds);
 				milliseconds = milliseconds.Substring(0, 2);
 				string result = string.Format("{0:D2}:{1:D2}:", t.Minutes, t.Seconds) + milliseconds;
 				
@@ -1558,12 +1558,12 @@ public class HUD : MechScreenBase
 
 	private float GetLeftRightPercentage()
 	{
-		return (motion.input.currentInputPosition_Object.x) / attackJump.screenBounds.width;
+		return (motion.input.currentInputPosition_Object.x) / motion.screenBounds.width;
 	}
 	
 	private float GetUpDownPercentage()
 	{
-		return (motion.input.currentInputPosition_Object.y) / attackJump.screenBounds.height;
+		return (motion.input.currentInputPosition_Object.y) / motion.screenBounds.height;
 	}
 
 	private float GetJumpAttackPercentage()
@@ -1766,7 +1766,7 @@ public class HUD : MechScreenBase
 			int pick = 0;
 			for(int i = 0; i < _cEncoragementMessages.Length; i++)
 			{
-				pick = Mathf.Clamp(Random.Range(0, indices.Count - 1), 0, _cEncoragementMessages.Length - 1);
+				pick = Mathf.Clamp(Random.Range(0, indices.Count), 0, _cEncoragementMessages.Length - 1);
 				_encouragementMessagesToShow.Push(indices[pick]);
 				indices.RemoveAt(pick);
 			}
