@@ -202,6 +202,10 @@ public class DevScreen : MechScreenBase
     {
       Debug.Log("characters: " + characterObjects.Length);
     }
+    if(locationList == null || characterList == null)
+    {
+      return;
+    }
   
     Debug.Log("selected location: " + locationList.index);
     Debug.Log("selected character: " + characterList.index);
@@ -241,7 +245,7 @@ public class DevScreen : MechScreenBase
     // update the flow debugger label text
   private void RefreshToggleFlowDebugLabel()
   {
-    if(flowDebugLabel != null)
+    if(flowDebugLabel != null && flowDebug != null)
     {
       flowDebugLabel.textid = "FLOW DEBUG " + (flowDebug.enabled ? "ON" : "OFF");
     }
