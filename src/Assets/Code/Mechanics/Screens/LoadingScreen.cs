@@ -48,8 +48,8 @@ public class LoadingScreen : MechScreenBase
 
 		if (Time.realtimeSinceStartup > (lastCycleTime + spinnerCycleWait))
         {
-			if (Time.realtimeSinceStartup > (lastCycleTime + spinnerCycleWait))
-				lastCycleTime = Time.realtimeSinceStartup + spinnerCycleWait;
+			if (Time.realtimeSinceStartup > (lastCycleTime + spinnerCycleWait * 2))
+				lastCycleTime = Time.realtimeSinceStartup;
 			else
 				lastCycleTime = lastCycleTime + spinnerCycleWait;
             
