@@ -247,8 +247,8 @@ public class ResultsMissionBar : ProgressBar
 			}
 			
 			// Done with ease, calc bar
-			float barAmount = _prevNumBars - _currentFullCycle;
-			if(barAmount < 0)
+			float barAmount = amount - _currentFullCycle;
+			if(barAmount <= 0 && _currentFullCycle > 0)
 				barAmount = 1; // We switched up to a new bar!
 			
 			// Update the bar the amount
