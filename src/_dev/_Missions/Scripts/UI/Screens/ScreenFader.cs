@@ -36,7 +36,7 @@ public class ScreenFader : MonoBehaviour {
 	void OnScreenActivated(JsonData locationData, string link, JsonData linkData){
 		Debug.Log(name + " activated!");
 		if(active){
-			SetFade(0);
+			SetFade(invert ? 1 : 0);
 			state = State.FadeIn;
 			time = 0;
 		} else {
