@@ -29,6 +29,12 @@ public class PostPurchaseScreen : MechScreenBase
 		PurchaseFacade.purchaseSuccessfulEvent += onPurchaseSucceeded;
 	}
 	
+	void OnDestroy()
+	{
+		PurchaseFacade.purchaseFailedEvent -= onPurchaseFailed;
+		PurchaseFacade.purchaseSuccessfulEvent -= onPurchaseSucceeded;
+	}
+	
 	void LateUpdate()
 	{
 		padlockPin.transform.localPosition = _desiredPadlockLocalPos;
