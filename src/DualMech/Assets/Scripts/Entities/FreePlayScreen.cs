@@ -864,7 +864,7 @@ public class FreePlayScreen : MechScreenBase3D
 		if(_centreSymbolStory != null)
 			_centreSymbolStory.visible			= false;
 		if(_centreSymbolBattle != null)
-			_centreSymbolBattle.visible			= !_continueStoryPanel.visible;
+			_centreSymbolBattle.visible			= _continueStoryPanel == null || !_continueStoryPanel.visible;
 	}
 	
 	private void ConfigureForStory()
