@@ -87,11 +87,16 @@ public class Statistics
 	}
 
 	// Saved values come back without onStatChanged: no achievement is re-checked, nothing pops up.
+	// A saved stat that no longer exists (an older version's) is passed over.
 	public void Load(JsonData data)
 	{
 		foreach (string name in data.Keys)
 		{
-			_stats[name].value = (int)data[name];
+			Stat stat;
+			if (_stats.TryGetValue(name, out stat))
+			{
+				stat.value = (int)data[name];
+			}
 		}
 	}
 	#endregion

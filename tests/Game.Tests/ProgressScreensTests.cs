@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 // Badges and the achievement toast, results after a level, pop-ups from flow data, the small link screens.
@@ -41,7 +42,9 @@ public class ProgressScreensTests
 		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 6));
 		Assert.Contains("AchiBadge_1/padlock: Locked", Shown(output, 6));
 
-		// the badge comes back with the saves, on the first page shown; loading completes nothing again (no pop-up)
+		// the badge comes back with the saves, on the first page shown, also beside a stat an older version saved;
+		// loading completes nothing again (no pop-up)
+		File.WriteAllText(Path.Combine(folder, "saves", "achievements.json"), Saved(folder, "achievements").Replace("{\"stats\":{", "{\"stats\":{\"OLD_STAT\":1,"));
 		output = HostRun.Run(TO_MAIN.Replace("tap BottomLayer", "tap DailyReward/continue\nwait 1.5\ntap BottomLayer") + "tap NavigationLayer/right\nwait 1.5\nshow\nquit\n", folder);
 		Assert.Contains(COLLECTED, Shown(output, 1));
 		Assert.Contains("AchiBadge_0/tick: Done", Shown(output, 1));
