@@ -56,11 +56,12 @@ public class SceneLoader : MonoBehaviour
 	}
 	#endregion
 
-	// A level loads at the end of the frame that asked for it; the signal goes out the frame after.
+	// The signal goes out once the level has loaded (here a level loads at the end of the frame that asked for it, so the
+	// signal the frame after), or the next frame for a level already loaded.
 	private IEnumerator Complete(AsyncOperation load)
 	{
 		string level = levelName;
-		yield return null;
+		yield return load;
 
 		if (load != null && !load.isDone)
 		{
