@@ -339,7 +339,7 @@ public static class GlobalInGameData
     }
     public static bool _pBoostSpeed
     {
-        get { return Game.Instance._pTime - _lastBoostTimeSpeed <= GameDefines.GlobalDefines._boostDurationSpeed; }
+        get { return Game.Instance != null && Game.Instance._pTime - _lastBoostTimeSpeed <= GameDefines.GlobalDefines._boostDurationSpeed; }
         set { _lastBoostTimeSpeed = value ? Game.Instance._pTime : Game.Instance._pTime - GameDefines.GlobalDefines._boostDurationSpeed; }
     }
 
@@ -350,7 +350,7 @@ public static class GlobalInGameData
     }
     public static bool _pBoostJump
     {
-        get { return Game.Instance._pTime - _lastBoostTimeJump <= GameDefines.GlobalDefines._boostDurationJump; }
+        get { return Game.Instance != null && Game.Instance._pTime - _lastBoostTimeJump <= GameDefines.GlobalDefines._boostDurationJump; }
         set { _lastBoostTimeJump = value ? Game.Instance._pTime : Game.Instance._pTime - GameDefines.GlobalDefines._boostDurationJump; }
     }
 
@@ -361,7 +361,7 @@ public static class GlobalInGameData
     }
     public static bool _pBoostMelee
     {
-        get { return Game.Instance._pTime - _lastBoostTimeMelee <= GameDefines.GlobalDefines._boostDurationMelee; }
+        get { return Game.Instance != null && Game.Instance._pTime - _lastBoostTimeMelee <= GameDefines.GlobalDefines._boostDurationMelee; }
         set { _lastBoostTimeMelee = value ? Game.Instance._pTime : Game.Instance._pTime - GameDefines.GlobalDefines._boostDurationMelee; }
     }
 
