@@ -18,7 +18,7 @@ public class LoadPool : MonoBehaviour
     {
         _hasLoaded = false;
 
-        if (ObjectPool._pInstance.IsBundleRegistered(prefabName)) {
+        if (ObjectPool._pInstance != null && ObjectPool._pInstance.IsBundleRegistered(prefabName)) {
             Debug.LogWarning("Bundle [" + prefabName + "] already registered, skipping");
             OnSceneLoadComplete();
             return;
