@@ -564,9 +564,9 @@ public class PointsAndUpgrades : PersistentBehaviour
             if (_precalculatedWeightedValues[i] == -1) continue;
 
             int lowerWeightPrefix = 0;
-            if (i > 0)
+            for (int j = i - 1; j >= 0 && lowerWeightPrefix == 0; j--) // the nearest valid entry below (invalid ones are -1)
             {
-                lowerWeightPrefix = _precalculatedWeightedValues[i - 1];
+                lowerWeightPrefix = Mathf.Max(0, _precalculatedWeightedValues[j]);
             }
             if (randomIndex < _precalculatedWeightedValues[i] && randomIndex >= lowerWeightPrefix)
             {
