@@ -333,6 +333,7 @@ public class PointsAndUpgrades : PersistentBehaviour
             _upgradeLevel[(int)GameDefines.UPGRADE.CREDIT_CAP] = INITIAL_CREDIT_CAP;
         }
 
+        _unlockedList.RemoveAll(id => id != -1); // the save's unlocks replace those of the save loaded before
         LitJson.JsonData jData = data[_cUnlockedCharNodeName] as LitJson.JsonData;
         if (jData.Count > 0)
         {
