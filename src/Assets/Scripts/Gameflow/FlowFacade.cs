@@ -120,7 +120,8 @@ public class FlowFacade
 		}
 	}
 
-	// Follows the link the shop held back (NewShopScreen.doHijackNavigationAtThisTime), from where it was held.
+	// Follows the link the shop held back (NewShopScreen.doHijackNavigationAtThisTime), from where it was held, as it
+	// would have been followed there (back, backTo), but not held again.
 	public void continueNavigation()
 	{
 		Request(delegate()
@@ -141,9 +142,8 @@ public class FlowFacade
 				_locationStack.Pop();
 			}
 
-			JsonData link = FindLink(from, linkName);
 			Debug.Log("FlowFacade: continuing link [" + linkName + "] from [" + from + "]");
-			Go(linkName, link, ResolveTarget(linkName, link));
+			TakeLink(linkName, false, from);
 		});
 	}
 
@@ -214,16 +214,17 @@ public class FlowFacade
 		}
 	}
 
-	private void TakeLink(string linkName, bool global)
+	// from: the location a held link was taken at (it is not held again); null for the current location
+	private void TakeLink(string linkName, bool global, string from = null)
 	{
-		JsonData link = global ? _globalLinks.TryGet(linkName) : FindLink(_currentLocation, linkName);
+		JsonData link = global ? _globalLinks.TryGet(linkName) : FindLink(from ?? _currentLocation, linkName);
 		if (link == null)
 		{
 			Debug.LogWarning("FlowFacade: no " + (global ? "global " : "") + "link [" + linkName + "] from [" + _currentLocation + "]");
 			return;
 		}
 
-		if (Hijack(linkName, link))
+		if (from == null && Hijack(linkName, link))
 		{
 			return;
 		}
