@@ -8,7 +8,7 @@ public class DownloadRequest
 {
 	const int TIMEOUT_SECONDS = 10;
 
-	// Direct connections only (no proxy).
+	// Direct connections only (no proxy). The timeout bounds the wait for the server's answer, not a large file's download.
 	static readonly HttpClient _client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(TIMEOUT_SECONDS) };
 
 	public readonly string url;
@@ -24,11 +24,19 @@ public class DownloadRequest
 		this.asset = asset;
 		try
 		{
-			_task = _client.GetByteArrayAsync(url);
+			_task = Get(url);
 		}
 		catch (Exception e)
 		{
 			error = e.Message;
+		}
+	}
+
+	static async Task<byte[]> Get(string url)
+	{
+		using (HttpResponseMessage response = await _client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
+		{
+			return await response.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync();
 		}
 	}
 
