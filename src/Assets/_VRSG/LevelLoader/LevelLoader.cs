@@ -230,7 +230,10 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         if (currentlySelectedLevelIsLoaded == false)
         {
             LoadScene(sceneLoader, _locations, _selectedLevel);
-            SceneLoader._lastLevelLoaded = _selectedLevel;
+            if (_locations.ContainsKey(_selectedLevel))
+            {
+                SceneLoader._lastLevelLoaded = _selectedLevel;
+            }
         }
         else
         { 
