@@ -249,7 +249,14 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         if (item == null)
         {
             Debug.LogError("Could not find item [" + itemKey + "] in dictionary");
-            OnAdditiveLoadComplete();
+            if (loader == poolLoader)
+            {
+                OnPoolLoadComplete();
+            }
+            else
+            {
+                OnAdditiveLoadComplete();
+            }
             return;
         }
 
