@@ -119,7 +119,9 @@ public class SoundManager : MonoBehaviour
         
         _updateMusicFade = true;
         _musicFadeStartTime = Time.realtimeSinceStartup;
-        _musicFadeInSrc = _musicSource.volume;
+        SoundElement music; // the fade's own level, without the clip's volume
+        _musicFadeInSrc = _musicSource.clip != null && _soundElements.TryGetValue(_musicSource.clip.name, out music) && music.clipVolume > 0f ?
+            _musicSource.volume / music.clipVolume : 0f;
 
         _fadeComplete = CancelMusicFade;
         _fadeIn = true;
