@@ -348,7 +348,7 @@ public class SoundManager : MonoBehaviour
     {      
         foreach(string soundName in _soundElements.Keys)
         {
-            if(_musicSource.clip != null && soundName != _musicSource.clip.name)
+            if(_musicSource.clip == null || soundName != _musicSource.clip.name)
             {
                 return soundName;
             }
