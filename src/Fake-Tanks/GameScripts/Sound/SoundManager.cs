@@ -429,11 +429,6 @@ public class SoundManager : MonoBehaviour
         _numActive++;
         _lastFreedElementID = -1; 
 
-        if (_current < 0)
-        {
-            return;
-        }
-
         AudioSource source = _audioSources[elementNumber];
         source.clip = _soundElements[soundName].clip;
         source.transform.position = position;
