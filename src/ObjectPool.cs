@@ -337,6 +337,11 @@ namespace Pooling
 
         public void FreeAll()
         {
+            if (_itemPoolBundleList == null) // not initialised yet (e.g. the editor's Reset)
+            {
+                return;
+            }
+
             for (int i = 0; i < _itemPoolBundleList.Count; i++)
             {
                 _itemPoolBundleList[i].FreeAllItems();
