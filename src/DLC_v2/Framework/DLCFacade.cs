@@ -110,9 +110,14 @@ public abstract class DLCFacade : MonoBehaviour
 				_downloads.Add(new DownloadRequest(url, null));
 				continue;
 			}
+			AssetType type;
+			if (!Enum.TryParse((string)entry["type"], out type))
+			{
+				continue;	// a type this build doesn't know
+			}
 			DLCAsset asset = new DLCAsset();
 			asset.name = (string)entry["name"];
-			asset.assetType = (AssetType)Enum.Parse(typeof(AssetType), (string)entry["type"]);
+			asset.assetType = type;
 			asset.url = url;
 			dlcAssets.Add(asset);
 		}
