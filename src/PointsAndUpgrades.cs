@@ -333,6 +333,7 @@ public class PointsAndUpgrades : PersistentBehaviour
             _upgradeLevel[(int)GameDefines.UPGRADE.CREDIT_CAP] = INITIAL_CREDIT_CAP;
         }
 
+        _unlockedList.RemoveAll(id => id != -1); // the save's unlocks replace those of the save loaded before
         LitJson.JsonData jData = data[_cUnlockedCharNodeName] as LitJson.JsonData;
         if (jData.Count > 0)
         {
@@ -564,9 +565,9 @@ public class PointsAndUpgrades : PersistentBehaviour
             if (_precalculatedWeightedValues[i] == -1) continue;
 
             int lowerWeightPrefix = 0;
-            if (i > 0)
+            for (int j = i - 1; j >= 0 && lowerWeightPrefix == 0; j--) // the nearest valid entry below (invalid ones are -1)
             {
-                lowerWeightPrefix = _precalculatedWeightedValues[i - 1];
+                lowerWeightPrefix = Mathf.Max(0, _precalculatedWeightedValues[j]);
             }
             if (randomIndex < _precalculatedWeightedValues[i] && randomIndex >= lowerWeightPrefix)
             {

@@ -230,7 +230,10 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         if (currentlySelectedLevelIsLoaded == false)
         {
             LoadScene(sceneLoader, _locations, _selectedLevel);
-            SceneLoader._lastLevelLoaded = _selectedLevel;
+            if (_locations.ContainsKey(_selectedLevel))
+            {
+                SceneLoader._lastLevelLoaded = _selectedLevel;
+            }
         }
         else
         { 
@@ -246,7 +249,14 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         if (item == null)
         {
             Debug.LogError("Could not find item [" + itemKey + "] in dictionary");
-            OnAdditiveLoadComplete();
+            if (loader == poolLoader)
+            {
+                OnPoolLoadComplete();
+            }
+            else
+            {
+                OnAdditiveLoadComplete();
+            }
             return;
         }
 

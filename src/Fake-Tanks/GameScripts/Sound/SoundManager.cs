@@ -119,7 +119,9 @@ public class SoundManager : MonoBehaviour
         
         _updateMusicFade = true;
         _musicFadeStartTime = Time.realtimeSinceStartup;
-        _musicFadeInSrc = _musicSource.volume;
+        SoundElement music; // the fade's own level, without the clip's volume
+        _musicFadeInSrc = _musicSource.clip != null && _soundElements.TryGetValue(_musicSource.clip.name, out music) && music.clipVolume > 0f ?
+            _musicSource.volume / music.clipVolume : 0f;
 
         _fadeComplete = CancelMusicFade;
         _fadeIn = true;
@@ -346,7 +348,7 @@ public class SoundManager : MonoBehaviour
     {      
         foreach(string soundName in _soundElements.Keys)
         {
-            if(_musicSource.clip != null && soundName != _musicSource.clip.name)
+            if(_musicSource.clip == null || soundName != _musicSource.clip.name)
             {
                 return soundName;
             }
@@ -426,11 +428,6 @@ public class SoundManager : MonoBehaviour
         _usedElements[_lastFreedElementID] = elementNumber;
         _numActive++;
         _lastFreedElementID = -1; 
-
-        if (_current < 0)
-        {
-            return;
-        }
 
         AudioSource source = _audioSources[elementNumber];
         source.clip = _soundElements[soundName].clip;
