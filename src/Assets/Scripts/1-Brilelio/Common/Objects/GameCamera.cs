@@ -281,7 +281,7 @@ public class GameCamera : MonoBehaviour
     {
         if (_isSpecialTarget)
         {
-            return !_isSpecialTargetOnFrontPlane;
+            return miniPlane != _isSpecialTargetOnFrontPlane;
         }
         if (miniPlane)
         {
