@@ -92,14 +92,16 @@ public class MediaAndToolsTests
 	}
 
 	// Job 26: screens change through the GUI camera's fade, clipped lists hold their rows and scroll by dragging
-	// (the rows dragged out of the clip are gone), text is laid out in the font.
+	// (the rows dragged out of the clip are gone), a button dragged on is no click, text is laid out in the font.
 	[Fact]
 	public void Job26_ClippedListsTextAndFadedScreenChanges()
 	{
-		string output = HostRun.Run("wait 0.5\nshow\ndrag DevScreen/locations 0 -300\nwait 1\nshow\ntap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
+		string output = HostRun.Run("wait 0.5\nshow\ndrag DevScreen/locations 0 -300\ndrag DevScreen/StartFlow 40 0\nwait 1\nshow\n"
+			+ "tap DevScreen/StartFlow\nwait 0.1\nshow\nwait 0.3\nshow\nquit\n");
 
 		Assert.Contains("DevScreen/locations/content/BuildSite: BuildSite", Shown(output, 1));
 		Assert.Contains("DevScreen/characters/content/Rocka: Rocka", Shown(output, 1));
+		Assert.Contains("location: DevScreen\n", Shown(output, 2));
 		Assert.DoesNotContain("DevScreen/locations/content/CrystalCave", Shown(output, 2));	// on the screen, above the clip
 		Assert.Contains("DevScreen/locations/content/QueensLair: QueensLair", Shown(output, 2));
 		Assert.Contains("screen: DevScreen", Shown(output, 3));	// half way through the fade the old screen still shows

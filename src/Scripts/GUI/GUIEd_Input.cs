@@ -588,7 +588,11 @@ public class GUIEd_Input : MonoBehaviour
 			// Touch has suddenly ended or moved outside of bounds and outside is not allowed
 			this._fingerId = -1;
 
-			if(_touchInside)
+			if(_touchCancelled)
+			{ // dragged past the cancel distance: no release
+				return OneShotInteraction(InteractionType.Leave);
+			}
+			else if(_touchInside)
 			{
 				return OneShotInteraction(InteractionType.Release);
 			}
@@ -827,11 +831,8 @@ public class GUIEd_Input : MonoBehaviour
 						_input.onPressSignals.SendSignals( _input.guiObject );
 					}
 
-					if (Input.GetMouseButtonDown(GUIEd_Input.MOUSE_LEFT))
-					{
-						foreach (eventCallback callback in _input.onPressedCallbacks)
-							callback.Invoke(_input.guiObject);
-					}
+					foreach (eventCallback callback in _input.onPressedCallbacks)
+						callback.Invoke(_input.guiObject);
 					break;
 				case InteractionType.Release:
 					if(_input.onReleaseSignals != null)
