@@ -155,12 +155,13 @@ public class GUIEd_DragArea : MonoBehaviour
 				{
 					if(currentTouch.phase != TouchPhase.Canceled && currentTouch.phase != TouchPhase.Ended)
 					{
-						touch = currentTouch;
-						break;
+						_currentPositionTouch = GetTouchPosition(currentTouch);
+						return;
 					}
 					else
 					{
-						return;
+						touch = currentTouch;
+						break;
 					}
 				}
 			}
@@ -178,7 +179,9 @@ public class GUIEd_DragArea : MonoBehaviour
 				{
 					Vector2 posDelta = _currentPositionTouch - _previousPositionTouch;
 					posDelta.y = -posDelta.y;
-					onEndMotion(posDelta, delta);
+					Vector2 touchDelta = _currentPositionTouch - _startPositionTouch;
+					touchDelta.y = -touchDelta.y;
+					onEndMotion(posDelta, touchDelta);
 				}
 				
 				_previousPositionTouch = _currentPositionTouch;
