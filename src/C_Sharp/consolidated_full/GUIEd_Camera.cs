@@ -50,12 +50,6 @@ public class GUIEd_Camera : MonoBehaviour
         camera.clearFlags = CameraClearFlags.Depth;
         camera.backgroundColor = Color.clear;
 
-        camera.nearClipPlane = 0;
-        camera.farClipPlane = 102;
-        camera.rect = new Rect(0, 0, 1, 1);
-        camera.backgroundColor = Color.clear;
-        camera.transform.position = new Vector3(0, 0, -1);
-
 		if(autoPlane)
 		{
 			camera.nearClipPlane = 0;
@@ -114,6 +108,8 @@ public class GUIEd_Camera : MonoBehaviour
 
         if(_overlay == null || duration <= 0)
         {
+            _wasFromQueue = false;
+
             if(onHalfwayThroughTransition != null)
             {
                 Debug.Log("Screen Transition: Calling callback instantly!");
