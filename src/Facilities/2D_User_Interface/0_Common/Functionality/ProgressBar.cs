@@ -36,6 +36,7 @@ public class ProgressBar : MonoBehaviour {
 		_falloff = falloff;
 		_fullAndMaskUVOffsets = fullAndMaskUVOffsets;
 		SetUV( _fullAndMaskUVOffsets );
+		SetData( _currentAmount, _falloff );
 	}
 	
 	protected virtual void Update()
@@ -108,6 +109,7 @@ public class ProgressBar : MonoBehaviour {
 		if(_fullAndMaskUVOffsets != this.fullAndMaskUVOffsets || m.GetInstanceID() != _appliedMaterialID ) {
 			SetUV( this.fullAndMaskUVOffsets, m );
 			_fullAndMaskUVOffsets = this.fullAndMaskUVOffsets;
+			SetData( this.currentAmount, this.falloff, m );		// a new material needs the amount too
 		}
 		if ( _currentAmount != this.currentAmount || _falloff != this.falloff)
 		{
