@@ -573,7 +573,11 @@ public class GUIObjectTextData {
         if (_spriteData.Count == 0)
         {
             Debug.Log("No sprites!");
-            return false;
+            if (meshFilter.sharedMesh != null)
+            {
+                meshFilter.sharedMesh.Clear();	// the previous text's glyphs go
+            }
+            return HasCharacterGameObjects();
 		}
 
 		byte pageNumber = _spriteData[0]._pageNumber;
@@ -682,14 +686,11 @@ public class GUIObjectTextData {
             Debug.LogWarning("Non-multichannel packed fonts are no longer supported");
         }
 
-        if (_font._pFontDistance)
-        {
-            _shaderName = (screenClip != null) ? "Custom/DistanceFieldMultiChannelSimpleClip" : "Custom/DistanceFieldMultiChannelSimple";
-        }
-        else
+        if (!_font._pFontDistance)
         {
             Debug.LogWarning("Non-distance fonts are no longer supported");
         }
+        _shaderName = (screenClip != null) ? "Custom/DistanceFieldMultiChannelSimpleClip" : "Custom/DistanceFieldMultiChannelSimple";	// its material says whether it is a distance field
 
 		this._worldTextBounds = Rect.MinMaxRect(minx, miny, maxx, maxy);
 		this._worldTextBounds.y += this._worldTextBounds.height;
@@ -986,6 +987,10 @@ public class GUIObjectTextData {
 				{
 					CreateOutline(outlineObject);
 				}
+				else if (outlineObject.OutlineCount == 0)
+				{
+					ClearOutline();
+				}
 			}
         }
         else
@@ -1003,6 +1008,11 @@ public class GUIObjectTextData {
             {
                 // or a valid entry for a new child outline
                 CreateOutline(outlineObject);
+            }
+            else if (_outlineIndex == (outlineObject.OutlineCount - 1) && (_outline!=null))
+            {
+                // or the last entry: its child outline goes, not left to rebuild itself
+                ClearOutline();
             }
         }
     }
