@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The image part of a GUIEd_Object: its texture on a material shared by every object showing that texture,
-// until something asks for .material, which (as Unity's Renderer does) gives the object a copy of its own.
+// The image part of a GUIEd_Object: its texture on a material (Unity's unlit, colour-tinted Sprites/Default) shared
+// by every object showing that texture, until something asks for .material, which (as Unity's Renderer does) gives
+// the object a copy of its own.
 public class GUIObjectImageData
 {
 	private static Dictionary<Texture, Material> _sharedByTexture = new Dictionary<Texture, Material>();
@@ -14,7 +15,7 @@ public class GUIObjectImageData
 	{
 		if (!_sharedByTexture.TryGetValue(texture, out _sharedMaterial) || _sharedMaterial == null)
 		{
-			_sharedMaterial = new Material();
+			_sharedMaterial = new Material(Shader.Find("Sprites/Default"));
 			_sharedMaterial.name = texture.name;
 			_sharedMaterial.mainTexture = texture;
 			_sharedByTexture[texture] = _sharedMaterial;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Material, Texture and Texture2D: property holders, no shaders.
+// Stand-in for Unity's Material, Shader, Texture and Texture2D: property holders; a shader is only its name.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,11 +15,19 @@ namespace UnityEngine
 			_props["_Color"] = Color.white;
 		}
 
+		public Material(Shader shader) : this()
+		{
+			this.shader = shader;
+		}
+
 		public Material(Material source)
 		{
 			name = source.name + " (Instance)";
+			shader = source.shader;
 			_props = new Dictionary<string, object>(source._props);
 		}
+
+		public Shader shader { get; set; }
 
 		T Get<T>(string key)
 		{
@@ -49,6 +57,17 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture value) { _props[propertyName] = value; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { _props[propertyName + "\u0001offset"] = offset; }
+	}
+
+	public class Shader : Object
+	{
+		// any name is found: there are no shader files to look in
+		public static Shader Find(string name)
+		{
+			Shader shader = new Shader();
+			shader.name = name;
+			return shader;
+		}
 	}
 
 	public class Texture : Object

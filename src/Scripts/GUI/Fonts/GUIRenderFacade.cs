@@ -15,7 +15,7 @@ public class GUIRenderFacade
 			return material;
 		}
 
-		material = new Material();
+		material = new Material(Shader.Find(shaderName));
 		material.name = materialName;
 		material.mainTexture = texture;
 		material.SetFloat("_Scale", scale);
