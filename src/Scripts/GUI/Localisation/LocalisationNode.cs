@@ -52,21 +52,19 @@ public class LocalisationNode : ILocalisationProvider
 			return node[path];
 		}
 
-		int separator = path.IndexOfAny(SEPARATORS);
-
-		if (separator <= 0)
+		// each separator in turn ends the first name, so that a name holding one is tried whole
+		for (int separator = path.IndexOfAny(SEPARATORS); separator > 0; separator = path.IndexOfAny(SEPARATORS, separator + 1))
 		{
-			return null;
+			string head = path.Substring(0, separator);
+			JsonData found = node.ContainsKey(head) ? Find(node[head], path.Substring(separator + 1)) : null;
+
+			if (found != null)
+			{
+				return found;
+			}
 		}
 
-		string head = path.Substring(0, separator);
-
-		if (!node.ContainsKey(head))
-		{
-			return null;
-		}
-
-		return Find(node[head], path.Substring(separator + 1));
+		return null;
 	}
 
 	#endregion
