@@ -43,7 +43,7 @@ public class GUI3DRig : UnityEngine.MonoBehaviour
 			if(_instance.gameObject.name == this.gameObject.name)
 			{
 				Debug.Log("Destroy A");
-				Destroy(gameObject);
+				Destroy(this);
 				return;
 			}
 			else
