@@ -187,7 +187,7 @@ public class Behaviour_SplitterBeast : BehaviourBase
     private void UpdateLaunchingHazards()
     {
         if (Game.Instance._pTime >= _nextLaunchTime) {
-            if (_numBarrelsRolledThisRound > numBarrelsTillDropDown && _state != STATE_BEH_BASICF.DROP_DOWN) {
+            if (_numBarrelsRolledThisRound >= numBarrelsTillDropDown && _state != STATE_BEH_BASICF.DROP_DOWN) {
                 ChangeState(STATE_BEH_BASICF.DROP_DOWN);
             }
             else {
@@ -210,7 +210,7 @@ public class Behaviour_SplitterBeast : BehaviourBase
         GameObject projectile = Pooling.ObjectPool.Instantiate(_cProjectileName, spawnPosition, _projectileSpawnPoint.rotation);
         if (projectile != null) {
             PhysicsBody projectilePhysics = projectile.GetComponent<PhysicsBody>();
-            projectilePhysics.ScenePosition = _projectileSpawnPoint.position;
+            projectilePhysics.ScenePosition = spawnPosition;
             projectilePhysics.Velocity = Vector2.zero;
             if (projectilePhysics.IsAddedToPhysicsWorld) {
                 projectilePhysics.PhysicsWorldRef.RemoveBody(projectilePhysics, true);
