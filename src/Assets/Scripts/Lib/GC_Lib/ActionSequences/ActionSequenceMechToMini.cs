@@ -550,6 +550,19 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 
 	public override void CancelSequence()
 	{
+		Time.timeScale = 1f;
+		if (_stage >= ANIM_STAGE.STAGE_SCOOT_OUT && _stage <= ANIM_STAGE.STAGE_FADE_OUT_B)
+		{
+			Pooling.ObjectPool.DestroyObject(_pilot);
+			_mechPlayer._pRenderingEnabled = true;
+		}
+		speedlineFX.enabled = false;
+		cameraFadeOut.enabled = false;
+		transitionBackdrop.enabled = false;
+		transitionParticles.Stop();
+		Game.Instance._pMechPlayer._pAnimController._pExplode = false;
+		Game.Instance._pMechPlayer._pCutsceneControlled = false;
+		Game.Instance._pMechPlayer._pPhysicsBody.enabled = true;
 		EndSequence();
 	}
 
