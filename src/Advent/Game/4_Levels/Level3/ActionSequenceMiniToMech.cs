@@ -313,6 +313,8 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 	{
 		if (Game.Instance._pChainIntroToTransition)
 		{
+			_fadeInvis = new Color(0f, 0f, 0f, 0f);
+			_fadeFullyVis = new Color(0f, 0f, 0f, 1f);
 			ChangeStage(ANIM_STAGE.STAGE_FADE_IN_A);
 			return;
 		}
