@@ -225,7 +225,7 @@ public class Behaviour_TunnelBeast : BehaviourBase
                 continue;
             }
 
-            if (chosenFloor == null) {
+            if (chosenFloor == null && (_unstableFloors.floors[i].transform.position - Game.Instance.player.transform.position).sqrMagnitude > 2.0f) {
                 chosenFloor = _unstableFloors.floors[i];
                 bestDist = (_unstableFloors.floors[i].transform.position - Game.Instance.player.transform.position).sqrMagnitude;
             }
@@ -259,7 +259,7 @@ public class Behaviour_TunnelBeast : BehaviourBase
             _enemy._pJumping = false;
             ChangeState(STATE_BEH_BASICF.ON_LEVEL);
         }
-        if (lt >= 0.5f) {
+        else if (lt >= 0.5f) {
             _enemy._pFalling = true;
         }
     }
