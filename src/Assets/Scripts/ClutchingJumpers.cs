@@ -167,7 +167,7 @@ public class ClutchingJumpers
 			_shakeOffStart[i] = clutchingMeshes[i].transform.position;
 
 			// this is the flick off destination - basically perpendicular to player centre, normalized along up
-			Vector3 disp = _playerRef.transform.position - clutchingMeshes[i].renderer.bounds.center;
+			Vector3 disp = clutchingMeshes[i].renderer.bounds.center - _playerRef.transform.position;
 			disp.Normalize();
 			disp.y = Mathf.Abs(disp.y);
 
