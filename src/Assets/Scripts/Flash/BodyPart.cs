@@ -80,8 +80,8 @@ public class BodyPart : MonoBehaviour, PhysicsBody.IOwner
             float powerNum = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
             if(powerNum < 1.0f)
             {
-                powerNum *= powerNum * powerNum * 2f;
-                int listPosTwo = Mathf.FloorToInt((powerNum * 10f) % 2);
+                float blinkNum = powerNum * powerNum * powerNum * 2f;
+                int listPosTwo = Mathf.FloorToInt((blinkNum * 10f) % 2);
                 _meshRenderer.enabled = listPosTwo == 0;
             }
             else if(_meshRenderer.enabled)
