@@ -67,7 +67,10 @@ public class Laser : MonoBehaviour, PhysicsBody.IOwner
     void PhysicsBody.IOwner.OnHitWorldFloor ()
     {
         if (pooledObject)
+        {
+            _hitEnemies.Clear ();
             ObjectPool.DestroyObject (rootObject);
+        }
     }
 
     void Awake ()
