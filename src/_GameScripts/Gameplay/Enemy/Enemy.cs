@@ -606,7 +606,7 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 			{
 				//Boss Animation Classes should pause anims during House
 			}
-			else if(_animatorRef.speed == 1.0f)
+			else if(_animatorRef.speed != 0.0f)
 			{
 				_animatorRef.speed = 0;
 			}
