@@ -148,6 +148,11 @@ public class PathFinder : MonoBehaviour
         }
         //Get the nearest target node
         PathNode destinationNode = GetNearestNodeTo(path, desiredPosition);
+        if (destinationNode == null)
+        {
+            Debug.LogWarning("PathFinder::Find() - Path has no nodes");
+            return;
+        }
         //Set the currentNode's parent to null
         currentNode._pPathFindParent = null;
         //Set the currentNode to be on the openList
@@ -190,13 +195,13 @@ public class PathFinder : MonoBehaviour
                         tempNode._pPathFindParent = currentNode;
                         //Calculate the heuristic
                         tempNode._pPathFindH = (Mathf.Abs(
-                            currentNode.thisNode.transform.position.x - tempNode.thisNode.transform.position.x +
-                            (currentNode.thisNode.transform.position.y - tempNode.thisNode.transform.position.y))) * 10.0f;
+                            destinationNode.thisNode.transform.position.x - tempNode.thisNode.transform.position.x) +
+                            Mathf.Abs(destinationNode.thisNode.transform.position.y - tempNode.thisNode.transform.position.y)) * 10.0f;
                         tempNode._pPathFindPenalty = 10.0f;
                         //Calculate the penalty/cost
                         tempNode._pPathFindGCalc = tempNode._pPathFindPenalty;
                         if (tempNode._pPathFindParent != null)
-                            tempNode._pPathFindPenalty += tempNode._pPathFindParent._pPathFindGCalc;
+                            tempNode._pPathFindGCalc += tempNode._pPathFindParent._pPathFindGCalc;
                         //The total cost
                         tempNode._pPathFindFCalc = tempNode._pPathFindH + tempNode._pPathFindGCalc;
                         //Set this node to be on the openlist
@@ -214,8 +219,13 @@ public class PathFinder : MonoBehaviour
                             tempNode._pPathFindParent = currentNode;
                             tempNode._pPathFindGCalc = tempNode._pPathFindPenalty;
                             if (tempNode._pPathFindParent != null)
-                                tempNode._pPathFindPenalty += tempNode._pPathFindParent._pPathFindGCalc;
+                                tempNode._pPathFindGCalc += tempNode._pPathFindParent._pPathFindGCalc;
                             tempNode._pPathFindFCalc = tempNode._pPathFindH + tempNode._pPathFindGCalc;
+                            //Re-sort: sift it up from its heap slot, as AddToOpenList does from the end
+                            int openListSize = _openListSize;
+                            _openListSize = System.Array.IndexOf(_openListBinaryHeap, tempNode, 1, openListSize - 1);
+                            AddToOpenList(tempNode);
+                            _openListSize = openListSize;
                         }
                     }
                 }
@@ -223,7 +233,7 @@ public class PathFinder : MonoBehaviour
             }
         }
         currentNode = destinationNode;
-        while (currentNode._pPathFindParent != null)
+        while (foundDestination && currentNode._pPathFindParent != null)
         {
             //Adding backwards to the result list
             resultList.Add(currentNode);
