@@ -39,6 +39,50 @@ public class CollisionTests
 		public void OnEndContact(Collider2d other) { ends++; }
 	}
 
+	// a PhysicsBody of the default mass (0), its box centred on (x, y), in world
+	static PhysicsBody Body(PhysicsWorld world, PhysicsBody.EMotionType motion, float x, float y, float width = 1f, float height = 1f)
+	{
+		GameObject go = new GameObject("Body");
+		go.transform.parent = world.transform;
+		go.transform.position = new Vector3(x, y, 0f);
+		go.AddComponent<BoxCollider>().size = new Vector3(width, height, 1f);
+		PhysicsBody body = go.AddComponent<PhysicsBody>();
+		body.MotionType = motion;
+		world.AddBody(body);
+		return body;
+	}
+
+	// Bodies whose mass is left at 0 count as unit mass (PhysicsBody._invMass): two that overlap part by halves, one
+	// sliding on the ground slows by friction, and a falling one lands when its bottom, not its centre, meets the ground.
+	[Fact]
+	public void BodiesOfTheDefaultMassPartSlowAndLand()
+	{
+		PhysicsWorld world = new GameObject("World").AddComponent<PhysicsWorld>();
+		world._gravityMag = 20f;
+		Body(world, PhysicsBody.EMotionType.Static, 0f, -1f, 20f, 2f);	// the ground, its top at y 0
+		PhysicsBody a = Body(world, PhysicsBody.EMotionType.Dynamic, -0.4f, 0.45f), b = Body(world, PhysicsBody.EMotionType.Dynamic, 0.4f, 0.45f);
+		PhysicsBody falling = Body(world, PhysicsBody.EMotionType.Dynamic, 5f, 1f);
+
+		a.OnBeginCollisionRepsonse();
+		b.OnBeginCollisionRepsonse();
+		PhysicsBody.DoCollisionResponse2(a, b, new Collision2d.Result { _normal = new Vector2(-1f, 0f), _penetration = 0.2f }, 0.02f);
+		a.OnEndCollisionResponse();
+		b.OnEndCollisionResponse();
+		Assert.Equal(-0.495f, a.Position.x, 3);
+		Assert.Equal(0.495f, b.Position.x, 3);
+
+		a.Velocity = new Vector2(-5f, 0f);
+		world.CollisionWorld.OnUpdate(0.02f);
+		a.OnPhysicsWorldUpdate(0.02f);
+		Assert.Equal(-4.6f, a.Velocity.x, 3);	// 20 m/s² for 0.02 s
+
+		falling.Velocity = new Vector2(0f, -10f);
+		float height, time;
+		Assert.NotNull(falling.FindGround(0.06f, out height, out time));
+		Assert.Equal(0.048f, time, 3);	// its centre would reach y 0 after 0.092 s
+		Object.DestroyImmediate(world.gameObject);
+	}
+
 	// A trigger (a pick-up or signal zone) is never solid, even when both owners allow the contact: it must not push bodies.
 	[Fact]
 	public void ATriggerContactIsNeverSolid()

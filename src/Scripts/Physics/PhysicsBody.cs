@@ -676,7 +676,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                 float relTangentSpeed = Vector2.Dot(relVel, surfaceTangent);
 
                 float interactionFriction = frictionA * frictionB;
-                float normalForce = interactionFriction * _mass * Mathf.Abs( Vector2.Dot(_gravity, _groundNormal) );
+                float normalForce = interactionFriction * Mathf.Abs( Vector2.Dot(_gravity, _groundNormal) ) / _invMass;
 
                 float maxImpulse = normalForce * _invMass * dt;
                 float deltaVelocity = -relTangentSpeed;
@@ -854,11 +854,11 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
         float skinWidth = 0.01f;
         if (collisionResult._penetration > skinWidth) {
 
-            float mass = dynamicBodyA._mass + dynamicBodyB._mass;
+            float invMass = dynamicBodyA._invMass + dynamicBodyB._invMass;
 
             Vector2 deltaPositionA = (collisionResult._penetration - skinWidth) * collisionResult._normal;
-            Vector2 deltaPositionB = (dynamicBodyB._mass / mass) * deltaPositionA;
-            Vector2 deltaPositionC = -(dynamicBodyA._mass / mass) * deltaPositionA;
+            Vector2 deltaPositionB = (dynamicBodyA._invMass / invMass) * deltaPositionA;
+            Vector2 deltaPositionC = -(dynamicBodyB._invMass / invMass) * deltaPositionA;
 
             dynamicBodyA._AddCollisionResponseDeltaPosition(deltaPositionB);
             dynamicBodyB._AddCollisionResponseDeltaPosition(deltaPositionC);
@@ -879,7 +879,6 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                     restitutionB = dynamicBodyB._owner.GetSurfaceRestitution(collisionResult._normal);
                 }
 
-                float invMass = dynamicBodyA._invMass + dynamicBodyB._invMass;
                 float j = -(1.0f + restitutionA * restitutionB) * dot / invMass;
 
                 Vector2 deltaVelocityA = (j * dynamicBodyA._invMass) * collisionResult._normal;
@@ -983,7 +982,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                             float otherColBoundsTop = otherCollider.Centre.y + otherCollider.Extents.y;
 
                             float t1, t2;
-                            if (MathHelper.SolveQuadratic( 0.5f * a.y, endVel2.y, posT.y - otherColBoundsTop, out t1, out t2)) {
+                            if (MathHelper.SolveQuadratic( 0.5f * a.y, endVel2.y, posT.y + padMin.y - otherColBoundsTop, out t1, out t2)) {
                                 float tBetterHit = t + t1;
 
                                 if (t <= tBetterHit && tBetterHit <= tLimit) {
