@@ -236,12 +236,12 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public Vector2 Position {
         get { return _position; }
-        set { CheckDynamicsUnlocked(); _SetPosition(value, true); }
+        set { if (CheckDynamicsUnlocked()) _SetPosition(value, true); }
     }
 
     public Vector3 Position3d {
         get { return _position3d; }
-        set { CheckDynamicsUnlocked(); _SetPosition3d(value, true); }
+        set { if (CheckDynamicsUnlocked()) _SetPosition3d(value, true); }
     }
 
 
@@ -256,13 +256,13 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
     public Vector2 Velocity 
     {
         get { return _velocity; }
-        set { CheckDynamicsUnlocked(); _velocity = value; }
+        set { if (CheckDynamicsUnlocked()) _velocity = value; }
     }
 
     public Vector3 Velocity3d 
     {
         get { return _velocity3d; }
-        set { CheckDynamicsUnlocked(); _velocity3d = value; }
+        set { if (CheckDynamicsUnlocked()) _velocity3d = value; }
     }
 
 
@@ -592,7 +592,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ApplyForce(Vector2 force, float dt, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         ApplyForceInternal(force, dt, isUseMass);
     }
 
@@ -611,7 +611,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ApplyImpulse(Vector2 impulse, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         ApplyImpulseInternal(impulse, isUseMass);
     }
 
@@ -624,7 +624,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ConstrainSpeed(Vector2 dir, float speed, float maxForce, float dt, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         float deltaVelocity = speed - Vector2.Dot(_velocity, dir);
 
         float invMass = isUseMass ? _invMass : 1.0f;
