@@ -236,12 +236,12 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public Vector2 Position {
         get { return _position; }
-        set { CheckDynamicsUnlocked(); _SetPosition(value, true); }
+        set { if (CheckDynamicsUnlocked()) _SetPosition(value, true); }
     }
 
     public Vector3 Position3d {
         get { return _position3d; }
-        set { CheckDynamicsUnlocked(); _SetPosition3d(value, true); }
+        set { if (CheckDynamicsUnlocked()) _SetPosition3d(value, true); }
     }
 
 
@@ -256,13 +256,13 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
     public Vector2 Velocity 
     {
         get { return _velocity; }
-        set { CheckDynamicsUnlocked(); _velocity = value; }
+        set { if (CheckDynamicsUnlocked()) _velocity = value; }
     }
 
     public Vector3 Velocity3d 
     {
         get { return _velocity3d; }
-        set { CheckDynamicsUnlocked(); _velocity3d = value; }
+        set { if (CheckDynamicsUnlocked()) _velocity3d = value; }
     }
 
 
@@ -592,7 +592,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ApplyForce(Vector2 force, float dt, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         ApplyForceInternal(force, dt, isUseMass);
     }
 
@@ -611,7 +611,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ApplyImpulse(Vector2 impulse, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         ApplyImpulseInternal(impulse, isUseMass);
     }
 
@@ -624,7 +624,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public void ConstrainSpeed(Vector2 dir, float speed, float maxForce, float dt, bool isUseMass = true)
     {
-        CheckDynamicsUnlocked();
+        if (!CheckDynamicsUnlocked()) return;
         float deltaVelocity = speed - Vector2.Dot(_velocity, dir);
 
         float invMass = isUseMass ? _invMass : 1.0f;
@@ -676,7 +676,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                 float relTangentSpeed = Vector2.Dot(relVel, surfaceTangent);
 
                 float interactionFriction = frictionA * frictionB;
-                float normalForce = interactionFriction * _mass * Mathf.Abs( Vector2.Dot(_gravity, _groundNormal) );
+                float normalForce = interactionFriction * Mathf.Abs( Vector2.Dot(_gravity, _groundNormal) ) / _invMass;
 
                 float maxImpulse = normalForce * _invMass * dt;
                 float deltaVelocity = -relTangentSpeed;
@@ -854,11 +854,11 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
         float skinWidth = 0.01f;
         if (collisionResult._penetration > skinWidth) {
 
-            float mass = dynamicBodyA._mass + dynamicBodyB._mass;
+            float invMass = dynamicBodyA._invMass + dynamicBodyB._invMass;
 
             Vector2 deltaPositionA = (collisionResult._penetration - skinWidth) * collisionResult._normal;
-            Vector2 deltaPositionB = (dynamicBodyB._mass / mass) * deltaPositionA;
-            Vector2 deltaPositionC = -(dynamicBodyA._mass / mass) * deltaPositionA;
+            Vector2 deltaPositionB = (dynamicBodyA._invMass / invMass) * deltaPositionA;
+            Vector2 deltaPositionC = -(dynamicBodyB._invMass / invMass) * deltaPositionA;
 
             dynamicBodyA._AddCollisionResponseDeltaPosition(deltaPositionB);
             dynamicBodyB._AddCollisionResponseDeltaPosition(deltaPositionC);
@@ -879,7 +879,6 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                     restitutionB = dynamicBodyB._owner.GetSurfaceRestitution(collisionResult._normal);
                 }
 
-                float invMass = dynamicBodyA._invMass + dynamicBodyB._invMass;
                 float j = -(1.0f + restitutionA * restitutionB) * dot / invMass;
 
                 Vector2 deltaVelocityA = (j * dynamicBodyA._invMass) * collisionResult._normal;
@@ -983,7 +982,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                             float otherColBoundsTop = otherCollider.Centre.y + otherCollider.Extents.y;
 
                             float t1, t2;
-                            if (MathHelper.SolveQuadratic( 0.5f * a.y, endVel2.y, posT.y - otherColBoundsTop, out t1, out t2)) {
+                            if (MathHelper.SolveQuadratic( 0.5f * a.y, endVel2.y, posT.y + padMin.y - otherColBoundsTop, out t1, out t2)) {
                                 float tBetterHit = t + t1;
 
                                 if (t <= tBetterHit && tBetterHit <= tLimit) {
