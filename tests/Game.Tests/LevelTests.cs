@@ -77,6 +77,11 @@ public class LevelTests
 		float mech = At(start, "mech StealthMachine")[0][0];
 		Assert.True(System.Math.Abs(At(later, "enemy Scorpion")[0][0] - mech) < System.Math.Abs(scorpion[0] - mech) - 1f);
 		Assert.True(At(later, "mech StealthMachine")[0][3] < At(start, "mech StealthMachine")[0][3]);
+
+		// the Hydra's lava vent (LavaHazard) burns only while it flows: the mech that steps on it after the flow is not hurt
+		output = HostRun.Run(Story(3, 2, out saves) + "wait 12\n" + CollectParts + "hold LeftArrow 2\nwait 2.2\nhold LeftArrow 1\nshow\nquit\n", saves);
+		float[] onVent = At(Shown(output, 1), "mech JetMachine")[0];
+		Assert.True(onVent[0] < -4.5f && onVent[3] == 4f);
 	}
 
 	[Fact]

@@ -95,6 +95,10 @@ public class LavaHazard : MonoBehaviour, PhysicsBody.IOwner
 			{
 				_physicsBody.enabled = true;
 			}
+			else
+			{
+				_physicsBody.enabled = false;
+			}
 		}
 	}
 	
