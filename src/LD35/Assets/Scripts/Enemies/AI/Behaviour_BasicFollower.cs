@@ -133,6 +133,7 @@ public class Behaviour_BasicFollower : BehaviourBase
 
         if (_currentNode == null)
         {
+            _thisNodeIsJump = false;
             return;
         }
 
@@ -213,7 +214,7 @@ public class Behaviour_BasicFollower : BehaviourBase
 
     void UpdateAttack()
     {
-        if ((Game.Instance.player.transform.position - transform.position).sqrMagnitude > _cMaxPlayerDistance)
+        if ((Game.Instance.player.transform.position - transform.position).sqrMagnitude > _cMaxPlayerDistance * _cMaxPlayerDistance)
         {
             ChangeState(STATE_BEH_BASICF.MOVING);
             return;
