@@ -426,7 +426,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
 
     private void OnEndDropEgg()
     {
-
+        _eggDrop = false;
     }
 
     private void OnStartDropEgg()
@@ -721,7 +721,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
     {
         if (hoverAmplitude != hoverTargetAmplitude)
         {
-            hoverAmplitude = linearInterpolation(hoverAmplitude, hoverTargetAmplitude, (float)(Game.Instance._pTime * .001));
+            hoverAmplitude = linearInterpolation(hoverAmplitude, hoverTargetAmplitude, Mathf.Clamp01((float)(Game.Instance._pTime * .001)));
         }
 
         const float WIBBLE_SPEED = 2f;
