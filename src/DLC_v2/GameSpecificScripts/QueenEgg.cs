@@ -85,6 +85,8 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 		_hitGround = false;
 		
 		eggSpawns = 0;
+
+		skinnedMeshRenderer.enabled = true;
 	}
 	
 	void OnDisable()
@@ -151,7 +153,7 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			}
 			
 			
-			Vector3 random = spawnPosition + new Vector3(Random.Range(-1, 1), 0, 0);
+			Vector3 random = spawnPosition + new Vector3(Random.Range(-1f, 1f), 0, 0);
 			Enemy enemy = spawnedUnit.GetComponent<Enemy>();
 			enemy._pSpawnLoc = spawnPosition;
 			enemy.StartJump( random, random.y + 0.5f, 0 );
@@ -181,6 +183,7 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			if(Game.Instance._pTime >= _spawnEnd) 
 			{
 				ObjectPool.DestroyObject(this.gameObject);
+				return;
 			}
 		}
 		
@@ -197,7 +200,7 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			PlaySoundFromList(soundsOnHitGround, transform.position);
 		}
 
-		if(Game.Instance._pTime > _eggSpawnTime && eggSpawns < spawnAmount && _pQueenBehaviourRef._pNumJumpersSpawned + spawnAmount < _pQueenBehaviourRef.maxJumpersFromEggs)
+		if(Game.Instance._pTime > _eggSpawnTime && eggSpawns < spawnAmount && _pQueenBehaviourRef._pNumJumpersSpawned < _pQueenBehaviourRef.maxJumpersFromEggs)
 		{
 			_eggSpawnTime = Game.Instance._pTime + eggSpawnTimer;
 			_pIsSpawning = true;
