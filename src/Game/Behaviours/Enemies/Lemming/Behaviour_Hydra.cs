@@ -241,6 +241,11 @@ public class Behaviour_Hydra : BehaviourBase
 
         int numHazards = _hazards.Length;
 
+        if (numHazards == 0)
+        {
+            return;
+        }
+
         for (int i = 0; i < numHazards; i++)
         {
             float dist = (Game.Instance.player.transform.position - _hazards[i].transform.position).sqrMagnitude;
@@ -284,6 +289,7 @@ public class Behaviour_Hydra : BehaviourBase
         if (Game.Instance._pTime >= _tellTimer)
         {
             ChangeState(STATE_BEH_BASICF.ROAM);
+            return;
         }
 
         if (Game.Instance._pTime >= _nextFireTime)

@@ -166,6 +166,7 @@ public class Behaviour_Scorpion : BehaviourBase
 		if ( Game.Instance._pTime >= _tellTimer )
 		{
 			ChangeState( STATE_BEH_BASICF.ROAM );
+			return;
 		}
 
 		if (Game.Instance._pTime >= _nextFireTime)
