@@ -143,6 +143,7 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			if(se != null)
 			{
 				se.externalSpawner = _pQueenBehaviourRef;
+				se.controller = null;	// a pooled unit a spawner sent before is the Queen's now
 			}
 			
 			BehaviourBase newBehaviour = spawnedUnit.GetComponent<BehaviourBase>();

@@ -487,6 +487,7 @@ namespace Spawning
                 {
                     spawnedElement.controller = this;
                     spawnedElement.pointID = spawnPointID;
+                    spawnedElement.externalSpawner = null; // a pooled unit an egg hatched before is this spawner's now
                 }
 
                 BehaviourBase behaviour = go.GetComponent<BehaviourBase> ();
