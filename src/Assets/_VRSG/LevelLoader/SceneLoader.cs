@@ -60,14 +60,7 @@ public class SceneLoader : MonoBehaviour
 	// signal the frame after), or the next frame for a level already loaded.
 	private IEnumerator Complete(AsyncOperation load)
 	{
-		string level = levelName;
 		yield return load;
-
-		if (load != null && !load.isDone)
-		{
-			Debug.LogError("SceneLoader: level [" + level + "] did not load");
-			yield break;
-		}
 
 		if (onLoadComplete != null)
 		{
