@@ -1,7 +1,6 @@
 using UnityEngine;
 using LitJson;
 using System.Collections.Generic;
-using Ixrito;
 
 public class HUD : MechScreenBase
 {
