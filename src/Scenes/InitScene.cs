@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Scenes
 {
-	// The first scene, "Init": the program's persistent objects in the order their scripts need (notes/frontend.md 1.2),
+	// The first scene, "Init": the program's persistent objects in the order their scripts need,
 	// then the GUI layout and its screens. They wake in this order once Build returns; GUIEd_Layout.Start then hands
 	// the start to GameSceneInitialise.
 	public static class InitScene
