@@ -23,14 +23,14 @@ public class AchievementTriggerStoryModeResult : AchievementTriggerableBase
             return;
         }
 
-        string check = "ST_" + Game.Instance._pMechPlayer._pAchievementKey + "_" + Game.Instance._pBossEnemy._pAchievementKey;
+        string statName = "ST_" + Game.Instance._pMechPlayer._pAchievementKey + "_" + Game.Instance._pBossEnemy._pAchievementKey;
 
-        if (!AchievementSystem.Instance.stats.HasStat(check))
+        if (!AchievementSystem.Instance.stats.HasStat(statName))
         {
             return;
         }
 
-        AchievementSystem.Instance.stats.SetStatBoolean(check, true);
+        AchievementSystem.Instance.stats.SetStatBoolean(statName, true);
 
         base.Trigger();
     }

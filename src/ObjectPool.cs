@@ -110,8 +110,8 @@ namespace Pooling
             if (_pInstance != null) 
             {
                 Debug.LogWarning("ObjectPool :: An instance of Object Pool already exists, shutting down immediately");
-                Component[] c = gameObject.GetComponents<Component>();
-                if (c.Length == 2)
+                Component[] components = gameObject.GetComponents<Component>();
+                if (components.Length == 2)
                 {
                     // component will destroy itself within 1 frame, and ultimately destroy this shell game object as well... (in 2 frames)
                     GameObject.Destroy(gameObject);

@@ -15,17 +15,17 @@ public class SoundPool : MonoBehaviour
 
     void Initialise()
     {
-        for (int i = soundElements.Length, j = 0; j < i; ++j)
+        for (int count = soundElements.Length, i = 0; i < count; ++i)
         {
-            Facades<SoundManager>.Instance.RegisterSoundElement(soundElements[j]);
+            Facades<SoundManager>.Instance.RegisterSoundElement(soundElements[i]);
         }
     }
 
     void OnDestroy()
     {
-        for (int i = soundElements.Length, j = 0; j < i; ++j)
+        for (int count = soundElements.Length, i = 0; i < count; ++i)
         {
-            Facades<SoundManager>.Instance.UnRegisterSoundElement(soundElements[j]);
+            Facades<SoundManager>.Instance.UnRegisterSoundElement(soundElements[i]);
         }
     }
 }

@@ -68,14 +68,14 @@ public class Boost : MonoBehaviour, PhysicsBody.IOwner
 
 		if (Game.Instance._pTime >= _timeOutStart)
 		{
-			float powerNum = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
-			if (powerNum < 1.0f)
+			float blinkProgress = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
+			if (blinkProgress < 1.0f)
 			{
-				powerNum *= powerNum * powerNum * 2f;
-				int listPosTwo = Mathf.FloorToInt((powerNum * 10f) % 2);
+				blinkProgress *= blinkProgress * blinkProgress * 2f;
+				int blinkPhase = Mathf.FloorToInt((blinkProgress * 10f) % 2);
 				if (_renderer != null)
 				{
-					_renderer.enabled = listPosTwo == 0;
+					_renderer.enabled = blinkPhase == 0;
 				}
 			}
 			else
@@ -142,10 +142,10 @@ public class Boost : MonoBehaviour, PhysicsBody.IOwner
 			Facades<TutorialFlow>.Instance.Boost();
 		}
 
-		MissionTrigger mt = GetComponent<MissionTrigger>();
-		if (mt != null)
+		MissionTrigger missionTrigger = GetComponent<MissionTrigger>();
+		if (missionTrigger != null)
 		{
-			mt.OnTrigger();
+			missionTrigger.OnTrigger();
 		}
 
 		if (pickedUpFXName != string.Empty)

@@ -599,9 +599,9 @@ public class GameFlow : PersistentBehaviour, ILocationHandler {
             {
                 continue;
             }
-            var countStr = (int)item["value"];
-            _gameLinkFollowCount[linkName] = countStr;
-            UnityEngine.Debug.LogWarning("Setting Link [" + linkName + "] Count to: " + countStr);
+            var count = (int)item["value"];
+            _gameLinkFollowCount[linkName] = count;
+            UnityEngine.Debug.LogWarning("Setting Link [" + linkName + "] Count to: " + count);
         }
     }
 
@@ -748,9 +748,9 @@ public class GameFlow : PersistentBehaviour, ILocationHandler {
             {
                 continue;
             }
-            var countStr = (int)item["value"];
-            _gameLinkFollowCount[linkName] = countStr;
-            UnityEngine.Debug.LogWarning("Setting Link [" + linkName + "] Count to: " + countStr);
+            var count = (int)item["value"];
+            _gameLinkFollowCount[linkName] = count;
+            UnityEngine.Debug.LogWarning("Setting Link [" + linkName + "] Count to: " + count);
         }
     }
 

@@ -117,10 +117,10 @@ public class GameFlowEntry
 	{
 		if(_videos == null)
 			return -1;
-		LitJson.JsonData v = _videos.TryGet(key);
-		if(v == null)
+		LitJson.JsonData video = _videos.TryGet(key);
+		if(video == null)
 			return -1;
-		return (int)v;
+		return (int)video;
 	}
 
 	public LitJson.JsonData GetCustomData(string key)

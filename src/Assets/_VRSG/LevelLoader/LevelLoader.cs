@@ -192,9 +192,9 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         _selectedGame = null;
     }
 
-    public void SelectGame(string levelName)
+    public void SelectGame(string gameName)
     {
-        _selectedGame = levelName;
+        _selectedGame = gameName;
     }
 
     public string currentlyLoadedLevel
@@ -242,10 +242,10 @@ public class LevelLoader : MonoBehaviour, ILocationHandler
         }
 
     }
-    private void LoadScene(SceneLoader loader, Dictionary<string, JsonData> array, string itemKey)
+    private void LoadScene(SceneLoader loader, Dictionary<string, JsonData> entries, string itemKey)
     {
         JsonData item;
-        array.TryGetValue(itemKey, out item);
+        entries.TryGetValue(itemKey, out item);
         if (item == null)
         {
             Debug.LogError("Could not find item [" + itemKey + "] in dictionary");
