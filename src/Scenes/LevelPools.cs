@@ -297,16 +297,16 @@ namespace Scenes
 		// The states and tags the enemy code waits on, driven by the parameters Enemy and the behaviours set.
 		static RuntimeAnimatorController EnemyAnimator()
 		{
-			RuntimeAnimatorController c = new RuntimeAnimatorController("Enemy");
-			c.State("Idle", "Idle", 1f, true).State("Run", "Run", 0.6f, true).State("Jump", "Jump", 0.5f, false)
+			RuntimeAnimatorController controller = new RuntimeAnimatorController("Enemy");
+			controller.State("Idle", "Idle", 1f, true).State("Run", "Run", 0.6f, true).State("Jump", "Jump", 0.5f, false)
 				.State("Fall", "Fall", 0.5f, true).State("MeleeLight", "MeleeLight", 1f, true).State("Throw", "Throw", 0.5f, true)
 				.State("Stomp", "Stomp", 1f, true).State("Tell", "Tell", 1f, true).State("Fly", "Fly", 0.8f, true)
 				.State("Hit", "Hit", 0.3f, false).State("HitComplete", "HitComplete", 0.1f, false)
 				.State("Squashed", "Squashed", 1f, false).State("Flip", "Flip", 1f, false);
 
-			c.Transition(null, "Squashed", "IsSquashed").Transition("Squashed", "Idle", "!IsSquashed");
-			c.Transition(null, "Flip", "Flip").Transition("Flip", "Idle", "!Flip");
-			c.Transition(null, "Hit", "TriggerHit").ExitTransition("Hit", "HitComplete", 1f).ExitTransition("HitComplete", "Idle", 1f);
+			controller.Transition(null, "Squashed", "IsSquashed").Transition("Squashed", "Idle", "!IsSquashed");
+			controller.Transition(null, "Flip", "Flip").Transition("Flip", "Idle", "!Flip");
+			controller.Transition(null, "Hit", "TriggerHit").ExitTransition("Hit", "HitComplete", 1f).ExitTransition("HitComplete", "Idle", 1f);
 
 			// from the ground states into the actions, and back when their parameter drops
 			string[] actions = { "Jump", "Jump", "Fall", "IsFalling", "MeleeLight", "MeleeLight", "Throw", "IsThrowing",
@@ -315,16 +315,16 @@ namespace Scenes
 			{
 				for (int i = 0; i < actions.Length; i += 2)
 				{
-					c.Transition(ground, actions[i], actions[i + 1]);
+					controller.Transition(ground, actions[i], actions[i + 1]);
 				}
 			}
 			for (int i = 2; i < actions.Length; i += 2)
 			{
-				c.Transition(actions[i], "Idle", "!" + actions[i + 1]);
+				controller.Transition(actions[i], "Idle", "!" + actions[i + 1]);
 			}
-			c.Transition("Jump", "Fall", "IsFalling").Transition("Jump", "Idle", "!Jump");
-			c.Transition("Idle", "Run", "Run").Transition("Run", "Idle", "!Run");
-			return c;
+			controller.Transition("Jump", "Fall", "IsFalling").Transition("Jump", "Idle", "!Jump");
+			controller.Transition("Idle", "Run", "Run").Transition("Run", "Idle", "!Run");
+			return controller;
 		}
 
 		#endregion

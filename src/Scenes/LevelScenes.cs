@@ -184,16 +184,16 @@ namespace Scenes
 				_nodes[world].Add(node);
 
 				// walk links both ways with each touching node of the same height
-				Bounds b = Box(node);
+				Bounds box = Box(node);
 				foreach (PathNode other in _nodes[world])
 				{
-					Bounds o = Box(other);
-					if (other != node && Mathf.Abs(o.max.y - b.max.y) < 0.01f && (Mathf.Abs(o.max.x - b.min.x) < 0.01f || Mathf.Abs(o.min.x - b.max.x) < 0.01f))
+					Bounds otherBox = Box(other);
+					if (other != node && Mathf.Abs(otherBox.max.y - box.max.y) < 0.01f && (Mathf.Abs(otherBox.max.x - box.min.x) < 0.01f || Mathf.Abs(otherBox.min.x - box.max.x) < 0.01f))
 					{
-						Vector3 a = new Vector3(b.center.x, b.max.y, 0f);
-						Vector3 c = new Vector3(o.center.x, o.max.y, 0f);
-						Link(world, node, other, a, c, false, false);
-						Link(world, other, node, c, a, false, false);
+						Vector3 top = new Vector3(box.center.x, box.max.y, 0f);
+						Vector3 otherTop = new Vector3(otherBox.center.x, otherBox.max.y, 0f);
+						Link(world, node, other, top, otherTop, false, false);
+						Link(world, other, node, otherTop, top, false, false);
 					}
 				}
 				return node;
@@ -204,8 +204,8 @@ namespace Scenes
 			{
 				foreach (PathNode node in _nodes[world])
 				{
-					Bounds b = Box(node);
-					if (x >= b.min.x && x < b.max.x && b.max.y < 0.01f)
+					Bounds box = Box(node);
+					if (x >= box.min.x && x < box.max.x && box.max.y < 0.01f)
 					{
 						return node;
 					}
@@ -364,11 +364,11 @@ namespace Scenes
 			// "Inner Platforms": mech ground that shakes under the player and breaks (UnstableFloorArray).
 			public void UnstableFloors(float minX, float maxX)
 			{
-				GameObject array = Anchor("Inner Platforms", new Vector3(0f, 0f, MechZ));
+				GameObject platforms = Anchor("Inner Platforms", new Vector3(0f, 0f, MechZ));
 				List<UnstableFloor> floors = new List<UnstableFloor>();
 				for (float x = minX; x < maxX - 0.01f; x += 3f)
 				{
-					PhysicsBody body = LevelKit.StaticBox(array.transform, "UnstableFloor", mech, new Vector3(x + 1.5f, -1f, MechZ), new Vector3(3f, 2f, 2f));
+					PhysicsBody body = LevelKit.StaticBox(platforms.transform, "UnstableFloor", mech, new Vector3(x + 1.5f, -1f, MechZ), new Vector3(3f, 2f, 2f));
 					Node(mech, body);
 					UnstableFloor floor = body.gameObject.AddComponent<UnstableFloor>();
 					floor.graphics = new MeshRenderer[] { body.GetComponent<MeshRenderer>() };
@@ -378,7 +378,7 @@ namespace Scenes
 					floor.animationRef.clip = floor.floorOutAnimClip;
 					floors.Add(floor);
 				}
-				array.AddComponent<UnstableFloorArray>().floors = floors.ToArray();
+				platforms.AddComponent<UnstableFloorArray>().floors = floors.ToArray();
 			}
 
 			// "DropCrystals": crystals over the mech ground that shake and fall on the Crystal Beast's stomp; "fallingDebris".

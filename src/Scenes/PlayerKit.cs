@@ -131,24 +131,24 @@ namespace Scenes
 				{
 					return _controller;
 				}
-				RuntimeAnimatorController c = new RuntimeAnimatorController("Character");
-				c.State("Idle", "Idle", 1f, true).State("Run", "Run", 0.6f, true).State("Jump", "Jump", 0.5f, true)
+				RuntimeAnimatorController controller = new RuntimeAnimatorController("Character");
+				controller.State("Idle", "Idle", 1f, true).State("Run", "Run", 0.6f, true).State("Jump", "Jump", 0.5f, true)
 					.State("Fall", "Fall", 0.5f, true).State("FireStart", "FireStart", 0.15f, false)
 					.State("FireMultiple", "FireMultiple", 0.3f, true).State("Shake", "Shake", 0.5f, false)
 					.State("Explode", "Explode", 1f, true);
-				c.Transition(null, "Explode", "Explode").Transition("Explode", "Idle", "!Explode")
+				controller.Transition(null, "Explode", "Explode").Transition("Explode", "Idle", "!Explode")
 					.Transition(null, "Shake", "ShakeOff").ExitTransition("Shake", "Idle", 1f);
 
 				string[] ground = { "Idle", "Run", "FireStart", "FireMultiple" };
 				foreach (string state in new string[] { "Idle", "Run", "Jump", "Fall", "FireStart", "FireMultiple" })
 				{
-					c.Transition(state, "Strike1", "MeleeHeavy");
+					controller.Transition(state, "Strike1", "MeleeHeavy");
 				}
 				foreach (string state in ground)
 				{
-					c.Transition(state, "Jump", "Jump").Transition(state, "Fall", "IsFalling");
+					controller.Transition(state, "Jump", "Jump").Transition(state, "Fall", "IsFalling");
 				}
-				c.Transition("Jump", "Fall", "IsFalling").Transition("Jump", "Idle", "!Jump")
+				controller.Transition("Jump", "Fall", "IsFalling").Transition("Jump", "Idle", "!Jump")
 					.Transition("Fall", "Idle", "!IsFalling", "!Jump")
 					.Transition("Idle", "FireStart", "IsFiring").Transition("Run", "FireStart", "IsFiring")
 					.ExitTransition("FireStart", "FireMultiple", 1f, "IsFiring").Transition("FireStart", "Idle", "!IsFiring")
@@ -159,16 +159,16 @@ namespace Scenes
 				for (int i = 1; i <= 3; i++)
 				{
 					string strike = "Strike" + i;
-					c.State(strike, strike, 0.4f, false);
+					controller.State(strike, strike, 0.4f, false);
 					if (i < 3)
 					{
-						c.ExitTransition(strike, "Strike" + (i + 1), 1f, "MeleeHeavy", "Melee > " + i);
+						controller.ExitTransition(strike, "Strike" + (i + 1), 1f, "MeleeHeavy", "Melee > " + i);
 					}
-					c.ExitTransition(strike, "Strike1", 1f, "MeleeHeavy").ExitTransition(strike, "Run", 1f, "Run")
+					controller.ExitTransition(strike, "Strike1", 1f, "MeleeHeavy").ExitTransition(strike, "Run", 1f, "Run")
 						.ExitTransition(strike, "Idle", 1f);
 				}
-				_controller = c;
-				return c;
+				_controller = controller;
+				return controller;
 			}
 		}
 
