@@ -48,7 +48,7 @@ public static class Program
 		switch (words[0])
 		{
 			case "wait":
-				EngineLoop.Run(Seconds(words, 1));
+				EngineLoop.Run(Number(words, 1));
 				break;
 			case "key":
 				Input.SetKey(Key(words), true);
@@ -59,16 +59,16 @@ public static class Program
 			case "hold":
 				if (words[1].Contains("/"))
 				{
-					Touch(words[1], Seconds(words, 2), Point(words, 3));
+					Touch(words[1], Number(words, 2), Point(words, 3));
 					break;
 				}
 				Input.SetKey(Key(words), true);
-				EngineLoop.Run(Seconds(words, 2));
+				EngineLoop.Run(Number(words, 2));
 				Input.SetKey(Key(words), false);
 				EngineLoop.Frame();
 				break;
 			case "drag":
-				Touch(words[1], 0f, new Vector2(0.5f, 0.5f), new Vector2(Seconds(words, 2), Seconds(words, 3)));
+				Touch(words[1], 0f, new Vector2(0.5f, 0.5f), new Vector2(Number(words, 2), Number(words, 3)));
 				break;
 			case "tap":
 				Touch(words.Length > 1 ? words[1] : "", 0f, Point(words, 2));
@@ -135,10 +135,10 @@ public static class Program
 	// the optional point (x, y) at words[index], in fractions of the object's bounds; its centre without one
 	static Vector2 Point(string[] words, int index)
 	{
-		return words.Length > index + 1 ? new Vector2(Seconds(words, index), Seconds(words, index + 1)) : new Vector2(0.5f, 0.5f);
+		return words.Length > index + 1 ? new Vector2(Number(words, index), Number(words, index + 1)) : new Vector2(0.5f, 0.5f);
 	}
 
-	static float Seconds(string[] words, int index)
+	static float Number(string[] words, int index)
 	{
 		return float.Parse(words[index], CultureInfo.InvariantCulture);
 	}

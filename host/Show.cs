@@ -55,8 +55,8 @@ public static class Show
 				{
 					if (strike.enabled)
 					{
-						Color c = strike.sharedMaterial.color;
-						text.AppendLine("  lightning at " + Position(strike.transform.position) + " colour " + Position(new Vector3(c.r, c.g, c.b)));
+						Color colour = strike.sharedMaterial.color;
+						text.AppendLine("  lightning at " + Position(strike.transform.position) + " colour " + Position(new Vector3(colour.r, colour.g, colour.b)));
 					}
 				}
 			}
@@ -76,13 +76,13 @@ public static class Show
 	{
 		foreach (GUIEd_Object obj in screen.GetComponentsInChildren<GUIEd_Object>(false))
 		{
-			Rect b = obj.screenBounds;
+			Rect bounds = obj.screenBounds;
 			GUIEd_Clip clip = obj.GetClipArea();
-			Vector4 c = clip != null ? clip.ClipObjectScreenRect() : new Vector4(-1f, 1f, 1f, -1f);	// [-1, 1], y up
+			Vector4 clipRect = clip != null ? clip.ClipObjectScreenRect() : new Vector4(-1f, 1f, 1f, -1f);	// [-1, 1], y up
 			if (!obj.gameObject.activeInHierarchy || !obj.isVisible || !obj.isActuallyActive
-				|| b.xMax <= 0 || b.x >= UnityEngine.Screen.width || b.yMax <= 0 || b.y >= UnityEngine.Screen.height	// slid off the screen
-				|| b.xMax <= (c.x + 1f) * 0.5f * UnityEngine.Screen.width || b.x >= (c.z + 1f) * 0.5f * UnityEngine.Screen.width	// or out of its clip
-				|| b.yMax <= (1f - c.y) * 0.5f * UnityEngine.Screen.height || b.y >= (1f - c.w) * 0.5f * UnityEngine.Screen.height)
+				|| bounds.xMax <= 0 || bounds.x >= UnityEngine.Screen.width || bounds.yMax <= 0 || bounds.y >= UnityEngine.Screen.height	// slid off the screen
+				|| bounds.xMax <= (clipRect.x + 1f) * 0.5f * UnityEngine.Screen.width || bounds.x >= (clipRect.z + 1f) * 0.5f * UnityEngine.Screen.width	// or out of its clip
+				|| bounds.yMax <= (1f - clipRect.y) * 0.5f * UnityEngine.Screen.height || bounds.y >= (1f - clipRect.w) * 0.5f * UnityEngine.Screen.height)
 			{
 				continue;
 			}

@@ -93,23 +93,23 @@ namespace UnityEngine
 				if (waiter != null && !waiter._done) Step(waiter);
 				return;
 			}
-			object y = co._routine.Current;
+			object yielded = co._routine.Current;
 			co._frame = Time.frameCount;
 			co._op = null;
 			co._until = 0;
-			if (y is WaitForEndOfFrame)
+			if (yielded is WaitForEndOfFrame)
 			{
 				_endOfFrame.Add(co);
 				return;
 			}
-			if (y is IEnumerator nested) y = Start(co._owner, nested);
-			if (y is Coroutine child && !child._done)
+			if (yielded is IEnumerator nested) yielded = Start(co._owner, nested);
+			if (yielded is Coroutine child && !child._done)
 			{
 				child._waiter = co;
 				return;
 			}
-			if (y is WaitForSeconds wait) co._until = Time.Due(wait._seconds);
-			co._op = y as AsyncOperation;
+			if (yielded is WaitForSeconds wait) co._until = Time.Due(wait._seconds);
+			co._op = yielded as AsyncOperation;
 			_afterUpdate.Add(co);
 		}
 
