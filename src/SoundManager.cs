@@ -442,8 +442,7 @@ public class SoundManager : MonoBehaviour
             {
                 Camera sceneCamera = Game.Instance._pActiveCamera == null ? Game.Instance.gameCamera._pCamera : Game.Instance._pActiveCamera;
                 Vector3 viewportCoords = sceneCamera.WorldToViewportPoint(position);
-                float lerpPan = Mathf.Lerp(minimumPan, maximumPan, viewportCoords.x);
-                source.pan = lerpPan;
+                source.pan = Mathf.Lerp(minimumPan, maximumPan, viewportCoords.x);
             }
         }
                 

@@ -136,9 +136,7 @@ public class BattleModeRankingSystem : PersistentBehaviour
 
         writer.WriteArrayEnd();
 
-        string final = Extensions.EndJson();
-
-        return final;
+        return Extensions.EndJson();
     }
 	
 	public override bool isGlobal { get { return false; } }

@@ -836,8 +836,7 @@ public class GameFlow : PersistentBehaviour, ILocationHandler {
                 {
                     continue;
                 }
-                JsonData thisData = switchData[i].TryGet("level");
-                return thisData;
+                return switchData[i].TryGet("level");
             }            
         }
         return defaultData;
