@@ -90,7 +90,7 @@ public static class GlobalDefines
             case UPGRADE.RANGED:
                 return 4;
             default:
-                return -1;
+                return _cInvalidIndex;
         }
     }
 }

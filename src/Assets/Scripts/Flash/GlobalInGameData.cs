@@ -178,7 +178,7 @@ public static class GlobalInGameData
                 _pUpgradeLevelJumpOverride : 
                 PointsAndUpgrades.Instance.GetUpgradeLevel(GameDefines.UPGRADE.JUMP);
             int value = _pBoostJump? WrapToNearestBoostLevel(unBoostedValue) : unBoostedValue;
-            return Mathf.Clamp(value, 0, 9); 
+            return Mathf.Clamp(value, 0, GameDefines.GlobalDefines._cMaxUpgradeIndex); 
         }
         set {
             PointsAndUpgrades.Instance.SetUpgradeLevel(GameDefines.UPGRADE.JUMP, value);
@@ -220,7 +220,7 @@ public static class GlobalInGameData
                 _pUpgradeLevelMeleeOverride : 
                 PointsAndUpgrades.Instance.GetUpgradeLevel(GameDefines.UPGRADE.MELEE);
             int value = _pBoostMelee ? WrapToNearestBoostLevel(unBoostedValue) : unBoostedValue;
-            return Mathf.Clamp(value, 0, 9);
+            return Mathf.Clamp(value, 0, GameDefines.GlobalDefines._cMaxUpgradeIndex);
         }
         set {
             PointsAndUpgrades.Instance.SetUpgradeLevel(GameDefines.UPGRADE.MELEE, value);
@@ -242,7 +242,7 @@ public static class GlobalInGameData
                 _pUpgradeLevelSpeedOverride : 
                 PointsAndUpgrades.Instance.GetUpgradeLevel(GameDefines.UPGRADE.SPEED);
             int value = _pBoostSpeed ? WrapToNearestBoostLevel(unBoostedValue) : unBoostedValue;
-            return Mathf.Clamp(value, 0, 9); 
+            return Mathf.Clamp(value, 0, GameDefines.GlobalDefines._cMaxUpgradeIndex); 
         }
         set {
             PointsAndUpgrades.Instance.SetUpgradeLevel(GameDefines.UPGRADE.SPEED, value);
@@ -263,7 +263,7 @@ public static class GlobalInGameData
                 _pUpgradeLevelRangedOverride : 
                 PointsAndUpgrades.Instance.GetUpgradeLevel(GameDefines.UPGRADE.RANGED);
             int value = _pBoostRanged ? WrapToNearestBoostLevel(unBoostedValue) : unBoostedValue;
-            return Mathf.Clamp(value, 0, 9); 
+            return Mathf.Clamp(value, 0, GameDefines.GlobalDefines._cMaxUpgradeIndex); 
         }
         set {
             PointsAndUpgrades.Instance.SetUpgradeLevel(GameDefines.UPGRADE.RANGED, value);
@@ -426,7 +426,7 @@ public static class GlobalInGameData
     {
         get 
         { 
-            return (0 <= _pUpgradeLevelHealth && _pUpgradeLevelHealth < 20) ? GameDefines.GlobalDefines._upgradesHealthClutcherShake[_pUpgradeLevelHealth] : 1.0f; 
+            return (0 <= _pUpgradeLevelHealth && _pUpgradeLevelHealth < GameDefines.GlobalDefines._cMaxMechHealthUpgradeLevel) ? GameDefines.GlobalDefines._upgradesHealthClutcherShake[_pUpgradeLevelHealth] : 1.0f; 
         }
     }
     // Gets the power number to multiply by the duration of boosts, based on the Time.timeScale the game is in.

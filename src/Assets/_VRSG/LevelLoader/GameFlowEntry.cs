@@ -37,7 +37,7 @@ public class GameFlowEntry
 		_missionSlotBattleMode = string.Empty;
 
 		_tutorial = false;
-		_bonesRequired		= 3;
+		_bonesRequired		= GameDefines.GlobalDefines._cMaxBones;
 		_unlocks.Clear();
 		_unlockMessage		= "INVALID";
 	}
@@ -57,7 +57,7 @@ public class GameFlowEntry
 		_missionSlotBattleMode = string.Empty;
 
 		_tutorial = false;
-		_bonesRequired		= 3;
+		_bonesRequired		= GameDefines.GlobalDefines._cMaxBones;
 		_unlocks.Clear();
 		_unlockMessage		= "INVALID";
 	}
