@@ -27,7 +27,7 @@ public class AnimationBaseMove {
     protected bool _firedWeapon = false;
     private bool _firedFirstShot = false;
 
-    protected bool bs = false;
+    protected bool _hasHorzMove = false;
     protected float _screenShakeEndTime = 0.0f;
 
     protected AnimationController _controller;
@@ -71,7 +71,7 @@ public class AnimationBaseMove {
         // checks to see if we transitioned out of the fire state early
         if(inTrans) {
             AnimatorStateInfo nextStateInfo = _controller._pAnimator.GetNextAnimatorStateInfo(baseShootLayer);
-            if(nextStateInfo.IsTag(_cRunName) && bs) {
+            if(nextStateInfo.IsTag(_cRunName) && _hasHorzMove) {
                 _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
                 return;
             }
@@ -96,7 +96,7 @@ public class AnimationBaseMove {
             bool baseCond1 = _controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && !_controller._pPlayer._pIsFiring;
             if(baseCond0 && baseCond1) {
                 _firedFirstShot = false;
-                if(bs)
+                if(_hasHorzMove)
                     _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
                 else
                     _controller.SwitchMove(AnimationController.MOVES.AM_IDLE);

@@ -20,10 +20,10 @@ public class AnimationMove_Dash : AnimationBaseMove {
     public override void UpdateControls(GameUserInputFacade input, float dt) {
         Vector3 horzMove = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
         horzMove.y = 0f;
-        bs = !Mathf.Approximately(horzMove.sqrMagnitude, 0f);
+        _hasHorzMove = !Mathf.Approximately(horzMove.sqrMagnitude, 0f);
         _pPhysicsBody.Velocity = -horzMove.normalized * 16f;
         if(Game.Instance._pTime > _dashTime + _cDashDuration) {
-            if(bs) {
+            if(_hasHorzMove) {
                 _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
             }
             else {

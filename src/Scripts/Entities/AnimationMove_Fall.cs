@@ -34,7 +34,7 @@ public class AnimationMove_Fall : AnimationBaseMove {
         if(_controller._pDidEnemyHeadJump) return; // force them to make this transition, even if we're on the ground
         
         if(_hasPhysicsLanded && Game.Instance._pTime > _getUpTime) {
-            if(bs) {
+            if(_hasHorzMove) {
                 _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
             }
             else {
@@ -60,8 +60,8 @@ public class AnimationMove_Fall : AnimationBaseMove {
 
         Vector3 horzMove = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
         horzMove.y = 0f;
-        bs = !Mathf.Approximately(horzMove.sqrMagnitude, 0f);
-        if(bs) {
+        _hasHorzMove = !Mathf.Approximately(horzMove.sqrMagnitude, 0f);
+        if(_hasHorzMove) {
             Vector2 desiredVel = _controller._pPlayer._pPhysicsBody.PhysicsWorldRef.SceneToPhysicsDirection(horzMove, _controller._pPlayer._pPhysicsBody.Position);
             
             if(_controller._pPlayer.isMech) {

@@ -33,7 +33,7 @@ public class AnimationMove_Shakeoff : AnimationBaseMove
 
             if(!isInTransition && !info.IsTag(_cShakeOffName))
             {
-                if(bs)
+                if(_hasHorzMove)
                 {
                     _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
                 }
@@ -52,9 +52,9 @@ public class AnimationMove_Shakeoff : AnimationBaseMove
         Vector3 dir = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
         dir.y = 0;
 
-        bs = !Mathf.Approximately(dir.sqrMagnitude, 0);
+        _hasHorzMove = !Mathf.Approximately(dir.sqrMagnitude, 0);
         
-        if(bs)
+        if(_hasHorzMove)
         {
             _controller._pPlayer._pDriveVel = -dir * _controller._pMoveSpeed * 0.5f;
         }

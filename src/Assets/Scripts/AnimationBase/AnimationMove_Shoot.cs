@@ -64,14 +64,14 @@ public class AnimationMove_Shoot : AnimationBaseMove
     	Vector3 dir = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
         dir.y = 0;
 
-        bs = !Mathf.Approximately(dir.sqrMagnitude, 0);
-        _controller._pAnimRunning = bs;
+        _hasHorzMove = !Mathf.Approximately(dir.sqrMagnitude, 0);
+        _controller._pAnimRunning = _hasHorzMove;
 
         if(_controller.canRunInStatefulShoot)
         {
             bool running = false;
 
-            if(bs)
+            if(_hasHorzMove)
             {
                 _controller._pRunAndShoot = true;
                 _controller._pAnimator.SetLayerWeight(1, 1.0f);
