@@ -79,22 +79,22 @@ public class AnimationBaseMove {
 
         float dist = 0.0f;
         bool hasThreat = _controller._pPlayer._pHasThreat;
-        bool exitComplete = false;
+        bool hasTarget = false;
         if(_controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && hasThreat && _controller._pPlayer.isMech) {
-            Vector3 closestPos; exitComplete = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            Vector3 closestPos; hasTarget = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
             dist = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
         }
 
         var inTransitionToIdleOrRunFromMelee = IsInTransitionToIdleOrRunFromMelee();
-        if(exitComplete && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
+        if(hasTarget && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
             _firedFirstShot = false;
             _controller.SwitchMove(AnimationController.MOVES.AM_MELEE_HEAVY);
         } 
         else {
             // need this guard to allow for run to run aim transition
-            bool baseCond0 = !inTrans && (stateInfo.IsTag(_cIdleName) || stateInfo.IsTag(_cRunName));
-            bool baseCond1 = _controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && !_controller._pPlayer._pIsFiring;
-            if(baseCond0 && baseCond1) {
+            bool inIdleOrRunState = !inTrans && (stateInfo.IsTag(_cIdleName) || stateInfo.IsTag(_cRunName));
+            bool stoppedFiring = _controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && !_controller._pPlayer._pIsFiring;
+            if(inIdleOrRunState && stoppedFiring) {
                 _firedFirstShot = false;
                 if(_hasHorzMove)
                     _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
@@ -117,9 +117,9 @@ public class AnimationBaseMove {
 
     public void ShootImmediate() {
         if(_controller._pPlayer.isMech) {
-            Vector3 closestPos; bool exitComplete = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            Vector3 closestPos; bool hasTarget = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
             float dist = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
-            if(exitComplete && dist <= _controller._pPlayer.meleeRangeSqrd) return;
+            if(hasTarget && dist <= _controller._pPlayer.meleeRangeSqrd) return;
         }
         FireShot(true);
     }

@@ -31,12 +31,12 @@ public class AnimationMove_Idle : AnimationBaseMove {
         bool hasHorzMove = !Mathf.Approximately(horzMove.sqrMagnitude, 0f);
 
         bool hasThreat = _controller._pPlayer._pHasThreat;
-        bool exitComplete = false;
+        bool hasTarget = false;
         float dist = 0.0f;
 
         // see if they are locking on
         if(_controller._pPlayer.isMech) {
-            Vector3 closestPos; exitComplete = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            Vector3 closestPos; hasTarget = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
             dist = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
         }
 
@@ -46,7 +46,7 @@ public class AnimationMove_Idle : AnimationBaseMove {
         if(_controller._pWantShakeOff) {
             _controller.SwitchMove(AnimationController.MOVES.AM_SHAKEOFF);
         } 
-        else if(exitComplete && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
+        else if(hasTarget && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
             _controller.SwitchMove(AnimationController.MOVES.AM_MELEE_HEAVY);
         }
         else if(_controller.usesStatefulShoot && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {

@@ -240,31 +240,31 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
 
         if(otherBody.tag == "Enemy")
         {
-        	Enemy com = otherBody.GetComponent<Enemy>();
-        	if(com)
+        	Enemy enemy = otherBody.GetComponent<Enemy>();
+        	if(enemy)
         	{
-                if(!com.isSquishable)
+                if(!enemy.isSquishable)
                 {
                     _hasHitEnemy = true;
                     _currentStrike._pHasHitThisRound = true;
                 }
 
-                com.TakeDamage(_currentStrike.damage * GlobalInGameData._pCurrentMultiplierMelee, true, _controller._pPlayer.gameObject);
+                enemy.TakeDamage(_currentStrike.damage * GlobalInGameData._pCurrentMultiplierMelee, true, _controller._pPlayer.gameObject);
 
-        		if(com._pExists)
+        		if(enemy._pExists)
         		{
-        			if(com.enemyType != Enemy.ENEMY_TYPE.BOSS)
+        			if(enemy.enemyType != Enemy.ENEMY_TYPE.BOSS)
 					{
-        				com.TriggerHitAnim(_currentStrike.enemyHitIDToUse);
+        				enemy.TriggerHitAnim(_currentStrike.enemyHitIDToUse);
 
-        				Vector3 knockback = com.transform.position - _controller._pPlayer.transform.position;
+        				Vector3 knockback = enemy.transform.position - _controller._pPlayer.transform.position;
         				knockback.Normalize();
         				knockback.y = 0;
         				knockback *= _currentStrike.kickbackStrength;
-						com.RequestKickback(knockback);
+						enemy.RequestKickback(knockback);
 					}
 
-        			_lastHitEnemy = com;
+        			_lastHitEnemy = enemy;
         		}
         	}
         }
@@ -288,7 +288,7 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
         _isRunning = !Mathf.Approximately(dir.sqrMagnitude, 0);
         _controller._pAnimRunning = _isRunning;
 
-        bool running = false; // for anim set
+        bool runningBackwards = false; // for anim set
 
         // re-strafe for burst attack
         if(_controller._pPlayer._pHasThreat && _controller._pPlayer._pIsFiring)
@@ -307,7 +307,7 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
     
                 if(_player._pTargetDirection != dir)
                 {
-                    running = true;
+                    runningBackwards = true;
                 }
             }
         }
@@ -317,9 +317,9 @@ public class AnimationMove_MeleeHeavy : AnimationBaseMove
         }
         
         // leave the attack once the nearest target is out of melee range
-        Vector3 dummy = Vector3.zero;
-        _controller._pPlayer.GetNearestFacingTarget(out dummy, true);
-        float sqrMag = (_controller._pPlayer.transform.position - dummy).sqrMagnitude;
+        Vector3 closestPos = Vector3.zero;
+        _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+        float sqrMag = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
         if(sqrMag > _player.meleeRangeSqrd)
         {
             _wentOutOfRange = true;

@@ -43,7 +43,7 @@ public class AnimationMove_Run : AnimationBaseMove
         
         bool isRunning = !Mathf.Approximately(dir.sqrMagnitude, 0);
 
-        bool running = false; // running backwards anim
+        bool runningBackwards = false; // running backwards anim
         if(_controller._pPlayer._pHasThreat && _controller._pPlayer._pIsFiring)
         {
             float dot = Vector3.Dot(Game.Instance.gameCamera.transform.forward, _player._pTargetDirection.normalized);
@@ -60,7 +60,7 @@ public class AnimationMove_Run : AnimationBaseMove
     
                 if(_player._pTargetDirection != dir)
                 {
-                    running = true;
+                    runningBackwards = true;
                 }
             }
         }
@@ -69,7 +69,7 @@ public class AnimationMove_Run : AnimationBaseMove
             _controller._pPlayer._pDriveVel = -dir * _controller._pMoveSpeed;
         }
 
-        _controller._pAnimRunningBackwards = running;
+        _controller._pAnimRunningBackwards = runningBackwards;
 
         bool hasThrt = _controller._pPlayer._pHasThreat;
         bool nearEnemy = false;
@@ -77,9 +77,9 @@ public class AnimationMove_Run : AnimationBaseMove
 
         if(_controller._pPlayer.isMech)
         {
-            Vector3 dummy = Vector3.zero;
-            nearEnemy = _controller._pPlayer.GetNearestFacingTarget(out dummy, true);
-            sqrMag = (_controller._pPlayer.transform.position - dummy).sqrMagnitude;
+            Vector3 closestPos = Vector3.zero;
+            nearEnemy = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            sqrMag = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
         }
 
         bool inTransition = IsInTransitionToIdleOrRunFromMelee();

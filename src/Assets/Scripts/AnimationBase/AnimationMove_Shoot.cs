@@ -69,7 +69,7 @@ public class AnimationMove_Shoot : AnimationBaseMove
 
         if(_controller.canRunInStatefulShoot)
         {
-            bool running = false;
+            bool runningBackwards = false;
 
             if(_hasHorzMove)
             {
@@ -98,7 +98,7 @@ public class AnimationMove_Shoot : AnimationBaseMove
         
                     if(_player._pTargetDirection != dir)
                     {
-                        running = true;
+                        runningBackwards = true;
                     }
                 }
             }

@@ -38,8 +38,8 @@ public class MeleeStrikeInfo
 
 	public void Reset()
 	{
-		int num = strikes.Length;
-		for(int i = 0; i < num; i ++)
+		int numStrikes = strikes.Length;
+		for(int i = 0; i < numStrikes; i ++)
 		{
 			strikes[i].Reset();
 		}
