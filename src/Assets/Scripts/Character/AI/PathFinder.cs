@@ -39,7 +39,7 @@ public class PathFinder : MonoBehaviour
         //Returns smallest element from the binary tree
         _openListSize--;
 
-        PathNode temp = _openListBinaryHeap[1];
+        PathNode smallestNode = _openListBinaryHeap[1];
         _openListBinaryHeap[1] = _openListBinaryHeap[_openListSize];
 
         int kIndex = 1;
@@ -77,7 +77,7 @@ public class PathFinder : MonoBehaviour
                 _openListBinaryHeap[kIndex] = tempK;
             }
         } while (jIndex != kIndex);
-        return temp;
+        return smallestNode;
     }
 
     public PathNode GetNearestNodeTo(LevelPaths path,Vector3 desiredPosition)
@@ -89,10 +89,10 @@ public class PathFinder : MonoBehaviour
         for (int i = 0; i < allNodes.Length; ++i)
         {
             //Squared distance avoids the square root.
-            float dX = (desiredPosition - allNodes[i]._pNodePos).sqrMagnitude;
-            if (dX < recordDistance)
+            float sqrDistance = (desiredPosition - allNodes[i]._pNodePos).sqrMagnitude;
+            if (sqrDistance < recordDistance)
             {
-                recordDistance = dX;
+                recordDistance = sqrDistance;
                 recordIndex = i;
             }
         }
@@ -212,9 +212,9 @@ public class PathFinder : MonoBehaviour
                     //if it was already on the open list
                     else if (tempNode != null && tempNode._pOnOpenList)
                     {
-                        float newG = tempNode._pPathFindGCalc;
-                        float penaltyg = tempNode._pPathFindPenalty + currentNode._pPathFindGCalc;
-                        if (penaltyg < newG)
+                        float oldG = tempNode._pPathFindGCalc;
+                        float newG = tempNode._pPathFindPenalty + currentNode._pPathFindGCalc;
+                        if (newG < oldG)
                         {
                             tempNode._pPathFindParent = currentNode;
                             tempNode._pPathFindGCalc = tempNode._pPathFindPenalty;
