@@ -856,12 +856,12 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
             float invMass = dynamicBodyA._invMass + dynamicBodyB._invMass;
 
-            Vector2 deltaPositionA = (collisionResult._penetration - skinWidth) * collisionResult._normal;
-            Vector2 deltaPositionB = (dynamicBodyA._invMass / invMass) * deltaPositionA;
-            Vector2 deltaPositionC = -(dynamicBodyB._invMass / invMass) * deltaPositionA;
+            Vector2 deltaPosition = (collisionResult._penetration - skinWidth) * collisionResult._normal;
+            Vector2 deltaPositionA = (dynamicBodyA._invMass / invMass) * deltaPosition;
+            Vector2 deltaPositionB = -(dynamicBodyB._invMass / invMass) * deltaPosition;
 
-            dynamicBodyA._AddCollisionResponseDeltaPosition(deltaPositionB);
-            dynamicBodyB._AddCollisionResponseDeltaPosition(deltaPositionC);
+            dynamicBodyA._AddCollisionResponseDeltaPosition(deltaPositionA);
+            dynamicBodyB._AddCollisionResponseDeltaPosition(deltaPositionB);
 
             Vector2 relVelocity = dynamicBodyA._velocity - dynamicBodyB._velocity;
             float dot = Vector2.Dot(relVelocity, collisionResult._normal);
@@ -887,8 +887,8 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
                 dynamicBodyA._velocity += deltaVelocityA;
                 dynamicBodyB._velocity += deltaVelocityB;
 
-                dynamicBodyA.OnCollisionResponse(dynamicBodyB, deltaPositionB, deltaVelocityA);
-                dynamicBodyB.OnCollisionResponse(dynamicBodyA, deltaPositionC, deltaVelocityB);
+                dynamicBodyA.OnCollisionResponse(dynamicBodyB, deltaPositionA, deltaVelocityA);
+                dynamicBodyB.OnCollisionResponse(dynamicBodyA, deltaPositionB, deltaVelocityB);
             }
         }
     }
@@ -1070,15 +1070,15 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
         }
 
         float selfCentre = _collider.Centre.x;
-        float selfGroundCentre = _ground._collider._bounds.Min.x;
+        float selfGroundMin = _ground._collider._bounds.Min.x;
         float selfGroundMax = _ground._collider._bounds.Max.x;
 
-        if (selfCentre < selfGroundCentre || selfGroundMax < selfCentre) {
+        if (selfCentre < selfGroundMin || selfGroundMax < selfCentre) {
 
-            float newGroundCentre = newGround._collider._bounds.Min.x;
+            float newGroundMin = newGround._collider._bounds.Min.x;
             float newGroundMax = newGround._collider._bounds.Max.x;
 
-            if (newGroundCentre <= selfCentre && selfCentre <= newGroundMax) {
+            if (newGroundMin <= selfCentre && selfCentre <= newGroundMax) {
                 return true;
             }
         }
