@@ -670,12 +670,12 @@ public class Player : Actor, PhysicsBody.IOwner
 		//Get input for direction and just determine the orientation of the player
 		if(Game.Instance != null && Game.Instance.gameCamera != null)
 		{
-			Vector3 dist = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
+			Vector3 inputDir = input.GetHorizontalMovementRelativeTo(Game.Instance.gameCamera.transform);
 
 			// Only face a new direction if there is input, so the player keeps its direction when the input stops.
-			if (dist != Vector3.zero)
+			if (inputDir != Vector3.zero)
 			{
-				_inputDeterminedOri = dist;
+				_inputDeterminedOri = inputDir;
 			}
 		}
 
