@@ -360,14 +360,14 @@ namespace Spawning
                 SpawnControllerSpawnPointData point = spawnpointData [randomizedIndex];
                 if (!point.isMaxed ())
                 {
-                    bool playerInRange = true;
+                    bool playerOutOfRange = true;
                     if (doNotSpawnIfInRangeOfPlayer && Game.Instance.player != null)
                     {
                         if ((Game.Instance.player.transform.position - spawnpointData [randomizedIndex].spawnPosition).sqrMagnitude < sqrDistToPlayerThreshold)
-                            playerInRange = false;
+                            playerOutOfRange = false;
                     }
 
-                    if (playerInRange)
+                    if (playerOutOfRange)
                     {
                         foundValid = true;
 
@@ -502,8 +502,8 @@ namespace Spawning
 
                 if (mustBeBattleMode)
                 {
-                    Boost pu = go.GetComponent<Boost> ();
-                    pu.timeoutDuration = 0.0f;
+                    Boost boost = go.GetComponent<Boost> ();
+                    boost.timeoutDuration = 0.0f;
                 }
             }
             else
