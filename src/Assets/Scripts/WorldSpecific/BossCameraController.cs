@@ -140,13 +140,13 @@ public class BossCameraController : MonoBehaviour
 		}
 	}
 
-	private void SetCamera(float h1, float y1, float z1, float fov, float x1, Vector3 targetOffset)
+	private void SetCamera(float height, float yOffset, float zOffset, float fov, float xOffset, Vector3 targetOffset)
 	{
-		Game.Instance.gameCamera.rearHeight = h1;
-		Game.Instance.gameCamera.rearYOffset = y1;
-		Game.Instance.gameCamera.rearZOffset = z1;
+		Game.Instance.gameCamera.rearHeight = height;
+		Game.Instance.gameCamera.rearYOffset = yOffset;
+		Game.Instance.gameCamera.rearZOffset = zOffset;
 		Game.Instance.gameCamera.rearPlaneFOV = fov;
-		Game.Instance.gameCamera.rearPlaneXOffset = x1;
+		Game.Instance.gameCamera.rearPlaneXOffset = xOffset;
 		
 		Game.Instance.gameCamera._pTargetOffset = targetOffset;
 	}
