@@ -228,11 +228,11 @@ public class GameCamera : MonoBehaviour
             {
                 _combinedTargetPos = _targetPosition + _pTargetOffset;
             }
-            Vector3 ctp = _targetPosition + _pTargetOffset;
-            Vector3 y = Vector3.SmoothDamp(_combinedTargetPos, _targetPosition + _pTargetOffset, ref _combinedTargetVel, cameraVerticalDamp);
-            _combinedTargetPos.x = ctp.x;
-            _combinedTargetPos.z = ctp.z;
-            _combinedTargetPos.y = y.y;
+            Vector3 combinedPosition = _targetPosition + _pTargetOffset;
+            Vector3 smoothedPosition = Vector3.SmoothDamp(_combinedTargetPos, _targetPosition + _pTargetOffset, ref _combinedTargetVel, cameraVerticalDamp);
+            _combinedTargetPos.x = combinedPosition.x;
+            _combinedTargetPos.z = combinedPosition.z;
+            _combinedTargetPos.y = smoothedPosition.y;
             Vector3 rotTarget = _targetBody.PhysicsWorldRef.PhysicsToScenePoint(_combinedTargetPos);
 
             Vector3 laTarget = _combinedTargetPos;
