@@ -6,7 +6,7 @@ public class randomLightning : MonoBehaviour
     public MeshRenderer[] lightningStrikes;
 
     private int strikesToShow;
-    private int strikeDuration = 10;
+    private int strikesToShowLimit = 10;
     private int totalNumberOfStrikes;
     public int delayBetweenStrikes = 190;
 
@@ -20,7 +20,7 @@ public class randomLightning : MonoBehaviour
     void Update()
     {
 
-        strikesToShow = Random.Range(0, strikeDuration);
+        strikesToShow = Random.Range(0, strikesToShowLimit);
 
         // turn off all strikes
         for (int i = 0; i < totalNumberOfStrikes; i++)
@@ -37,8 +37,8 @@ public class randomLightning : MonoBehaviour
         // turn on required numbers
         for (int i = 0; i < strikesToShow; i++)
         {
-            int random = Random.Range(0, totalNumberOfStrikes);
-            lightningStrikes[random].enabled = true;
+            int strikeIndex = Random.Range(0, totalNumberOfStrikes);
+            lightningStrikes[strikeIndex].enabled = true;
         }
     }
 
