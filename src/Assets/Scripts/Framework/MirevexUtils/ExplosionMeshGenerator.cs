@@ -99,15 +99,15 @@ public class ExplosionMeshGenerator : MonoBehaviour
         Gizmos.color = Color.blue;
         Gizmos.DrawSphere (transform.position + explosionCenter, 0.1f);
         Gizmos.color = Color.red;
-        MeshRenderer [] meshFilters = GetComponentsInChildren<MeshRenderer> ();
-        for (int i = 0; i < meshFilters.Length; i++)
+        MeshRenderer [] meshRenderers = GetComponentsInChildren<MeshRenderer> ();
+        for (int i = 0; i < meshRenderers.Length; i++)
         {
-            Vector3 meshPosition = meshFilters [i].bounds.center;
+            Vector3 meshPosition = meshRenderers [i].bounds.center;
 
             Vector3 dir = (meshPosition - (transform.position + explosionCenter)).normalized;
 
-            Gizmos.DrawRay (meshFilters [i].bounds.center, dir);
-            Gizmos.DrawSphere (meshFilters [i].bounds.center, 0.1f);
+            Gizmos.DrawRay (meshRenderers [i].bounds.center, dir);
+            Gizmos.DrawSphere (meshRenderers [i].bounds.center, 0.1f);
         }
     }
 }
