@@ -297,11 +297,11 @@ public class SimpleTrailRenderer : MonoBehaviour
         this.verts = _verts.ToArray();
         this.uvs = _uvs.ToArray();
  
-        Mesh _d = new Mesh();
-		_d.vertices = verts;
-		_d.triangles = tris;
-		_d.uv = uvs;
+        Mesh _trailMesh = new Mesh();
+		_trailMesh.vertices = verts;
+		_trailMesh.triangles = tris;
+		_trailMesh.uv = uvs;
         
-        _meshFilter.sharedMesh = _d;
+        _meshFilter.sharedMesh = _trailMesh;
     }
 }
