@@ -248,7 +248,7 @@ public class SimpleTrailRenderer : MonoBehaviour
 		int y = 0;
 		bool flip = true;
         
-		float xPerSeg = 1/(float)(numSegments*0.5f);
+		float xPerSeg = 1/(numSegments*0.5f);
         float xCoord = xPerSeg;
         float yCoord = 0.0f;
  
