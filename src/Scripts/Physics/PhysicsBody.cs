@@ -777,14 +777,12 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
 
     public bool IsDepthOverlap(int minDepth, int maxDepth)
     {
-        bool isOverlap = !(_maxDepth < minDepth || maxDepth < _minDepth);
-        return isOverlap;
+        return !(_maxDepth < minDepth || maxDepth < _minDepth);
     }
 
     public static bool IsDepthOverlap(PhysicsBody bodyA, PhysicsBody bodyB)
     {
-        bool isOverlap = bodyA.IsDepthOverlap(bodyB._minDepth, bodyB._maxDepth);
-        return isOverlap;
+        return bodyA.IsDepthOverlap(bodyB._minDepth, bodyB._maxDepth);
     }
 
 
@@ -903,8 +901,7 @@ public class PhysicsBody : MonoBehaviour, MirevexPhysics.Collider2d.IOwner
     {
         _transform.Position = _position;
 
-        var delta = deltaPos;
-        if (delta.sqrMagnitude != 0.0f && _collider != null) {
+        if (deltaPos.sqrMagnitude != 0.0f && _collider != null) {
             _collider.OnOwnerPositionChanged(isInstantaneous);
         }
     }

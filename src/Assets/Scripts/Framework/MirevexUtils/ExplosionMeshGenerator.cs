@@ -22,8 +22,7 @@ public class ExplosionMeshGenerator : MonoBehaviour
         //	safely as integer in the range of -16777216 to 16777216 or 0 to 16777216. therefore we can't just cast a 32 bit unsigned integer to float or are limited to 24 bits
         //	or we reduce the quality of packing by using the alpha channel of the color to store the 4 and 8th bits, but then we'd still have to do it differently for scale.
         uint packed = ((uint)x << 16) | ((uint)y << 8) | (z);
-        float result = (float)(packed / 16777216.0);
-        return result;
+        return (float)(packed / 16777216.0);
     }
 
     Vector3 UnPackFloat (float src)
