@@ -244,10 +244,10 @@ public class GameCamera : MonoBehaviour
             _camera.fieldOfView = _fov;
         }
 
-        if (_zTransitionTime < 1)
+        if (_zTransitionTime < _zTransitionDuration)
         {
             _zTransitionTime += Time.deltaTime;
-            if (_zTransitionTime >= 1)
+            if (_zTransitionTime >= _zTransitionDuration)
             {
                 _switchingTarget = false;
             }
