@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): axis-aligned 2-D box.
+// MirevexPhysics (the game's own 2-D collision layer): axis-aligned 2-D box.
 using UnityEngine;
 
 namespace MirevexPhysics

@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): a box collider that follows its owner.
+// MirevexPhysics (the game's own 2-D collision layer): a box collider that follows its owner.
 using System.Collections.Generic;
 using UnityEngine;
 

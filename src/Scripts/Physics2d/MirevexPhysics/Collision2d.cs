@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): one detected collision.
+// MirevexPhysics (the game's own 2-D collision layer): one detected collision.
 using UnityEngine;
 
 namespace MirevexPhysics

@@ -1,4 +1,4 @@
-// The game's own collision profiler (missing from the first commit): nested timed sections, logged when enabled.
+// The game's own collision profiler: nested timed sections, logged when enabled.
 using System.Collections.Generic;
 using UnityEngine;
 

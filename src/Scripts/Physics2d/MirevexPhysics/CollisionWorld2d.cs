@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): box colliders, pair detection, contacts.
+// MirevexPhysics (the game's own 2-D collision layer): box colliders, pair detection, contacts.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

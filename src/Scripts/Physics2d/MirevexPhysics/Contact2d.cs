@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): a touching collider pair.
+// MirevexPhysics (the game's own 2-D collision layer): a touching collider pair.
 using UnityEngine;
 
 namespace MirevexPhysics

@@ -1,4 +1,4 @@
-// The game's own debug-draw switches (missing from the first commit): every type is off.
+// The game's own debug-draw switches: every type is off.
 public static class DebugRenderSettings
 {
 	public enum RENDER_TYPE

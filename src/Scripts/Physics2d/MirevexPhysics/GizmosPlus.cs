@@ -1,4 +1,4 @@
-// The game's own gizmo helpers (missing from the first commit): an arrow drawn with Gizmos rays in the current Gizmos.color.
+// The game's own gizmo helpers: an arrow drawn with Gizmos rays in the current Gizmos.color.
 using UnityEngine;
 
 public static class GizmosPlus

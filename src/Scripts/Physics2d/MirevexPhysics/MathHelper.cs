@@ -1,4 +1,4 @@
-// The game's own maths helpers (missing from the first commit); global namespace as its callers need.
+// The game's own maths helpers; global namespace as its callers need.
 using UnityEngine;
 
 public static class MathHelper

@@ -1,4 +1,4 @@
-// MirevexPhysics (the game's own 2-D collision layer, missing from the first commit): a body's 2-D pose, position only.
+// MirevexPhysics (the game's own 2-D collision layer): a body's 2-D pose, position only.
 using UnityEngine;
 
 namespace MirevexPhysics
