@@ -25,14 +25,14 @@ public static class PhysicsHelper {
     public static Vector2 ComputeRequiredJumpVelocity2(Vector2 takeoffPos, Vector2 landingPos, float peakHeight, float gravityMag, float timeStep, out float landTime) {
         Vector2 velocity = Vector2.zero;
         landTime = 0.0f;
-        float vx; float vy;
+        float root1; float root2;
 
         landingPos -= takeoffPos;
         peakHeight -= takeoffPos.y;
-        if (peakHeight > 0.0f && MathHelper.SolveQuadratic(-0.5f / gravityMag, 0.5f * timeStep, peakHeight, out vx, out vy) && vx > 0.0f) {
-            velocity.y = vx;
-            if (MathHelper.SolveQuadratic(-0.5f * gravityMag, velocity.y - 0.5f * gravityMag * timeStep, -landingPos.y, out vx, out vy)) {
-                landTime = vx;
+        if (peakHeight > 0.0f && MathHelper.SolveQuadratic(-0.5f / gravityMag, 0.5f * timeStep, peakHeight, out root1, out root2) && root1 > 0.0f) {
+            velocity.y = root1;
+            if (MathHelper.SolveQuadratic(-0.5f * gravityMag, velocity.y - 0.5f * gravityMag * timeStep, -landingPos.y, out root1, out root2)) {
+                landTime = root1;
                 velocity.x = landingPos.x / landTime;
             }
         }
