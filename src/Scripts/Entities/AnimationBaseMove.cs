@@ -27,7 +27,7 @@ public class AnimationBaseMove {
     protected bool _firedWeapon = false;
     private bool _firedFirstShot = false;
 
-    protected bool bs = false;
+    protected bool _hasHorzMove = false;
     protected float _screenShakeEndTime = 0.0f;
 
     protected AnimationController _controller;
@@ -71,7 +71,7 @@ public class AnimationBaseMove {
         // checks to see if we transitioned out of the fire state early
         if(inTrans) {
             AnimatorStateInfo nextStateInfo = _controller._pAnimator.GetNextAnimatorStateInfo(baseShootLayer);
-            if(nextStateInfo.IsTag(_cRunName) && bs) {
+            if(nextStateInfo.IsTag(_cRunName) && _hasHorzMove) {
                 _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
                 return;
             }
@@ -79,24 +79,24 @@ public class AnimationBaseMove {
 
         float dist = 0.0f;
         bool hasThreat = _controller._pPlayer._pHasThreat;
-        bool exitComplete = false;
+        bool hasTarget = false;
         if(_controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && hasThreat && _controller._pPlayer.isMech) {
-            Vector3 closestPos; exitComplete = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            Vector3 closestPos; hasTarget = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
             dist = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
         }
 
         var inTransitionToIdleOrRunFromMelee = IsInTransitionToIdleOrRunFromMelee();
-        if(exitComplete && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
+        if(hasTarget && dist <= _controller._pPlayer.meleeRangeSqrd && _controller._pPlayer._pIsFiring && !inTransitionToIdleOrRunFromMelee) {
             _firedFirstShot = false;
             _controller.SwitchMove(AnimationController.MOVES.AM_MELEE_HEAVY);
         } 
         else {
             // need this guard to allow for run to run aim transition
-            bool baseCond0 = !inTrans && (stateInfo.IsTag(_cIdleName) || stateInfo.IsTag(_cRunName));
-            bool baseCond1 = _controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && !_controller._pPlayer._pIsFiring;
-            if(baseCond0 && baseCond1) {
+            bool inIdleOrRunState = !inTrans && (stateInfo.IsTag(_cIdleName) || stateInfo.IsTag(_cRunName));
+            bool stoppedFiring = _controller._pCurrentMove != AnimationController.MOVES.AM_JUMP && !_controller._pPlayer._pIsFiring;
+            if(inIdleOrRunState && stoppedFiring) {
                 _firedFirstShot = false;
-                if(bs)
+                if(_hasHorzMove)
                     _controller.SwitchMove(AnimationController.MOVES.AM_RUN);
                 else
                     _controller.SwitchMove(AnimationController.MOVES.AM_IDLE);
@@ -117,9 +117,9 @@ public class AnimationBaseMove {
 
     public void ShootImmediate() {
         if(_controller._pPlayer.isMech) {
-            Vector3 closestPos; bool exitComplete = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
+            Vector3 closestPos; bool hasTarget = _controller._pPlayer.GetNearestFacingTarget(out closestPos, true);
             float dist = (_controller._pPlayer.transform.position - closestPos).sqrMagnitude;
-            if(exitComplete && dist <= _controller._pPlayer.meleeRangeSqrd) return;
+            if(hasTarget && dist <= _controller._pPlayer.meleeRangeSqrd) return;
         }
         FireShot(true);
     }
