@@ -61,7 +61,7 @@ public class Highlight : MonoBehaviour {
 	{
 		if(_highlight == null)
 		{
-			_highlight = (GUIEd_Object)gameObject.GetComponent<GUIEd_Object>();					
+			_highlight = gameObject.GetComponent<GUIEd_Object>();					
 		}
 	}
 	
