@@ -647,9 +647,7 @@ public class GUIObjectTextData {
             meshFilter.sharedMesh.Clear();
         }
 
-		bool usingTextMesh = bakeit;
-
-        if (!usingTextMesh)
+        if (!bakeit)
         {
         	meshFilter.sharedMesh.name = this._parentGuiObject.name + (_outlineIndex >= 0 ? "_outline" + _outlineIndex : string.Empty);
             meshFilter.sharedMesh.vertices = _verts.ToArray();

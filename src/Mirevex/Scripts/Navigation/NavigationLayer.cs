@@ -431,8 +431,7 @@ public class NavigationLayer : MechScreenBase, IPersistent
 			}
 
 			//setup link
-			string tmpLink = (string)link;
-			b.link = tmpLink;
+			b.link = (string)link;
 
             if (b.debugTitle != null)
             {
