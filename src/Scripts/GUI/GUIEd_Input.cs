@@ -333,7 +333,7 @@ public class GUIEd_Input : MonoBehaviour
 
 		if (layoutFacade == null || !guiObject.visible || !layoutFacade.isInteractive || !guiObject.isActuallyActive || !guiObject.isInteractive || !guiObject.screen.isInteractive)
 		{
-			this._mouseButton = -1;
+			this._mouseButton = MOUSE_NONE;
 			EndIfCurrent ();
 			return;
 		}
@@ -667,7 +667,7 @@ public class GUIEd_Input : MonoBehaviour
 
 		if ( bounds == null || !Contains( (Rect)bounds, _currentPosition ) )
 		{
-			if(_heldOutside == -1)
+			if(_heldOutside == MOUSE_NONE)
 			{
 				if(this._previousInteraction == InteractionType.Held && !Input.GetMouseButtonUp(previousMouseButton))
 				{

@@ -647,27 +647,27 @@ public class NavigationLayer : MechScreenBase, IPersistent
 
 	void OnButtonLeft()
 	{
-		OnButton(0);
+		OnButton((int)Buttons.left);
 	}
 
 	void OnButtonRight()
 	{
-		OnButton(1);
+		OnButton((int)Buttons.right);
 	}
 
 	void OnButtonMiddleLeft()
 	{
-		OnButton(3);
+		OnButton((int)Buttons.middleLeft);
 	}
 
 	void OnButtonMiddleRight()
 	{
-		OnButton(2);
+		OnButton((int)Buttons.middleRight);
 	}
 
 	public void OnButtonMiddle()
 	{
-		OnButton(4);
+		OnButton((int)Buttons.middle);
 	}
 	
 	void SetFlowLocation(string location)
