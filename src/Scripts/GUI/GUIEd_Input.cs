@@ -381,12 +381,12 @@ public class GUIEd_Input : MonoBehaviour
 		if (Facades<GUILayoutFacade>.Instance == null)
 			return;
 
-		GUIEd_Screen layoutManager = Facades<GUILayoutFacade>.Instance.currentScreen;
+		GUIEd_Screen currentScreen = Facades<GUILayoutFacade>.Instance.currentScreen;
 
-		if (layoutManager == null)
+		if (currentScreen == null)
 			return;
 
-		if (layoutManager.GetComponent<LoadingScreen>() != null)
+		if (currentScreen.GetComponent<LoadingScreen>() != null)
 			return;
 
 		this._interaction = ProcessTouches( bounds );

@@ -352,14 +352,14 @@ public class NavigationLayer : MechScreenBase, IPersistent
 
 	void changeIconVisibility(Buttons buttonIcon, bool isVisible)
 	{
-		int butt = (int)buttonIcon;
+		int buttonIndex = (int)buttonIcon;
 
-		if (butt < 0 || butt > buttons.Length - 1 || buttons[butt] == null || buttons[butt].icon == null || buttons[butt].icon.icon == null)
+		if (buttonIndex < 0 || buttonIndex > buttons.Length - 1 || buttons[buttonIndex] == null || buttons[buttonIndex].icon == null || buttons[buttonIndex].icon.icon == null)
 		{
 			return;
 		}
 
-		buttons[butt].icon.icon.visible = isVisible;
+		buttons[buttonIndex].icon.icon.visible = isVisible;
 	}
 
 	public void ClearIcons()
