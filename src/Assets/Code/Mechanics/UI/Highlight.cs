@@ -117,12 +117,12 @@ public class Highlight : MonoBehaviour {
 		
 		if(t < 0.0f)
 		{
-			alpha	= Easing.Wave(Easing.EaseType.Linear, t, 0.0f,			0.0f, GLOBAL_TIME_SCALE,1, Easing.FadeType.None);
+			alpha	= Easing.Wave(Easing.EaseType.Linear, t, 0.0f,			0.0f, GLOBAL_TIME_SCALE,pulseCycles, Easing.FadeType.None);
 			scroll	= fadeInLightEnd;
 		}
 		else if(t < pauseStartTime)
 		{
-			alpha	= Easing.Wave(Easing.EaseType.Linear, t, pauseStartTime,0.0f, duration, 	1, Easing.FadeType.None);
+			alpha	= Easing.Wave(Easing.EaseType.Linear, t, pauseStartTime,0.0f, duration, 	pulseCycles, Easing.FadeType.None);
 			scroll	= Easing.Ease(Easing.EaseType.Linear, t, pauseStartTime, scrollSpeed, 	fadeInDarkEnd);
 		}
 		else
