@@ -333,7 +333,7 @@ public class GUIEd_Input : MonoBehaviour
 
 		if (layoutFacade == null || !guiObject.visible || !layoutFacade.isInteractive || !guiObject.isActuallyActive || !guiObject.isInteractive || !guiObject.screen.isInteractive)
 		{
-			this._mouseButton = -1;
+			this._mouseButton = MOUSE_NONE;
 			EndIfCurrent ();
 			return;
 		}
@@ -381,12 +381,12 @@ public class GUIEd_Input : MonoBehaviour
 		if (Facades<GUILayoutFacade>.Instance == null)
 			return;
 
-		GUIEd_Screen layoutManager = Facades<GUILayoutFacade>.Instance.currentScreen;
+		GUIEd_Screen currentScreen = Facades<GUILayoutFacade>.Instance.currentScreen;
 
-		if (layoutManager == null)
+		if (currentScreen == null)
 			return;
 
-		if (layoutManager.GetComponent<LoadingScreen>() != null)
+		if (currentScreen.GetComponent<LoadingScreen>() != null)
 			return;
 
 		this._interaction = ProcessTouches( bounds );
@@ -667,7 +667,7 @@ public class GUIEd_Input : MonoBehaviour
 
 		if ( bounds == null || !Contains( (Rect)bounds, _currentPosition ) )
 		{
-			if(_heldOutside == -1)
+			if(_heldOutside == MOUSE_NONE)
 			{
 				if(this._previousInteraction == InteractionType.Held && !Input.GetMouseButtonUp(previousMouseButton))
 				{

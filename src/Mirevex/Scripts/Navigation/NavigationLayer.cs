@@ -352,14 +352,14 @@ public class NavigationLayer : MechScreenBase, IPersistent
 
 	void changeIconVisibility(Buttons buttonIcon, bool isVisible)
 	{
-		int butt = (int)buttonIcon;
+		int buttonIndex = (int)buttonIcon;
 
-		if (butt < 0 || butt > buttons.Length - 1 || buttons[butt] == null || buttons[butt].icon == null || buttons[butt].icon.icon == null)
+		if (buttonIndex < 0 || buttonIndex > buttons.Length - 1 || buttons[buttonIndex] == null || buttons[buttonIndex].icon == null || buttons[buttonIndex].icon.icon == null)
 		{
 			return;
 		}
 
-		buttons[butt].icon.icon.visible = isVisible;
+		buttons[buttonIndex].icon.icon.visible = isVisible;
 	}
 
 	public void ClearIcons()
@@ -431,8 +431,7 @@ public class NavigationLayer : MechScreenBase, IPersistent
 			}
 
 			//setup link
-			string tmpLink = (string)link;
-			b.link = tmpLink;
+			b.link = (string)link;
 
             if (b.debugTitle != null)
             {
@@ -648,27 +647,27 @@ public class NavigationLayer : MechScreenBase, IPersistent
 
 	void OnButtonLeft()
 	{
-		OnButton(0);
+		OnButton((int)Buttons.left);
 	}
 
 	void OnButtonRight()
 	{
-		OnButton(1);
+		OnButton((int)Buttons.right);
 	}
 
 	void OnButtonMiddleLeft()
 	{
-		OnButton(3);
+		OnButton((int)Buttons.middleLeft);
 	}
 
 	void OnButtonMiddleRight()
 	{
-		OnButton(2);
+		OnButton((int)Buttons.middleRight);
 	}
 
 	public void OnButtonMiddle()
 	{
-		OnButton(4);
+		OnButton((int)Buttons.middle);
 	}
 	
 	void SetFlowLocation(string location)
