@@ -191,11 +191,11 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 
 	public override void Initialise()
 	{
-		Camera pCamera = Game.Instance.gameCamera._pCamera;
-		transitionCam1.transform.position = pCamera.transform.position;
-		transitionCam1.transform.rotation = pCamera.transform.rotation;
-		transitionCam1.fieldOfView = pCamera.fieldOfView;
-		transitionCam1.cullingMask = pCamera.cullingMask;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
+		transitionCam1.cullingMask = gameCam.cullingMask;
 	}
 
 	public override void BeginSequence()
@@ -273,36 +273,36 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 		Game.Instance.player._pCutsceneControlled = true;
 		Game.Instance.player._pDriveVel = Vector3.zero;
 		Game.Instance.player._pPhysicsBody.enabled = false;
-		AnimationController pAnimController = Game.Instance.player._pAnimController;
-		pAnimController._pAnimRunning = false;
-		pAnimController._pAnimFalling = false;
-		pAnimController._pAnimShakeOff = false;
-		pAnimController._pAnimCrouching = false;
-		pAnimController._pAnimFiring = false;
-		pAnimController._pAnimRunningBackwards = false;
-		pAnimController._pAnimJumping = true;
-		pAnimController._pAnimFiring = false;
-		pAnimController._pRunAndShoot = false;
-		Camera pCamera = Game.Instance.gameCamera._pCamera;
-		transitionCam1.transform.position = pCamera.transform.position;
-		transitionCam1.transform.rotation = pCamera.transform.rotation;
-		transitionCam1.fieldOfView = pCamera.fieldOfView;
-		_stageBeginCamStartPos = pCamera.transform.position;
+		AnimationController playerAnim = Game.Instance.player._pAnimController;
+		playerAnim._pAnimRunning = false;
+		playerAnim._pAnimFalling = false;
+		playerAnim._pAnimShakeOff = false;
+		playerAnim._pAnimCrouching = false;
+		playerAnim._pAnimFiring = false;
+		playerAnim._pAnimRunningBackwards = false;
+		playerAnim._pAnimJumping = true;
+		playerAnim._pAnimFiring = false;
+		playerAnim._pRunAndShoot = false;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
+		_stageBeginCamStartPos = gameCam.transform.position;
 		if (Game.Instance._pChainIntroToTransition)
 		{
 			cameraFadeOut.enabled = true;
 			cameraFadeOut.material.color = Color.black;
-			ActionSequenceIntro obj = (ActionSequenceIntro)Game.Instance.introActionSequence;
-			MeshRenderer mainCameraBlackout = obj.mainCameraBlackout;
+			ActionSequenceIntro introSequence = (ActionSequenceIntro)Game.Instance.introActionSequence;
+			MeshRenderer mainCameraBlackout = introSequence.mainCameraBlackout;
 			mainCameraBlackout.enabled = false;
 		}
-		pCamera.enabled = false;
+		gameCam.enabled = false;
 		transitionCam1.enabled = true;
 		Game.Instance._pActiveCamera = transitionCam1;
 		Time.timeScale = 0.5f;
 		_stageBeginStartTime = Time.realtimeSinceStartup;
-		Vector3 normalized = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
-		_stageBeginCamTargetPos = Game.Instance.player.transform.position - normalized * 3f;
+		Vector3 camToPlayerDir = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
+		_stageBeginCamTargetPos = Game.Instance.player.transform.position - camToPlayerDir * 3f;
 		if (!Game.Instance._pChainIntroToTransition)
 		{
 			_transitionFXObj = Pooling.ObjectPool.Instantiate("transitionFX", Game.Instance.player.transform.position, Quaternion.identity);
@@ -318,9 +318,9 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 			ChangeStage(ANIM_STAGE.STAGE_FADE_IN_A);
 			return;
 		}
-		float num = (Time.realtimeSinceStartup - _stageBeginStartTime) / 0.1f;
-		transitionCam1.transform.position = Vector3.Lerp(_stageBeginCamStartPos, _stageBeginCamTargetPos, num);
-		if (num >= 1f)
+		float camLerp = (Time.realtimeSinceStartup - _stageBeginStartTime) / 0.1f;
+		transitionCam1.transform.position = Vector3.Lerp(_stageBeginCamStartPos, _stageBeginCamTargetPos, camLerp);
+		if (camLerp >= 1f)
 		{
 			ChangeStage(ANIM_STAGE.STAGE_SWIRL);
 		}
@@ -365,10 +365,10 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 
 	private void UpdateStageScootOut()
 	{
-		float num = Mathf.Clamp01((Time.time - _scootStarttime) / 0.25f);
-		Game.Instance.player.transform.position = Vector3.Lerp(_risePosition, _scootPosition, num);
-		speedlineFX.material.color = Color.Lerp(_startSpeedlineColor, _endSpeedlineColor, num * num);
-		if (num >= 1f)
+		float scootLerp = Mathf.Clamp01((Time.time - _scootStarttime) / 0.25f);
+		Game.Instance.player.transform.position = Vector3.Lerp(_risePosition, _scootPosition, scootLerp);
+		speedlineFX.material.color = Color.Lerp(_startSpeedlineColor, _endSpeedlineColor, scootLerp * scootLerp);
+		if (scootLerp >= 1f)
 		{
 			ChangeStage(ANIM_STAGE.STAGE_FADE_OUT_A);
 		}
@@ -522,19 +522,19 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 
 	private void UpdateFlyby()
 	{
-		float num = (Time.time - _flybyStartTime) / 1f;
-		num -= _flybyTCorrection;
-		num = Mathf.Clamp01(num);
-		float sqrMagnitude = (Game.Instance._pMechPlayer.transform.position - transitionCam1.transform.position).sqrMagnitude;
-		float num2 = 0.96f;
-		if (num >= num2 || sqrMagnitude <= 200f)
+		float flybyT = (Time.time - _flybyStartTime) / 1f;
+		flybyT -= _flybyTCorrection;
+		flybyT = Mathf.Clamp01(flybyT);
+		float mechToCamDistSqr = (Game.Instance._pMechPlayer.transform.position - transitionCam1.transform.position).sqrMagnitude;
+		float slowdownStartT = 0.96f;
+		if (flybyT >= slowdownStartT || mechToCamDistSqr <= 200f)
 		{
 			if (!_startedFlybySlowdown)
 			{
-				_flybyTCorrection = num - num2;
-				num = (Time.time - _flybyStartTime) / 1f;
-				num -= _flybyTCorrection;
-				num = Mathf.Clamp01(num);
+				_flybyTCorrection = flybyT - slowdownStartT;
+				flybyT = (Time.time - _flybyStartTime) / 1f;
+				flybyT -= _flybyTCorrection;
+				flybyT = Mathf.Clamp01(flybyT);
 				_startedFlybySlowdown = true;
 			}
 			Time.timeScale = 0.01f;
@@ -547,14 +547,14 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 				Time.timeScale = 1f;
 			}
 		}
-		if (num >= 1f && _startedFlybySlowdown)
+		if (flybyT >= 1f && _startedFlybySlowdown)
 		{
 			Time.timeScale = 1f;
 			ChangeStage(ANIM_STAGE.STAGE_FADE_OUT_B);
 		}
 		else
 		{
-			Game.Instance._pMechPlayer.transform.position = Vector3.Lerp(flybyStart.position, flybyEnd.position, num);
+			Game.Instance._pMechPlayer.transform.position = Vector3.Lerp(flybyStart.position, flybyEnd.position, flybyT);
 		}
 	}
 
@@ -568,29 +568,29 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 
 	private void UpdateMechFall()
 	{
-		float num = Mathf.Clamp01((Time.time - _fallStartTime) / 0.5f);
-		Game.Instance._pMechPlayer.transform.position = Vector3.Lerp(_mechFallStartPos, _mechGameplayPos, num);
+		float fallLerp = Mathf.Clamp01((Time.time - _fallStartTime) / 0.5f);
+		Game.Instance._pMechPlayer.transform.position = Vector3.Lerp(_mechFallStartPos, _mechGameplayPos, fallLerp);
 		Vector3 normalized = (transitionCam1.transform.position - Game.Instance._pMechPlayer.transform.position).normalized;
-		if (num >= 0.95f)
+		if (fallLerp >= 0.95f)
 		{
 			Game.Instance._pMechPlayer._pAnimController._pAnimJumping = false;
 			Game.Instance._pMechPlayer._pAnimController._pAnimFalling = false;
 		}
-		transitionCam1.transform.position = Vector3.Lerp(_cameraFallStartPos, _cameraFallEndPos, num);
+		transitionCam1.transform.position = Vector3.Lerp(_cameraFallStartPos, _cameraFallEndPos, fallLerp);
 		Debug.DrawLine(_cameraFallStartPos, _cameraFallEndPos);
-		if (num >= 1f)
+		if (fallLerp >= 1f)
 		{
-			Animator pAnimator = Game.Instance._pMechPlayer._pAnimController._pAnimator;
-			AnimatorStateInfo animatorStateInfo = pAnimator.GetCurrentAnimatorStateInfo(0);
+			Animator mechAnimator = Game.Instance._pMechPlayer._pAnimController._pAnimator;
+			AnimatorStateInfo animatorStateInfo = mechAnimator.GetCurrentAnimatorStateInfo(0);
 			if (!_shownLandingFX)
 			{
 				PlaySoundFromList(soundsOnMechLanded, Game.Instance.player.transform.position);
 				Pooling.ObjectPool.Instantiate("transitionIntoMech", Game.Instance._pMechPlayer.transform.position, Quaternion.identity);
 				_shownLandingFX = true;
 			}
-			if (pAnimator.IsInTransition(0))
+			if (mechAnimator.IsInTransition(0))
 			{
-				animatorStateInfo = pAnimator.GetNextAnimatorStateInfo(0);
+				animatorStateInfo = mechAnimator.GetNextAnimatorStateInfo(0);
 			}
 			if (animatorStateInfo.IsTag(_cIdleName))
 			{

@@ -159,11 +159,11 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 
 	public override void Initialise()
 	{
-		Camera pCamera = Game.Instance.gameCamera._pCamera;
-		transitionCam1.transform.position = pCamera.transform.position;
-		transitionCam1.transform.rotation = pCamera.transform.rotation;
-		transitionCam1.fieldOfView = pCamera.fieldOfView;
-		transitionCam1.cullingMask = pCamera.cullingMask;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
+		transitionCam1.cullingMask = gameCam.cullingMask;
 	}
 
 	public override void BeginSequence()
@@ -234,36 +234,36 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 		Game.Instance.player._pCutsceneControlled = true;
 		Game.Instance.player._pDriveVel = Vector3.zero;
 		Game.Instance.player._pPhysicsBody.enabled = false;
-		AnimationController pAnimController = Game.Instance.player._pAnimController;
-		pAnimController._pAnimRunning = false;
-		pAnimController._pAnimFalling = false;
-		pAnimController._pAnimShakeOff = false;
-		pAnimController._pAnimCrouching = false;
-		pAnimController._pAnimFiring = false;
-		pAnimController._pAnimRunningBackwards = false;
-		Camera pCamera = Game.Instance.gameCamera._pCamera;
-		transitionCam1.transform.position = pCamera.transform.position;
-		transitionCam1.transform.rotation = pCamera.transform.rotation;
-		_stageBeginCamStartPos = pCamera.transform.position;
-		pCamera.enabled = false;
+		AnimationController playerAnim = Game.Instance.player._pAnimController;
+		playerAnim._pAnimRunning = false;
+		playerAnim._pAnimFalling = false;
+		playerAnim._pAnimShakeOff = false;
+		playerAnim._pAnimCrouching = false;
+		playerAnim._pAnimFiring = false;
+		playerAnim._pAnimRunningBackwards = false;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		_stageBeginCamStartPos = gameCam.transform.position;
+		gameCam.enabled = false;
 		transitionCam1.enabled = true;
 		Game.Instance._pActiveCamera = transitionCam1;
 		_stageBeginStartTime = Game.Instance._pTime;
-		Vector3 normalized = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
+		Vector3 camToPlayerDir = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
 		_mechPlayer = Game.Instance._pMechPlayer.GetComponent<Player>();
-		transitionCam1.fieldOfView = pCamera.fieldOfView;
-		_stageBeginCamStartForward = pCamera.transform.forward;
-		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - normalized * 3f;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
+		_stageBeginCamStartForward = gameCam.transform.forward;
+		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - camToPlayerDir * 3f;
 		PlaySoundFromList(soundsOnBegin, Game.Instance.player.transform.position);
 	}
 
 	private void UpdateStageBegin()
 	{
-		float num = (Game.Instance._pTime - _stageBeginStartTime) / 0.1f;
-		transitionCam1.transform.position = Vector3.Lerp(_stageBeginCamStartPos, _stageBeginCamTargetPos, num);
-		Vector3 normalized = (_mechPlayer.transform.position + Vector3.up - transitionCam1.transform.position).normalized;
-		transitionCam1.transform.forward = Vector3.Lerp(_stageBeginCamStartForward, normalized, num);
-		if (num >= 1f)
+		float camLerp = (Game.Instance._pTime - _stageBeginStartTime) / 0.1f;
+		transitionCam1.transform.position = Vector3.Lerp(_stageBeginCamStartPos, _stageBeginCamTargetPos, camLerp);
+		Vector3 lookDir = (_mechPlayer.transform.position + Vector3.up - transitionCam1.transform.position).normalized;
+		transitionCam1.transform.forward = Vector3.Lerp(_stageBeginCamStartForward, lookDir, camLerp);
+		if (camLerp >= 1f)
 		{
 			transitionCam1.transform.position = _stageBeginCamTargetPos;
 			ChangeStage(ANIM_STAGE.STAGE_EXPLODING);
@@ -279,8 +279,8 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 
 	private void UpdateExploding()
 	{
-		float num = (Game.Instance._pTime - _stageBeginStartTime) / 1f;
-		if (num >= 1f)
+		float explodeLerp = (Game.Instance._pTime - _stageBeginStartTime) / 1f;
+		if (explodeLerp >= 1f)
 		{
 			ChangeStage(ANIM_STAGE.STAGE_SCOOT_OUT);
 		}
@@ -295,9 +295,9 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 		_scootPosition = _mechPlayer.mechPilot.transform.position + Vector3.up * 2f;
 		_stageBeginStartTime = Game.Instance._pTime;
 		speedlineFX.transform.parent.position = _mechPlayer.mechPilot.transform.position + Vector3.up * 1f;
-		Vector3 normalized = (_mechPlayer.mechPilot.transform.position - transitionCam1.transform.position).normalized;
-		normalized.y = 0f;
-		speedlineFX.transform.parent.forward = normalized;
+		Vector3 forward = (_mechPlayer.mechPilot.transform.position - transitionCam1.transform.position).normalized;
+		forward.y = 0f;
+		speedlineFX.transform.parent.forward = forward;
 		speedlineFX.enabled = true;
 		_startSpeedlineColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 		_endSpeedlineColor = Color.black;
@@ -308,14 +308,14 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 	{
 		if (_pilotRenderer.sharedMaterial.HasProperty("_LightDirection"))
 		{
-			Vector4 vector = new Vector4(Game.Instance._pActiveCamera.transform.forward.x, Game.Instance._pActiveCamera.transform.forward.y, Game.Instance._pActiveCamera.transform.forward.z, 1f);
-			_pilotRenderer.sharedMaterial.SetVector("_LightDirection", -vector);
+			Vector4 lightDir = new Vector4(Game.Instance._pActiveCamera.transform.forward.x, Game.Instance._pActiveCamera.transform.forward.y, Game.Instance._pActiveCamera.transform.forward.z, 1f);
+			_pilotRenderer.sharedMaterial.SetVector("_LightDirection", -lightDir);
 		}
-		float num = (Game.Instance._pTime - _stageBeginStartTime) / 0.25f;
-		float t = Mathf.Clamp01(num);
-		_pilot.transform.position = Vector3.Lerp(_mechPlayer.mechPilot.transform.position, _scootPosition, num);
+		float scootLerp = (Game.Instance._pTime - _stageBeginStartTime) / 0.25f;
+		float t = Mathf.Clamp01(scootLerp);
+		_pilot.transform.position = Vector3.Lerp(_mechPlayer.mechPilot.transform.position, _scootPosition, scootLerp);
 		speedlineFX.material.color = Color.Lerp(_startSpeedlineColor, _endSpeedlineColor, t * t);
-		if (num >= 2f)
+		if (scootLerp >= 2f)
 		{
 			ChangeStage(ANIM_STAGE.STAGE_FADE_OUT_A);
 		}
@@ -408,17 +408,17 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 	{
 		if (_pilotRenderer.sharedMaterial.HasProperty("_LightDirection"))
 		{
-			Vector4 vector = new Vector4(Game.Instance._pActiveCamera.transform.forward.x, Game.Instance._pActiveCamera.transform.forward.y, Game.Instance._pActiveCamera.transform.forward.z, 1f);
-			_pilotRenderer.sharedMaterial.SetVector("_LightDirection", -vector);
+			Vector4 lightDir = new Vector4(Game.Instance._pActiveCamera.transform.forward.x, Game.Instance._pActiveCamera.transform.forward.y, Game.Instance._pActiveCamera.transform.forward.z, 1f);
+			_pilotRenderer.sharedMaterial.SetVector("_LightDirection", -lightDir);
 		}
-		float num = (Time.time - _stageBeginStartTime) / 1f;
-		float sqrMagnitude = (Game.Instance._pMechPlayer.transform.position - transitionCam1.transform.position).sqrMagnitude;
-		if (num >= 0.96f || sqrMagnitude <= 200f)
+		float flybyT = (Time.time - _stageBeginStartTime) / 1f;
+		float mechToCamDistSqr = (Game.Instance._pMechPlayer.transform.position - transitionCam1.transform.position).sqrMagnitude;
+		if (flybyT >= 0.96f || mechToCamDistSqr <= 200f)
 		{
 			if (!_hasStartedSlowdownSequence)
 			{
 				_hasStartedSlowdownSequence = true;
-				_slowdownSequenceError = num - 0.96f;
+				_slowdownSequenceError = flybyT - 0.96f;
 			}
 			Time.timeScale = 0.01f;
 			if (_flybySlowMoTime == -1f)
@@ -430,15 +430,15 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 				Time.timeScale = 1f;
 			}
 		}
-		num -= _slowdownSequenceError;
-		if (num >= 1f && _hasStartedSlowdownSequence)
+		flybyT -= _slowdownSequenceError;
+		if (flybyT >= 1f && _hasStartedSlowdownSequence)
 		{
 			Time.timeScale = 1f;
 			ChangeStage(ANIM_STAGE.STAGE_FADE_OUT_B);
 		}
 		else
 		{
-			_pilot.transform.position = Vector3.Lerp(flybyStart.position, flybyEnd.position, num);
+			_pilot.transform.position = Vector3.Lerp(flybyStart.position, flybyEnd.position, flybyT);
 		}
 	}
 
@@ -499,13 +499,13 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 		Debug.DrawLine(_cameraFallStartPos, _cameraFallEndPos);
 		if (t >= 1f)
 		{
-			Animator pAnimator = Game.Instance._pMiniPlayer._pAnimController._pAnimator;
-			AnimatorStateInfo nextAnimatorStateInfo = pAnimator.GetCurrentAnimatorStateInfo(0);
-			if (pAnimator.IsInTransition(0))
+			Animator miniAnimator = Game.Instance._pMiniPlayer._pAnimController._pAnimator;
+			AnimatorStateInfo animatorStateInfo = miniAnimator.GetCurrentAnimatorStateInfo(0);
+			if (miniAnimator.IsInTransition(0))
 			{
-				nextAnimatorStateInfo = pAnimator.GetNextAnimatorStateInfo(0);
+				animatorStateInfo = miniAnimator.GetNextAnimatorStateInfo(0);
 			}
-			if (nextAnimatorStateInfo.IsTag("Idle"))
+			if (animatorStateInfo.IsTag("Idle"))
 			{
 				ChangeStage(ANIM_STAGE.STAGE_FINISH_UP);
 			}
@@ -525,12 +525,12 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 
 	private void UpdateFinishUp()
 	{
-		float num = Mathf.Clamp01((Game.Instance._pTime - _stageBeginStartTime) / finalStageZoomOutTime);
-		transitionCam1.transform.position = Vector3.Lerp(_cameraFallEndPos, Game.Instance.gameCamera._pCamera.transform.position, num);
-		transitionCam1.transform.forward = Vector3.Lerp(_cameraFallCalculatedForward, Game.Instance.gameCamera._pCamera.transform.forward, num);
+		float t = Mathf.Clamp01((Game.Instance._pTime - _stageBeginStartTime) / finalStageZoomOutTime);
+		transitionCam1.transform.position = Vector3.Lerp(_cameraFallEndPos, Game.Instance.gameCamera._pCamera.transform.position, t);
+		transitionCam1.transform.forward = Vector3.Lerp(_cameraFallCalculatedForward, Game.Instance.gameCamera._pCamera.transform.forward, t);
 		Game.Instance.player._pInvincibleEndTime = Game.Instance._pTime + 2f;
 		Game.Instance.player.ShowHitVFX();
-		if (num >= 1f)
+		if (t >= 1f)
 		{
 			EndSequence();
 		}
