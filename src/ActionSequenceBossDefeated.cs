@@ -152,11 +152,11 @@ public class ActionSequenceBossDefeated : ActionSequenceBase
         Game.Instance._pBossEnemy.CancelVFX();
 
         // Set up the camera move vectors
-        Vector3 planetBossToMyPosDir = (Game.Instance._pBossEnemy.transform.position - transitionCam1.transform.position).normalized;
+        Vector3 camToBossDir = (Game.Instance._pBossEnemy.transform.position - transitionCam1.transform.position).normalized;
 
         _stageBeginStartTime = Game.Instance._pTime;
         _stageBeginCamStartForward = gameCam.transform.forward;
-        _stageBeginCamTargetPos = Game.Instance._pBossEnemy.transform.position - planetBossToMyPosDir * targetCamDistanceFromBoss;
+        _stageBeginCamTargetPos = Game.Instance._pBossEnemy.transform.position - camToBossDir * targetCamDistanceFromBoss;
     }
 
     void UpdateStageBegin()

@@ -124,11 +124,11 @@ public class ActionSequenceMechDefeatNoMini : ActionSequenceBase {
 	}
 	
 	public override void Initialise() {
-		Camera flybyCam = Game.Instance.gameCamera._pCamera;
-		transitionCam1.transform.position = flybyCam.transform.position;
-		transitionCam1.transform.rotation = flybyCam.transform.rotation;
-		transitionCam1.fieldOfView = flybyCam.fieldOfView;
-		transitionCam1.cullingMask = flybyCam.cullingMask;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
+		transitionCam1.cullingMask = gameCam.cullingMask;
 	}
 	
 	public override void BeginSequence() {
@@ -194,26 +194,26 @@ public class ActionSequenceMechDefeatNoMini : ActionSequenceBase {
 		AnimationController playerAnims = Game.Instance.player._pAnimController;
 		playerAnims._pAnimRunning = playerAnims._pAnimFalling = playerAnims._pAnimShakeOff = playerAnims._pAnimCrouching = playerAnims._pAnimFiring = playerAnims._pAnimRunningBackwards = false;
 		
-		Camera flybyCam = Game.Instance.gameCamera._pCamera;
+		Camera gameCam = Game.Instance.gameCamera._pCamera;
 		
-		transitionCam1.transform.position = flybyCam.transform.position;
-		transitionCam1.transform.rotation = flybyCam.transform.rotation;
-		_stageBeginCamStartPos = flybyCam.transform.position;
+		transitionCam1.transform.position = gameCam.transform.position;
+		transitionCam1.transform.rotation = gameCam.transform.rotation;
+		_stageBeginCamStartPos = gameCam.transform.position;
 		
-		flybyCam.enabled = false;
+		gameCam.enabled = false;
 		transitionCam1.enabled = true;
 		Game.Instance._pActiveCamera = transitionCam1;
 		
 		_stageBeginStartTime = Game.Instance._pTime;
 		
-		Vector3 playerToFlyby = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
+		Vector3 camToPlayerDir = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
 		
 		_mechPlayer = Game.Instance._pMechPlayer.GetComponent<Player>();
 		
-		transitionCam1.fieldOfView = flybyCam.fieldOfView;
+		transitionCam1.fieldOfView = gameCam.fieldOfView;
 		
-		_stageBeginCamStartForward = flybyCam.transform.forward;
-		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - (playerToFlyby*_cTargetDistanceFromPlayer);
+		_stageBeginCamStartForward = gameCam.transform.forward;
+		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - (camToPlayerDir*_cTargetDistanceFromPlayer);
 		
 		PlaySoundFromList(soundsOnBegin, Game.Instance.player.transform.position);
 	}
@@ -226,8 +226,8 @@ public class ActionSequenceMechDefeatNoMini : ActionSequenceBase {
 		
 		transitionCam1.transform.position = Vector3.Lerp(_stageBeginCamStartPos, _stageBeginCamTargetPos, t);
 		
-		Vector3 playerToFlyby = ((_mechPlayer.transform.position + Vector3.up) - transitionCam1.transform.position).normalized;
-		transitionCam1.transform.forward = Vector3.Lerp(_stageBeginCamStartForward, playerToFlyby, t);
+		Vector3 lookDir = ((_mechPlayer.transform.position + Vector3.up) - transitionCam1.transform.position).normalized;
+		transitionCam1.transform.forward = Vector3.Lerp(_stageBeginCamStartForward, lookDir, t);
 		
 		if(t >= 1.0f) {
 			
@@ -264,15 +264,15 @@ public class ActionSequenceMechDefeatNoMini : ActionSequenceBase {
 		_pilot = Pooling.ObjectPool.Instantiate(_mechPlayer.mechPilotPrefabName, _mechPlayer.mechPilot.transform.position, _mechPlayer.mechPilot.transform.rotation);
 		_pilotRenderer = _pilot.GetComponentInChildren<MeshRenderer>();
 		
-		Vector3 thisSeqFw = (_mechPlayer.mechPilot.transform.position - transitionCam1.transform.position).normalized;
-		thisSeqFw.y = 0.0f;
+		Vector3 forward = (_mechPlayer.mechPilot.transform.position - transitionCam1.transform.position).normalized;
+		forward.y = 0.0f;
 		
 		_scootPosition = _mechPlayer.mechPilot.transform.position + Vector3.up*2.0f;
 		
 		_stageBeginStartTime = Game.Instance._pTime;
 		
 		speedlineFX.transform.parent.position = _mechPlayer.mechPilot.transform.position + Vector3.up;
-		speedlineFX.transform.parent.forward = thisSeqFw;
+		speedlineFX.transform.parent.forward = forward;
 		speedlineFX.enabled = true;
 		_startSpeedlineColor = new Color(0.5f, 0.5f, 0.5f, 1.0f);
 		_endSpeedlineColor = Color.black;
@@ -320,8 +320,8 @@ public class ActionSequenceMechDefeatNoMini : ActionSequenceBase {
 	
 	private void UpdateFadeOut() {
 		float elapsedT = Game.Instance._pTime - _stageBeginStartTime;
-		const float scootDuration = 0.25f;
-		float t = elapsedT / scootDuration;
+		const float fadeDuration = 0.25f;
+		float t = elapsedT / fadeDuration;
 		float clampedT = Mathf.Clamp01(t);
 		cameraFadeOut.material.color = Color.Lerp(_fadeInvis, _fadeFullyVis, clampedT);
 
