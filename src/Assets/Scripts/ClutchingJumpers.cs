@@ -149,7 +149,7 @@ public class ClutchingJumpers
 
 	public void UpdateLightDirection(Vector4 dir)
 	{
-		for (int i = clutchingMeshes.Length, idx = 0; idx < i; ++idx)
+		for (int count = clutchingMeshes.Length, idx = 0; idx < count; ++idx)
 		{
 			clutchingMeshes[idx].sharedMaterial.SetVector("_LightDirection", -dir);
 		}

@@ -79,9 +79,9 @@ void Update ()
 				if(t < 1) 
 				{
 					t *= t*t * 2.0f;
-					int i = Mathf.FloorToInt((t * 10) % 2);
+					int blinkPhase = Mathf.FloorToInt((t * 10) % 2);
 					
-					graphic.enabled = (i == 0);
+					graphic.enabled = (blinkPhase == 0);
 				}
 				else if(graphic.enabled == true) 
 				{

@@ -95,14 +95,14 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 
 	int GetRandomWeightedIndex()
 	{
-		float cNumber = Random.Range(0f, _weightSum);
+		float randomWeight = Random.Range(0f, _weightSum);
 		int numElements = enemiesToSpawn.Length;
 		float curSum = 0f;
 		
 		for( int i = 0; i < numElements; i++ )
 		{
 			curSum += weights[i];
-			if( curSum >= cNumber )
+			if( curSum >= randomWeight )
 				return i;
 		}
 		
@@ -133,17 +133,17 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			body.ScenePosition = spawnPosition;
 
  
-			SpawnedElement se = spawnedUnit.GetComponent<SpawnedElement>();
+			SpawnedElement spawnedElement = spawnedUnit.GetComponent<SpawnedElement>();
 
-			if(se == null)
+			if(spawnedElement == null)
 			{
-				se = spawnedUnit.AddComponent<SpawnedElement>();
+				spawnedElement = spawnedUnit.AddComponent<SpawnedElement>();
 			}
 
-			if(se != null)
+			if(spawnedElement != null)
 			{
-				se.externalSpawner = _pQueenBehaviourRef;
-				se.controller = null;	// a pooled unit a spawner sent before is the Queen's now
+				spawnedElement.externalSpawner = _pQueenBehaviourRef;
+				spawnedElement.controller = null;	// a pooled unit a spawner sent before is the Queen's now
 			}
 			
 			BehaviourBase newBehaviour = spawnedUnit.GetComponent<BehaviourBase>();
@@ -154,10 +154,10 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 			}
 			
 			
-			Vector3 random = spawnPosition + new Vector3(Random.Range(-1f, 1f), 0, 0);
+			Vector3 jumpTarget = spawnPosition + new Vector3(Random.Range(-1f, 1f), 0, 0);
 			Enemy enemy = spawnedUnit.GetComponent<Enemy>();
 			enemy._pSpawnLoc = spawnPosition;
-			enemy.StartJump( random, random.y + 0.5f, 0 );
+			enemy.StartJump( jumpTarget, jumpTarget.y + 0.5f, 0 );
 			_pQueenBehaviourRef._pNumJumpersSpawned++;
 		}
 	}
@@ -227,8 +227,8 @@ public class QueenEgg : MonoBehaviour, PhysicsBody.IOwner
 		if(t < 1) 
 		{
 			t *= t*t * 2.0f;
-			int i = Mathf.FloorToInt((t * 10) % 2);
-			skinnedMeshRenderer.enabled = i == 0;
+			int blinkPhase = Mathf.FloorToInt((t * 10) % 2);
+			skinnedMeshRenderer.enabled = blinkPhase == 0;
 		}
 		else if(skinnedMeshRenderer.enabled == true) 
 		{

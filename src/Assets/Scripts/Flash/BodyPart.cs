@@ -77,12 +77,12 @@ public class BodyPart : MonoBehaviour, PhysicsBody.IOwner
         }
         if(Game.Instance._pTime >= _timeOutStart)
         {
-            float powerNum = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
-            if(powerNum < 1.0f)
+            float timeoutProgress = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
+            if(timeoutProgress < 1.0f)
             {
-                float blinkNum = powerNum * powerNum * powerNum * 2f;
-                int listPosTwo = Mathf.FloorToInt((blinkNum * 10f) % 2);
-                _meshRenderer.enabled = listPosTwo == 0;
+                float blinkTime = timeoutProgress * timeoutProgress * timeoutProgress * 2f;
+                int blinkPhase = Mathf.FloorToInt((blinkTime * 10f) % 2);
+                _meshRenderer.enabled = blinkPhase == 0;
             }
             else if(_meshRenderer.enabled)
             {
@@ -90,7 +90,7 @@ public class BodyPart : MonoBehaviour, PhysicsBody.IOwner
                 
             }
             
-            if(powerNum >= 1.0f)
+            if(timeoutProgress >= 1.0f)
             {
                 Pooling.ObjectPool.DestroyObject(gameObject);
             }
@@ -119,10 +119,10 @@ public class BodyPart : MonoBehaviour, PhysicsBody.IOwner
         {
             Game.Instance.OnPartCollected(partNumber);
             
-            MissionTrigger mt = GetComponent<MissionTrigger>();
-            if(mt != null)
+            MissionTrigger missionTrigger = GetComponent<MissionTrigger>();
+            if(missionTrigger != null)
             {
-                mt.OnTrigger();
+                missionTrigger.OnTrigger();
             }
             Pooling.ObjectPool.DestroyObject(gameObject);
             if(Facades<SoundManager>.Instance != null)

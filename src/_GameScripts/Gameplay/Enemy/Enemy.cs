@@ -1270,8 +1270,8 @@ public class Enemy : SmoothMover, PhysicsBody.IOwner
 	{
 		if(soundList != null && soundList.Length > 0 && Facades<SoundManager>.Instance != null)
 		{
-			int random = UnityEngine.Random.Range(0, soundList.Length);
-			Facades<SoundManager>.Instance.Play3DOneShotSound(soundList[random], soundPosition);
+			int soundIndex = UnityEngine.Random.Range(0, soundList.Length);
+			Facades<SoundManager>.Instance.Play3DOneShotSound(soundList[soundIndex], soundPosition);
 		}
 	}
 	

@@ -550,7 +550,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
             return;
         }
 
-        float ret = UpdateFlyToPoint(true, playerTransitionSlerpCenter);
+        float flightProgress = UpdateFlyToPoint(true, playerTransitionSlerpCenter);
         Vector3 heightVec = _curPosNoSin;
 
         heightVec.y += GetHover();
@@ -559,7 +559,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
 
         _enemy.transform.position = heightVec;
 
-        if (ret >= 1.0f)
+        if (flightProgress >= 1.0f)
         {
             ChangeState(nextState);
         }
@@ -611,11 +611,11 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
             return;
         }
 
-        float ret = 0.0f;
+        float flightProgress = 0.0f;
 
         if (_flyingToPoint)
         {
-            ret = UpdateFlyToPoint(false, Vector3.zero);
+            flightProgress = UpdateFlyToPoint(false, Vector3.zero);
         }
         else
         {
@@ -646,7 +646,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
         }
         else
         {
-            _enemy._pTargetDirection = Vector3.Lerp(_foregroundFacingDir, (Game.Instance.player.transform.position - _enemy.transform.position).normalized, ret);
+            _enemy._pTargetDirection = Vector3.Lerp(_foregroundFacingDir, (Game.Instance.player.transform.position - _enemy.transform.position).normalized, flightProgress);
         }
     }
 
@@ -657,8 +657,8 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
         if (_useDistanceForLerp)
         {
             float distanceBetweenPoints = FastDistance(_flyStartPos, _flyEndPos);
-            float timescale = (Game.Instance._pTime - _flightStartTime);
-            t = (timescale * timescale) / distanceBetweenPoints;
+            float flightTime = (Game.Instance._pTime - _flightStartTime);
+            t = (flightTime * flightTime) / distanceBetweenPoints;
         }
         else
         {
@@ -674,15 +674,15 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
 
         if (useSlerp == true)
         {
-            Vector3 playerMech = (_flyStartPos + _flyEndPos) * 0.5f;
-            playerMech -= slerpCenter;
+            Vector3 center = (_flyStartPos + _flyEndPos) * 0.5f;
+            center -= slerpCenter;
 
-            Vector3 start = _flyStartPos - playerMech;
-            Vector3 end = _flyEndPos - playerMech;
+            Vector3 start = _flyStartPos - center;
+            Vector3 end = _flyEndPos - center;
 
 
             _curPosNoSin = Vector3.Slerp(start, end, ease);
-            _curPosNoSin += playerMech;
+            _curPosNoSin += center;
         }
         else
         {

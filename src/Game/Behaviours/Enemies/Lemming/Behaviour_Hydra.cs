@@ -237,7 +237,7 @@ public class Behaviour_Hydra : BehaviourBase
     void StartTrap()
     {
         float nearestPlayerDist = 9999999.0f;
-        int playerNearest = 0;
+        int nearestHazardIndex = 0;
 
         int numHazards = _hazards.Length;
 
@@ -253,12 +253,12 @@ public class Behaviour_Hydra : BehaviourBase
             if (dist < nearestPlayerDist)
             {
                 nearestPlayerDist = dist;
-                playerNearest = i;
+                nearestHazardIndex = i;
             }
         }
 
 
-        _hazards[playerNearest].StartHazard();
+        _hazards[nearestHazardIndex].StartHazard();
     }
 
     void OnStartTell()

@@ -71,8 +71,8 @@ public class JawBeastProjectile : MonoBehaviour
         {
             if (Facades<SoundManager>.Instance != null)
             {
-                int randomShootFX = UnityEngine.Random.Range (0, soundList.Length); 
-                Facades<SoundManager>.Instance.Play3DOneShotSound (soundList [randomShootFX], soundPosition, false);
+                int soundIndex = UnityEngine.Random.Range (0, soundList.Length); 
+                Facades<SoundManager>.Instance.Play3DOneShotSound (soundList [soundIndex], soundPosition, false);
             }
         }
     }
