@@ -77,8 +77,7 @@ public class BehaviourBase : MonoBehaviour
             subBehaviour = gameObject.AddComponent<T>();
         }
 
-        BehaviourBase cast = subBehaviour as BehaviourBase;
-        cast._pIsSubBehaviour = true;
+        subBehaviour._pIsSubBehaviour = true;
 
         return subBehaviour;
     }
