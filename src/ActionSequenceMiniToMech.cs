@@ -293,8 +293,7 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 			cameraFadeOut.enabled = true;
 			cameraFadeOut.material.color = Color.black;
 			ActionSequenceIntro introSequence = (ActionSequenceIntro)Game.Instance.introActionSequence;
-			MeshRenderer mainCameraBlackout = introSequence.mainCameraBlackout;
-			mainCameraBlackout.enabled = false;
+			introSequence.mainCameraBlackout.enabled = false;
 		}
 		gameCam.enabled = false;
 		transitionCam1.enabled = true;
@@ -570,7 +569,6 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 	{
 		float fallLerp = Mathf.Clamp01((Time.time - _fallStartTime) / 0.5f);
 		Game.Instance._pMechPlayer.transform.position = Vector3.Lerp(_mechFallStartPos, _mechGameplayPos, fallLerp);
-		Vector3 normalized = (transitionCam1.transform.position - Game.Instance._pMechPlayer.transform.position).normalized;
 		if (fallLerp >= 0.95f)
 		{
 			Game.Instance._pMechPlayer._pAnimController._pAnimJumping = false;

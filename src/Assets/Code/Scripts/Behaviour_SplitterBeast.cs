@@ -284,9 +284,8 @@ public class Behaviour_SplitterBeast : BehaviourBase
     private void LateUpdateDropDown()
     {
         if (_droppingDown) {
-            float jumpDur = _cJumpDuration;
             float timePassed = Game.Instance._pTime - _jumpStartTime;
-            float lt = timePassed / jumpDur;
+            float lt = timePassed / _cJumpDuration;
 
             Vector3 curPos = _enemy._pPhysicsBody.ScenePosition;
             curPos.z = Mathf.Lerp(_jumpStartPos.z, _stageJumpToPos.z, lt);

@@ -735,8 +735,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
 
     private float FastDistance(Vector3 p1, Vector3 p2)
     {
-        float dist = (p1 - p2).sqrMagnitude;
-        return dist;
+        return (p1 - p2).sqrMagnitude;
     }
 
     private float EaseInOut(float time, float duration)

@@ -119,7 +119,6 @@ public class Behaviour_Hydra : BehaviourBase
     {
         do
         {
-            STATE_BEH_BASICF oldState = _state;
             _state = newState;
             switch (_state)
             {

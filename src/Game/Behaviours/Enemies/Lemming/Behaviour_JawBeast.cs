@@ -131,7 +131,6 @@ public class Behaviour_JawBeast : BehaviourBase
     {
         do
         {
-            STATE_BEH_BASICF oldState = _state;
             _state = newState;
             switch (_state)
             {
