@@ -301,7 +301,7 @@ public class ActionSequenceMiniToMech : ActionSequenceBase
 		Time.timeScale = 0.5f;
 		_stageBeginStartTime = Time.realtimeSinceStartup;
 		Vector3 camToPlayerDir = (Game.Instance.player.transform.position - transitionCam1.transform.position).normalized;
-		_stageBeginCamTargetPos = Game.Instance.player.transform.position - camToPlayerDir * 3f;
+		_stageBeginCamTargetPos = Game.Instance.player.transform.position - camToPlayerDir * _cTargetDistanceFromPlayer;
 		if (!Game.Instance._pChainIntroToTransition)
 		{
 			_transitionFXObj = Pooling.ObjectPool.Instantiate("transitionFX", Game.Instance.player.transform.position, Quaternion.identity);

@@ -253,7 +253,7 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 		_mechPlayer = Game.Instance._pMechPlayer.GetComponent<Player>();
 		transitionCam1.fieldOfView = gameCam.fieldOfView;
 		_stageBeginCamStartForward = gameCam.transform.forward;
-		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - camToPlayerDir * 3f;
+		_stageBeginCamTargetPos = Game.Instance._pMechPlayer.transform.position - camToPlayerDir * _cTargetDistanceFromPlayer;
 		PlaySoundFromList(soundsOnBegin, Game.Instance.player.transform.position);
 	}
 
@@ -505,7 +505,7 @@ public class ActionSequenceMechToMini : ActionSequenceBase
 			{
 				animatorStateInfo = miniAnimator.GetNextAnimatorStateInfo(0);
 			}
-			if (animatorStateInfo.IsTag("Idle"))
+			if (animatorStateInfo.IsTag(_cIdleName))
 			{
 				ChangeStage(ANIM_STAGE.STAGE_FINISH_UP);
 			}
