@@ -80,7 +80,7 @@ public class ActionSequenceBossDefeated : ActionSequenceBase
 
             cameraFadeOut.enabled = false;
 
-            ChangeStage(ActionSequenceBossDefeated.ANIM_STAGE.STAGE_WAITING_TO_BEGIN);
+            ChangeStage(ANIM_STAGE.STAGE_WAITING_TO_BEGIN);
         }
     }
 

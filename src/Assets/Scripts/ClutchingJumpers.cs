@@ -109,11 +109,11 @@ public class ClutchingJumpers
 			return;
 
 		///not at the right point but we've been asked to shake so wait til that point
-		if(_playerRef._pAnimController._pCurrentMove != global::AnimationController.MOVES.AM_SHAKEOFF && !_startedShake)
+		if(_playerRef._pAnimController._pCurrentMove != AnimationController.MOVES.AM_SHAKEOFF && !_startedShake)
 			return;
 
 		// wait until we're at the right point of the anim
-		if(_playerRef._pAnimController._pCurrentMove == global::AnimationController.MOVES.AM_SHAKEOFF && !_startedShake)
+		if(_playerRef._pAnimController._pCurrentMove == AnimationController.MOVES.AM_SHAKEOFF && !_startedShake)
 		{
 			// starting at the correct time
 			_startedShake = true;

@@ -120,7 +120,7 @@ public class Behaviour_Queen : BehaviourBase, Spawning.ISpawnedElementNotificati
     public int _pNumJumpersSpawned { get { return _numJumpersSpawned; } set { _numJumpersSpawned = value; } }
 
     private Enemy _enemy;
-    private Behaviour_Queen.STATE_BEH_BASICF _state;
+    private STATE_BEH_BASICF _state;
     private GameObject _backgroundPoint;
 
     private void Awake()
