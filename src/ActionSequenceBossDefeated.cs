@@ -80,7 +80,7 @@ public class ActionSequenceBossDefeated : ActionSequenceBase
 
             cameraFadeOut.enabled = false;
 
-            ChangeStage(ActionSequenceBossDefeated.ANIM_STAGE.STAGE_WAITING_TO_BEGIN);
+            ChangeStage(ANIM_STAGE.STAGE_WAITING_TO_BEGIN);
         }
     }
 
@@ -152,11 +152,11 @@ public class ActionSequenceBossDefeated : ActionSequenceBase
         Game.Instance._pBossEnemy.CancelVFX();
 
         // Set up the camera move vectors
-        Vector3 planetBossToMyPosDir = (Game.Instance._pBossEnemy.transform.position - transitionCam1.transform.position).normalized;
+        Vector3 camToBossDir = (Game.Instance._pBossEnemy.transform.position - transitionCam1.transform.position).normalized;
 
         _stageBeginStartTime = Game.Instance._pTime;
         _stageBeginCamStartForward = gameCam.transform.forward;
-        _stageBeginCamTargetPos = Game.Instance._pBossEnemy.transform.position - planetBossToMyPosDir * targetCamDistanceFromBoss;
+        _stageBeginCamTargetPos = Game.Instance._pBossEnemy.transform.position - camToBossDir * targetCamDistanceFromBoss;
     }
 
     void UpdateStageBegin()
