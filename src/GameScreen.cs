@@ -9,10 +9,10 @@ public class GameScreen : MechScreenBase {
     {
         _scriptDisabled = true;
 
-        screen.onScreenActivated = (loc,name,link) =>
+        screen.onScreenActivated = (locationData,link,linkData) =>
         {
             _scriptDisabled = false;
-            Debug.Log("Game Activated By Link " + name);
+            Debug.Log("Game Activated By Link " + link);
             if (GameFlow.Instance.quit)
             {
                 GameFlow.Instance.quit = false;

@@ -19,10 +19,10 @@ public class PauseScreen : MechScreenBase
 	void Awake()
 	{
 		_scriptDisabled = true;
-		screen.onScreenActivated = (loc,name,link) => 
+		screen.onScreenActivated = (locationData,link,linkData) => 
 		{
 			_scriptDisabled = false;
-			Debug.Log("Pause Activated By Link " + name);
+			Debug.Log("Pause Activated By Link " + link);
 			
 			if ( GameFlow.Instance.quit )
 			{

@@ -12,7 +12,7 @@ public class PopUp : MechScreenBase
 	
 	void Awake()
 	{
-		screen.onScreenActivated = (loc, name, link)=> HandlePopupCommand(loc.TryGet("popup")??link.TryGet("popup"));
+		screen.onScreenActivated = (locationData, link, linkData)=> HandlePopupCommand(locationData.TryGet("popup")??linkData.TryGet("popup"));
 	}
 	
 	private void HandlePopupCommand( JsonData data )
