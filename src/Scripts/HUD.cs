@@ -313,10 +313,10 @@ public class HUD : MechScreenBase
 			if (GlobalInGameData._pGameMode == GlobalInGameData.GAME_MODE.BATTLE && Facades<BattleModeRankingSystem>.Instance != null)
 			{
 				float currentTime = Facades<BattleModeRankingSystem>.Instance._pGetCurrentMatchLength;
-				System.TimeSpan t = System.TimeSpan.FromSeconds(currentTime);
-				string milliseconds = string.Format("{0:D3}", t.Milliseconds);
+				System.TimeSpan matchTime = System.TimeSpan.FromSeconds(currentTime);
+				string milliseconds = string.Format("{0:D3}", matchTime.Milliseconds);
 				milliseconds = milliseconds.Substring(0, 2);
-				string result = string.Format("{0:D2}:{1:D2}:", t.Minutes, t.Seconds) + milliseconds;
+				string result = string.Format("{0:D2}:{1:D2}:", matchTime.Minutes, matchTime.Seconds) + milliseconds;
 				
 				_battleModeTimer.textid = result;
 			}
@@ -556,12 +556,12 @@ public class HUD : MechScreenBase
 
 	private void ShowInstructionBar( System.Action onEndInstructions = null)
 	{
-		string str = Facades<TutorialFlow>.Instance.currentText;
+		string currentText = Facades<TutorialFlow>.Instance.currentText;
 		
 		ResetInstructionBar();
 		instructionBar.visible = true;
 
-		instructionText.textid = str;
+		instructionText.textid = currentText;
 		instructionText.textMaxChars = 0;
 
 		_instructionBarState = InstructionBarState.Appearing;
@@ -569,17 +569,17 @@ public class HUD : MechScreenBase
 
 		string messageString = null;
 
-		if (str.IndexOf('/') != -1)
+		if (currentText.IndexOf('/') != -1)
 		{
-			string[] ss = str.Split('/');
+			string[] pathParts = currentText.Split('/');
 
-			if (ss.Length == 2)
+			if (pathParts.Length == 2)
 			{
-				ILocalisationProvider rootLocalisationProvider = Facades<LocalisationFacade>.Instance.GetNode(ss[0]);
+				ILocalisationProvider rootLocalisationProvider = Facades<LocalisationFacade>.Instance.GetNode(pathParts[0]);
 				
 				if(rootLocalisationProvider != null)
 				{
-					messageString = rootLocalisationProvider.GetString(ss[1]);
+					messageString = rootLocalisationProvider.GetString(pathParts[1]);
 				
 					if(messageString != null)
 					{
@@ -597,7 +597,7 @@ public class HUD : MechScreenBase
 			
 			if(rootLocalisationProvider != null)
 			{
-				messageString = rootLocalisationProvider.GetString(str);
+				messageString = rootLocalisationProvider.GetString(currentText);
 				
 				_instructionNumChar = ((messageString == null) ? 0 : messageString.Length);
 			}
@@ -606,8 +606,8 @@ public class HUD : MechScreenBase
 		//Check that a message found, security check or just for debug purpose
 		if(messageString == null)
 		{
-			Debug.LogWarning("Could not find message [" + str + "] in localisation");
-			_instructionNumChar = str.Length;
+			Debug.LogWarning("Could not find message [" + currentText + "] in localisation");
+			_instructionNumChar = currentText.Length;
 		}
 
 		_callbackDictionary["ShowInstructionBar"] = onEndInstructions;
@@ -724,10 +724,10 @@ public class HUD : MechScreenBase
 
 		if(_tutorialObjectTracked != null && downArrow != null)
 		{
-			Vector3 vec = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
+			Vector3 screenPos = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
 
-			downArrow.pixelOffsetX = vec.x - (downArrow.pixelWidth * 0.5f);
-			downArrow.pixelOffsetY = vec.y - (downArrow.pixelHeight * (0.5f + (Mathf.Sin(((_tutorialArrowBounceTimer * 180.0f) % 180.0f) * Mathf.Deg2Rad) * 0.5f)));
+			downArrow.pixelOffsetX = screenPos.x - (downArrow.pixelWidth * 0.5f);
+			downArrow.pixelOffsetY = screenPos.y - (downArrow.pixelHeight * (0.5f + (Mathf.Sin(((_tutorialArrowBounceTimer * 180.0f) % 180.0f) * Mathf.Deg2Rad) * 0.5f)));
 		}
 	}
 
@@ -950,10 +950,10 @@ public class HUD : MechScreenBase
 		
 		_tutorialArrowBounceTimer = 0;
 		
-		Vector3 vec = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
+		Vector3 screenPos = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
 		
-		downArrow.pixelOffsetX = vec.x - (downArrow.pixelWidth * 0.5f);
-		downArrow.pixelOffsetY = vec.y - (downArrow.pixelHeight * 0.5f);
+		downArrow.pixelOffsetX = screenPos.x - (downArrow.pixelWidth * 0.5f);
+		downArrow.pixelOffsetY = screenPos.y - (downArrow.pixelHeight * 0.5f);
 	}
 
 	public void HideTutorialArrow()
@@ -1094,12 +1094,12 @@ public class HUD : MechScreenBase
 
 	private void OnEndCallback(string key)
 	{
-		System.Action act = null;
-		if(_callbackDictionary.TryGetValue(key, out act))
+		System.Action callback = null;
+		if(_callbackDictionary.TryGetValue(key, out callback))
 		{
-			if(act != null)
+			if(callback != null)
 			{
-				act();
+				callback();
 			}
 			else
 			{
@@ -1457,9 +1457,9 @@ public class HUD : MechScreenBase
 			Vector3 start = Vector3.zero;
 			Vector3 end = missionPanelOffScreen;
 			
-			float ts = this.missionPanelTweenTime;
+			float tweenTime = this.missionPanelTweenTime;
 			
-			if(ts < MISSION_PANEL_TRANSITION_TIME)
+			if(tweenTime < MISSION_PANEL_TRANSITION_TIME)
 			{
 				if(!_showingMissionBar)
 				{
@@ -1468,16 +1468,16 @@ public class HUD : MechScreenBase
 					_nextUpdateMission = string.Empty;
 					_showingMissionBar = true;	
 				}
-				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InQuad, ts, MISSION_PANEL_TRANSITION_TIME, end, start);
+				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InQuad, tweenTime, MISSION_PANEL_TRANSITION_TIME, end, start);
 			}
-			else if(ts < MISSION_PANEL_ENDWAIT_TIME)
+			else if(tweenTime < MISSION_PANEL_ENDWAIT_TIME)
 			{
 
 			}
-			else if(ts < MISSION_PANEL_END_TIME)
+			else if(tweenTime < MISSION_PANEL_END_TIME)
 			{
-				ts -= MISSION_PANEL_ENDWAIT_TIME;
-				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InOutQuad, ts, MISSION_PANEL_TRANSITION_TIME, start, end);
+				tweenTime -= MISSION_PANEL_ENDWAIT_TIME;
+				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InOutQuad, tweenTime, MISSION_PANEL_TRANSITION_TIME, start, end);
 			}
 			else
 			{
@@ -1510,9 +1510,9 @@ public class HUD : MechScreenBase
 			powerupHolder.visible = true;
 			pickupHolder.visible = false;
 			
-			foreach(PowerUpIcon origamiPowerUpIcon in powerUpIcons)
+			foreach(PowerUpIcon powerUpIcon in powerUpIcons)
 			{
-				origamiPowerUpIcon.Update();
+				powerUpIcon.Update();
 			}
 		}
 		else
@@ -1832,17 +1832,17 @@ public class HUD : MechScreenBase
 			
 			_onAnchors = new List<Transform>();
 			_onAnchors.Add(_on.transform.Find("image anchor"));
-			Transform t = null;
+			Transform outlineAnchor = null;
 			int i = 0;
 			do
 			{
-				t = _on.transform.Find("image anchor outline_" + i);
-				if(t != null)
+				outlineAnchor = _on.transform.Find("image anchor outline_" + i);
+				if(outlineAnchor != null)
 				{
-					_onAnchors.Add(t);
+					_onAnchors.Add(outlineAnchor);
 				}
 				i++;
-			}while(t != null && i < 10);
+			}while(outlineAnchor != null && i < 10);
 			
 			_on.visible = false;
 			_off.visible = true;
