@@ -339,17 +339,17 @@ public class HUD : MechScreenBase
 
 	private void InitControls()
 	{
-		onScreenControls = new GUIEd_Object[4];
-		onScreenControls[0] = controlLeft;
-		onScreenControls[1] = controlRight;
-		onScreenControls[2] = controlJump;
-		onScreenControls[3] = controlAttack;
+		onScreenControls = new GUIEd_Object[NUM_CONTROLS];
+		onScreenControls[TUT_CTRL_LEFT] = controlLeft;
+		onScreenControls[TUT_CTRL_RIGHT] = controlRight;
+		onScreenControls[TUT_CTRL_JUMP] = controlJump;
+		onScreenControls[TUT_CTRL_ATTACK] = controlAttack;
 
-		controlsHelp = new GUIEd_Object[4];
-		controlsHelp[0] = onScreenControls[0].GetGUIObject("help");
-		controlsHelp[1] = onScreenControls[1].GetGUIObject("help");
-		controlsHelp[2] = onScreenControls[2].GetGUIObject("help");
-		controlsHelp[3] = onScreenControls[3].GetGUIObject("help");
+		controlsHelp = new GUIEd_Object[NUM_CONTROLS];
+		controlsHelp[TUT_CTRL_LEFT] = onScreenControls[TUT_CTRL_LEFT].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_RIGHT] = onScreenControls[TUT_CTRL_RIGHT].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_JUMP] = onScreenControls[TUT_CTRL_JUMP].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_ATTACK] = onScreenControls[TUT_CTRL_ATTACK].GetGUIObject("help");
 	}
 
 	private void OnLayerActivated( JsonData locationData, string link, JsonData linkData )
