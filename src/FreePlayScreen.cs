@@ -407,15 +407,15 @@ public class FreePlayScreen : MechScreenBase3D
 		_pIndexPlayer = 0;
 		_pIndexEnemy = 0;
 
-		int count2	= staticRankingGraphics.Length;
-		for ( int i = 0; i < count2; i++ )
+		int count	= staticRankingGraphics.Length;
+		for ( int i = 0; i < count; i++ )
 		{
 			staticRankingGraphics[i].SetVisible(true);
 			staticRankingGraphics[i].Refresh(true);
 		}
 		
-		count2	= rankingTimeLabels.Length;
-		for ( int i = 0; i < count2; i++ )
+		count	= rankingTimeLabels.Length;
+		for ( int i = 0; i < count; i++ )
 		{
 			rankingTimeLabels[i].SetVisible(true);
 			rankingTimeLabels[i].Refresh(true);
@@ -469,11 +469,11 @@ public class FreePlayScreen : MechScreenBase3D
 		string enemyName 	= _enemys[_pIndexEnemy]._charName;
 		string playerName 	= _players[_pIndexPlayer]._charName;
 
-		BattleModeRankingSystem braSystem = Facades<BattleModeRankingSystem>.Instance;
-		braSystem.PrepareNewMatch(playerName, enemyName);
+		BattleModeRankingSystem rankingSystem = Facades<BattleModeRankingSystem>.Instance;
+		rankingSystem.PrepareNewMatch(playerName, enemyName);
 
 		// Retrieve relavent data
-		BattleModeRankingSystem.MatchupData data = braSystem._pCurrentMatchup;
+		BattleModeRankingSystem.MatchupData data = rankingSystem._pCurrentMatchup;
 		TimeSpan bronzeReward = TimeSpan.FromSeconds(data.bronzeTime);
 		TimeSpan silverReward = TimeSpan.FromSeconds(data.silverTime);
 		TimeSpan goldReward = TimeSpan.FromSeconds(data.goldTime);
@@ -1246,8 +1246,8 @@ public class FreePlayScreen : MechScreenBase3D
 				}
 				
 				// add the entry to the list
-				CharacterInfo newReadonly	= new CharacterInfo (ref newEntry);
-				_enemys.Add (newReadonly);
+				CharacterInfo entryCopy	= new CharacterInfo (ref newEntry);
+				_enemys.Add (entryCopy);
 			}
 		}
 
@@ -1294,8 +1294,8 @@ public class FreePlayScreen : MechScreenBase3D
 				}
 				
 				// add the entry to the list
-				CharacterInfo newReadonly	= new CharacterInfo (ref newEntry);
-				_players.Add (newReadonly);
+				CharacterInfo entryCopy	= new CharacterInfo (ref newEntry);
+				_players.Add (entryCopy);
 			}
 		}
 
