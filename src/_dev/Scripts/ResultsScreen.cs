@@ -124,9 +124,9 @@ public class ResultsScreen : ScreenBase
 		for (int barIdx=0; barIdx<numPbOnScene; ++barIdx) {
 			_progressBarsCreated[barIdx].visible = false;
 		}
-		foreach(string val in _instantiatedIcons.Keys){
-			Debug.Log ("Hiding: " + val);
-			_instantiatedIcons[val].visible = false;
+		foreach(string iconKey in _instantiatedIcons.Keys){
+			Debug.Log ("Hiding: " + iconKey);
+			_instantiatedIcons[iconKey].visible = false;
 		}
 
 		_visibilityQueue.Clear();
@@ -175,7 +175,7 @@ public class ResultsScreen : ScreenBase
 			if (trackingData != null && currentData != null) {
 
 				Debug.Log("Num Elems: " + trackingData.Count);
-				int bossIdx = 0;
+				int barIndex = 0;
 				int numOfPbsCreated = _progressBarsCreated.Count;
 
 				int numToShow = 0;
@@ -219,34 +219,34 @@ public class ResultsScreen : ScreenBase
 						startingYPercent += this._achiBarInst.height; 
 					}
 
-					ResultsBarInfo barInfo2 = this._achiBarInst.GetComponent<ResultsBarInfo>();
-					if (barInfo2 != null)
+					ResultsBarInfo achiBarInfo = this._achiBarInst.GetComponent<ResultsBarInfo>();
+					if (achiBarInfo != null)
 					{
-						this._activeBars.Add(barInfo2);
-						barInfo2.isUpdateBarAnimation = false;
+						this._activeBars.Add(achiBarInfo);
+						achiBarInfo.isUpdateBarAnimation = false;
 					}
 
 
 					// set up to animate
-					if (barInfo2._pBaseHeight == 0.0F)
+					if (achiBarInfo._pBaseHeight == 0.0F)
 					{
-						barInfo2._pBaseHeight = this._achiBarInst.height;
+						achiBarInfo._pBaseHeight = this._achiBarInst.height;
 					}
 
-					VisibilityDelay barDelay2 = new VisibilityDelay();
-					barDelay2.hasShown = false;
-					barDelay2.objectToShow = this._achiBarInst;
-					barDelay2.timeToShow = Time.realtimeSinceStartup;
+					VisibilityDelay achiBarDelay = new VisibilityDelay();
+					achiBarDelay.hasShown = false;
+					achiBarDelay.objectToShow = this._achiBarInst;
+					achiBarDelay.timeToShow = Time.realtimeSinceStartup;
 
-					this._visibilityQueue.Add(barDelay2);
+					this._visibilityQueue.Add(achiBarDelay);
 					startingYPercent += this.elementSpacing * 0.01f;
 					startingTime += this.showDelayOffset;
 				}
 				//--- ~achievements
 				//--------------------------------------
-				for (int tmpIt = keys.Length-1; tmpIt >= 0; --tmpIt )
+				for (int keyIndex = keys.Length-1; keyIndex >= 0; --keyIndex )
 				{
-					string key = keys[tmpIt];
+					string key = keys[keyIndex];
 					
 					if (trackingData[key] == currentData[key] && !isDummyData) {
 						continue;
@@ -266,7 +266,7 @@ public class ResultsScreen : ScreenBase
 					
 					VisibilityDelay barDelay 				= new VisibilityDelay();
 					
-					if (bossIdx >= numOfPbsCreated)
+					if (barIndex >= numOfPbsCreated)
 					{
 						Debug.Log("Results: AddChild -- instantiate a bar for this mission objective");
 						GUIEd_Object newObj					= this.resultsTabAnchor.AddChild(resultsTabPrefab, "ResultsBar_"+key);
@@ -279,18 +279,18 @@ public class ResultsScreen : ScreenBase
 						_progressBarsCreated.Add (newObj);
 					} else {
 						Debug.Log("Results: re-use an old bar");
-						_progressBarsCreated[bossIdx].visible	= false;
-						_progressBarsCreated[bossIdx].yoffset	= startingYPercent;
-						_progressBarsCreated[bossIdx].name		 = _progressBarsCreated[bossIdx].name + "+";
+						_progressBarsCreated[barIndex].visible	= false;
+						_progressBarsCreated[barIndex].yoffset	= startingYPercent;
+						_progressBarsCreated[barIndex].name		 = _progressBarsCreated[barIndex].name + "+";
 
-						ResultsBarInfo currBarHeightInfo 		= _progressBarsCreated[bossIdx].GetComponent<ResultsBarInfo>();
+						ResultsBarInfo currBarHeightInfo 		= _progressBarsCreated[barIndex].GetComponent<ResultsBarInfo>();
 						if (currBarHeightInfo != null)
-							_progressBarsCreated[bossIdx].height 	= currBarHeightInfo._pBaseHeight;
-						startingYPercent						+= _progressBarsCreated[bossIdx].height;
+							_progressBarsCreated[barIndex].height 	= currBarHeightInfo._pBaseHeight;
+						startingYPercent						+= _progressBarsCreated[barIndex].height;
 					}
 
 					// [feature] results_progress_bar
-					ResultsBarInfo barInfo = _progressBarsCreated[bossIdx].GetComponent<ResultsBarInfo>();
+					ResultsBarInfo barInfo = _progressBarsCreated[barIndex].GetComponent<ResultsBarInfo>();
 					if (barInfo != null) {
 						_activeBars.Add(barInfo);
 						barInfo.isUpdateBarAnimation = false;
@@ -300,7 +300,7 @@ public class ResultsScreen : ScreenBase
 					// set up to animate
 					if (barInfo._pBaseHeight == 0)
 					{
-						barInfo._pBaseHeight = _progressBarsCreated[bossIdx].height;
+						barInfo._pBaseHeight = _progressBarsCreated[barIndex].height;
 					}
 
 					// update progress bar info
@@ -316,14 +316,14 @@ public class ResultsScreen : ScreenBase
 					{
 						Debug.Log("Results: AddChild -- make a new icon");
 						GUIEd_Object newObj					= this.resultsTabAnchor.AddChild(_iconListLookup[key], "Results_Icon_"+key);
-						newObj.yoffset						= _progressBarsCreated[bossIdx].yoffset; 
+						newObj.yoffset						= _progressBarsCreated[barIndex].yoffset; 
 						newObj.visible						= false;
 
 						_instantiatedIcons[key]				= newObj;
 					} else if (_instantiatedIcons.ContainsKey(key) )
 					{
 						Debug.Log("Results: re-use an old icon");
-						_instantiatedIcons[key].yoffset		= _progressBarsCreated[bossIdx].yoffset; 
+						_instantiatedIcons[key].yoffset		= _progressBarsCreated[barIndex].yoffset; 
 						_instantiatedIcons[key].visible		= false;
 						_instantiatedIcons[key].name		 	= _instantiatedIcons[key].name + "+";
 					} else
@@ -345,7 +345,7 @@ public class ResultsScreen : ScreenBase
 						
 						barDelay.iconToShow					= _instantiatedIcons[key];
 					}
-					barDelay.objectToShow					= _progressBarsCreated[bossIdx];
+					barDelay.objectToShow					= _progressBarsCreated[barIndex];
 					barDelay.timeToShow						= Time.realtimeSinceStartup + startingTime;
 					
 					_visibilityQueue.Add(barDelay);
@@ -354,7 +354,7 @@ public class ResultsScreen : ScreenBase
 					
 					startingTime							+= showDelayOffset;
 
-					++bossIdx;
+					++barIndex;
 				}
 
 				if (startingYPercent > draggableWindow.height) {
