@@ -109,8 +109,8 @@ public class BadgePanel : MechScreenBase, AchievementSystem.IAchievementListener
 		}
 		else if(_badgePanelAnimTime >= BADGE_PANEL_TRANSITION_OUT_START && _badgePanelAnimTime < (BADGE_PANEL_TRANSITION_OUT_START + transitionDuration))
 		{
-			float _outTweenTime = _badgePanelAnimTime - BADGE_PANEL_TRANSITION_OUT_START;
-			_badgePanelRoot.transform.localPosition = Easing.Ease(Easing.EaseType.InBack, _outTweenTime, transitionDuration, 
+			float outTweenTime = _badgePanelAnimTime - BADGE_PANEL_TRANSITION_OUT_START;
+			_badgePanelRoot.transform.localPosition = Easing.Ease(Easing.EaseType.InBack, outTweenTime, transitionDuration, 
 												_badgePanelEnd, _badgePanelStart);			
 		}
 		else
@@ -134,8 +134,8 @@ public class BadgePanel : MechScreenBase, AchievementSystem.IAchievementListener
 		
 		_badgePanelAnimTime = 0.0f;
 		_badgePanelEnd = Vector3.zero;
-		float _Height = 0.32f * Facades<GUILayoutFacade>.Instance.ScreenHeight;	
-	    _badgePanelStart = Vector3.up * _Height;
+		float height = 0.32f * Facades<GUILayoutFacade>.Instance.ScreenHeight;	
+	    _badgePanelStart = Vector3.up * height;
 		
 		_badgePanelRoot.transform.localPosition = _badgePanelStart;
 		

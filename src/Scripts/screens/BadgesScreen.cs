@@ -191,11 +191,11 @@ public class BadgesScreen : ScreenBase
 		float yoffset = startingYOffsetPercent * 0.01f;
 		
 			
-		int ind = indexes.Length;
-		Debug.Log("Num Indexes = " + ind);
+		int numIndexes = indexes.Length;
+		Debug.Log("Num Indexes = " + numIndexes);
 			
 		int numMetAchievs = 0;
-		for(int i=0; i<ind; i++)
+		for(int i=0; i<numIndexes; i++)
 		{
 			_achivementBadges[i].visible = true;
 			
@@ -250,18 +250,18 @@ public class BadgesScreen : ScreenBase
 		}
 		
 		
-		numberText.textid = numMetAchievs.ToString() + "/" + ind.ToString();
+		numberText.textid = numMetAchievs.ToString() + "/" + numIndexes.ToString();
 		
 		badgeAnchorRef.height = yoffset;
 		float unityRectInversion = 1.0f/badgeAnchorRef.height;
 		
-		for(int i=0; i<ind; i++)
+		for(int i=0; i<numIndexes; i++)
 		{
 			_achivementBadges[i].yoffset *= unityRectInversion;
 			_achivementBadges[i].height *= unityRectInversion;
 		}
 	
-		for (int i=ind, s=_achivementBadges.Length; i<s; ++i)
+		for (int i=numIndexes, s=_achivementBadges.Length; i<s; ++i)
 			_achivementBadges[i].visible = false;
 	}
 	
