@@ -78,9 +78,9 @@ public class TutorialFlow
         ShowFrontEndTutorialMessage(_texts, useButton, highlightButton);
     }
 
-    public void ShowFrontEndTutorialMessage(List<string> _texts, bool showButton, bool highlightButton)
+    public void ShowFrontEndTutorialMessage(List<string> texts, bool showButton, bool highlightButton)
     {
-        if (_texts == null || _texts.Count == 0)
+        if (texts == null || texts.Count == 0)
         {
             return;
         }
@@ -89,7 +89,7 @@ public class TutorialFlow
             _assistantHologram = Facades<GUILayoutFacade>.Instance.GetScreen("assistantHologram").GetComponent<AssistantLayer>();
         }
         if(_assistantHologram != null)
-            _assistantHologram.Show(_texts, showButton, highlightButton);
+            _assistantHologram.Show(texts, showButton, highlightButton);
     }
 
     public void HideFrontEndTutorialMessage()

@@ -112,9 +112,9 @@ public class TutorialSpecialAction
                         return;
                     }
                     
-                    GameObject closestTransform = findClosestObjectTo(Game.Instance._pMiniPlayer.transform.position, objectPool);
-                    Game.Instance.gameCamera.SetTargetWithTransition(closestTransform.transform, false);
-                    HUD.Instance.ShowTutorialArrowOverTransform(closestTransform.transform);
+                    GameObject closestCrate = findClosestObjectTo(Game.Instance._pMiniPlayer.transform.position, objectPool);
+                    Game.Instance.gameCamera.SetTargetWithTransition(closestCrate.transform, false);
+                    HUD.Instance.ShowTutorialArrowOverTransform(closestCrate.transform);
                 }
                 break;
 
@@ -394,13 +394,13 @@ public class TutorialSpecialAction
             return null;
         }
 
-        ObjectPoolBundleData crateBundle = bundleReference.GetPoolBundleData(objectName);
-        if (crateBundle == null)
+        ObjectPoolBundleData bundleData = bundleReference.GetPoolBundleData(objectName);
+        if (bundleData == null)
         {
             return null;
         }
 
-        return crateBundle.objects;
+        return bundleData.objects;
     }
 
     public static GameObject[] getObjectPool(string bundleRef, bool isMech)
