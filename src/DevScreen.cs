@@ -127,7 +127,7 @@ public class DevScreen : MechScreenBase
       }
     }
 
-    GUIEd_Object[] characterObjects = new GUIEd_Object[_numEntries];
+    GUIEd_Object[] listObjects = new GUIEd_Object[_numEntries];
 
     int index = 0;
     
@@ -151,11 +151,11 @@ public class DevScreen : MechScreenBase
         }
         totalHeight += height;
   
-        characterObjects[index ++] = go;
+        listObjects[index ++] = go;
       }
     }
     
-    return characterObjects;
+    return listObjects;
   }
   
   //------------------------------------------------------------  

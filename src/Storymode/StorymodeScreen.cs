@@ -406,11 +406,11 @@ public class StorymodeScreen : MechScreenBase3D
     if(_currentEnemy != null)
     {
       // ensure proper visibility of Mech
-      foreach(Transform t in _currentEnemy.transform)
+      foreach(Transform child in _currentEnemy.transform)
       {
-        if(t.gameObject.name.StartsWith("menuDiorama_"))
+        if(child.gameObject.name.StartsWith("menuDiorama_"))
         {
-          t.gameObject.SetActive(true);
+          child.gameObject.SetActive(true);
           break;
         }
       }
@@ -498,24 +498,24 @@ public class StorymodeScreen : MechScreenBase3D
     }
 
     // have to bail out if the game levels data has nil or empty Locations
-    LitJson.JsonData ary = locationsJSON["Locations"];
-    if(ary == null)
+    LitJson.JsonData locations = locationsJSON["Locations"];
+    if(locations == null)
     {
       return false;
     }
 
     // looking good - proceed
-    if(ary.Count > 0)
+    if(locations.Count > 0)
     {
-      for(int i = 0; i < ary.Count; i++)
+      for(int i = 0; i < locations.Count; i++)
       {
-        if(ary[i] == null)
+        if(locations[i] == null)
         {
           continue;
         }
 
         // extra sanity check - all ST's should have name and boss label IDs
-        _selectedCharacter._charName = (string)ary[i]["boss"];
+        _selectedCharacter._charName = (string)locations[i]["boss"];
         _selectedCharacter._charPrefabName = _prefabPrefix + _selectedCharacter._charName;
         if(_selectedCharacter._charPrefabName.Contains("INVALID"))
         {
@@ -523,9 +523,9 @@ public class StorymodeScreen : MechScreenBase3D
         }
 
         // once the current location is found use its name and boss prefab name
-        if(GameFlow.Instance.currentGame.location == (string)ary[i]["name"])
+        if(GameFlow.Instance.currentGame.location == (string)locations[i]["name"])
         {
-          _selectedCharacter._loadData = (string)ary[i]["name"];
+          _selectedCharacter._loadData = (string)locations[i]["name"];
           _selectedCharacter._textIdForChar = "NAME_" + _selectedCharacter._charName;
           _selectedCharacter._textIdForChar = _selectedCharacter._textIdForChar.ToUpper();
 

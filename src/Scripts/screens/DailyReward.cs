@@ -102,10 +102,10 @@ public class DailyReward : MechScreenBase, IPersistent
 	{
 		for (int i = 0; i < _maxDay; ++i)
 		{
-			GUIEd_Object tt = rewardValueText[i];
+			GUIEd_Object valueText = rewardValueText[i];
 			GUIEd_Object pip = rewardValuePip[i];
 					
-			if (tt != null) tt.transform.localPosition = (i<_currentlyAwardedDay?_shownPipPos:_hiddenPipPos);
+			if (valueText != null) valueText.transform.localPosition = (i<_currentlyAwardedDay?_shownPipPos:_hiddenPipPos);
 			if (pip != null) pip.transform.localPosition = (i<_currentlyAwardedDay?_shownPipPos:_hiddenPipPos);
 		}
 			
@@ -135,9 +135,9 @@ public class DailyReward : MechScreenBase, IPersistent
 			{
 				_showAward = false;
 				
-				GUIEd_Object tt = rewardValueText[_currentlyAwardedDay-1];
+				GUIEd_Object valueText = rewardValueText[_currentlyAwardedDay-1];
 				GUIEd_Object pip = rewardValuePip[_currentlyAwardedDay-1];
-				tt.transform.localPosition = _shownPipPos;
+				valueText.transform.localPosition = _shownPipPos;
 				pip.transform.localPosition = _shownPipPos;
 				
 				button.visible = true;

@@ -26,11 +26,11 @@ public class MechScreenBase3D : MechScreenBase
 	{
 		if(locationData == null) return;
 		
-		JsonData load3DScene		= locationData.TryGet("screen3D");
+		JsonData screen3D		= locationData.TryGet("screen3D");
 		
-		if(load3DScene == null) return;
+		if(screen3D == null) return;
 		
-		HandleSceneLoadCommand(load3DScene.TryGet("load3DScene"));
+		HandleSceneLoadCommand(screen3D.TryGet("load3DScene"));
 	}
 	
 	private void HandleSceneLoadCommand(JsonData data)
