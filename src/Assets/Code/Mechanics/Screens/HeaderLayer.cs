@@ -146,7 +146,7 @@ public class HeaderLayer : MechScreenBase
 			
 			if(studIconTransform != null)
 			{
-				GUIEd_Object		studGUI		= (GUIEd_Object)studIconTransform.gameObject.GetComponent<GUIEd_Object>();
+				GUIEd_Object		studGUI		= studIconTransform.gameObject.GetComponent<GUIEd_Object>();
 				
 				studGUI.Activate();
 			}

@@ -305,7 +305,7 @@ public class MainMenu : MechScreenBase3D
 			
 			if(PointsAndUpgrades.Instance != null)
 			{
-				_characterUid								= (int)_currentLoadedCharacterInfo._uniqueId;
+				_characterUid								= _currentLoadedCharacterInfo._uniqueId;
 				
 				if(_buyCharacterButton != null)
 				{

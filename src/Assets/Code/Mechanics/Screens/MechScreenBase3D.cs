@@ -59,8 +59,7 @@ public class MechScreenBase3D : MechScreenBase
 	{
 		get
 		{
-			GUIEd_Screen temp = Facades<GUILayoutFacade>.Instance.currentScreen;
-			return (MechScreenBase3D)temp.gameObject.GetComponent<MechScreenBase3D>();
+			return Facades<GUILayoutFacade>.Instance.currentScreen.gameObject.GetComponent<MechScreenBase3D>();
 		}
 	}
 	
