@@ -100,7 +100,7 @@ public class ResultsMissionBar : ProgressBar
 		
 		// Animate
 		if(isUpdateAnimation)
-			UpdateAnimation2();
+			UpdateTotalBarAnimation();
 		
 		base.Update();
 	}
@@ -142,7 +142,7 @@ public class ResultsMissionBar : ProgressBar
 		_doneCycling = false;
 	}
 	
-	private void UpdateAnimation()
+	private void UpdateFullAndPartialBarAnimation()
 	{
 		// Check if animations are all complete to conserve processing power
 		if(_doneCycling) return;
@@ -213,7 +213,7 @@ public class ResultsMissionBar : ProgressBar
 		UpdateMaterial();
 	}
 	
-	private void UpdateAnimation2()
+	private void UpdateTotalBarAnimation()
 	{
 		// Check if animations are all complete to conserve processing power
 		if(_doneCycling) return;
