@@ -194,7 +194,7 @@ public class UpgradeScreen : ScreenBase
 	private float _effectParametric;
 	private float _lastAddButtonPressTime;
 	private GameDefines.UPGRADE _upgradeType = GameDefines.UPGRADE.INVALID_TYPE;
-	private LitJson.JsonData _linkData;
+	private LitJson.JsonData _tutorialData;
 	private AssistantLayer _assistantLayer;
 	private PurchaseUpgradeScreen _upgradeScreen;
 	private string[] _dummyStringArray = new string[2];
@@ -285,11 +285,11 @@ public class UpgradeScreen : ScreenBase
 
 		if(locationData != null)
 		{
-			this._linkData = locationData.TryGet("tutorial");
-			if(this._linkData != null) 
+			this._tutorialData = locationData.TryGet("tutorial");
+			if(this._tutorialData != null) 
 			{
 				_tutorial = true;
-				if(this._linkData.ToString() == TUT_STATE.TUT_INTRO.ToString())
+				if(this._tutorialData.ToString() == TUT_STATE.TUT_INTRO.ToString())
 				{
 					for(GameDefines.UPGRADE upgrade=GameDefines.UPGRADE.JUMP; upgrade<GameDefines.UPGRADE.NUM_TYPES; ++upgrade) // just initialised to 0
 					{
@@ -301,7 +301,7 @@ public class UpgradeScreen : ScreenBase
 				{
 					this._assistantLayer = Facades<GUILayoutFacade>.Instance.GetScreen("assistantHologram").GetComponent<AssistantLayer>();
 				}
-				this._linkData = null;
+				this._tutorialData = null;
 			}
 		}
 

@@ -63,7 +63,7 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
     float 				_effectParametric 		= 0;
 
 	
-	JsonData 			_linkData				= null;
+	JsonData 			_tutorialData				= null;
 	AssistantLayer 		_assistantLayer 		= null;
 	ParticleSystem		_currentParticle		= null;
 	
@@ -123,16 +123,16 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
 
         if (linkData != null)
 		{
-			_linkData = locationData.TryGet("tutorial");
+			_tutorialData = locationData.TryGet("tutorial");
 			
-			if(_linkData != null)
+			if(_tutorialData != null)
 			{
 				_tutorial = true;
 				if(_assistantLayer == null)
 				{
 					_assistantLayer = Facades<GUILayoutFacade>.Instance.GetScreen("assistantHologram").GetComponent<AssistantLayer>();
 				}
-				_linkData = null;
+				_tutorialData = null;
 			}
         }
 		
