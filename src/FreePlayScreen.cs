@@ -334,13 +334,13 @@ public class FreePlayScreen : MechScreenBase3D
 		}
 
 		// find out the screen mode (battle or story)
-		JsonData data	= locationData.TryGet ("FreePlayScreenMode");
-		if ( data == null )
+		JsonData screenMode	= locationData.TryGet ("FreePlayScreenMode");
+		if ( screenMode == null )
 		{
 			Debug.LogWarning ("FreePlayScreen::OnScreenActivated - The freeplay screen should have a mode set");
 			return;
 		}
-		switch ( (string) data )
+		switch ( (string) screenMode )
 		{
 			case "battle":
 				_battleMode	= true;
@@ -473,10 +473,10 @@ public class FreePlayScreen : MechScreenBase3D
 		rankingSystem.PrepareNewMatch(playerName, enemyName);
 
 		// Retrieve relavent data
-		BattleModeRankingSystem.MatchupData data = rankingSystem._pCurrentMatchup;
-		TimeSpan bronzeReward = TimeSpan.FromSeconds(data.bronzeTime);
-		TimeSpan silverReward = TimeSpan.FromSeconds(data.silverTime);
-		TimeSpan goldReward = TimeSpan.FromSeconds(data.goldTime);
+		BattleModeRankingSystem.MatchupData matchup = rankingSystem._pCurrentMatchup;
+		TimeSpan bronzeReward = TimeSpan.FromSeconds(matchup.bronzeTime);
+		TimeSpan silverReward = TimeSpan.FromSeconds(matchup.silverTime);
+		TimeSpan goldReward = TimeSpan.FromSeconds(matchup.goldTime);
 		string strBronze = string.Format("{0:D2}:{1:D2}", bronzeReward.Minutes, bronzeReward.Seconds);
 		string strSilver = string.Format("{0:D2}:{1:D2}", silverReward.Minutes, silverReward.Seconds);
 		string strGold = string.Format("{0:D2}:{1:D2}", goldReward.Minutes, goldReward.Seconds);
@@ -487,21 +487,21 @@ public class FreePlayScreen : MechScreenBase3D
 		ScreenBase.setTextOnObject(rankingTimeLabels[2], strGold);
 		
 		// Current ranking based on current best time
-		float bestTime = data._pCurrentBestTime;
+		float bestTime = matchup._pCurrentBestTime;
 		bool wasNeverPlayed = bestTime == 0.0f;
-		if(bestTime <= data.goldTime && !wasNeverPlayed)
+		if(bestTime <= matchup.goldTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(false);
 			currentRankingIcons[1].SetVisible(false);
 			currentRankingIcons[2].SetVisible(true);
 		}
-		else if(bestTime <= data.silverTime && !wasNeverPlayed)
+		else if(bestTime <= matchup.silverTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(false);
 			currentRankingIcons[1].SetVisible(true);
 			currentRankingIcons[2].SetVisible(false);
 		}
-		else if(bestTime <= data.bronzeTime && !wasNeverPlayed)
+		else if(bestTime <= matchup.bronzeTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(true);
 			currentRankingIcons[1].SetVisible(false);

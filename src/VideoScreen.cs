@@ -217,7 +217,7 @@ public class VideoScreen : MechScreenBase, ILocationHandler
 
 	private void OnScreenDeactivated()
 	{
-        bool tempIsTogglingFullScreen = (Facades<GUILayoutFacade>.Instance != null) && Facades<GUILayoutFacade>.Instance.isTogglingFullScreen;
+        bool isTogglingFullScreen = (Facades<GUILayoutFacade>.Instance != null) && Facades<GUILayoutFacade>.Instance.isTogglingFullScreen;
 
 		_showing = false;
         headerLayer.title = string.Empty;
@@ -226,7 +226,7 @@ public class VideoScreen : MechScreenBase, ILocationHandler
         {
             StreamingVideo.Instance.SetVisiblity(false);
 
-            if(!tempIsTogglingFullScreen)
+            if(!isTogglingFullScreen)
             {
                 StreamingVideo.Instance.RemoveMovie();
             }

@@ -239,17 +239,17 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
 
     void AssembleAndSetTextId()
     {
-        string data 			= _upgradeType.ToString() + _upgradeLevelShown;
+        string upgradeKey 			= _upgradeType.ToString() + _upgradeLevelShown;
 
 		if(_description != null)
 		{
-			_description.textid = "UPGRADE_AFFORDABLE_" + data;
+			_description.textid = "UPGRADE_AFFORDABLE_" + upgradeKey;
 			_description.visible = true;
 		}
 		
 		if(_title != null)
 		{
-			_title.textid =  "UPGRADE_TITLE_AFFORDABLE_" + data;
+			_title.textid =  "UPGRADE_TITLE_AFFORDABLE_" + upgradeKey;
 			_title.visible = true;
 		}
     }

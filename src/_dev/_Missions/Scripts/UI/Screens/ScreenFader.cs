@@ -86,15 +86,15 @@ public class ScreenFader : MonoBehaviour {
 
 	void Update(){
 		if(!active) return;
-		float val = 0;
+		float amount = 0;
 		switch(state){
 		case State.FadeIn:
 			time += Time.deltaTime;
-			val = time/fadeTime;
+			amount = time/fadeTime;
 			if(invert){
-				val = 1 - val;
+				amount = 1 - amount;
 			}
-			SetFade (val);
+			SetFade (amount);
 			if(time > fadeTime){
 				if(showTime <= 0){
 					Finish();
@@ -115,11 +115,11 @@ public class ScreenFader : MonoBehaviour {
 			break;
 		case State.FadeOut:
 			time += Time.deltaTime;
-			val = time/fadeTime;
+			amount = time/fadeTime;
 			if(!invert){
-				val = 1 - val;
+				amount = 1 - amount;
 			}
-			SetFade (val);
+			SetFade (amount);
 			if(time > fadeTime){
 				Finish();
 			}
