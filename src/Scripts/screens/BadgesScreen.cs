@@ -37,7 +37,7 @@ public class BadgesScreen : ScreenBase
 	public class SortData
 	{
 		public int key;
-		public int val;
+		public int rank;
 	}
 	
 	private void Init()
@@ -138,18 +138,18 @@ public class BadgesScreen : ScreenBase
 		{
 			SortData d = new SortData();
 			d.key = indexes[i];
-			d.val = 2;
+			d.rank = 2;
 			
 			// last met
 			if (GlobalInGameData._pLastMetAchievement != null &&
 					GlobalInGameData._pLastMetAchievement.achievementName == AchievementSystem.Instance.achievements[indexes[i]].achievementName)
 			{
-				d.val = 0;
+				d.rank = 0;
 			}
 			// completed earlier
 			else if (AchievementSystem.Instance.achievements[indexes[i]].completed)
 			{
-				d.val = 1;
+				d.rank = 1;
 			}
 			
 			sortedData.Add(d);
@@ -157,7 +157,7 @@ public class BadgesScreen : ScreenBase
 		
 		sortedData.Sort(
 					delegate (SortData x, SortData y)
-					{ return  x.val > y.val ? 1 : x.val == y.val ? 0 : -1; }
+					{ return  x.rank > y.rank ? 1 : x.rank == y.rank ? 0 : -1; }
 				);
 		
 		int length = sortedData.Count;

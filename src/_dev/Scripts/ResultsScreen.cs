@@ -423,7 +423,7 @@ public class ResultsScreen : ScreenBase
 	#region [bug 998]
 	public class SortData {
 		public string key;
-		public float val;
+		public float progress;
 	}
 	#endregion [bug 998]
 	private string[] SortKeys(Dictionary<string, int>.KeyCollection collection) {
@@ -432,11 +432,11 @@ public class ResultsScreen : ScreenBase
 		foreach(string key in collection) {
 			SortData d = new SortData();
 			d.key = key;
-			d.val = MissionSystem._pInstance.GetTrackedProgressAmount(key);
+			d.progress = MissionSystem._pInstance.GetTrackedProgressAmount(key);
 			data.Add(d);
 		}
 		data.Sort(delegate(SortData x, SortData y){
-			return x.val == y.val? 0 : x.val > y.val? 1 : -1;
+			return x.progress == y.progress? 0 : x.progress > y.progress? 1 : -1;
 		});
 		int dlen = data.Count;
 		string[] output = new string[dlen];
