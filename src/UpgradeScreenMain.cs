@@ -258,8 +258,8 @@ public class UpgradeScreen : ScreenBase
 	{
 		if(base.screen != null)
 		{
-			base.screen.onScreenActivated		= new System.Action<JsonData, string, JsonData>(OnScreenActivated);
-			base.screen.onScreenDeactivated	= new System.Action(OnScreenDeactivated);
+			base.screen.onScreenActivated		= OnScreenActivated;
+			base.screen.onScreenDeactivated	= OnScreenDeactivated;
 		}
 		Facades<UpgradeScreen>.Register(this);
 	}
