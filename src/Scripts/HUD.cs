@@ -136,7 +136,7 @@ public class HUD : MechScreenBase
 	private NormalControlState _normalControlState;
 	private bool _normalControls;
 	private float _normalControlAnimTime;
-	private int[] CTRL_ORDER = new int[] { 0, 1, 3, 2 };
+	private int[] CTRL_ORDER = new int[] { TUT_CTRL_LEFT, TUT_CTRL_RIGHT, TUT_CTRL_ATTACK, TUT_CTRL_JUMP };
 
 	private float _topBarAnimTime;
 	private Vector3 _topBarStart;
