@@ -96,9 +96,9 @@ public class TutorialSpecialAction
     private static bool _inTutorialCrateCriticalSection = false;
     public static bool _pInTutorialCrateCriticalSection { get { return _inTutorialCrateCriticalSection; } }
 
-	public static void checkForSpecialActivityOnActivate(string _messageId)
+	public static void checkForSpecialActivityOnActivate(string messageId)
 	{
-		switch(_messageId)
+		switch(messageId)
 		{
             case KEY_FOR_CRATE_FOCUS_MESSAGE:
                 {
@@ -180,7 +180,7 @@ public class TutorialSpecialAction
 				break;
 				
 			default:
-                Debug.Log("TutorialSpecialAction: No special activity for tutorial message [" + _messageId + "]");
+                Debug.Log("TutorialSpecialAction: No special activity for tutorial message [" + messageId + "]");
 				break;
 		}
 	}
@@ -191,9 +191,9 @@ public class TutorialSpecialAction
 			HUD.Instance.RequestTutorialMessage(KEY_FOR_BOSS_ESCAPE_MESSAGE);
 	}
 	
-	public static bool doRushMessage(string _messageId)
+	public static bool doRushMessage(string messageId)
 	{
-		return (_messageId == KEY_FOR_BOSS_ESCAPE_MESSAGE || _messageId == KEY_FOR_OUTRO_01 || _messageId == KEY_FOR_OUTRO_02 || _messageId == KEY_FOR_OUTRO_03 || _messageId == KEY_FOR_OUTRO_04 || _messageId == KEY_FOR_OUTRO_05 || _messageId == KEY_FOR_OUTRO_06 || _messageId == KEY_FOR_OUTRO_07 || _messageId == KEY_FOR_OUTRO_08);
+		return (messageId == KEY_FOR_BOSS_ESCAPE_MESSAGE || messageId == KEY_FOR_OUTRO_01 || messageId == KEY_FOR_OUTRO_02 || messageId == KEY_FOR_OUTRO_03 || messageId == KEY_FOR_OUTRO_04 || messageId == KEY_FOR_OUTRO_05 || messageId == KEY_FOR_OUTRO_06 || messageId == KEY_FOR_OUTRO_07 || messageId == KEY_FOR_OUTRO_08);
 	}
 	
 	// When boss is defeated, we need to figure out which outro message we need to send - based on Mech and Boss
@@ -234,29 +234,29 @@ public class TutorialSpecialAction
 	}
 
     // When some messages are complete we wish to hide the top bar of the HUD
-	public static bool doHideTopHUDBar(string _messageId)
+	public static bool doHideTopHUDBar(string messageId)
 	{
-        return (_messageId != KEY_FOR_BONES_HUD_FOCUS_MESSAGE &&
-		_messageId != KEY_FOR_1ST_TRANSITION_MESSAGE &&
-		_messageId != KEY_FOR_AFTER_FALL_MESSAGE &&
-		_messageId != KEY_FOR_AFTER_THREE_KILLS_MESSAGE &&
-		_messageId != KEY_FOR_AFTER_POWERUP_MESSAGE &&
-		_messageId != KEY_FOR_PRE_BOSS_ESCAPE_MESSAGE &&
-		_messageId != KEY_FOR_INTRO_01 &&
-		_messageId != KEY_FOR_INTRO_02 &&
-		_messageId != KEY_FOR_INTRO_03 &&
-		_messageId != KEY_FOR_INTRO_04 &&
-		_messageId != KEY_FOR_INTRO_05 &&
-		_messageId != KEY_FOR_INTRO_06 &&
-		_messageId != KEY_FOR_INTRO_07 &&
-		_messageId != KEY_FOR_INTRO_08 &&
-		_messageId != KEY_FOR_INTRO_09 &&
-		_messageId != KEY_FOR_INTRO_10 &&
-		_messageId != KEY_FOR_INTRO_11 &&
-		_messageId != KEY_FOR_INTRO_12 &&
-		_messageId != KEY_FOR_INTRO_13 &&
-		_messageId != KEY_FOR_INTRO_14 &&
-		_messageId != KEY_FOR_INTRO_15);
+        return (messageId != KEY_FOR_BONES_HUD_FOCUS_MESSAGE &&
+		messageId != KEY_FOR_1ST_TRANSITION_MESSAGE &&
+		messageId != KEY_FOR_AFTER_FALL_MESSAGE &&
+		messageId != KEY_FOR_AFTER_THREE_KILLS_MESSAGE &&
+		messageId != KEY_FOR_AFTER_POWERUP_MESSAGE &&
+		messageId != KEY_FOR_PRE_BOSS_ESCAPE_MESSAGE &&
+		messageId != KEY_FOR_INTRO_01 &&
+		messageId != KEY_FOR_INTRO_02 &&
+		messageId != KEY_FOR_INTRO_03 &&
+		messageId != KEY_FOR_INTRO_04 &&
+		messageId != KEY_FOR_INTRO_05 &&
+		messageId != KEY_FOR_INTRO_06 &&
+		messageId != KEY_FOR_INTRO_07 &&
+		messageId != KEY_FOR_INTRO_08 &&
+		messageId != KEY_FOR_INTRO_09 &&
+		messageId != KEY_FOR_INTRO_10 &&
+		messageId != KEY_FOR_INTRO_11 &&
+		messageId != KEY_FOR_INTRO_12 &&
+		messageId != KEY_FOR_INTRO_13 &&
+		messageId != KEY_FOR_INTRO_14 &&
+		messageId != KEY_FOR_INTRO_15);
 	}
 	
 	private static IEnumerator waitFrameForPowerUpsToSpawn()
@@ -293,9 +293,9 @@ public class TutorialSpecialAction
         HUD.Instance.ShowTutorialArrowOverTransform(closestPowerUp.transform);
     }
 
-    public static bool checkForSpecialActivityOnDeactivate(string _messageId)
+    public static bool checkForSpecialActivityOnDeactivate(string messageId)
     {
-        switch (_messageId)
+        switch (messageId)
         {
             case KEY_FOR_CRATE_FOCUS_MESSAGE:
                 Debug.Log("TutorialSpecialAction: Undoing Crate Focus.");
