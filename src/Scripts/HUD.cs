@@ -135,7 +135,7 @@ public class HUD : MechScreenBase
 	private NormalControlState _normalControlState;
 	private bool _normalControls;
 	private float _normalControlAnimTime;
-	private int[] CTRL_ORDER = new int[] { 0, 1, 3, 2 };
+	private int[] CTRL_ORDER = new int[] { TUT_CTRL_LEFT, TUT_CTRL_RIGHT, TUT_CTRL_ATTACK, TUT_CTRL_JUMP };
 
 	private float _topBarAnimTime;
 	private Vector3 _topBarStart;
@@ -312,10 +312,10 @@ public class HUD : MechScreenBase
 			if (GlobalInGameData._pGameMode == GlobalInGameData.GAME_MODE.BATTLE && Facades<BattleModeRankingSystem>.Instance != null)
 			{
 				float currentTime = Facades<BattleModeRankingSystem>.Instance._pGetCurrentMatchLength;
-				System.TimeSpan t = System.TimeSpan.FromSeconds(currentTime);
-				string milliseconds = string.Format("{0:D3}", t.Milliseconds);
+				System.TimeSpan matchTime = System.TimeSpan.FromSeconds(currentTime);
+				string milliseconds = string.Format("{0:D3}", matchTime.Milliseconds);
 				milliseconds = milliseconds.Substring(0, 2);
-				string result = string.Format("{0:D2}:{1:D2}:", t.Minutes, t.Seconds) + milliseconds;
+				string result = string.Format("{0:D2}:{1:D2}:", matchTime.Minutes, matchTime.Seconds) + milliseconds;
 				
 				_battleModeTimer.textid = result;
 			}
@@ -338,17 +338,17 @@ public class HUD : MechScreenBase
 
 	private void InitControls()
 	{
-		onScreenControls = new GUIEd_Object[4];
-		onScreenControls[0] = controlLeft;
-		onScreenControls[1] = controlRight;
-		onScreenControls[2] = controlJump;
-		onScreenControls[3] = controlAttack;
+		onScreenControls = new GUIEd_Object[NUM_CONTROLS];
+		onScreenControls[TUT_CTRL_LEFT] = controlLeft;
+		onScreenControls[TUT_CTRL_RIGHT] = controlRight;
+		onScreenControls[TUT_CTRL_JUMP] = controlJump;
+		onScreenControls[TUT_CTRL_ATTACK] = controlAttack;
 
-		controlsHelp = new GUIEd_Object[4];
-		controlsHelp[0] = onScreenControls[0].GetGUIObject("help");
-		controlsHelp[1] = onScreenControls[1].GetGUIObject("help");
-		controlsHelp[2] = onScreenControls[2].GetGUIObject("help");
-		controlsHelp[3] = onScreenControls[3].GetGUIObject("help");
+		controlsHelp = new GUIEd_Object[NUM_CONTROLS];
+		controlsHelp[TUT_CTRL_LEFT] = onScreenControls[TUT_CTRL_LEFT].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_RIGHT] = onScreenControls[TUT_CTRL_RIGHT].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_JUMP] = onScreenControls[TUT_CTRL_JUMP].GetGUIObject("help");
+		controlsHelp[TUT_CTRL_ATTACK] = onScreenControls[TUT_CTRL_ATTACK].GetGUIObject("help");
 	}
 
 	private void OnLayerActivated( JsonData locationData, string link, JsonData linkData )
@@ -555,12 +555,12 @@ public class HUD : MechScreenBase
 
 	private void ShowInstructionBar( System.Action onEndInstructions = null)
 	{
-		string str = Facades<TutorialFlow>.Instance.currentText;
+		string currentText = Facades<TutorialFlow>.Instance.currentText;
 		
 		ResetInstructionBar();
 		instructionBar.visible = true;
 
-		instructionText.textid = str;
+		instructionText.textid = currentText;
 		instructionText.textMaxChars = 0;
 
 		_instructionBarState = InstructionBarState.Appearing;
@@ -568,17 +568,17 @@ public class HUD : MechScreenBase
 
 		string messageString = null;
 
-		if (str.IndexOf('/') != -1)
+		if (currentText.IndexOf('/') != -1)
 		{
-			string[] ss = str.Split('/');
+			string[] pathParts = currentText.Split('/');
 
-			if (ss.Length == 2)
+			if (pathParts.Length == 2)
 			{
-				ILocalisationProvider rootLocalisationProvider = Facades<LocalisationFacade>.Instance.GetNode(ss[0]);
+				ILocalisationProvider rootLocalisationProvider = Facades<LocalisationFacade>.Instance.GetNode(pathParts[0]);
 				
 				if(rootLocalisationProvider != null)
 				{
-					messageString = rootLocalisationProvider.GetString(ss[1]);
+					messageString = rootLocalisationProvider.GetString(pathParts[1]);
 				
 					if(messageString != null)
 					{
@@ -596,7 +596,7 @@ public class HUD : MechScreenBase
 			
 			if(rootLocalisationProvider != null)
 			{
-				messageString = rootLocalisationProvider.GetString(str);
+				messageString = rootLocalisationProvider.GetString(currentText);
 				
 				_instructionNumChar = ((messageString == null) ? 0 : messageString.Length);
 			}
@@ -605,8 +605,8 @@ public class HUD : MechScreenBase
 		//Check that a message found, security check or just for debug purpose
 		if(messageString == null)
 		{
-			Debug.LogWarning("Could not find message [" + str + "] in localisation");
-			_instructionNumChar = str.Length;
+			Debug.LogWarning("Could not find message [" + currentText + "] in localisation");
+			_instructionNumChar = currentText.Length;
 		}
 
 		_callbackDictionary["ShowInstructionBar"] = onEndInstructions;
@@ -723,10 +723,10 @@ public class HUD : MechScreenBase
 
 		if(_tutorialObjectTracked != null && downArrow != null)
 		{
-			Vector3 vec = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
+			Vector3 screenPos = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
 
-			downArrow.pixelOffsetX = vec.x - (downArrow.pixelWidth * 0.5f);
-			downArrow.pixelOffsetY = vec.y - (downArrow.pixelHeight * (0.5f + (Mathf.Sin(((_tutorialArrowBounceTimer * 180.0f) % 180.0f) * Mathf.Deg2Rad) * 0.5f)));
+			downArrow.pixelOffsetX = screenPos.x - (downArrow.pixelWidth * 0.5f);
+			downArrow.pixelOffsetY = screenPos.y - (downArrow.pixelHeight * (0.5f + (Mathf.Sin(((_tutorialArrowBounceTimer * 180.0f) % 180.0f) * Mathf.Deg2Rad) * 0.5f)));
 		}
 	}
 
@@ -949,10 +949,10 @@ public class HUD : MechScreenBase
 		
 		_tutorialArrowBounceTimer = 0;
 		
-		Vector3 vec = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
+		Vector3 screenPos = Game.Instance.gameCamera._pCamera.WorldToScreenPoint(_tutorialObjectTracked.position);
 		
-		downArrow.pixelOffsetX = vec.x - (downArrow.pixelWidth * 0.5f);
-		downArrow.pixelOffsetY = vec.y - (downArrow.pixelHeight * 0.5f);
+		downArrow.pixelOffsetX = screenPos.x - (downArrow.pixelWidth * 0.5f);
+		downArrow.pixelOffsetY = screenPos.y - (downArrow.pixelHeight * 0.5f);
 	}
 
 	public void HideTutorialArrow()
@@ -1093,12 +1093,12 @@ public class HUD : MechScreenBase
 
 	private void OnEndCallback(string key)
 	{
-		System.Action act = null;
-		if(_callbackDictionary.TryGetValue(key, out act))
+		System.Action callback = null;
+		if(_callbackDictionary.TryGetValue(key, out callback))
 		{
-			if(act != null)
+			if(callback != null)
 			{
-				act();
+				callback();
 			}
 			else
 			{
@@ -1456,9 +1456,9 @@ public class HUD : MechScreenBase
 			Vector3 start = Vector3.zero;
 			Vector3 end = missionPanelOffScreen;
 			
-			float ts = this.missionPanelTweenTime;
+			float tweenTime = this.missionPanelTweenTime;
 			
-			if(ts < MISSION_PANEL_TRANSITION_TIME)
+			if(tweenTime < MISSION_PANEL_TRANSITION_TIME)
 			{
 				if(!_showingMissionBar)
 				{
@@ -1467,16 +1467,16 @@ public class HUD : MechScreenBase
 					_nextUpdateMission = string.Empty;
 					_showingMissionBar = true;	
 				}
-				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InQuad, ts, MISSION_PANEL_TRANSITION_TIME, end, start);
+				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InQuad, tweenTime, MISSION_PANEL_TRANSITION_TIME, end, start);
 			}
-			else if(ts < MISSION_PANEL_ENDWAIT_TIME)
+			else if(tweenTime < MISSION_PANEL_ENDWAIT_TIME)
 			{
 
 			}
-			else if(ts < MISSION_PANEL_END_TIME)
+			else if(tweenTime < MISSION_PANEL_END_TIME)
 			{
-				ts -= MISSION_PANEL_ENDWAIT_TIME;
-				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InOutQuad, ts, MISSION_PANEL_TRANSITION_TIME, start, end);
+				tweenTime -= MISSION_PANEL_ENDWAIT_TIME;
+				missionPanel.transform.localPosition = Easing.Ease(Easing.EaseType.InOutQuad, tweenTime, MISSION_PANEL_TRANSITION_TIME, start, end);
 			}
 			else
 			{
@@ -1509,9 +1509,9 @@ public class HUD : MechScreenBase
 			powerupHolder.visible = true;
 			pickupHolder.visible = false;
 			
-			foreach(PowerUpIcon origamiPowerUpIcon in powerUpIcons)
+			foreach(PowerUpIcon powerUpIcon in powerUpIcons)
 			{
-				origamiPowerUpIcon.Update();
+				powerUpIcon.Update();
 			}
 		}
 		else
@@ -1831,17 +1831,17 @@ public class HUD : MechScreenBase
 			
 			_onAnchors = new List<Transform>();
 			_onAnchors.Add(_on.transform.Find("image anchor"));
-			Transform t = null;
+			Transform outlineAnchor = null;
 			int i = 0;
 			do
 			{
-				t = _on.transform.Find("image anchor outline_" + i);
-				if(t != null)
+				outlineAnchor = _on.transform.Find("image anchor outline_" + i);
+				if(outlineAnchor != null)
 				{
-					_onAnchors.Add(t);
+					_onAnchors.Add(outlineAnchor);
 				}
 				i++;
-			}while(t != null && i < 10);
+			}while(outlineAnchor != null && i < 10);
 			
 			_on.visible = false;
 			_off.visible = true;

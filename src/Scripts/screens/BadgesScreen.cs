@@ -37,7 +37,7 @@ public class BadgesScreen : ScreenBase
 	public class SortData
 	{
 		public int key;
-		public int val;
+		public int rank;
 	}
 	
 	private void Init()
@@ -138,18 +138,18 @@ public class BadgesScreen : ScreenBase
 		{
 			SortData d = new SortData();
 			d.key = indexes[i];
-			d.val = 2;
+			d.rank = 2;
 			
 			// last met
 			if (GlobalInGameData._pLastMetAchievement != null &&
 					GlobalInGameData._pLastMetAchievement.achievementName == AchievementSystem.Instance.achievements[indexes[i]].achievementName)
 			{
-				d.val = 0;
+				d.rank = 0;
 			}
 			// completed earlier
 			else if (AchievementSystem.Instance.achievements[indexes[i]].completed)
 			{
-				d.val = 1;
+				d.rank = 1;
 			}
 			
 			sortedData.Add(d);
@@ -157,7 +157,7 @@ public class BadgesScreen : ScreenBase
 		
 		sortedData.Sort(
 					delegate (SortData x, SortData y)
-					{ return  x.val > y.val ? 1 : x.val == y.val ? 0 : -1; }
+					{ return  x.rank > y.rank ? 1 : x.rank == y.rank ? 0 : -1; }
 				);
 		
 		int length = sortedData.Count;
@@ -191,11 +191,11 @@ public class BadgesScreen : ScreenBase
 		float yoffset = startingYOffsetPercent * 0.01f;
 		
 			
-		int ind = indexes.Length;
-		Debug.Log("Num Indexes = " + ind);
+		int numIndexes = indexes.Length;
+		Debug.Log("Num Indexes = " + numIndexes);
 			
 		int numMetAchievs = 0;
-		for(int i=0; i<ind; i++)
+		for(int i=0; i<numIndexes; i++)
 		{
 			_achivementBadges[i].visible = true;
 			
@@ -250,18 +250,18 @@ public class BadgesScreen : ScreenBase
 		}
 		
 		
-		numberText.textid = numMetAchievs.ToString() + "/" + ind.ToString();
+		numberText.textid = numMetAchievs.ToString() + "/" + numIndexes.ToString();
 		
 		badgeAnchorRef.height = yoffset;
 		float unityRectInversion = 1.0f/badgeAnchorRef.height;
 		
-		for(int i=0; i<ind; i++)
+		for(int i=0; i<numIndexes; i++)
 		{
 			_achivementBadges[i].yoffset *= unityRectInversion;
 			_achivementBadges[i].height *= unityRectInversion;
 		}
 	
-		for (int i=ind, s=_achivementBadges.Length; i<s; ++i)
+		for (int i=numIndexes, s=_achivementBadges.Length; i<s; ++i)
 			_achivementBadges[i].visible = false;
 	}
 	

@@ -63,7 +63,7 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
     float 				_effectParametric 		= 0;
 
 	
-	JsonData 			_linkData				= null;
+	JsonData 			_tutorialData				= null;
 	AssistantLayer 		_assistantLayer 		= null;
 	ParticleSystem		_currentParticle		= null;
 	
@@ -123,16 +123,16 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
 
         if (linkData != null)
 		{
-			_linkData = locationData.TryGet("tutorial");
+			_tutorialData = locationData.TryGet("tutorial");
 			
-			if(_linkData != null)
+			if(_tutorialData != null)
 			{
 				_tutorial = true;
 				if(_assistantLayer == null)
 				{
 					_assistantLayer = Facades<GUILayoutFacade>.Instance.GetScreen("assistantHologram").GetComponent<AssistantLayer>();
 				}
-				_linkData = null;
+				_tutorialData = null;
 			}
         }
 		
@@ -239,17 +239,17 @@ public class PurchaseUpgradeScreen : MechScreenBase3D
 
     void AssembleAndSetTextId()
     {
-        string data 			= _upgradeType.ToString() + _upgradeLevelShown;
+        string upgradeKey 			= _upgradeType.ToString() + _upgradeLevelShown;
 
 		if(_description != null)
 		{
-			_description.textid = "UPGRADE_AFFORDABLE_" + data;
+			_description.textid = "UPGRADE_AFFORDABLE_" + upgradeKey;
 			_description.visible = true;
 		}
 		
 		if(_title != null)
 		{
-			_title.textid =  "UPGRADE_TITLE_AFFORDABLE_" + data;
+			_title.textid =  "UPGRADE_TITLE_AFFORDABLE_" + upgradeKey;
 			_title.visible = true;
 		}
     }

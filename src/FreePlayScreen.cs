@@ -334,13 +334,13 @@ public class FreePlayScreen : MechScreenBase3D
 		}
 
 		// find out the screen mode (battle or story)
-		JsonData data	= locationData.TryGet ("FreePlayScreenMode");
-		if ( data == null )
+		JsonData screenMode	= locationData.TryGet ("FreePlayScreenMode");
+		if ( screenMode == null )
 		{
 			Debug.LogWarning ("FreePlayScreen::OnScreenActivated - The freeplay screen should have a mode set");
 			return;
 		}
-		switch ( (string) data )
+		switch ( (string) screenMode )
 		{
 			case "battle":
 				_battleMode	= true;
@@ -407,15 +407,15 @@ public class FreePlayScreen : MechScreenBase3D
 		_pIndexPlayer = 0;
 		_pIndexEnemy = 0;
 
-		int count2	= staticRankingGraphics.Length;
-		for ( int i = 0; i < count2; i++ )
+		int count	= staticRankingGraphics.Length;
+		for ( int i = 0; i < count; i++ )
 		{
 			staticRankingGraphics[i].SetVisible(true);
 			staticRankingGraphics[i].Refresh(true);
 		}
 		
-		count2	= rankingTimeLabels.Length;
-		for ( int i = 0; i < count2; i++ )
+		count	= rankingTimeLabels.Length;
+		for ( int i = 0; i < count; i++ )
 		{
 			rankingTimeLabels[i].SetVisible(true);
 			rankingTimeLabels[i].Refresh(true);
@@ -469,14 +469,14 @@ public class FreePlayScreen : MechScreenBase3D
 		string enemyName 	= _enemys[_pIndexEnemy]._charName;
 		string playerName 	= _players[_pIndexPlayer]._charName;
 
-		BattleModeRankingSystem braSystem = Facades<BattleModeRankingSystem>.Instance;
-		braSystem.PrepareNewMatch(playerName, enemyName);
+		BattleModeRankingSystem rankingSystem = Facades<BattleModeRankingSystem>.Instance;
+		rankingSystem.PrepareNewMatch(playerName, enemyName);
 
 		// Retrieve relavent data
-		BattleModeRankingSystem.MatchupData data = braSystem._pCurrentMatchup;
-		TimeSpan bronzeReward = TimeSpan.FromSeconds(data.bronzeTime);
-		TimeSpan silverReward = TimeSpan.FromSeconds(data.silverTime);
-		TimeSpan goldReward = TimeSpan.FromSeconds(data.goldTime);
+		BattleModeRankingSystem.MatchupData matchup = rankingSystem._pCurrentMatchup;
+		TimeSpan bronzeReward = TimeSpan.FromSeconds(matchup.bronzeTime);
+		TimeSpan silverReward = TimeSpan.FromSeconds(matchup.silverTime);
+		TimeSpan goldReward = TimeSpan.FromSeconds(matchup.goldTime);
 		string strBronze = string.Format("{0:D2}:{1:D2}", bronzeReward.Minutes, bronzeReward.Seconds);
 		string strSilver = string.Format("{0:D2}:{1:D2}", silverReward.Minutes, silverReward.Seconds);
 		string strGold = string.Format("{0:D2}:{1:D2}", goldReward.Minutes, goldReward.Seconds);
@@ -487,21 +487,21 @@ public class FreePlayScreen : MechScreenBase3D
 		ScreenBase.setTextOnObject(rankingTimeLabels[2], strGold);
 		
 		// Current ranking based on current best time
-		float bestTime = data._pCurrentBestTime;
+		float bestTime = matchup._pCurrentBestTime;
 		bool wasNeverPlayed = bestTime == 0.0f;
-		if(bestTime <= data.goldTime && !wasNeverPlayed)
+		if(bestTime <= matchup.goldTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(false);
 			currentRankingIcons[1].SetVisible(false);
 			currentRankingIcons[2].SetVisible(true);
 		}
-		else if(bestTime <= data.silverTime && !wasNeverPlayed)
+		else if(bestTime <= matchup.silverTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(false);
 			currentRankingIcons[1].SetVisible(true);
 			currentRankingIcons[2].SetVisible(false);
 		}
-		else if(bestTime <= data.bronzeTime && !wasNeverPlayed)
+		else if(bestTime <= matchup.bronzeTime && !wasNeverPlayed)
 		{
 			currentRankingIcons[0].SetVisible(true);
 			currentRankingIcons[1].SetVisible(false);
@@ -1246,8 +1246,8 @@ public class FreePlayScreen : MechScreenBase3D
 				}
 				
 				// add the entry to the list
-				CharacterInfo newReadonly	= new CharacterInfo (ref newEntry);
-				_enemys.Add (newReadonly);
+				CharacterInfo entryCopy	= new CharacterInfo (ref newEntry);
+				_enemys.Add (entryCopy);
 			}
 		}
 
@@ -1294,8 +1294,8 @@ public class FreePlayScreen : MechScreenBase3D
 				}
 				
 				// add the entry to the list
-				CharacterInfo newReadonly	= new CharacterInfo (ref newEntry);
-				_players.Add (newReadonly);
+				CharacterInfo entryCopy	= new CharacterInfo (ref newEntry);
+				_players.Add (entryCopy);
 			}
 		}
 
