@@ -68,11 +68,11 @@ public class Boost : MonoBehaviour, PhysicsBody.IOwner
 
 		if (Game.Instance._pTime >= _timeOutStart)
 		{
-			float blinkProgress = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
-			if (blinkProgress < 1.0f)
+			float timeoutProgress = (Game.Instance._pTime - _timeOutStart) / timeoutDuration;
+			if (timeoutProgress < 1.0f)
 			{
-				blinkProgress *= blinkProgress * blinkProgress * 2f;
-				int blinkPhase = Mathf.FloorToInt((blinkProgress * 10f) % 2);
+				timeoutProgress *= timeoutProgress * timeoutProgress * 2f;
+				int blinkPhase = Mathf.FloorToInt((timeoutProgress * 10f) % 2);
 				if (_renderer != null)
 				{
 					_renderer.enabled = blinkPhase == 0;
